@@ -1,0 +1,125 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Linq;
+using DentalConfig;
+using DentalGUIHelper;
+using DentalDB.ViewModels;
+using DentalDB.Controllers;
+
+namespace DentalDB.Views
+{
+	public class PatientWindow : UserControl, IComponentConnector, IDentalToolWindowConfirmOrRequestClosing
+	{
+		private PatientViewModel _vmPatient;
+		private PatientController _patientController;
+        internal ImageAndTextButton updateButton;
+        internal SortableListView table;
+		private bool _contentLoaded;
+
+		public PatientWindow(PatientController patientController)
+		{
+            _patientController = patientController;
+			this.InitializeComponent();
+
+            // The designer has no controller, so the view model, handlers and column change are
+            // skipped there.
+            if (DesignerProperties.GetIsInDesignMode(this))
+            {
+                return;
+            }
+
+			this._vmPatient = new PatientViewModel(_patientController);
+			this._vmPatient.RequestCloseView += this.Close;
+            this._vmPatient.AddPatientFailed += message => SolverenMessageBox.Show(message, ConfigBase.Translation["Error.Title"], MessageBoxButton.OK, MessageBoxImage.Error);
+            _vmPatient.ConfirmSameDateOfBirthOnNewEntryCreation += ShowConfirmSameDateOfBirthOnNewEntryCreation;
+            this.DataContext = this._vmPatient;
+            if (Config.ApplicationSettings.HidePatientBirthday)
+            {
+                // Removing the last column assumes the birthday column stays last in the GridView
+                // defined in the XAML.
+                var grid = table.View as GridView;
+                if (grid != null)
+                {
+                    grid.Columns.RemoveAt(grid.Columns.Count() - 1);
+                }
+            }
+            this.table.Items.CurrentChanged += new EventHandler(Items_CurrentChanged);
+			// The walk waits for Loaded so the visual tree exists; Loaded can fire again if the
+			// control is re-added.
+			Loaded += (object e, RoutedEventArgs o) =>
+			{ 
+				VisualTreeConfigurator.Walk(this);
+			};
+		}
+
+        private void Items_CurrentChanged(object sender, EventArgs e)
+        {
+            int currentIndex = this.table.Items.CurrentPosition;
+            // CurrentPosition is -1 before the first item and can equal Count after the last, so
+            // only positions inside the list are scrolled to.
+            if (this.table.Items!=null && this.table.Items.Count > currentIndex && currentIndex>= 0)
+            {
+                this.table.ScrollIntoView(this.table.Items[currentIndex]);
+            }
+        }
+
+        private bool ShowConfirmSameDateOfBirthOnNewEntryCreation()
+        {
+            // Index 0 is the first button, so true means keep the existing date of birth; the
+            // button order must match this.
+            return 0 == DentalConfig.MultiMessageBox.Show("DentalDB.Patients.ConfirmSameDateOfBirth", new[]
+			{
+				"DentalDB.Patients.ConfirmSameDateOfBirth.KeepDateOfBirth",
+				"DentalDB.Patients.ConfirmSameDateOfBirth.UpdateDateOfBirth"
+            });
+        }
+
+        public bool ConfirmClosing()
+		{
+			return true;
+		}
+
+		private void Close()
+		{
+			if (this.RequestClosing != null && this.ConfirmClosing())
+            {
+                this.RequestClosing(this);
+			}
+		}
+
+        public event RequestClosingEvent RequestClosing;
+		
+		[System.Diagnostics.DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (this._contentLoaded)
+			{
+				return;
+			}
+			this._contentLoaded = true;
+            var uri = new Uri("/DentalDB;component/views/patient/patientwindow.xaml", UriKind.Relative);
+			Application.LoadComponent(this, uri);
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Never), System.Diagnostics.DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		void IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId)
+			{
+			case 1:
+				this.updateButton = (ImageAndTextButton)target;
+				return;
+			case 2:
+                this.table = (SortableListView)target;
+				return;
+			default:
+				this._contentLoaded = true;
+				return;
+			}
+		}
+	}
+}
