@@ -1,0 +1,24 @@
+using System.IO;
+
+namespace DentalDB.Tests
+{
+    /// <summary>
+    /// Files of a test in a fresh temporary folder.
+    /// </summary>
+    internal static class TestFiles
+    {
+        public static string Folder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "DentalDBTests", Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static string Write(string name, string content)
+        {
+            string file = Path.Combine(Folder(), name);
+            File.WriteAllText(file, content);
+            return file;
+        }
+    }
+}
