@@ -1,6 +1,6 @@
 using DentalConfig;
 using DentalConfig.Common.Samples;
-using DentalConfig.ConfigBase;
+using static DentalConfig.ConfigBase;
 using DentalConfig.FileFilters;
 using DentalDB.Base.WorkParameters.Model;
 using DentalDB.Base.WorkParameters.Model.Materials;

@@ -4,7 +4,7 @@ using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using DentalConfig;
 using DentalConfig.FileFilters;
-using DentalDB.Config;
+using static DentalDB.Config;
 using DentalDB.Persister.Setter;
 using DentalDB.Persister.Writer;
 using DentalDB.Properties;

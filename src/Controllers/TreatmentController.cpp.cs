@@ -13,7 +13,7 @@ namespace DentalDB.Controllers
     using System.Windows.Controls;
     using System.Windows.Input;
 
-    using Config;
+    using static DentalDB.Config;
 
     using DataAccess;
     using DataAccess.Model;

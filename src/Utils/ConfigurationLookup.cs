@@ -3,7 +3,7 @@ using DentalConfig.Lookup;
 using System;
 using System.Linq;
 
-using Config;
+using static DentalDB.Config;
 
 namespace DentalDB.Utils
 {

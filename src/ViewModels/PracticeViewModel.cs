@@ -15,7 +15,6 @@ using DentalDB.DentalObjects.Utils.Comparer;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Config = DentalConfig.DentalConfigFacade;
 
 namespace DentalDB.ViewModels
 {
