@@ -87,6 +87,29 @@ namespace DentalConfig
         }
 
         /// <summary>
+        /// The numbering in which tooth numbers are shown (see <see cref="I18nProvider"/>).
+        /// </summary>
+        public DentalNotation DentalNotation { get; set; }
+
+        /// <summary>
+        /// Whether jobs from intraoral scanners must use <see cref="EnforcedIntraoralScannerAntagonistType"/>.
+        /// </summary>
+        public bool IsIntraoralScannerAntagonistTypeEnforced { get; set; }
+
+        /// <summary>
+        /// Short name of the antagonist type value that jobs from intraoral scanners must carry.
+        /// </summary>
+        public string EnforcedIntraoralScannerAntagonistType { get; set; }
+
+        /// <summary>
+        /// <see cref="EnforcedIntraoralScannerAntagonistType"/> in the user's language.
+        /// </summary>
+        public string EnforcedIntraoralScannerAntagonistTypeTranslation
+        {
+            get { return ConfigBase.Translation[EnforcedIntraoralScannerAntagonistType]; }
+        }
+
+        /// <summary>
         /// Reads a settings file into the settings object: every element sets the property of its
         /// name. A missing file changes nothing; a file with another root or a value that does not
         /// fit its property throws.

@@ -23,6 +23,21 @@ namespace DentalConfig
         }
 
         /// <summary>
+        /// Sets <paramref name="color"/> to the colour of the key and returns true; leaves it as it
+        /// is and returns false when no colour file names the key.
+        /// </summary>
+        public bool TryGetColor(string key, ref System.Windows.Media.Color color)
+        {
+            string value;
+            if (key == null || !_colors.TryGetValue(key, out value))
+            {
+                return false;
+            }
+            color = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(value);
+            return true;
+        }
+
+        /// <summary>
         /// The colour of the key; transparent when no file names it.
         /// </summary>
         public System.Windows.Media.Color GetColorWPF(string key)

@@ -40,6 +40,36 @@ namespace DentalConfig
         public static bool HasHardShutdownStarted { get; set; }
 
         /// <summary>
+        /// When <paramref name="path"/> lies in <paramref name="basePath"/> (or is it), rewrites it
+        /// relative to basePath and returns true; otherwise leaves it as it is and returns false.
+        /// Case and the kind of separator do not matter.
+        /// </summary>
+        public static bool MakePathRelativeTo(ref string path, string basePath)
+        {
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(basePath))
+            {
+                return false;
+            }
+            char[] separators = { '\\', '/' };
+            string trimmedBase = basePath.TrimEnd(separators);
+            if (!path.StartsWith(trimmedBase, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            if (path.Length == trimmedBase.Length)
+            {
+                path = "";
+                return true;
+            }
+            if (Array.IndexOf(separators, path[trimmedBase.Length]) < 0)
+            {
+                return false;
+            }
+            path = path.Substring(trimmedBase.Length).TrimStart(separators);
+            return true;
+        }
+
+        /// <summary>
         /// Checks that the configuration folder can be written; shows a message when it cannot.
         /// </summary>
         public static bool VerifyAccessRightsConfigDir()

@@ -25,5 +25,18 @@ namespace DentalConfig
         {
             return MessageBox.Show(text, caption, button, image);
         }
+
+        public static MessageBoxResult Show(string text, string caption, MessageBoxButton button, MessageBoxImage image, MessageBoxResult defaultResult)
+        {
+            return MessageBox.Show(text, caption, button, image, defaultResult);
+        }
+
+        /// <summary>
+        /// The box shown over <paramref name="owner"/>; without an owner, like the other forms.
+        /// </summary>
+        public static MessageBoxResult Show(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage image)
+        {
+            return owner == null ? MessageBox.Show(text, caption, button, image) : MessageBox.Show(owner, text, caption, button, image);
+        }
     }
 }
