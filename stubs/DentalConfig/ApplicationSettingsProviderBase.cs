@@ -81,15 +81,15 @@ namespace DentalConfig
         /// </summary>
         public string Language { get; set; } = "english";
 
+        /// <summary>
+        /// The notation in which tooth numbers are shown.
+        /// </summary>
+        public NotationType NotationType { get; set; }
+
         public string LanguageFileFullName
         {
             get { return Path.Combine(LanguageDir, Language + ".xml"); }
         }
-
-        /// <summary>
-        /// The numbering in which tooth numbers are shown (see <see cref="I18nProvider"/>).
-        /// </summary>
-        public DentalNotation DentalNotation { get; set; }
 
         /// <summary>
         /// Whether jobs from intraoral scanners must use <see cref="EnforcedIntraoralScannerAntagonistType"/>.

@@ -8,14 +8,14 @@ namespace DentalConfig
     {
         /// <summary>
         /// The tooth number (FDI, as the program stores it) in the numbering the settings choose
-        /// (<see cref="ApplicationSettingsProviderBase.DentalNotation"/>). A number that is no FDI
+        /// (<see cref="ApplicationSettingsProviderBase.NotationType"/>). A number that is no FDI
         /// tooth, such as a die number, is shown as it is.
         /// </summary>
         public static string GetToothNumberForDisplay(int toothId)
         {
             int quadrant = toothId / 10;
             int position = toothId % 10;
-            if (ConfigBase.ApplicationSettings.DentalNotation != DentalNotation.Universal || toothId < 11 || toothId > 85 || position == 0)
+            if (ConfigBase.ApplicationSettings.NotationType != NotationType.Universal || toothId < 11 || toothId > 85 || position == 0)
             {
                 return toothId.ToString(CultureInfo.InvariantCulture);
             }
