@@ -21,6 +21,11 @@ namespace DentalConfig
         public static CultureProvider CultureProvider { get; } = new CultureProvider();
 
         /// <summary>
+        /// Values remembered for the user in the registry.
+        /// </summary>
+        public static RegistryEditor RegistryEditor { get; } = new RegistryEditor();
+
+        /// <summary>
         /// The settings of the running program; a derived Config sets its own settings object here.
         /// </summary>
         public static ApplicationSettingsProviderBase ApplicationSettings
