@@ -81,9 +81,32 @@ namespace DentalConfig
         /// </summary>
         public string Language { get; set; } = "english";
 
+        /// <summary>
+        /// The notation in which tooth numbers are shown.
+        /// </summary>
+        public NotationType NotationType { get; set; }
+
         public string LanguageFileFullName
         {
             get { return Path.Combine(LanguageDir, Language + ".xml"); }
+        }
+
+        /// <summary>
+        /// Whether jobs from intraoral scanners must use <see cref="EnforcedIntraoralScannerAntagonistType"/>.
+        /// </summary>
+        public bool IsIntraoralScannerAntagonistTypeEnforced { get; set; }
+
+        /// <summary>
+        /// Short name of the antagonist type value that jobs from intraoral scanners must carry.
+        /// </summary>
+        public string EnforcedIntraoralScannerAntagonistType { get; set; }
+
+        /// <summary>
+        /// <see cref="EnforcedIntraoralScannerAntagonistType"/> in the user's language.
+        /// </summary>
+        public string EnforcedIntraoralScannerAntagonistTypeTranslation
+        {
+            get { return ConfigBase.Translation[EnforcedIntraoralScannerAntagonistType]; }
         }
 
         /// <summary>
