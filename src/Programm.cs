@@ -421,7 +421,7 @@ namespace DentalDB
           SetThreshold("DBDentalShareConnector", null);
           window.ActivateDentalShareWorkParamsWatcher();
         }
-        if (Config.ApplicationSettings.DentalShareMode == ApplicationSettingsDB.DentalShareModeEnum.DentalShareBoxDownload)
+        if (Config.ApplicationSettings.DentalShareMode == global::ApplicationSettingsDB.DentalShareModeEnum.DentalShareBoxDownload)
         {
           if (Config.ApplicationSettings.DentalShareDownloadIgnoreMissingUploadConfigFile || Config.ApplicationSettings.DentalShareUploadButton.IsConfigFilePresent())
           {

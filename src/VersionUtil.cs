@@ -19,7 +19,7 @@ namespace DentalDB
             get
             {
                 // The build number is read as a number of days since 1 January 2000, for example
-                // build 9000 gives 2024-08-21.
+                // build 9000 gives 2024-08-22.
                 DateTime dtJan1 = new DateTime(2000, 1, 1);
                 DateTime dtDate = dtJan1.AddDays(Assembly.GetEntryAssembly().GetName().Version.Build);
 

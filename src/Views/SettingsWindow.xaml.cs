@@ -82,10 +82,12 @@ namespace DentalDB.Views
 			}
             if (Config.ApplicationSettings.StartButtonList != null)
             {
+                // The editor edits a copy, so that Cancel leaves the buttons in use as they were.
+                var startButtonList = Config.ApplicationSettings.StartButtonList.Clone();
                 List<StartButton> editableStartButtons = new List<StartButton>();
                 // Only buttons whose ExecPath exists and is user configurable can be edited; the
                 // cast assumes each such button is a StartButton and throws otherwise.
-                foreach (LauncherButton startButton in Config.ApplicationSettings.StartButtonList.LauncherButtons)
+                foreach (LauncherButton startButton in startButtonList.LauncherButtons)
                 {
                     if (startButton.ExecPath != null && startButton.ExecPath.UserConfigurable)
                     {
@@ -100,8 +102,8 @@ namespace DentalDB.Views
                     // The setting carries the whole button list, while the editor only gets the
                     // editable subset.
                     var startButtonListSetting = new Setting("StartButtonList", null);
-                    startButtonListSetting.CurrentValue = Config.ApplicationSettings.StartButtonList;
-                    startButtonListSetting.SelectedValue = Config.ApplicationSettings.StartButtonList;
+                    startButtonListSetting.CurrentValue = startButtonList;
+                    startButtonListSetting.SelectedValue = startButtonList;
 
                     var startButtonEditor = new StartButtonEditor();
                     startButtonEditor.EditableButtonList = editableStartButtons;
@@ -216,11 +218,12 @@ namespace DentalDB.Views
 	        // the stored button so an unchanged apply keeps it.
 	        var networkCopyingSetting = DentalConfigControl.Setting.FromIOPathDirectory("NetworkCopyingButton");
 	        var networkCopyingSettingEditor = new NetworkCopyingSettingsEditor();
-	        networkCopyingSetting.CurrentValue = Config.ApplicationSettings.NetworkCopyingButton;
-	        networkCopyingSetting.SelectedValue = Config.ApplicationSettings.NetworkCopyingButton;
+	        // The editor edits a copy, so that Cancel leaves the button in use as it was; it shows
+	        // the copy's upload path without marking the setting as changed.
+	        var networkCopyingButton = Config.ApplicationSettings.NetworkCopyingButton.Clone();
+	        networkCopyingSetting.CurrentValue = networkCopyingButton;
+	        networkCopyingSetting.SelectedValue = networkCopyingButton;
 	        networkCopyingSettingEditor.NetworkCopyingSetting = networkCopyingSetting;
-	        var networkCopyingButton = Config.ApplicationSettings.NetworkCopyingButton;
-	        networkCopyingSettingEditor.CurrentDirectory = networkCopyingButton.UploadPath;
 	        networkCopyingSetting.WpfControl = networkCopyingSettingEditor;
 	        return networkCopyingSetting;
 	    }

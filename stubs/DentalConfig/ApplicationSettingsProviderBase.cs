@@ -81,6 +81,11 @@ namespace DentalConfig
         /// </summary>
         public string Language { get; set; } = "english";
 
+        /// <summary>
+        /// The notation in which tooth numbers are shown.
+        /// </summary>
+        public NotationType NotationType { get; set; }
+
         public string LanguageFileFullName
         {
             get { return Path.Combine(LanguageDir, Language + ".xml"); }

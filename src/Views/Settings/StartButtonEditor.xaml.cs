@@ -28,15 +28,32 @@ namespace DentalDB.Views.Settings
         }
 
 
+        /// <summary>
+        /// The executable of the edited button. Setting it shows it and stores it in the button,
+        /// which marks the setting as a kept user change.
+        /// </summary>
         public string CurrentDirectory
         {
             get
             {
-                return "";
+                return _button2Edit != null ? _button2Edit.ExecPath.Path ?? "" : "";
             }
             set
             {
+                ShowPath(value);
+                if (_button2Edit != null)
+                {
+                    _button2Edit.ExecPath.Path = value;
+                    _startButtonSetting.MarkForRemovalFromUserSettings = false;
+                    _startButtonSetting.WasModifiedByUser = true;
+                }
             }
+        }
+
+        private void ShowPath(string path)
+        {
+            SetValue(CurrentDirectoryProperty, path);
+            lCurrentPath.Text = path;
         }
         public DentalConfigControl.Setting StartButtonSetting
         {
@@ -59,6 +76,7 @@ namespace DentalDB.Views.Settings
                 {
                     _button2Edit = null;
                 }
+                ShowPath(CurrentDirectory);
             }
         }
 

@@ -1,0 +1,42 @@
+// Replacement for the maker's DentalConfig library (not to be had): the error report. The maker's
+// reporting service is not rebuilt: a report is shown to the user.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace DentalConfig
+{
+    public static class ErrorReporting
+    {
+        /// <summary>
+        /// Reports an exception to the user with the information of an error report.
+        /// </summary>
+        public static void HandleException(Exception exception)
+        {
+            SolverenMessageBox.Show(GenerateReportErrorInfoString(exception.ToString(), null), ConfigBase.Translation["Error.Title"]);
+        }
+
+        /// <summary>
+        /// The text of an error report: the title, the time, the program and the machine, and the
+        /// given values (key: value, one a line).
+        /// </summary>
+        public static string GenerateReportErrorInfoString(string title, Dictionary<string, object> arguments)
+        {
+            var report = new StringBuilder();
+            report.AppendLine(title);
+            report.AppendLine("Time: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            report.AppendLine("Command line: " + Environment.CommandLine);
+            report.AppendLine("Operating system: " + Environment.OSVersion + (Environment.Is64BitOperatingSystem ? " (64-bit)" : ""));
+            report.AppendLine("Runtime: " + Environment.Version + (Environment.Is64BitProcess ? " (64-bit process)" : ""));
+            report.AppendLine("Machine: " + Environment.MachineName + ", user: " + Environment.UserName);
+            if (arguments != null)
+            {
+                foreach (KeyValuePair<string, object> argument in arguments)
+                {
+                    report.AppendLine(argument.Key + ": " + argument.Value);
+                }
+            }
+            return report.ToString();
+        }
+    }
+}
