@@ -7,5 +7,13 @@ namespace DentalDB
     /// </summary>
     public class ApplicationSettingsDB : ApplicationSettingsProviderBase
     {
+        #region Database
+
+        /// <summary>
+        /// The database connection; null means the default SQLite file (see SQLSettings.CreateDefaultSettings).
+        /// </summary>
+        public SQLSettings SQLSettings { get; set; }
+
+        #endregion
     }
 }

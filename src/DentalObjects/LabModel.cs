@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using DentalConfig;
+using DentalDB.DataAccess;
+using DentalDB.DataAccess.Model;
+
+namespace DentalDB.DentalObjects
+{
+    /// <summary>
+    /// The laboratories with their practices, patients and technicians, kept in the database.
+    /// Add* report failure through the out text (empty on success); Remove* drop the entry after
+    /// the caller has deleted what depends on it.
+    /// </summary>
+    public class LabModel : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Loads every laboratory; the program's own laboratory (id 0) is created when missing.
+        /// </summary>
+        public LabModel()
+        {
+            LabList = new ObservableCollection<Laboratory>(DAOFactory.LaboratoryDAO.GetAll());
+            if (DefaultLaboratory == null)
+            {
+                var lab = new Laboratory { LaboratoryName = "Laboratory", LaboratoryLanguage = "" };
+                DAOFactory.LaboratoryDAO.Save(lab);
+                LabList.Insert(0, lab);
+            }
+            CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
+            CountryList = new ObservableCollection<Country>(cultures.Select(c => c.Name.Split('-').Last()).Where(n => n.Length == 2)
+                .Distinct().Select(n => new Country(n)).OrderBy(c => c.FullName));
+            LanguageList = new ObservableCollection<Language>(cultures.Select(c => c.TwoLetterISOLanguageName).Where(n => n.Length == 2)
+                .Distinct().Select(n => new Language(n)).OrderBy(l => l.FullName));
+        }
+
+        public ObservableCollection<Laboratory> LabList { get; private set; }
+
+        public Laboratory DefaultLaboratory
+        {
+            get { return LabList.FirstOrDefault(l => l.LaboratoryId == 0); }
+        }
+
+        public ObservableCollection<Country> CountryList { get; private set; }
+
+        public ObservableCollection<Language> LanguageList { get; private set; }
+
+        public void AddLaboratory(Laboratory lab, out string exception)
+        {
+            exception = string.Empty;
+            if (string.IsNullOrWhiteSpace(lab.LaboratoryName))
+            {
+                exception = ConfigBase.Translation["ErrorLaboratoryConstraint"];
+                return;
+            }
+            if (lab.LaboratoryId == 0 && DefaultLaboratory != null)
+            {
+                lab.LaboratoryId = LabList.Max(l => l.LaboratoryId) + 1;
+            }
+            int id = lab.LaboratoryId;
+            if (!CheckId(id, LabList.Any(l => l.LaboratoryId == id), out exception) || !Persist(() => DAOFactory.LaboratoryDAO.Save(lab), out exception))
+            {
+                return;
+            }
+            LabList.Add(lab);
+            OnPropertyChanged("LaboratoryList");
+        }
+
+        public void AddPractice(Laboratory lab, Practice practice, out string exception)
+        {
+            exception = string.Empty;
+            if (string.IsNullOrWhiteSpace(practice.PracticeName))
+            {
+                exception = ConfigBase.Translation["ErrorCustomerConstraint"];
+                return;
+            }
+            practice.PracticeName = practice.PracticeName.Trim();
+            practice.Laboratory = lab;
+            if (practice.PracticeId == 0)
+            {
+                practice.PracticeId = NextId(lab.PracticeList.Select(p => p.PracticeId).Where(i => i != int.MaxValue));
+            }
+            int id = practice.PracticeId;
+            if (!CheckId(id, lab.PracticeList.Any(p => p.PracticeId == id), out exception) || !Persist(() => DAOFactory.PracticeDAO.Save(practice), out exception))
+            {
+                return;
+            }
+            lab.PracticeList.Add(practice);
+            OnPropertyChanged("PracticeList");
+        }
+
+        public void RemovePractice(Laboratory lab, Practice practice)
+        {
+            DAOFactory.PracticeDAO.DeleteWithPatients(practice);
+            lab.PracticeList.Remove(practice);
+            OnPropertyChanged("PracticeList");
+        }
+
+        public Patient AddPatient(Practice practice, string firstName, string lastName, out string exception)
+        {
+            return AddPatient(practice, 0, firstName, lastName, null, out exception);
+        }
+
+        public Patient AddPatient(Practice practice, string firstName, string lastName, DateTime? dateOfBirth, out string exception)
+        {
+            return AddPatient(practice, 0, firstName, lastName, dateOfBirth, out exception);
+        }
+
+        /// <summary>
+        /// A customId of 0 takes the next free id of the practice.
+        /// </summary>
+        public Patient AddPatient(Practice practice, int customId, string firstName, string lastName, out string exception)
+        {
+            return AddPatient(practice, customId, firstName, lastName, null, out exception);
+        }
+
+        private Patient AddPatient(Practice practice, int customId, string firstName, string lastName, DateTime? dateOfBirth, out string exception)
+        {
+            if (string.IsNullOrWhiteSpace(firstName) && string.IsNullOrWhiteSpace(lastName))
+            {
+                exception = ConfigBase.Translation["DentalDB.Messages.AddAction.NameRequired"];
+                return null;
+            }
+            var patient = new Patient
+            {
+                Practice = practice,
+                PatientId = customId == 0 ? NextId(practice.PatientList.Select(p => p.PatientId)) : customId,
+                FirstName = (firstName ?? "").Trim(),
+                LastName = (lastName ?? "").Trim(),
+                DateOfBirth = dateOfBirth
+            };
+            if (!CheckId(patient.PatientId, practice.PatientList.Any(p => p.PatientId == patient.PatientId), out exception) || !Persist(() => DAOFactory.PatientDAO.Save(patient), out exception))
+            {
+                return null;
+            }
+            practice.PatientList.Add(patient);
+            OnPropertyChanged("PatientList");
+            return patient;
+        }
+
+        public void UpdatePatient(Patient patient)
+        {
+            DAOFactory.PatientDAO.Update(patient);
+        }
+
+        public void RemovePatient(Practice practice, Patient patient)
+        {
+            DAOFactory.PatientDAO.Delete(patient);
+            practice.PatientList.Remove(patient);
+            OnPropertyChanged("PatientList");
+        }
+
+        public void AddTechnician(Laboratory lab, Technician technician, out string exception)
+        {
+            exception = string.Empty;
+            if (string.IsNullOrWhiteSpace(technician.FirstName) && string.IsNullOrWhiteSpace(technician.LastName))
+            {
+                exception = ConfigBase.Translation["DentalDB.Messages.AddAction.NameRequired"];
+                return;
+            }
+            technician.Id.LaboratoryId = lab.LaboratoryId;
+            if (technician.TechnicianId == 0)
+            {
+                technician.TechnicianId = NextId(lab.TechnicianList.Select(t => t.TechnicianId));
+            }
+            int id = technician.TechnicianId;
+            if (!CheckId(id, lab.TechnicianList.Any(t => t.TechnicianId == id), out exception) || !Persist(() => DAOFactory.TechnicianDAO.Save(technician), out exception))
+            {
+                return;
+            }
+            lab.TechnicianList.Add(technician);
+            OnPropertyChanged("TechnicianList");
+        }
+
+        public void RemoveTechnician(Laboratory lab, Technician technician)
+        {
+            DAOFactory.TechnicianDAO.Delete(technician);
+            lab.TechnicianList.Remove(technician);
+            OnPropertyChanged("TechnicianList");
+        }
+
+        private static int NextId(IEnumerable<int> ids)
+        {
+            return ids.DefaultIfEmpty(0).Max() + 1;
+        }
+
+        /// <summary>
+        /// An id must not be negative nor taken.
+        /// </summary>
+        private static bool CheckId(int id, bool taken, out string exception)
+        {
+            exception = string.Empty;
+            if (id < 0)
+            {
+                exception = ConfigBase.Translation["ErrorPositiveIdConstraint"];
+            }
+            else if (taken)
+            {
+                exception = ConfigBase.Translation.StringFormat("DentalDB.Messages.AddAction.IdExists", id);
+            }
+            return exception.Length == 0;
+        }
+
+        private static bool Persist(Action save, out string exception)
+        {
+            exception = string.Empty;
+            try
+            {
+                save();
+            }
+            catch (Exception ex)
+            {
+                exception = ex.GetBaseException().Message;
+            }
+            return exception.Length == 0;
+        }
+
+        private void OnPropertyChanged(string name)
+        {
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(name));
+            }
+        }
+    }
+}
