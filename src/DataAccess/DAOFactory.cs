@@ -14,5 +14,9 @@ namespace DentalDB.DataAccess
         public static PatientDAO PatientDAO { get; } = new PatientDAO();
 
         public static TechnicianDAO TechnicianDAO { get; } = new TechnicianDAO();
+
+        public static TreatmentDAO TreatmentDAO { get; } = new TreatmentDAO();
+
+        public static CustomWorkDefinitionDAO CustomWorkDefinitionDAO { get; } = new CustomWorkDefinitionDAO();
     }
 }

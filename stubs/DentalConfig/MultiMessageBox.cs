@@ -11,7 +11,7 @@ namespace DentalConfig
         /// Shows the translated text with a button per translated answer; returns the index of the
         /// chosen answer, -1 when the window is closed without one.
         /// </summary>
-        public static int Show(string textKey, string[] answerKeys)
+        public static int Show(string textKey, params string[] answerKeys)
         {
             int result = -1;
             var buttons = new WrapPanel { HorizontalAlignment = HorizontalAlignment.Right };

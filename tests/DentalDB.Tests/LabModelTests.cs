@@ -121,5 +121,29 @@ namespace DentalDB.Tests
             Assert.Equal("Roy", DAOFactory.LaboratoryDAO.GetItem(lab.LaboratoryId).TechnicianList.Single().LastName);
             Assert.True(controller.TechnicianWithNameExists("Tom", "Roy"));
         }
-    }
+    
+        [Fact]
+        public void PatientTechnicianAndPracticeAreRemovedWithTheirRows()
+        {
+            // The controllers' Remove* ask through message boxes (WPF) first; the model below them does the removal.
+            Laboratory lab = NewLab("Lab " + Guid.NewGuid());
+            string error;
+            var practice = new Practice { PracticeName = "Smile" };
+            _model.AddPractice(lab, practice, out error);
+            Patient ann = _model.AddPatient(practice, "Ann", "Lee", out error);
+            Patient bo = _model.AddPatient(practice, "Bo", "Kim", out error);
+            var tom = new Technician { FirstName = "Tom" };
+            _model.AddTechnician(lab, tom, out error);
+
+            _model.RemovePatient(practice, ann);
+            Assert.Equal(new[] { bo }, practice.PatientList);
+            Assert.Null(DAOFactory.PatientDAO.GetItem(ann.Id));
+            _model.RemoveTechnician(lab, tom);
+            Assert.Empty(DAOFactory.LaboratoryDAO.GetItem(lab.LaboratoryId).TechnicianList);
+            _model.RemovePractice(lab, practice);
+            Assert.Empty(lab.PracticeList);
+            Assert.Null(DAOFactory.PracticeDAO.GetItem(practice.Id));
+            Assert.Null(DAOFactory.PatientDAO.GetItem(bo.Id));
+        }
+}
 }

@@ -1,0 +1,67 @@
+using System;
+using DentalDB.DataAccess.Model.Treatment;
+using NHibernate;
+
+namespace DentalDB.DataAccess.DAO
+{
+    public class TreatmentDAO : GenericDAO<Treatment, long>
+    {
+        /// <summary>
+        /// The stored order; for a missing row the exception's InnerException is NHibernate's
+        /// "No row with the given identifier exists".
+        /// </summary>
+        public override Treatment GetItem(long id)
+        {
+            try
+            {
+                return HibernateUtil.Instance.GetSession().Load<Treatment>(id);
+            }
+            catch (ObjectNotFoundException ex)
+            {
+                throw new HibernateException("Treatment " + id + " could not be loaded", ex);
+            }
+            finally
+            {
+                HibernateUtil.Instance.CloseSession();
+            }
+        }
+
+        /// <summary>
+        /// The order with the given project GUID, or null.
+        /// </summary>
+        public Treatment GetTreatmentByProjectGUID(Guid projectGuid)
+        {
+            return Query(session => session.CreateQuery("from Treatment t where t.ProjectGUID = :guid")
+                .SetParameter("guid", projectGuid).SetMaxResults(1).UniqueResult<Treatment>());
+        }
+
+        /// <summary>
+        /// The order imported under the given order id, or null.
+        /// </summary>
+        public Treatment GetTreatmentByImportedOrderId(string importedOrderId)
+        {
+            return Query(session => session.CreateQuery("from Treatment t where t.ImportedOrderId = :orderId")
+                .SetParameter("orderId", importedOrderId).SetMaxResults(1).UniqueResult<Treatment>());
+        }
+
+        /// <summary>
+        /// Whether an order of that laboratory has that date and tray number; its id goes to recordId.
+        /// </summary>
+        public bool TreatmentExists(DateTime date, long trayNo, int laboratoryId, ref long recordId)
+        {
+            long? id = Query(session => session.CreateQuery("select t.RecordId from Treatment t where t.Date = :date and t.TrayNo = :trayNo and t.Practice.Id.LaboratoryId = :labId")
+                .SetParameter("date", date).SetParameter("trayNo", trayNo).SetParameter("labId", laboratoryId).SetMaxResults(1).UniqueResult<long?>());
+            if (id.HasValue)
+            {
+                recordId = id.Value;
+            }
+            return id.HasValue;
+        }
+
+        public void UpdateDentalshareStatus(Guid projectGuid, string status)
+        {
+            InTransaction(session => session.CreateQuery("update Treatment t set t.DentalshareStatus = :status where t.ProjectGUID = :guid")
+                .SetParameter("status", status).SetParameter("guid", projectGuid).ExecuteUpdate());
+        }
+    }
+}
