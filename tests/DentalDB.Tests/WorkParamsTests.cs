@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Text;
+using DentalDB.Base.WorkParameters.DAO;
+using DentalDB.DataAccess.Model;
+using DentalDB.DentalObjects.Utils;
+using Xunit;
+
+namespace DentalDB.Tests
+{
+    public class WorkParamsTests
+    {
+        public WorkParamsTests()
+        {
+            Config.ApplicationSettings.DataStoragePath = TestFiles.Folder();
+        }
+
+        private static byte[] DefaultContent
+        {
+            get { return File.ReadAllBytes(Config.ApplicationSettings.WorkParamsDB); }
+        }
+
+        [Fact]
+        public void ValidConfigurationPassesAndOthersFailWithAReason()
+        {
+            WorkParamsInfoHelper.VerifyContent(DefaultContent);
+
+            Exception notXml = Assert.Throws<InvalidWorkParamsDataException>(() => WorkParamsInfoHelper.VerifyContent(Encoding.UTF8.GetBytes("not a configuration")));
+            Assert.Contains("not an XML document", notXml.Message);
+            Exception otherRoot = Assert.Throws<InvalidWorkParamsDataException>(() => WorkParamsInfoHelper.VerifyContent(Encoding.UTF8.GetBytes("<DentalDB />")));
+            Assert.Contains("root element", otherRoot.Message);
+            Exception badReference = Assert.Throws<InvalidWorkParamsDataException>(() => WorkParamsInfoHelper.VerifyContent(Encoding.UTF8.GetBytes(
+                "<WorkParams><WorkTypes><WorkType ShortName='Crown'><WorkDefinition Material='Gold' /></WorkType></WorkTypes></WorkParams>")));
+            Assert.Contains("'Gold'", badReference.Message);
+        }
+
+        [Fact]
+        public void ChangedContentFailsItsRecordedHashAndSignaturesCannotPass()
+        {
+            string changed = Encoding.UTF8.GetString(DefaultContent).Replace("MaxValue=\"0.2\"", "MaxValue=\"0.9\"");
+            Assert.Throws<WorkParamsSignatureMismatchException>(() => WorkParamsInfoHelper.VerifyContent(Encoding.UTF8.GetBytes(changed)));
+
+            string file = TestFiles.Write("signed.xml", Encoding.UTF8.GetString(DefaultContent).Replace("<WorkParams ", "<WorkParams Signature=\"AAAA\" "));
+            Assert.Throws<WorkParamsSignatureMismatchException>(() => WorkParamsInfoHelper.FromFileReadOnly(file, true));
+            Assert.Throws<WorkParamsSignatureMismatchException>(() => WorkParamsInfoHelper.FromFileReadOnly(Config.ApplicationSettings.WorkParamsDB, false));
+        }
+
+        [Fact]
+        public void DefaultConfigurationLoadsAndFindsWorkTypesAndMaterials()
+        {
+            WorkParamsInfo info = WorkParamsInfoHelper.FromFileReadOnly(Config.ApplicationSettings.WorkParamsDBFileToUse);
+
+            DAOFactory factory = DAOFactory.CreateFromWorkParams(WorkParamsInfoHelper.FromUriString(info.ToUriString()));
+
+            Assert.Equal(WorkParamsInfoHelper.ComputeHash(DefaultContent), info.Hash);
+            Assert.Equal("Zirconia", factory.WorkTypeDAO.GetItem("Crown").GetWorkDefinition("Zirconia").Material.ShortName);
+            Assert.Null(factory.WorkTypeDAO.GetItem("Crown").GetWorkDefinition("Gold"));
+            Assert.Equal("A2", factory.MaterialDAO.GetItem("Zirconia").MaterialParameters[0].DefaultValue.ShortName);
+            Assert.NotNull(factory.TreatmentParameterDAO.GetItem("ToothColor"));
+        }
+    }
+}
