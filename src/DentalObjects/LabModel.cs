@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using DentalConfig;
+using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 
@@ -17,6 +18,8 @@ namespace DentalDB.DentalObjects
     /// </summary>
     public class LabModel : INotifyPropertyChanged
     {
+        private WorkParamsInfo _workParams;
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -48,6 +51,35 @@ namespace DentalDB.DentalObjects
         public ObservableCollection<Country> CountryList { get; private set; }
 
         public ObservableCollection<Language> LanguageList { get; private set; }
+
+        /// <summary>
+        /// The material configuration that <see cref="TreatmentParameters"/> and
+        /// <see cref="CustomInfoFields"/> come from; the default one until switched.
+        /// </summary>
+        public WorkParamsInfo WorkParams
+        {
+            get { return _workParams ?? WorkParamsInfo.Default; }
+        }
+
+        public IEnumerable<TextualTreatmentParameter> TreatmentParameters
+        {
+            get { return Factory == null ? Enumerable.Empty<TextualTreatmentParameter>() : Factory.TreatmentParameterDAO.GetItems(); }
+        }
+
+        public IEnumerable<JobCustomInfoField> CustomInfoFields
+        {
+            get { return Factory == null ? Enumerable.Empty<JobCustomInfoField>() : Factory.JobCustomInfoFieldDAO.GetItems(); }
+        }
+
+        private Base.WorkParameters.DAO.DAOFactory Factory
+        {
+            get { return WorkParams == null ? null : Base.WorkParameters.DAO.DAOFactory.CreateFromWorkParams(WorkParams); }
+        }
+
+        public void UpdateWorkParams(WorkParamsInfo workParams)
+        {
+            _workParams = workParams;
+        }
 
         public void AddLaboratory(Laboratory lab, out string exception)
         {

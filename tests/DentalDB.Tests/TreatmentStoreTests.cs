@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -7,6 +8,7 @@ using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
+using DentalDB.DentalObjects.Utils;
 using DentalDB.Persister.Common.DBPersister;
 using NHibernate;
 using Xunit;
@@ -33,16 +35,16 @@ namespace DentalDB.Tests
         {
             Practice practice = NewPractice();
             string error;
-            var treatment = new Treatment { Practice = practice, Patient = _model.AddPatient(practice, "Ann", "Lee", out error), TrayNo = 4, ProjectGUID = Guid.NewGuid(), IsUnread = true };
+            var treatment = new Treatment { WorkParamsInfo = WorkParamsInfoHelper.FromFileReadOnly(Config.ApplicationSettings.WorkParamsDB, true), Practice = practice, Patient = _model.AddPatient(practice, "Ann", "Lee", out error), TrayNo = 4, ProjectGUID = Guid.NewGuid(), IsUnread = true };
             var crown = new ToothWork { ToothId = "11", WorkTypeString = "Crown", MaterialString = "Zirconia", MesialConnector = true };
             // Values exact as float too: Mono's SQLite provider reads REAL columns as float.
             crown.AddItem(new NumericToothWorkParameter { ParameterString = "CementGap", Value = 0.25 });
             var margin = new TextualToothWorkParameter { ParameterString = "Margin", ValueString = "Chamfer" };
             margin.AddDependentParameter(new TextualDependentToothWorkParameter { DependentParameterString = "Margin.Width", DependentParamValueString = "Wide" });
             crown.AddItem(margin);
-            crown.MaterialParameterList.Add(new ValuedTextualMaterialParameter { ShortName = "Shade", ValueString = "A2" });
+            crown.MaterialParameterList.Add(new ValuedTextualMaterialParameter { ShortName = "Shade", ValueString = "A3" });
             treatment.AddToothWork(crown);
-            treatment.TreatmentParameterList.Add(new ValuedTextualTreatmentParameter { ParameterString = "Antagonist", ValueString = "Scan" });
+            treatment.TreatmentParameterList.Add(new ValuedTextualTreatmentParameter { ParameterString = "ToothColor", ValueString = "A2" });
             treatment.CustomInfoFieldList.Add(new ValuedJobCustomInfoField { FieldId = "Order", Value = "A-17" });
 
             TreatmentDBWriter.GetInstance().Save(treatment);
@@ -52,6 +54,11 @@ namespace DentalDB.Tests
             Assert.True(byId.IsUnread);
             Assert.Equal("Wide", byId.GetToothWork("11").GetTextualParameter("Margin").DependentParameterList.Single().DependentParamValueString);
             Assert.Equal(0.25, byId.GetToothWork("11").Items.OfType<NumericToothWorkParameter>().Single().Value);
+            byId.UpdateWorkParams();
+            Assert.Equal("Zirconia", byId.GetToothWork("11").Material.FullName);
+            Assert.Equal("Chamfer", byId.GetToothWork("11").GetTextualParameter("Margin").Value.Description);
+            Assert.Equal("A3", ((TextualMaterialParameterValue)((ValuedTextualMaterialParameter)byId.GetToothWork("11").MaterialParameterList.Single()).Value).Description);
+            Assert.Equal("Tooth colour", byId.GetTreatmentParam("ToothColor").Description);
             Treatment byGuid = DAOFactory.TreatmentDAO.GetTreatmentByProjectGUID(treatment.ProjectGUID.Value);
             Assert.Equal(treatment.RecordId, byGuid.RecordId);
             long found = 0;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using DentalDB.Base.WorkParameters.Model.Materials;
+using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
 
 namespace DentalDB.DataAccess.Model.Treatment
@@ -10,6 +12,8 @@ namespace DentalDB.DataAccess.Model.Treatment
     /// </summary>
     public class CustomWorkDefinition
     {
+        private WorkDefinition _workDefinition;
+
         public CustomWorkDefinition()
         {
             ParamList = new List<AToothWorkParameter>();
@@ -25,6 +29,23 @@ namespace DentalDB.DataAccess.Model.Treatment
 
         public IList<AToothWorkParameter> ParamList { get; set; }
 
+        /// <summary>
+        /// The work definition these defaults are for; setting it stores its work type and material.
+        /// </summary>
+        public WorkDefinition WorkDefinitionEntry
+        {
+            get { return _workDefinition; }
+            set
+            {
+                _workDefinition = value;
+                if (value != null)
+                {
+                    WorkTypeString = value.WorkType.ShortName;
+                    MaterialString = value.Material.ShortName;
+                }
+            }
+        }
+
         public static AToothWorkParameter FindNumericParameter(string shortName, IList<AToothWorkParameter> parameters)
         {
             return parameters.OfType<NumericToothWorkParameter>().FirstOrDefault(p => p.ShortName == shortName);
@@ -33,6 +54,11 @@ namespace DentalDB.DataAccess.Model.Treatment
         public static AToothWorkParameter FindTextualParameter(string shortName, IList<AToothWorkParameter> parameters)
         {
             return parameters.OfType<TextualToothWorkParameter>().FirstOrDefault(p => p.ShortName == shortName);
+        }
+
+        public static AToothWorkParameter FindTextualParameter(TextualParameter parameter, IList<AToothWorkParameter> parameters)
+        {
+            return parameter == null ? null : FindTextualParameter(parameter.ShortName, parameters);
         }
     }
 }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using DentalConfig;
+using DentalDB.Base.WorkParameters.Model;
+using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
 
@@ -19,11 +22,46 @@ namespace DentalDB.DataAccess.Model.Treatment
 
         public long Id { get; set; }
 
+        private WorkType _workType;
+        private Material _material;
+
         public string ToothId { get; set; }
 
         public string WorkTypeString { get; set; }
 
         public string MaterialString { get; set; }
+
+        /// <summary>
+        /// The work type of the material configuration; null until resolved (Treatment.UpdateWorkParams).
+        /// </summary>
+        public WorkType WorkType
+        {
+            get { return _workType; }
+            set
+            {
+                _workType = value;
+                if (value != null)
+                {
+                    WorkTypeString = value.ShortName;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The material of the material configuration; null until resolved (Treatment.UpdateWorkParams).
+        /// </summary>
+        public Material Material
+        {
+            get { return _material; }
+            set
+            {
+                _material = value;
+                if (value != null)
+                {
+                    MaterialString = value.ShortName;
+                }
+            }
+        }
 
         /// <summary>
         /// Whether the tooth is connected to its mesial neighbour (bridge).
@@ -42,6 +80,15 @@ namespace DentalDB.DataAccess.Model.Treatment
         public IEnumerable<TextualToothWorkParameter> TextualParameters
         {
             get { return Items.OfType<TextualToothWorkParameter>(); }
+        }
+
+        /// <summary>
+        /// The tooth number in the configured notation; ids that are no tooth number (dies) as they are.
+        /// </summary>
+        public string GetToothIdLocalized()
+        {
+            int number;
+            return int.TryParse(ToothId, out number) && number < 100 ? I18nProvider.GetToothNumberForDisplay(number) : ToothId;
         }
 
         public void AddItem(AToothWorkParameter parameter)

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DentalDB.Base.WorkParameters.Model.Materials;
+using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
+using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 
 namespace DentalDB.DataAccess.Model.Treatment
@@ -65,6 +68,11 @@ namespace DentalDB.DataAccess.Model.Treatment
         public string ImportedPluginId { get; set; }
 
         public string DentalshareStatus { get; set; }
+
+        /// <summary>
+        /// The material configuration the order was made with.
+        /// </summary>
+        public WorkParamsInfo WorkParamsInfo { get; set; }
 
         public string WorkParamsSHA { get; set; }
 
@@ -228,6 +236,51 @@ namespace DentalDB.DataAccess.Model.Treatment
         public string GetProjectOriginalDirectory()
         {
             return IsImported ? Path.GetDirectoryName(ImportedFromPath) : null;
+        }
+
+        /// <summary>
+        /// Resolves the stored short names (work types, materials, parameters and values, custom
+        /// info fields) against the order's material configuration; names it lacks stay unresolved.
+        /// </summary>
+        public void UpdateWorkParams()
+        {
+            Base.WorkParameters.DAO.DAOFactory factory = WorkParamsInfo == null ? null : Base.WorkParameters.DAO.DAOFactory.CreateFromWorkParams(WorkParamsInfo);
+            if (factory == null)
+            {
+                return;
+            }
+            foreach (ToothWork toothWork in ToothList)
+            {
+                toothWork.WorkType = factory.WorkTypeDAO.GetItem(toothWork.WorkTypeString);
+                toothWork.Material = factory.MaterialDAO.GetItem(toothWork.MaterialString);
+                WorkDefinition definition = toothWork.WorkType == null || toothWork.Material == null ? null : toothWork.WorkType.GetWorkDefinition(toothWork.Material);
+                foreach (TextualToothWorkParameter parameter in toothWork.TextualParameters)
+                {
+                    var workTypeParameter = definition == null ? null : definition.TextualParams.FirstOrDefault(p => p.ShortName == parameter.ParameterString);
+                    parameter.TextParameter = workTypeParameter == null ? null : workTypeParameter.Parameter;
+                    string value = parameter.ValueString;
+                    parameter.Value = parameter.TextParameter == null ? null : parameter.TextParameter.FindValueById(value);
+                    parameter.ValueString = value;
+                }
+                foreach (ValuedTextualMaterialParameter parameter in toothWork.MaterialParameterList.OfType<ValuedTextualMaterialParameter>())
+                {
+                    parameter.Parameter = toothWork.Material == null ? null : toothWork.Material.MaterialParameters.FirstOrDefault(p => p.ShortName == parameter.ShortName);
+                    string value = parameter.ValueString;
+                    parameter.Value = parameter.Parameter == null ? null : parameter.Parameter.FindValueById(value);
+                    parameter.ValueString = value;
+                }
+            }
+            foreach (ValuedTextualTreatmentParameter parameter in TreatmentParameterList)
+            {
+                parameter.Parameter = factory.TreatmentParameterDAO.GetItem(parameter.ParameterString);
+                string value = parameter.ValueString;
+                parameter.Value = parameter.Parameter == null ? null : parameter.Parameter.ParameterValueList.FirstOrDefault(v => v.ShortName == value);
+                parameter.ValueString = value;
+            }
+            foreach (ValuedJobCustomInfoField field in CustomInfoFieldList)
+            {
+                field.Field = factory.JobCustomInfoFieldDAO.GetItem(field.FieldId);
+            }
         }
 
         public bool ContainsToothWork(string toothId)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DentalDB.Base.WorkParameters.Model.Treatment;
 
 namespace DentalDB.DataAccess.Model.Treatment
 {
@@ -13,7 +14,33 @@ namespace DentalDB.DataAccess.Model.Treatment
 
         public string FieldId { get; set; }
 
+        private JobCustomInfoField _field;
+
         public string Value { get; set; }
+
+        /// <summary>
+        /// The field of the material configuration; null until resolved (Treatment.UpdateWorkParams).
+        /// </summary>
+        public JobCustomInfoField Field
+        {
+            get { return _field; }
+            set
+            {
+                _field = value;
+                if (value != null)
+                {
+                    FieldId = value.ShortName;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every required field has a value.
+        /// </summary>
+        public static bool AllValuesSet(IEnumerable<ValuedJobCustomInfoField> fields)
+        {
+            return fields.All(f => f.Field == null || !f.Field.IsRequired || !string.IsNullOrWhiteSpace(f.Value));
+        }
 
         public ValuedJobCustomInfoField CloneField()
         {

@@ -23,6 +23,14 @@ namespace DentalDB.DataAccess.Model.Treatment.Parameters
         protected abstract object GetValue();
 
         /// <summary>
+        /// The stored form of the value, by which two parameters are compared.
+        /// </summary>
+        protected virtual object GetStoredValue()
+        {
+            return GetValue();
+        }
+
+        /// <summary>
         /// A copy that is not yet stored.
         /// </summary>
         public virtual AToothWorkParameter CloneParameter()
@@ -34,7 +42,7 @@ namespace DentalDB.DataAccess.Model.Treatment.Parameters
 
         public bool IsSame(AToothWorkParameter other)
         {
-            return other != null && other.GetType() == GetType() && other.ParameterString == ParameterString && Equals(other.GetValue(), GetValue());
+            return other != null && other.GetType() == GetType() && other.ParameterString == ParameterString && Equals(other.GetStoredValue(), GetStoredValue());
         }
     }
 }

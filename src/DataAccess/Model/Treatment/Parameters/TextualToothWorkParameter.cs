@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using DentalConfig;
+using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
 
 namespace DentalDB.DataAccess.Model.Treatment.Parameters
 {
@@ -13,7 +15,47 @@ namespace DentalDB.DataAccess.Model.Treatment.Parameters
             DependentParameterList = new List<TextualDependentToothWorkParameter>();
         }
 
+        private ParamTextValue _value;
         public string ValueString { get; set; }
+
+        /// <summary>
+        /// The parameter of the material configuration; null until resolved (Treatment.UpdateWorkParams).
+        /// </summary>
+        public TextualParameter TextParameter
+        {
+            get { return _textParameter; }
+            set
+            {
+                _textParameter = value;
+                if (value != null)
+                {
+                    ParameterString = value.ShortName;
+                }
+            }
+        }
+
+        private TextualParameter _textParameter;
+
+        /// <summary>
+        /// The chosen value; setting it stores its short name.
+        /// </summary>
+        public new ParamTextValue Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                ValueString = value == null ? null : value.ShortName;
+            }
+        }
+
+        /// <summary>
+        /// The translated display name of the parameter.
+        /// </summary>
+        public string Description
+        {
+            get { return ConfigBase.Translation[AParameter.TranslateKey(ParameterString)]; }
+        }
 
         public IList<TextualDependentToothWorkParameter> DependentParameterList { get; set; }
 
@@ -24,6 +66,11 @@ namespace DentalDB.DataAccess.Model.Treatment.Parameters
         }
 
         protected override object GetValue()
+        {
+            return Value;
+        }
+
+        protected override object GetStoredValue()
         {
             return ValueString;
         }

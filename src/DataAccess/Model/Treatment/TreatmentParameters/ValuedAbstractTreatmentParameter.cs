@@ -14,5 +14,10 @@ namespace DentalDB.DataAccess.Model.Treatment.TreatmentParameters
         {
             get { return ParameterString; }
         }
+
+        public virtual string Description
+        {
+            get { return ParameterString; }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DentalDB.Base.WorkParameters.Model.Treatment;
 
 namespace DentalDB.DataAccess.Model.Treatment.TreatmentParameters
 {
@@ -9,7 +10,49 @@ namespace DentalDB.DataAccess.Model.Treatment.TreatmentParameters
     /// </summary>
     public class ValuedTextualTreatmentParameter : ValuedAbstractTreatmentParameter
     {
+        private TextualTreatmentParameter _parameter;
+        private TextualTreatmentParameterValue _value;
+
         public string ValueString { get; set; }
+
+        /// <summary>
+        /// The parameter of the material configuration; null until resolved (Treatment.UpdateWorkParams).
+        /// </summary>
+        public TextualTreatmentParameter Parameter
+        {
+            get { return _parameter; }
+            set
+            {
+                _parameter = value;
+                if (value != null)
+                {
+                    ParameterString = value.ShortName;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The chosen value; setting it stores its short name.
+        /// </summary>
+        public TextualTreatmentParameterValue Value
+        {
+            get { return _value; }
+            set
+            {
+                _value = value;
+                ValueString = value == null ? null : value.ShortName;
+            }
+        }
+
+        public IEnumerable<TextualTreatmentParameterValue> ParameterList
+        {
+            get { return Parameter == null ? Enumerable.Empty<TextualTreatmentParameterValue>() : Parameter.ParameterValueList; }
+        }
+
+        public override string Description
+        {
+            get { return Parameter == null || string.IsNullOrEmpty(Parameter.Description) ? ParameterString : Parameter.Description; }
+        }
 
         public string EnforcedValueString { get; set; }
 
@@ -23,6 +66,19 @@ namespace DentalDB.DataAccess.Model.Treatment.TreatmentParameters
             var copy = (ValuedTextualTreatmentParameter)MemberwiseClone();
             copy.Id = 0;
             return copy;
+        }
+
+        /// <summary>
+        /// Every parameter has a value (the configuration's "no default" value counts as none).
+        /// </summary>
+        public static bool AllTextualTreatmentParameterValuesSet(IEnumerable<ValuedTextualTreatmentParameter> parameters)
+        {
+            return GetFirstUnsetTreatmentParameter(parameters) == null;
+        }
+
+        public static ValuedTextualTreatmentParameter GetFirstUnsetTreatmentParameter(IEnumerable<ValuedTextualTreatmentParameter> parameters)
+        {
+            return parameters.FirstOrDefault(p => string.IsNullOrEmpty(p.ValueString));
         }
 
         /// <summary>
