@@ -77,6 +77,22 @@ namespace DentalDB
 
         public string FilenameTemplate { get; set; }
 
+        /// <summary>
+        /// Folder with one subfolder per material holding the designs queued for production.
+        /// </summary>
+        public string ExternalNestingQueueDir { get; set; }
+
+        /// <summary>
+        /// The display name of a material configuration provider (a key of <see cref="LocalWorkParamsDBList"/>):
+        /// the translation of "WorkParamsDBProvider.&lt;key&gt;", else the key.
+        /// </summary>
+        public string WorkParamsDBTranslateProviderName(string key)
+        {
+            string name = key;
+            ConfigBase.Translation.TryTranslate("WorkParamsDBProvider." + key, ref name);
+            return name;
+        }
+
         #endregion
 
         #region Settings window and versions

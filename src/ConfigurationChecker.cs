@@ -1,5 +1,4 @@
 using DentalDB.Base.WorkParameters.DAO;
-using DentalDB.Base.WorkParameters.DomainModel.Machines;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
 using System;

@@ -17,14 +17,9 @@ using System.Xml.Serialization;
 
 
 using DentalConfig;
-using DentalConfig.Config;
-using DentalConfig.GUIFramework;
 using DentalConfig.Utils;
-using DentalConfig.GUIFramework.ConfigurationAspectPageFramework;
-using DentalConfig.ConfigurationExecution;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Utils;
-using DentalDB.DentalObjects.AdditionalFunctions.SolverenWebService;
 using DentalDB.Views;
 using DentalDB.DataAccess.Model;
 using GalaSoft.MvvmLight;

@@ -78,7 +78,7 @@ namespace DentalDB.Views
                 // This English text is used when there is no "QueueDirNotExist" translation; it
                 // must keep the {0} placeholder for the path.
                 string msg = "The specified queue directory '{0}' does not exist.";
-                ConfigBase.Translation.TryTranslate("QueueDirNotExist", out msg);
+                ConfigBase.Translation.TryTranslate("QueueDirNotExist", ref msg);
                 DentalConfig.SolverenMessageBox.Show(String.Format(msg, Config.ApplicationSettings.ExternalNestingQueueDir));
             }
 

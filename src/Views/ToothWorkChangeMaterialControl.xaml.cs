@@ -232,7 +232,7 @@ namespace DentalDB.Views
 			catch (Exception ex) {
 				WorkTypeList = new ObservableCollection<WorkType>();
 				var msg = "Critical Error occurred.\nError details:\n{0}";
-				ConfigBase.Translation.TryTranslate("CriticalError", out msg);
+				ConfigBase.Translation.TryTranslate("CriticalError", ref msg);
 				var errorstr = Utils.ExpandExceptionMessage(ex);
 				SolverenMessageBox.Show(string.Format(msg, errorstr), "", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
@@ -326,7 +326,7 @@ namespace DentalDB.Views
 				var message = "";
 				// A warning is shown only when a translation exists for the key built from the
 				// material short name plus ".MaterialWarning".
-				if (ConfigBase.Translation.TryTranslate(n.Material.ShortName + ".MaterialWarning", out message)) {
+				if (ConfigBase.Translation.TryTranslate(n.Material.ShortName + ".MaterialWarning", ref message)) {
 					SolverenMessageBox.Show(message);
 				}
 			}

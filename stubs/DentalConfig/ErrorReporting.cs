@@ -8,6 +8,19 @@ namespace DentalConfig
 {
     public static class ErrorReporting
     {
+        private static readonly List<string> _sessionEvents = new List<string>();
+
+        /// <summary>
+        /// Notes an event of this session; later error reports list the events.
+        /// </summary>
+        public static void AddSessionEvent(string text)
+        {
+            lock (_sessionEvents)
+            {
+                _sessionEvents.Add(DateTime.Now.ToString("HH:mm:ss") + " " + text);
+            }
+        }
+
         /// <summary>
         /// Reports an exception to the user with the information of an error report.
         /// </summary>
@@ -34,6 +47,13 @@ namespace DentalConfig
                 foreach (KeyValuePair<string, object> argument in arguments)
                 {
                     report.AppendLine(argument.Key + ": " + argument.Value);
+                }
+            }
+            lock (_sessionEvents)
+            {
+                foreach (string sessionEvent in _sessionEvents)
+                {
+                    report.AppendLine("Event: " + sessionEvent);
                 }
             }
             return report.ToString();

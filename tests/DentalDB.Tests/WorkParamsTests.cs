@@ -58,5 +58,25 @@ namespace DentalDB.Tests
             Assert.Equal("A2", factory.MaterialDAO.GetItem("Zirconia").MaterialParameters[0].DefaultValue.ShortName);
             Assert.NotNull(factory.TreatmentParameterDAO.GetItem("ToothColor"));
         }
+
+        [Fact]
+        public void ToothColourPathTemplateNeedsTheProjectParameterOfItsKey()
+        {
+            ApplicationSettingsDB settings = Config.ApplicationSettings;
+            WorkParamsInfo info = WorkParamsInfoHelper.FromFileReadOnly(settings.WorkParamsDB);
+            settings.PathTemplate = "%tc\\%p";
+            try
+            {
+                settings.ToothColorKey = "ToothColor";
+                Assert.True(ConfigurationChecker.IsTemplatePathProperlyConfigured(info));
+                settings.ToothColorKey = "Shade";
+                Assert.False(ConfigurationChecker.IsTemplatePathProperlyConfigured(info));
+            }
+            finally
+            {
+                settings.PathTemplate = null;
+                settings.ToothColorKey = null;
+            }
+        }
     }
 }

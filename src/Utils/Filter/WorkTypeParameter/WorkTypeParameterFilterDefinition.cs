@@ -34,7 +34,7 @@ namespace DentalDB.Utils.Filter.WorkTypeParameter
             // The key is copied into translation so it survives as the fallback if TryTranslate
             // finds nothing.
             string translation = translationKey;
-            ConfigBase.Translation.TryTranslate(translationKey, out translation);
+            ConfigBase.Translation.TryTranslate(translationKey, ref translation);
             return translation;
         }
         
