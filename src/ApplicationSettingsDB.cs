@@ -8,6 +8,15 @@ namespace DentalDB
     /// </summary>
     public class ApplicationSettingsDB : ApplicationSettingsProviderBase
     {
+        #region Database
+
+        /// <summary>
+        /// The database connection; null means the default SQLite file (see SQLSettings.CreateDefaultSettings).
+        /// </summary>
+        public SQLSettings SQLSettings { get; set; }
+
+        #endregion
+
         #region WorkParams
 
         private string _workParamsDB;

@@ -76,7 +76,7 @@ namespace DentalDB.DataAccess.Model
         /// </summary>
         public virtual IList<string> GetMaterialSortOrder()
         {
-            DAOFactory factory = DAOFactory.CreateFromWorkParams(this);
+            Base.WorkParameters.DAO.DAOFactory factory = Base.WorkParameters.DAO.DAOFactory.CreateFromWorkParams(this);
             return factory == null ? null : factory.MaterialSortOrder;
         }
 
