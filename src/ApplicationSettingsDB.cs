@@ -8,6 +8,102 @@ namespace DentalDB
     /// </summary>
     public class ApplicationSettingsDB : ApplicationSettingsProviderBase
     {
+        #region Database
+
+        /// <summary>
+        /// The database connection; null means the default SQLite file (see SQLSettings.CreateDefaultSettings).
+        /// </summary>
+        public SQLSettings SQLSettings { get; set; }
+
+        #endregion
+
+        #region WorkParams
+
+        private string _workParamsDB;
+
+        /// <summary>
+        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// </summary>
+        public string WorkParamsDB
+        {
+            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            set { _workParamsDB = value; }
+        }
+
+        /// <summary>
+        /// Key (in <see cref="LocalWorkParamsDBList"/>) of the provider's configuration to use instead of the standard one.
+        /// </summary>
+        public string WorkParamsDBProviderSelected { get; set; }
+
+        /// <summary>
+        /// The local material configurations offered for selection: provider key to file.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, string> LocalWorkParamsDBList { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
+
+        /// <summary>
+        /// The selected provider's configuration file, else <see cref="WorkParamsDB"/>.
+        /// </summary>
+        public string WorkParamsDBFileToUse
+        {
+            get
+            {
+                string file;
+                if (!string.IsNullOrEmpty(WorkParamsDBProviderSelected) && LocalWorkParamsDBList != null
+                    && LocalWorkParamsDBList.TryGetValue(WorkParamsDBProviderSelected, out file))
+                {
+                    return file;
+                }
+                return WorkParamsDB;
+            }
+        }
+
+        /// <summary>
+        /// The user's chosen material configuration (URI), stored in the user settings.
+        /// </summary>
+        public string DefaultWorkParamsUri { get; set; }
+
+        /// <summary>
+        /// Unsigned material configurations may be used. On by default: the configuration shipped with the program is unsigned.
+        /// </summary>
+        public bool EnableUnsignedWorkParams { get; set; } = true;
+
+        public bool ForceWorkParamsInfoCacheUpdate { get; set; }
+
+        public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
+
+        public bool NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch { get; set; }
+
+        public bool NotifyUserWhenMaterialConfigurationAdjustWasRequired { get; set; }
+
+        public bool NotifyUserWhenMaterialConfigurationDiffersFromUsedInProject { get; set; }
+
+        /// <summary>
+        /// Settings key of the project parameter that fills %tc in the path and file name templates.
+        /// </summary>
+        public string ToothColorKey { get; set; }
+
+        public string PathTemplate { get; set; }
+
+        public string FilenameTemplate { get; set; }
+
+        /// <summary>
+        /// Folder with one subfolder per material holding the designs queued for production.
+        /// </summary>
+        public string ExternalNestingQueueDir { get; set; }
+
+        /// <summary>
+        /// The display name of a material configuration provider (a key of <see cref="LocalWorkParamsDBList"/>):
+        /// the translation of "WorkParamsDBProvider.&lt;key&gt;", else the key.
+        /// </summary>
+        public string WorkParamsDBTranslateProviderName(string key)
+        {
+            string name = key;
+            ConfigBase.Translation.TryTranslate("WorkParamsDBProvider." + key, ref name);
+            return name;
+        }
+
+        #endregion
+
         #region Settings window and versions
 
         /// <summary>
@@ -112,85 +208,6 @@ namespace DentalDB
         public bool DentalProjectAutoImportEnabled { get; set; }
 
         public string DentalProjectAutoImportWatchDir { get; set; }
-        #endregion
-
-        #region Database
-
-        /// <summary>
-        /// The database connection; null means the default SQLite file (see SQLSettings.CreateDefaultSettings).
-        /// </summary>
-        public SQLSettings SQLSettings { get; set; }
-
-        #endregion
-
-        #region WorkParams
-
-        private string _workParamsDB;
-
-        /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
-        /// </summary>
-        public string WorkParamsDB
-        {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
-            set { _workParamsDB = value; }
-        }
-
-        /// <summary>
-        /// Key (in <see cref="LocalWorkParamsDBList"/>) of the provider's configuration to use instead of the standard one.
-        /// </summary>
-        public string WorkParamsDBProviderSelected { get; set; }
-
-        /// <summary>
-        /// The local material configurations offered for selection: provider key to file.
-        /// </summary>
-        public System.Collections.Generic.Dictionary<string, string> LocalWorkParamsDBList { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
-
-        /// <summary>
-        /// The selected provider's configuration file, else <see cref="WorkParamsDB"/>.
-        /// </summary>
-        public string WorkParamsDBFileToUse
-        {
-            get
-            {
-                string file;
-                if (!string.IsNullOrEmpty(WorkParamsDBProviderSelected) && LocalWorkParamsDBList != null
-                    && LocalWorkParamsDBList.TryGetValue(WorkParamsDBProviderSelected, out file))
-                {
-                    return file;
-                }
-                return WorkParamsDB;
-            }
-        }
-
-        /// <summary>
-        /// The user's chosen material configuration (URI), stored in the user settings.
-        /// </summary>
-        public string DefaultWorkParamsUri { get; set; }
-
-        /// <summary>
-        /// Unsigned material configurations may be used. On by default: the configuration shipped with the program is unsigned.
-        /// </summary>
-        public bool EnableUnsignedWorkParams { get; set; } = true;
-
-        public bool ForceWorkParamsInfoCacheUpdate { get; set; }
-
-        public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
-
-        public bool NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch { get; set; }
-
-        public bool NotifyUserWhenMaterialConfigurationAdjustWasRequired { get; set; }
-
-        public bool NotifyUserWhenMaterialConfigurationDiffersFromUsedInProject { get; set; }
-
-        /// <summary>
-        /// Settings key of the project parameter that fills %tc in the path and file name templates.
-        /// </summary>
-        public string ToothColorKey { get; set; }
-
-        public string PathTemplate { get; set; }
-
-        public string FilenameTemplate { get; set; }
 
         #endregion
     }
