@@ -51,5 +51,17 @@ namespace DentalDB.Tests
             Assert.NotEmpty(broken.GetErrorMessage());
             Assert.Throws<System.InvalidOperationException>(() => broken.ThrowFirstError());
         }
+
+        [Fact]
+        public void ReceivedProjectPathsBecomeRelativeOnlyInsideTheReceivedFolder()
+        {
+            string inside = @"C:\Data\Received\Lab1\P1";
+            string sibling = @"C:\Data\Received2\P1";
+
+            Assert.True(ConfigBase.MakePathRelativeTo(ref inside, @"c:\data\received\"));
+            Assert.Equal(@"Lab1\P1", inside);
+            Assert.False(ConfigBase.MakePathRelativeTo(ref sibling, @"C:\Data\Received"));
+            Assert.Equal(@"C:\Data\Received2\P1", sibling);
+        }
     }
 }
