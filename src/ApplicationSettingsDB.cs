@@ -210,5 +210,37 @@ namespace DentalDB
         public string DentalProjectAutoImportWatchDir { get; set; }
 
         #endregion
+
+        #region Practices, patients and technicians
+
+        public bool HidePatientBirthday { get; set; }
+
+        public bool PracticeRequireEmail { get; set; }
+
+        /// <summary>
+        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// </summary>
+        public string AcceptKeywordAsValidEmail { get; set; }
+
+        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
+
+        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
+
+        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+
+        /// <summary>
+        /// Language (short name) of a practice created by a scan import.
+        /// </summary>
+        public string ScanImport01_DefaultLanguage { get; set; }
+
+        /// <summary>
+        /// Dialogs are shown inside the main window when it is at least this high and wide; with
+        /// both 0 they open in their own window.
+        /// </summary>
+        public int ShowDialogsInMainWindowMinHeight { get; set; }
+
+        public int ShowDialogsInMainWindowMinWidth { get; set; }
+
+        #endregion
     }
 }

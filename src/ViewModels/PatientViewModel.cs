@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using DentalDB.Controllers;
 using DentalDB.DataAccess.Model;
 using DentalConfig;
-using DentalDB.Misc;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using System.ComponentModel;

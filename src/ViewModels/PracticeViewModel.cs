@@ -421,7 +421,7 @@ namespace DentalDB.ViewModels
                         input.Length < Config.ApplicationSettings.CustomerIdOptions.MinLength)
                     throw new Exception(ConfigBase.Translation.StringFormat("ErrorCustomerIdConstraint",
                         Config.ApplicationSettings.CustomerIdOptions.MinLength,
-                        Config.ApplicationSettings.CustomerIdOptions.MaxLength));
+                        Config.ApplicationSettings.CustomerIdOptions.MaxLength, ConfigBase.Translation["Yes"]));
                 _id = id;
             }
         }
@@ -698,7 +698,7 @@ namespace DentalDB.ViewModels
                 }
 
                 if (bResult)  
-                    ClearPracticeSettingsDone();
+                    OnClearPracticeSettingsDone();
             }
         }
 

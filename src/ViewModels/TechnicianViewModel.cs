@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using DentalConfig;
-using DentalDB.Controllers.Common;
 using DentalDB.DataAccess.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;

@@ -1,7 +1,5 @@
 using DentalDB.DataAccess.Model;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.Views.lib.lang;
-using DentalDB.WPF.Views.Registration;
 using System;
 using System.Windows;
 using System.Windows.Media;

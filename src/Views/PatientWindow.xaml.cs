@@ -12,13 +12,10 @@ using DentalDB.Controllers;
 
 namespace DentalDB.Views
 {
-	public class PatientWindow : UserControl, IComponentConnector, IDentalToolWindowConfirmOrRequestClosing
+	public partial class PatientWindow : UserControl, IDentalToolWindowConfirmOrRequestClosing
 	{
 		private PatientViewModel _vmPatient;
 		private PatientController _patientController;
-        internal ImageAndTextButton updateButton;
-        internal SortableListView table;
-		private bool _contentLoaded;
 
 		public PatientWindow(PatientController patientController)
 		{
@@ -92,34 +89,5 @@ namespace DentalDB.Views
 		}
 
         public event RequestClosingEvent RequestClosing;
-		
-		[System.Diagnostics.DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-			{
-				return;
-			}
-			this._contentLoaded = true;
-            var uri = new Uri("/DentalDB;component/views/patient/patientwindow.xaml", UriKind.Relative);
-			Application.LoadComponent(this, uri);
-		}
-
-		[EditorBrowsable(EditorBrowsableState.Never), System.Diagnostics.DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				this.updateButton = (ImageAndTextButton)target;
-				return;
-			case 2:
-                this.table = (SortableListView)target;
-				return;
-			default:
-				this._contentLoaded = true;
-				return;
-			}
-		}
 	}
 }

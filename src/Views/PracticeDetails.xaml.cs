@@ -2,10 +2,7 @@ using DentalDB.DataAccess.Model;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Controllers;
 using DentalDB.DentalObjects.Converters;
-using DentalDB.DentalObjects.lib.NH.Mapping;
 using DentalDB.DentalObjects.Utils.Comparer;
-using DentalDB.Translation;
-using DentalDB.Views.lib.lang;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -388,13 +385,13 @@ namespace DentalDB.Views
             {
                 switch (Config.ApplicationSettings.CountryLanguageSortOrder)
                 {
-                    case CountryLanguageSortOrder.NameOnly:
+                    case CountryLanguageSortOrder.Normal:
                         // The default view is shared by all controls bound to the same collection,
                         // so earlier sort entries are removed before adding.
                         lview.SortDescriptions.Clear();
                         lview.SortDescriptions.Add(new SortDescription("FullName", ListSortDirection.Ascending));
                         break;
-                    case CountryLanguageSortOrder.Custom:
+                    case CountryLanguageSortOrder.CustomOrder:
                         string fileURL = Config.ApplicationSettings.ConfigDir + "\\language.sort";
                         if (File.Exists(fileURL))
                         {
@@ -416,10 +413,10 @@ namespace DentalDB.Views
             {
                 switch (Config.ApplicationSettings.CountryLanguageSortOrder)
                 {
-                    case CountryLanguageSortOrder.NameOnly:
+                    case CountryLanguageSortOrder.Normal:
                         lview.SortDescriptions.Add(new SortDescription("FullName", ListSortDirection.Ascending));
                         break;
-                    case CountryLanguageSortOrder.Custom:
+                    case CountryLanguageSortOrder.CustomOrder:
                         string fileURL = Config.ApplicationSettings.ConfigDir + "\\country.sort";
                         if (File.Exists(fileURL))
                         {
@@ -439,7 +436,7 @@ namespace DentalDB.Views
             {
                 switch (Config.ApplicationSettings.CountryLanguageGroupOrder)
                 {
-                    case CountryLanguageGroupOrder.MultipleInList:
+                    case CountryLanguageGroupOrder.CustomOrder:
                         string fileURL = Config.ApplicationSettings.ConfigDir + "\\country.sort";
                         if (File.Exists(fileURL))
                         {
@@ -461,7 +458,7 @@ namespace DentalDB.Views
             {
                 switch (Config.ApplicationSettings.CountryLanguageGroupOrder)
                 {
-                    case CountryLanguageGroupOrder.MultipleInList:
+                    case CountryLanguageGroupOrder.CustomOrder:
                         string fileURL = Config.ApplicationSettings.ConfigDir + "\\language.sort";
                         if (File.Exists(fileURL))
                         {

@@ -33,15 +33,6 @@ namespace DentalDB.Views
 
             this.DataContext = _vmTechnician;
 
-            // The last grid column is assumed to hold the birthday and is removed when birthdays
-            // are hidden.
-            if (Config.ApplicationSettings.HidePatientBirthday)
-            {
-                GridView gridview = this.table.View as GridView;
-                if (gridview != null)
-                    gridview.Columns.RemoveAt(gridview.Columns.Count()-1);
-            }
-
             this.table.Items.CurrentChanged += new EventHandler(Items_CurrentChanged);
             this.Loaded += (object e, RoutedEventArgs o) => 
             {

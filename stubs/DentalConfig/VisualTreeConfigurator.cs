@@ -2,6 +2,7 @@
 // of a view.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Threading;
 
 namespace DentalConfig
 {
@@ -39,6 +40,14 @@ namespace DentalConfig
                     Walk(element);
                 }
             }
+        }
+
+        /// <summary>
+        /// Lets WPF carry out the pending layout and rendering before the caller goes on.
+        /// </summary>
+        public static void DoWPFRedrawEvents()
+        {
+            Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Render, new System.Action(() => { }));
         }
     }
 }

@@ -24,6 +24,21 @@ namespace DentalDB.DataAccess.Model
 
         public string FullName { get; private set; }
 
+        /// <summary>
+        /// Equal by short name, so that a form's selection built from a stored short name finds
+        /// its entry in the offered list.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as Country;
+            return other != null && other.ShortName == ShortName;
+        }
+
+        public override int GetHashCode()
+        {
+            return ShortName == null ? 0 : ShortName.GetHashCode();
+        }
+
         public override string ToString()
         {
             return ShortName;

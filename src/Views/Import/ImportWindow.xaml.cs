@@ -154,6 +154,9 @@ namespace DentalDB.Views.Import
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // Set by the constructor after the bindings were made, without notification.
+            OnPropertyChanged("LabList");
+            OnPropertyChanged("AllowHandleAsLocal");
         }
 
         private void bSubmit_Click(object sender, RoutedEventArgs e)
