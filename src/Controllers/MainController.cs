@@ -30,6 +30,8 @@ namespace DentalDB.Controllers
 		{
 			_model = model;
 			_view = view;
+			// The selections received through the mediator go to this view.
+			_registeredViews.Add(view);
 			// Class command bindings apply to every Control, so these handlers answer the command
 			// wherever it is raised.
 			CommandManager.RegisterClassCommandBinding(
