@@ -18,5 +18,7 @@ namespace DentalDB.DataAccess
         public static TreatmentDAO TreatmentDAO { get; } = new TreatmentDAO();
 
         public static CustomWorkDefinitionDAO CustomWorkDefinitionDAO { get; } = new CustomWorkDefinitionDAO();
+
+        public static WorkParamsInfoDAO WorkParamsInfoDAO { get; } = new WorkParamsInfoDAO();
     }
 }

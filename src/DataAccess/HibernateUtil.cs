@@ -60,9 +60,9 @@ namespace DentalDB.DataAccess
             }
         }
 
-        private static Configuration BuildConfiguration()
+        private static NHibernate.Cfg.Configuration BuildConfiguration()
         {
-            var configuration = new Configuration();
+            var configuration = new NHibernate.Cfg.Configuration();
             if (ConfigurationManager.GetSection("hibernate-configuration") != null)
             {
                 configuration.Configure();
