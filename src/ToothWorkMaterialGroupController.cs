@@ -1,7 +1,6 @@
 using DentalDB.Base.WorkParameters.DAO;
 using DentalDB.Base.WorkParameters.Model;
 using DentalDB.Base.WorkParameters.Model.Materials;
-using DentalDB.DataAccess.Model.Package;
 using DentalDB.DataAccess.Model.Treatment;
 using System;
 using System.Collections.Generic;
@@ -69,11 +68,12 @@ namespace DentalDB {
                     // group containing restricted materials
                     var group = new ToothWorkMaterialGroup(materialGroup.First().MaterialString, materialGroup);
                     group.RestrictToMaterials = restrictingMaterials;
+                    group.DieIdConverter = DieIdConverter;
                     _materialGroupList.Add(group);
                 } else {
                     // group containing unrestricted materials
                     foreach (ToothWork tooth in materialGroup) {
-                        _materialGroupList.Add(new ToothWorkMaterialGroup(tooth.MaterialString, tooth));
+                        _materialGroupList.Add(new ToothWorkMaterialGroup(tooth.MaterialString, tooth) { DieIdConverter = DieIdConverter });
                     }
                 }
             }
