@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using DentalDB.Base.WorkParameters.DAO;
 using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects.Utils;
+using solverenScanManager;
 using Xunit;
 
 namespace DentalDB.Tests
@@ -76,6 +79,35 @@ namespace DentalDB.Tests
             {
                 settings.PathTemplate = null;
                 settings.ToothColorKey = null;
+            }
+        }
+
+        [Fact]
+        public void TeethWithAMissingMaterialAreGroupedByMaterialWithTheMaterialsTheirWorkTypesShare()
+        {
+            DAOFactory factory = DAOFactory.FromContent(DefaultContent);
+            var controller = new ToothWorkMaterialGroupController(factory) { DieIdConverter = new DieLabels() };
+            controller.Add(new ToothWork { ToothId = "101", WorkTypeString = "Crown", MaterialString = "Gold" });
+            controller.Add(new ToothWork { ToothId = "102", WorkTypeString = "Pontic", MaterialString = "Gold" });
+            controller.Add(new ToothWork { ToothId = "103", WorkTypeString = "Crown", MaterialString = "Titanium" });
+            controller.Add(new ToothWork { ToothId = "104", WorkTypeString = "Antagonist", MaterialString = "Titanium" });
+
+            controller.BuildGroups();
+
+            Assert.Equal(3, controller.MaterialGroupList.Count);
+            ToothWorkMaterialGroup gold = controller.MaterialGroupList[0];
+            Assert.Equal("Gold", gold.MaterialShortName);
+            Assert.Equal("Die 101, Die 102", gold.TeethIDs);
+            Assert.Equal(new[] { "Zirconia", "PMMA" }, gold.RestrictToMaterials.Select(d => d.Material.ShortName));
+            Assert.Equal("Die 103", controller.MaterialGroupList[1].TeethIDs);
+            Assert.Null(controller.MaterialGroupList[2].RestrictToMaterials);
+        }
+
+        private class DieLabels : IDieIdToDieDisplayIdConverter
+        {
+            public string GetDisplayIdFromDieId(int dieId)
+            {
+                return "Die " + dieId;
             }
         }
     }
