@@ -208,6 +208,8 @@ namespace DentalDB.Views.Import
 
         private void ldLabDetails_SaveButtonClicked()
         {
+            // The saved (new or edited) laboratory becomes the selection.
+            CurrentLab = ldLabDetails.Controller.CurrentLaboratory;
             IsEditMode = false;
             gridMain.Children.Remove(ldLabDetails);
             ldLabDetails = null;
