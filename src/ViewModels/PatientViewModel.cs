@@ -4,7 +4,7 @@ using DentalDB.Controllers;
 using DentalDB.DataAccess.Model;
 using DentalConfig;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;

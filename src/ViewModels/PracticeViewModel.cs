@@ -13,7 +13,7 @@ using DentalDB.DataAccess.Model;
 using DentalDB.DentalObjects.Controllers;
 using DentalDB.DentalObjects.Utils.Comparer;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace DentalDB.ViewModels

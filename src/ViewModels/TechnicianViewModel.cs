@@ -9,7 +9,7 @@ using DentalConfig;
 using DentalDB.DataAccess.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace DentalDB.ViewModels
 {
