@@ -6,11 +6,10 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using DentalConfig;
-using DentalDB.Controllers.Common;
 using DentalDB.DataAccess.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace DentalDB.ViewModels
 {
