@@ -210,5 +210,12 @@ namespace DentalDB
         public string DentalProjectAutoImportWatchDir { get; set; }
 
         #endregion
+
+        #region Imports
+        /// <summary>
+        /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
+        /// </summary>
+        public string SolverenViewer3DPathRooted { get; set; }
+        #endregion
     }
 }
