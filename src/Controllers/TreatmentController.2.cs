@@ -60,7 +60,7 @@ namespace DentalDB.Controllers
                         // gave no message.
                         patientCreationError += "treatment.Practice==null " + (treatment.Practice == null);
                         _logSI01.ErrorFormat("ScanImport01: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, patientCreationError);
-                        importInfo.ImportState = ImportState.Failed;
+                        importInfo.ImportState = ImportState.Error;
                         importInfo.Error = Config.Translation.StringFormat("ScanImport01.PatientCreationFailed", patientCreationError);
                         IteroNotificationController.AddProject(importInfo);
                         return;
@@ -80,7 +80,7 @@ namespace DentalDB.Controllers
                 var treatmentSavingSuccess = treatmentSaver.Save(treatment, out error);
                 if (!treatmentSavingSuccess)
                 {
-                    importInfo.ImportState = ImportState.Failed;
+                    importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport01.JobCreationFailed", error);
                     TriosNotificationController.AddProject(importInfo);
                     return;
@@ -88,7 +88,7 @@ namespace DentalDB.Controllers
                 _logSI01.InfoFormat("ScanImport01 project {0} successfully saved", treatment.ImportedOrderId);
                 // From here on the job exists in the database, so a later 3D-copy failure must not
                 // roll it back. The entry keeps the new RecordId so it can point to the saved job.
-                importInfo.ProjectState = ProjectState.Completed;
+                importInfo.ProjectState = ProjectState.Normal;
                 importInfo.TreatmentId = treatment.RecordId;
 
                 var data3dPath = Path.Combine(Config.ApplicationSettings.DataStoragePath, treatment.StoragePath());
@@ -105,7 +105,7 @@ namespace DentalDB.Controllers
                 var _3dDataCopied = converter.CopyProjectFiles(dentalProjectFileName, ref error, ref transfered_files, ref _3dFilesCopyout);
                 if (!_3dDataCopied)
                 {
-                    importInfo.ImportState = ImportState.Failed;
+                    importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat(Config.Translation.StringFormat("ScanImport01.ProjectFilesCopyingError", itp.ProjectPath, data3dPath, error));
                     IteroNotificationController.AddProject(importInfo);
                     return;
@@ -123,7 +123,7 @@ namespace DentalDB.Controllers
                 // specific knowledge within the controller possible
                 if (_3dFilesChanged)
                 {
-                    importInfo.ImportState = ImportState.FailedResolvable;
+                    importInfo.ImportState = ImportState.PartiallyImported;
                     importInfo.Error = error3d;
                     importInfo.ConflictResolveAction = () =>
                     {
@@ -136,7 +136,7 @@ namespace DentalDB.Controllers
                 }
                 else
                 {
-                    importInfo.ImportState = ImportState.Completed;
+                    importInfo.ImportState = ImportState.Normal;
                     importInfo.Error = null;
                     importInfo.ConflictResolveAction = null;
 
@@ -316,14 +316,14 @@ namespace DentalDB.Controllers
                         Import3MProject(_3mProjectFileName, true);
                     };
                     _logSI02.InfoFormat("Enqueuing ScanImport02 project {0} for practice resolving", converter.ProjectFileName);
-                    importInfo.ImportState = ImportState.PracticeResolveRequested;
+                    importInfo.ImportState = ImportState.Conflict;
                     _3MNotificationController.AddProject(importInfo);
                 }
                 else if (ex is _3MImportScanDataFormatDetectionError)
                 {
                     _logSI02.InfoFormat("ScanImport02 project {0} scan data format could not be detected", converter.ProjectFileName);
                     importInfo.Error = Config.Translation.StringFormat("ScanImport02.ScanDataFormatCouldNotBeDetected", converter.ProjectDir);
-                    importInfo.ImportState = ImportState.Failed;
+                    importInfo.ImportState = ImportState.Error;
                     _3MNotificationController.AddProject(importInfo);
                 }
                 else
@@ -331,7 +331,7 @@ namespace DentalDB.Controllers
                     _logSI02.ErrorFormat("ScanImport02 project {0} convesion crashed.", converter.ProjectFileName);
                     _logSI02.Error("Error:", ex);
                     importInfo.Error = Config.Translation.StringFormat("ScanImport02.GenericImportError", converter.ProjectFileName, ex.GetExceptionMessageIncludingInnerExceptions());
-                    importInfo.ImportState = ImportState.Failed;
+                    importInfo.ImportState = ImportState.Error;
                     _3MNotificationController.AddProject(importInfo);
                 }
                 return;
@@ -341,14 +341,14 @@ namespace DentalDB.Controllers
             {
                 _logSI02.ErrorFormat("ScanImport02 project {0} could not be converted.", converter.ProjectFileName, warnings);
                 importInfo.Error = warnings;
-                importInfo.ImportState = ImportState.Failed;
+                importInfo.ImportState = ImportState.Error;
                 _3MNotificationController.AddProject(importInfo);
             }
-            else if (status == ImportStatus.ClientSelecetionAborted)
+            else if (status == ImportStatus.UserCancel)
             {
                 _logSI02.DebugFormat("ScanImport02 projet import was aborted by user. Project {0}", converter.ProjectFileName);
             }
-            else if (status == ImportStatus.Verified || status == ImportStatus.Succesfull) // the only successfull cases. Other cases will either throw an ImportException (see above), or return an ImportStatus.Failed
+            else if (status == ImportStatus.Succeeded || status == ImportStatus.Warning) // the only successfull cases. Other cases will either throw an ImportException (see above), or return an ImportStatus.Failed
             {
                 importInfo.ProjectId = converter.ThreeMProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
@@ -363,12 +363,12 @@ namespace DentalDB.Controllers
                 if (treatment_ != null && !treatment_.IsSameExceptDateAndNotes(treatment))
                 {
                     _logSI02.DebugFormat("ScanImport02 project {0} already exists. Enqueuing for overwrite confirmation", converter.ProjectFileName);
-                    importInfo.ImportState = ImportState.ManualResolveRequested;
+                    importInfo.ImportState = ImportState.Warning;
                     importInfo.ConflictResolveAction = () =>
                     {
                         ScanImport02_SaveTreatmentAndImportData(treatment, converter, warnings);
                     };
-                    importInfo.ProjectState = ProjectState.Ambiguous;
+                    importInfo.ProjectState = ProjectState.Duplicate;
                     _3MNotificationController.AddProject(importInfo);
                     return;
                 }
@@ -421,7 +421,7 @@ namespace DentalDB.Controllers
                         patientCreationError = "";
                     patientCreationError += "treatment.Practice==null " + (treatment.Practice == null);
                     _logSI02.ErrorFormat("ScanImport02: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, patientCreationError);
-                    importInfo.ImportState = ImportState.Failed;
+                    importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport02.PatientCreationFailed", patientCreationError);
                     TriosNotificationController.AddProject(importInfo);
                     return;
@@ -441,13 +441,13 @@ namespace DentalDB.Controllers
             var treatmentSavingSuccess = treatmentSaver.Save(treatment, out error);
             if (!treatmentSavingSuccess)
             {
-                importInfo.ImportState = ImportState.Failed;
+                importInfo.ImportState = ImportState.Error;
                 importInfo.Error = Config.Translation.StringFormat("ScanImport02.JobCreationFailed", error);
                 TriosNotificationController.AddProject(importInfo);
                 return;
             }
             _logSI02.InfoFormat("ScanImport02 project {0} successfully saved", treatment.ImportedOrderId);
-            importInfo.ProjectState = ProjectState.Completed;
+            importInfo.ProjectState = ProjectState.Normal;
             importInfo.TreatmentId = treatment.RecordId;
 
             var data3dPath = Path.Combine(Config.ApplicationSettings.DataStoragePath, treatment.StoragePath());
@@ -466,7 +466,7 @@ namespace DentalDB.Controllers
             // specific knowledge within the controller possible
             if (_3dDataCopyFailed)
             {
-                importInfo.ImportState = ImportState.FailedResolvable;
+                importInfo.ImportState = ImportState.PartiallyImported;
                 importInfo.Error = error3d;
                 importInfo.ConflictResolveAction = () =>
                 {
@@ -511,12 +511,12 @@ namespace DentalDB.Controllers
 
             if (backupSuccessful)
             {
-                _3mImportInfo.ImportState = ImportState.Completed;
+                _3mImportInfo.ImportState = ImportState.Normal;
                 _3mImportInfo.ConflictResolveAction = null;
             }
             else
             {
-                _3mImportInfo.ImportState = ImportState.FailedResolvable;
+                _3mImportInfo.ImportState = ImportState.PartiallyImported;
                 _3mImportInfo.Error = backupError;
                 // Each retry calls this method again with the same ImportInfo, so the entry is
                 // updated in place until a move succeeds.
@@ -640,7 +640,7 @@ namespace DentalDB.Controllers
             {
                 importInfo.ProjectId = converter.E4DProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
-                importInfo.ImportState = ImportState.Failed;
+                importInfo.ImportState = ImportState.Error;
                 _logSI04.ErrorFormat("ScanImport04 project {0} convesion crashed.", converter.ProjectFileName);
                 _logSI04.Error("Error:", ex);
                 importInfo.Error = Config.Translation.StringFormat("ScanImport04.GenericImportError", converter.ProjectFileName, ex.GetExceptionMessageIncludingInnerExceptions());
@@ -653,14 +653,14 @@ namespace DentalDB.Controllers
                 _logSI04.ErrorFormat("ScanImport04 project {0} could not be converted.", converter.ProjectFileName, warnings);
                 importInfo.ProjectId = converter.E4DProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
-                importInfo.ImportState = ImportState.Failed;
+                importInfo.ImportState = ImportState.Error;
                 E4DNotificationController.AddProject(importInfo);
             }
-            else if (status == ImportStatus.ClientSelecetionAborted)
+            else if (status == ImportStatus.UserCancel)
             {
                 _logSI04.DebugFormat("ScanImport02 projet import was aborted by user. Project {0}", converter.ProjectFileName);
             }
-            else if (status == ImportStatus.Verified || status == ImportStatus.Succesfull) // the only successfull cases. Other cases will either throw an ImportException (see above), or return an ImportStatus.Failed
+            else if (status == ImportStatus.Succeeded || status == ImportStatus.Warning) // the only successfull cases. Other cases will either throw an ImportException (see above), or return an ImportStatus.Failed
             {
                 importInfo.ProjectId = converter.E4DProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
@@ -670,12 +670,12 @@ namespace DentalDB.Controllers
                 if (treatment_ != null && !treatment_.IsSameExceptDateAndNotes(treatment))
                 {
                     _logSI04.DebugFormat("ScanImport04 project {0} already exists. Enqueuing for overwrite confirmation", converter.ProjectFileName);
-                    importInfo.ImportState = ImportState.ManualResolveRequested;
+                    importInfo.ImportState = ImportState.Warning;
                     importInfo.ConflictResolveAction = () =>
                     {
                         ScanImport04_SaveTreatmentAndImportData(treatment, converter, warnings);
                     };
-                    importInfo.ProjectState = ProjectState.Ambiguous;
+                    importInfo.ProjectState = ProjectState.Duplicate;
                     E4DNotificationController.AddProject(importInfo);
                     return;
                 }

@@ -120,7 +120,7 @@ namespace DentalDB.Controllers
                     createPatientError += "treatment.Practice==null " + (treatment.Practice == null);
                     _logSI02.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
                     ei.Error = Config.Translation.StringFormat("ScanImport04.PatientCreationFailed", createPatientError);
-                    ei.ImportState = ImportState.Failure;
+                    ei.ImportState = ImportState.Error;
                     // This failure goes to the Trios notification controller, while the later
                     // outcomes of this method go to the E4D one.
                     TriosNotificationController.AddProject(ei);
@@ -147,13 +147,13 @@ namespace DentalDB.Controllers
             if (!treatmentSaveSucceeded)
             {
                 ei.Error = Config.Translation.StringFormat("ScanImport04.JobCreationFailed", error);
-                ei.ImportState = ImportState.Failure;
+                ei.ImportState = ImportState.Error;
                 TriosNotificationController.AddProject(ei);
             }
             else
             {
                 _logSI04.InfoFormat("ScanImport04 project {0} successfully saved", treatment.ImportedOrderId);
-                ei.ProjectState = ProjectState.Success;
+                ei.ProjectState = ProjectState.Normal;
                 ei.TreatmentId = treatment.RecordId;
 
                 // Example: a storage path "lab\\2024" and a storage name "job_17" give the project
@@ -177,7 +177,7 @@ namespace DentalDB.Controllers
                 //Keep original data, e4d-project + camera data
                 if (copyFailed)
                 {
-                    ei.ImportState = ImportState.Pending;
+                    ei.ImportState = ImportState.PartiallyImported;
                     ei.Error = transferWarning;
                     ei.ConflictResolveAction = () =>
                         {
@@ -196,7 +196,7 @@ namespace DentalDB.Controllers
                 else
                 {
                     // no backup folder configured. Don't save the file at all, no restore possible
-                    ei.ImportState = ImportState.Success;
+                    ei.ImportState = ImportState.Normal;
                     ei.ConflictResolveAction = null;
                     E4DNotificationController.AddProject(ei);
                 }
@@ -224,12 +224,12 @@ namespace DentalDB.Controllers
             // without a resolve action, or as Pending with the error text and a retry.
             if (backupComplete)
             {
-                e4dImportInfo.ImportState = ImportState.Success;
+                e4dImportInfo.ImportState = ImportState.Normal;
                 e4dImportInfo.ConflictResolveAction = null;
             }
             else
             {
-                e4dImportInfo.ImportState = ImportState.Pending;
+                e4dImportInfo.ImportState = ImportState.PartiallyImported;
                 e4dImportInfo.Error = backErr;
                 e4dImportInfo.ConflictResolveAction = () => ScanImport04_BackProjectOrEnqueueOnFail(sourceFolder,destFolder,e4dImportInfo);
             }

@@ -107,12 +107,12 @@ namespace DentalDB.Controllers
 								SolverenMessageBox.Show(string.Format(message, sourceFile, details), ConfigBase.Translation["Warning"], MessageBoxButton.OK, MessageBoxImage.Exclamation);
 								break;
 
-							case ImportStatus.Success:
+							case ImportStatus.Succeeded:
 								break;
 						}
 						// A successful import can still return details; these go to a non-blocking
 						// notification instead of a modal box.
-						if (eStatus == ImportStatus.Success && !string.IsNullOrEmpty(details))
+						if (eStatus == ImportStatus.Succeeded && !string.IsNullOrEmpty(details))
 						{
 							SolverenNotification.Show(details, ConfigBase.Translation["Warning.Title"], MessageBoxImage.Exclamation);
 						}
@@ -315,7 +315,7 @@ namespace DentalDB.Controllers
                             SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("ScanImport02.ImportedWithWarnings", sourceFile, details), ConfigBase.Translation["Warning"], MessageBoxButton.OK, MessageBoxImage.Warning);
                             break;
 
-                        case ImportStatus.Success:
+                        case ImportStatus.Succeeded:
                             break;
                     }
                     // The converter is kept only when conversion produced a treatment.
@@ -491,7 +491,7 @@ namespace DentalDB.Controllers
                             SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("ScanImport03.ImportedWithWarnings", selectedFileProjectPath, details), ConfigBase.Translation["Warning"], MessageBoxButton.OK, MessageBoxImage.Warning);
                             break;
 
-                        case ImportStatus.Success:
+                        case ImportStatus.Succeeded:
                             break;
                     }
                     _triosProjectConverter = converter;
@@ -667,7 +667,7 @@ namespace DentalDB.Controllers
                             SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("ScanImport04.ImportedWithWarnings", selectedFileProjectPath, details), ConfigBase.Translation["Warning"], MessageBoxButton.OK, MessageBoxImage.Warning);
                             break;
 
-                        case ImportStatus.Success:
+                        case ImportStatus.Succeeded:
                             break;
                     }
                     _e4dProjectConverter = converter;

@@ -101,7 +101,7 @@ namespace DentalDB.Controllers
                         // as EnforcedProjectType, and the import is restarted from the top.
                         if (importSettings.UseNonBlockingInteraction)
                         {
-                            importSettings.ImportInfo.ImportState = ImportState.RequireUserInteractionToContinue;
+                            importSettings.ImportInfo.ImportState = ImportState.Conflict;
                             importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectTypeSelectionRequired"];
                             importSettings.ImportInfo.ConflictResolveAction = () =>
                                 {
@@ -153,7 +153,7 @@ namespace DentalDB.Controllers
                 {
                     if (importSettings.UseNonBlockingInteraction)
                     {
-                        importSettings.ImportInfo.ImportState = ImportState.ImportFailed;
+                        importSettings.ImportInfo.ImportState = ImportState.Error;
                         importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectLiteNotAllowed"];
                         importSettings.QueueForInteraction();
                     }
@@ -170,7 +170,7 @@ namespace DentalDB.Controllers
                 {
                     if (importSettings.UseNonBlockingInteraction)
                     {
-                        importSettings.ImportInfo.ImportState = ImportState.ImportFailed;
+                        importSettings.ImportInfo.ImportState = ImportState.Error;
                         importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectLiteOnlyAllowed"];
                         importSettings.QueueForInteraction();
                     }
@@ -230,7 +230,7 @@ namespace DentalDB.Controllers
                     // null and errorMessage is still empty.
                     if(importSettings.UseNonBlockingInteraction)
                     {
-                        importSettings.ImportInfo.ImportState = ImportState.RequireUserInteractionToContinue;
+                        importSettings.ImportInfo.ImportState = ImportState.Conflict;
                         importSettings.ImportInfo.Error = ConfigBase.Translation["DentalProjectImport.PatientNameMismatch"];
                         importSettings.ImportInfo.ConflictResolveAction = () =>
                             {
@@ -255,7 +255,7 @@ namespace DentalDB.Controllers
                 {
                     if (importSettings.UseNonBlockingInteraction)
                     {
-                        importSettings.ImportInfo.ImportState = ImportState.RequireUserInteractionToContinue;
+                        importSettings.ImportInfo.ImportState = ImportState.Conflict;
                         importSettings.ImportInfo.Error = ConfigBase.Translation["DentalProjectImport.PatientDateOfBirthMismatch"];
                         importSettings.ImportInfo.ConflictResolveAction = () =>
                         {
@@ -295,7 +295,7 @@ namespace DentalDB.Controllers
                         {
                             if (importSettings.UseNonBlockingInteraction)
                             {
-                                importSettings.ImportInfo.ImportState = ImportState.ImportFailed;
+                                importSettings.ImportInfo.ImportState = ImportState.Error;
                                 importSettings.ImportInfo.Error = BaseErrorText + System.Environment.NewLine + errorMessage;
                                 importSettings.QueueForInteraction();
                             }
@@ -366,7 +366,7 @@ namespace DentalDB.Controllers
                 {                    
                     if (importSettings.UseNonBlockingInteraction)
                     {
-                        importSettings.ImportInfo.ImportState = ImportState.ImportFailed;
+                        importSettings.ImportInfo.ImportState = ImportState.Error;
                         importSettings.ImportInfo.Error = "Unsupported format/production mode.";
                         importSettings.QueueForInteraction();
                     }
@@ -438,7 +438,7 @@ namespace DentalDB.Controllers
                             // record, because RecordId is left unset.
                             if (importSettings.UseNonBlockingInteraction)
                             {
-                                importSettings.ImportInfo.ImportState = ImportState.ConflictDetected;
+                                importSettings.ImportInfo.ImportState = ImportState.Warning;
 
                                 importSettings.OverrideSilenty = true;
 
@@ -491,7 +491,7 @@ namespace DentalDB.Controllers
                                 importedTreatment.ImportedFromPath = relativeProjectPath4ImportedTreatment;
                         }
 
-                        importSettings.ImportInfo.ProjectState = ProjectState.Imported;
+                        importSettings.ImportInfo.ProjectState = ProjectState.Normal;
                     }
                 }
 
@@ -548,12 +548,12 @@ namespace DentalDB.Controllers
                         if (importSettings.ImportInfo != null)
                         {
                             importSettings.ImportInfo.TreatmentId = importedTreatment.RecordId;
-                            importSettings.ImportInfo.ImportState = ImportState.ImportSucceeded;
+                            importSettings.ImportInfo.ImportState = ImportState.Normal;
 
                             importSettings.ImportInfo.ProjectPath = importedTreatment.GetProjectAbsolutePath();
 
                             importSettings.ImportInfo.ConflictResolveAction = null;
-                            importSettings.ImportInfo.ProjectState = isTreatmentExisting ? ProjectState.Updated : ProjectState.Imported;
+                            importSettings.ImportInfo.ProjectState = isTreatmentExisting ? ProjectState.Updated : ProjectState.Normal;
 
                             importSettings.QueueForInteraction();
                         }

@@ -494,7 +494,7 @@ namespace DentalDB.Controllers
     {
         DentalShareImportInfo tii = new DentalShareImportInfo();
         tii.Domain = e.Domain;
-        tii.ImportState = ImportState.ConflictResolvingRequired;
+        tii.ImportState = ImportState.Warning;
         tii.ProjectName = e.ProjectName;
         tii.UserName = e.UserName;
         tii.UpdateTime = DateTime.Now;
@@ -679,7 +679,7 @@ namespace DentalDB.Controllers
                     // Notifications for pure status updates are held back only when the setting
                     // asks for that and every loaded metadata file was a file-less status
                     // response.
-                    tii.ProjectState = ProjectState.Finished;
+                    tii.ProjectState = ProjectState.Normal;
                     NotifyUserOnProjectDataArrived(tii,
                         suppressUserNotification: hasOnlyUpdateAndNoDentalProject && Config.ApplicationSettings.DentalshareOmitNotificationForStatusUpdatesWithoutAttachment);
                 }
@@ -783,7 +783,7 @@ namespace DentalDB.Controllers
         if (t != null)
         {
             dentalShareInfo.TreatmentId = t.RecordId;
-            dentalShareInfo.ImportState = ImportState.Successfully;
+            dentalShareInfo.ImportState = ImportState.Normal;
             if (!suppressUserNotification)
             {
                 this.DentalShareNotificationController.AddProject(dentalShareInfo);

@@ -65,7 +65,7 @@ namespace DentalDB.Controllers
             {
                 if (_settings.UseNonBlockingInteraction)
                 {
-                    _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                    _settings.ImportInfo.ImportState = ImportState.Error;
                     _settings.ImportInfo.Error = resOp.GetErrorMessage();
                     _settings.QueueForInteraction();
                 }
@@ -99,7 +99,7 @@ namespace DentalDB.Controllers
             {
                 // A load exception is not rethrown; its message joins the warnings and the null
                 // treatment below turns it into an error result.
-                _importWarnings = _importWarnings + Environment.NewLine + Utils.ExpandExceptionMessage(e);
+                _importWarnings = _importWarnings + Environment.NewLine + DentalObjects.Utils.Utils.ExpandExceptionMessage(e);
                 _logDPAI.ErrorFormat("An error occurred parsing project {0}. {1}", projectUri, e);
             }
 
@@ -166,7 +166,7 @@ namespace DentalDB.Controllers
                             if (_settings.UseNonBlockingInteraction)
                             {
                                 _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                                _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                                _settings.ImportInfo.ImportState = ImportState.Error;
                                 _settings.ImportInfo.Error = message;
                                 _settings.QueueForInteraction();
                             }
@@ -215,7 +215,7 @@ namespace DentalDB.Controllers
                                         if (_settings.UseNonBlockingInteraction)
                                         {
                                             _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                                            _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                                            _settings.ImportInfo.ImportState = ImportState.Error;
                                             _settings.ImportInfo.Error = message;
                                             _settings.QueueForInteraction();
                                         }
@@ -239,7 +239,7 @@ namespace DentalDB.Controllers
                                         if (_settings.UseNonBlockingInteraction)
                                         {
                                             _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                                            _settings.ImportInfo.ImportState = ImportState.NEEDS_USER_INPUT;
+                                            _settings.ImportInfo.ImportState = ImportState.Conflict;
                                             _settings.ImportInfo.Error = message;
                                             _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
                                             _settings.ImportInfo.ConflictResolveAction = new Action(delegate
@@ -304,7 +304,7 @@ namespace DentalDB.Controllers
                                     if (_settings.UseNonBlockingInteraction)
                                     {
                                         _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                                        _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                                        _settings.ImportInfo.ImportState = ImportState.Error;
                                         _settings.ImportInfo.Error = message;
                                         _settings.QueueForInteraction();
                                     }
@@ -330,7 +330,7 @@ namespace DentalDB.Controllers
                                     if (_settings.UseNonBlockingInteraction)
                                     {
                                         _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                                        _settings.ImportInfo.ImportState = ImportState.NEEDS_USER_INPUT;
+                                        _settings.ImportInfo.ImportState = ImportState.Conflict;
                                         _settings.ImportInfo.ConflictResolveAction = new Action(delegate
                                         {
                                             int replaceClientNameVar =
@@ -413,7 +413,7 @@ namespace DentalDB.Controllers
                     {
                         _logDPAI.ErrorFormat(sErrorMsg);
                         _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                        _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                        _settings.ImportInfo.ImportState = ImportState.Error;
                         _settings.ImportInfo.Error = sErrorMsg;
                         _settings.QueueForInteraction();
                     }
@@ -511,7 +511,7 @@ namespace DentalDB.Controllers
                 if (_settings.UseNonBlockingInteraction)
                 {
                     _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                    _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                    _settings.ImportInfo.ImportState = ImportState.Error;
                     _settings.ImportInfo.Error = messageContent;
                     _settings.QueueForInteraction();
                 }
@@ -530,7 +530,7 @@ namespace DentalDB.Controllers
                     if (_settings.UseNonBlockingInteraction)
                     {
                         _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                        _settings.ImportInfo.ImportState = ImportState.NEEDS_USER_INPUT;
+                        _settings.ImportInfo.ImportState = ImportState.Conflict;
                         _settings.ImportInfo.Error = messageContent;
                         // Set before queuing, so that if the resolve action leads back here the
                         // same conflict is not asked a second time.
@@ -584,7 +584,7 @@ namespace DentalDB.Controllers
                 if (_settings.UseNonBlockingInteraction)
                 {
                     _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                    _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                    _settings.ImportInfo.ImportState = ImportState.Error;
                     _settings.ImportInfo.Error = errMsg;
                     _settings.QueueForInteraction();
                 }
@@ -607,7 +607,7 @@ namespace DentalDB.Controllers
                 if (_settings.UseNonBlockingInteraction)
                 {
                     _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                    _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                    _settings.ImportInfo.ImportState = ImportState.Error;
                     _settings.ImportInfo.Error = errMsg;
                     _settings.QueueForInteraction();
                 }
@@ -630,7 +630,7 @@ namespace DentalDB.Controllers
                 if (_settings.UseNonBlockingInteraction)
                 {
                     _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                    _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                    _settings.ImportInfo.ImportState = ImportState.Error;
                     _settings.ImportInfo.Error = errMsg;
                     _settings.QueueForInteraction();
                 }
@@ -680,7 +680,7 @@ namespace DentalDB.Controllers
                     if (_settings.UseNonBlockingInteraction)
                     {
                         _settings.ImportInfo.ProjectId = GetProjectIdForDisplay();
-                        _settings.ImportInfo.ImportState = ImportState.CUSTOMER_VERIFY;
+                        _settings.ImportInfo.ImportState = ImportState.Error;
                         _settings.ImportInfo.Error = msg;
                         _settings.QueueForInteraction();
                     }
@@ -708,7 +708,7 @@ namespace DentalDB.Controllers
 
             if (_settings.UseNonBlockingInteraction)
             {
-                _settings.ImportInfo.ProjectState = _treatmentExists ? ProjectState.TREATMENT_EXISTS : ProjectState.OK;
+                _settings.ImportInfo.ProjectState = _treatmentExists ? ProjectState.Updated : ProjectState.Normal;
                 _settings.ImportInfo.OriginProjectPath = _settings.DentalProjectUri;
                 _settings.ImportInfo.ProjectPath = targetPath;
                 _settings.ImportInfo.TreatmentId = _treatment.RecordId;
@@ -716,7 +716,7 @@ namespace DentalDB.Controllers
                 // Lists only the top level of the target folder; files in subfolders are not
                 // included.
                 _settings.ImportInfo.TransferedFiles = Directory.GetFiles(targetPath, "*.*").ToList();
-                _settings.ImportInfo.ImportState = ImportState.OK;
+                _settings.ImportInfo.ImportState = ImportState.Normal;
                 _settings.QueueForInteraction();
             }
 

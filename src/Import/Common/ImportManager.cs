@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+
+namespace DentalDB.Import.Common
+{
+    /// <summary>
+    /// The notification lists of the importers, by importer id ("ScanImport01" to "ScanImport04",
+    /// "ScanImportDP", "DentalShareImport").
+    /// </summary>
+    public static class ImportManager
+    {
+        private static readonly Dictionary<string, IImportNotificationController> _controllers = new Dictionary<string, IImportNotificationController>();
+        private static readonly Dictionary<string, Func<IImportNotificationController>> _factories = new Dictionary<string, Func<IImportNotificationController>>();
+
+        /// <summary>
+        /// Tells how the list of an importer is made; it is made when first asked for.
+        /// </summary>
+        public static void Register(string importerId, Func<IImportNotificationController> factory)
+        {
+            lock (_controllers)
+            {
+                _factories[importerId] = factory;
+            }
+        }
+
+        public static IImportNotificationController GetNotificationController(string importerId)
+        {
+            lock (_controllers)
+            {
+                IImportNotificationController controller;
+                if (!_controllers.TryGetValue(importerId, out controller))
+                {
+                    Func<IImportNotificationController> factory;
+                    if (!_factories.TryGetValue(importerId, out factory))
+                    {
+                        throw new ArgumentException("Unknown importer " + importerId, "importerId");
+                    }
+                    controller = factory();
+                    _controllers[importerId] = controller;
+                }
+                return controller;
+            }
+        }
+
+        /// <summary>
+        /// All lists made so far.
+        /// </summary>
+        public static IEnumerable<IImportNotificationController> Controllers
+        {
+            get
+            {
+                lock (_controllers)
+                {
+                    return new List<IImportNotificationController>(_controllers.Values);
+                }
+            }
+        }
+    }
+}
