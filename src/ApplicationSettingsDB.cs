@@ -242,5 +242,12 @@ namespace DentalDB
         public int ShowDialogsInMainWindowMinWidth { get; set; }
 
         #endregion
+
+        #region Imports
+        /// <summary>
+        /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
+        /// </summary>
+        public string SolverenViewer3DPathRooted { get; set; }
+        #endregion
     }
 }
