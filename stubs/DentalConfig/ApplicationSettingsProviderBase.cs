@@ -92,11 +92,6 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// The numbering in which tooth numbers are shown (see <see cref="I18nProvider"/>).
-        /// </summary>
-        public DentalNotation DentalNotation { get; set; }
-
-        /// <summary>
         /// Whether jobs from intraoral scanners must use <see cref="EnforcedIntraoralScannerAntagonistType"/>.
         /// </summary>
         public bool IsIntraoralScannerAntagonistTypeEnforced { get; set; }
