@@ -92,6 +92,11 @@ namespace DentalDB
         public string ExternalNestingQueueDir { get; set; }
 
         /// <summary>
+        /// Order of the materials offered as replacement when a material configuration is switched.
+        /// </summary>
+        public DentalConfig.ApplicationSettings.MaterialSortOrder MaterialSortOrder { get; set; }
+
+        /// <summary>
         /// The display name of a material configuration provider (a key of <see cref="LocalWorkParamsDBList"/>):
         /// the translation of "WorkParamsDBProvider.&lt;key&gt;", else the key.
         /// </summary>

@@ -19,7 +19,6 @@ using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects.Model.Treatment;
 using DentalDB.DentalObjects.Model.Treatment.Parameters.Dependent;
 using DentalDB.DentalObjects.Utils;
-using DentalDB.SettingsBase;
 using DentalDB.Views;
 using solverenScanManager;
 

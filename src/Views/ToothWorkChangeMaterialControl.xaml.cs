@@ -9,7 +9,7 @@ using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.DataAccess.Model;
 using DentalDB.DentalObjects;
 using DentalGUIHelper;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -194,6 +194,7 @@ namespace DentalDB.Views
 		// members start here
 
 		private MaterialFilterDefinition _materialFilterDefinition;
+		private bool _preselectSingleMaterial;
 		private StringBuilder _errorString = new StringBuilder();
 		private ToothWorkMaterialGroup _currentMaterialGroup;
 		private WorkDefinition _currentMaterial;
@@ -233,7 +234,7 @@ namespace DentalDB.Views
 				WorkTypeList = new ObservableCollection<WorkType>();
 				var msg = "Critical Error occurred.\nError details:\n{0}";
 				ConfigBase.Translation.TryTranslate("CriticalError", ref msg);
-				var errorstr = Utils.ExpandExceptionMessage(ex);
+				var errorstr = DentalObjects.Utils.Utils.ExpandExceptionMessage(ex);
 				SolverenMessageBox.Show(string.Format(msg, errorstr), "", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 
@@ -344,6 +345,8 @@ namespace DentalDB.Views
 				// previous selection is kept.
 				SetMaterialFilterBox(_newWorkParamsInfo, _newMaterialFilterBox, materialGroup.MaterialShortName);
 				NewWorkMaterialList = CreateWorkMaterialList(GetNewWorkType(materialGroup.WorkTypeId), _newMaterialFilterBox, _newMaterialListBox);
+				if (_preselectSingleMaterial)
+					_newMaterialListBox.SelectedIndex = 0;
 				if (_materialGroupController.MaterialGroupList.Count == 1) {
 					_buttonOk.Visibility = Visibility.Visible;
 					_buttonNext.Visibility = Visibility.Collapsed;
@@ -363,13 +366,14 @@ namespace DentalDB.Views
 		private void SetMaterialFilterBox(WorkParamsInfo workParamsInfo, ComboBox filterBox, string materialName)
 		{
 			MaterialFilterDefinition materialFilterDefinition = null;
-			var c = Utils.GetMaterialFilter(workParamsInfo);
+			var c = DentalObjects.Utils.Utils.GetMaterialFilter(workParamsInfo);
 			if(!c.Success) {
 				SolverenNotification.Show(c.GetErrorMessage(), true);
 			} 
 			else {
 				materialFilterDefinition = c.Result;
 			}
+			_materialFilterDefinition = materialFilterDefinition;
 				
 			if (materialFilterDefinition != null)
 			{
@@ -394,6 +398,7 @@ namespace DentalDB.Views
 		private ObservableCollection<WorkDefinition> CreateWorkMaterialList(WorkType workType, ComboBox materialFilterBox, ListBox materialListBox)
 		{
 			ObservableCollection<WorkDefinition> l = null;
+			_preselectSingleMaterial = false;
 			if (workType != null && CurrentToothWorkMaterialGroup != null)
 			{
 				UpdateMaterialFilter();
@@ -418,8 +423,8 @@ namespace DentalDB.Views
 						else
 							b = false;
 					}
-					if (b)
-						materialListBox.SelectedIndex = 0;
+					// Applied once the list holds the new items (NewWorkMaterialList clears the selection).
+					_preselectSingleMaterial = b;
 				}
 			}
 			else
@@ -491,6 +496,8 @@ namespace DentalDB.Views
 		{
 			var toothWorkChangeMaterialControl = new ToothWorkChangeMaterialControl(daoFactory, oldInfo, newInfo, groupController);
 			var wnd = CreateOrActivateWindow(toothWorkChangeMaterialControl, ConfigBase.Translation["DentalDB.MaterialConfiguration.SelectMaterial"]);
+			if (wnd == null)
+				return false;
 			toothWorkChangeMaterialControl.RequestClosing += delegate {
 				wnd.Close();
 			};

@@ -324,6 +324,43 @@ namespace DentalDB.DataAccess.Model.Treatment
         /// <summary>
         /// Whether both the upper (teeth 1x, 2x) and the lower jaw (3x, 4x) have works.
         /// </summary>
+        /// <summary>
+        /// The bridges: runs of neighbouring teeth of one jaw joined by mesial connectors (a
+        /// connector joins a tooth to its neighbour towards the middle of the jaw).
+        /// </summary>
+        public List<ToothBridge> GetBridgesInTreatment()
+        {
+            List<ToothBridge> bridges = new List<ToothBridge>();
+            foreach (bool upper in new[] { true, false })
+            {
+                List<ToothWork> run = new List<ToothWork>();
+                ToothWork[] jaw = new ToothWork[16];
+                foreach (ToothWork toothWork in ToothList.Where(t => Utils.TeethNumberingHelper.IsUpperTooth(t.ToothId) == upper && Utils.TeethNumberingHelper.IndexOfTooth(t.ToothId) >= 0))
+                {
+                    jaw[Utils.TeethNumberingHelper.IndexOfTooth(toothWork.ToothId)] = toothWork;
+                }
+                for (int i = 0; i < jaw.Length; i++)
+                {
+                    if (jaw[i] != null)
+                    {
+                        run.Add(jaw[i]);
+                    }
+                    // Positions 0-7 are the right side (mesial neighbour i + 1), 8-15 the left (i - 1).
+                    bool joinedToNext = i + 1 < jaw.Length && jaw[i] != null && jaw[i + 1] != null
+                        && ((i < 8 && jaw[i].MesialConnector) || (i + 1 >= 8 && jaw[i + 1].MesialConnector));
+                    if (!joinedToNext)
+                    {
+                        if (run.Count > 1)
+                        {
+                            bridges.Add(new ToothBridge(run));
+                        }
+                        run = new List<ToothWork>();
+                    }
+                }
+            }
+            return bridges;
+        }
+
         public bool WorkInBothJaw()
         {
             var jaws = ToothList.Select(ToothNumber).Where(n => n > 0 && n < 100).Select(n => n / 10 <= 2).Distinct();

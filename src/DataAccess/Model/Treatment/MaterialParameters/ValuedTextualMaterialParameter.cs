@@ -9,6 +9,29 @@ namespace DentalDB.DataAccess.Model.Treatment.MaterialParameters
     {
         private MaterialParameter _parameter;
         private TextualMaterialParameterValue _value;
+        private MaterialParameterIdentifier _parameterId;
+
+        public ValuedTextualMaterialParameter()
+        {
+        }
+
+        /// <summary>
+        /// A value of the material parameter, not yet set.
+        /// </summary>
+        public ValuedTextualMaterialParameter(MaterialParameter parameter)
+        {
+            Parameter = parameter;
+            ParameterId.MaterialString = parameter.Material == null ? null : parameter.Material.ShortName;
+        }
+
+        /// <summary>
+        /// The material the parameter belongs to; never null.
+        /// </summary>
+        public MaterialParameterIdentifier ParameterId
+        {
+            get { return _parameterId ?? (_parameterId = new MaterialParameterIdentifier()); }
+            set { _parameterId = value; }
+        }
 
         public string ValueString { get; set; }
 
@@ -55,6 +78,7 @@ namespace DentalDB.DataAccess.Model.Treatment.MaterialParameters
         {
             var copy = (ValuedTextualMaterialParameter)MemberwiseClone();
             copy.Id = 0;
+            copy._parameterId = new MaterialParameterIdentifier { MaterialString = ParameterId.MaterialString };
             return copy;
         }
     }

@@ -59,6 +59,14 @@ namespace DentalDB.DataAccess.Model.Treatment.Parameters
 
         public IList<TextualDependentToothWorkParameter> DependentParameterList { get; set; }
 
+        /// <summary>
+        /// The dependent parameters as trees (see DependentToothParameterTree).
+        /// </summary>
+        public IEnumerable<DentalObjects.Model.Treatment.Parameters.Dependent.DependentToothParameterTree> GetDependentParametersAsTree()
+        {
+            return DentalObjects.Model.Treatment.Parameters.Dependent.DependentToothParameterTree.Build(DependentParameterList);
+        }
+
         public void AddDependentParameter(TextualDependentToothWorkParameter parameter)
         {
             parameter.ParentParameter = this;
