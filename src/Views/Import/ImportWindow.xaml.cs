@@ -145,7 +145,7 @@ namespace DentalDB.Views.Import
         private bool Filter(object o)
         {
             var lab = o as Laboratory;
-            if (o == null)
+            if (lab == null)
             {
                 return false;
             }
