@@ -52,24 +52,6 @@ namespace DentalDB
         /// <returns>The new work params if the switch was successful otherwise null.</returns>
         public WorkParamsInfo SwitchMaterialConfiguration(Treatment treatment, IDieIdToDieDisplayIdConverter multidieIdConverter, WorkParamsInfo workParamsInfoToUse)
         {
-            
-            // Both notices are purely informational and shown before the switch; they do not stop
-            // it, and the user cannot cancel here.
-            if (Config.ApplicationSettings.NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch &&
-                ExistConstructionInfoFile(treatment))
-            {
-                DentalGUIHelper.SolverenNotification.Show("DentalDB.MaterialConfiguration.ConstructionInfoExist",
-                    "Information", MessageBoxImage.Information, true);
-            }
-
-            if (Config.ApplicationSettings.NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch &&
-                ExistSceneFile(treatment))
-            {
-                DentalGUIHelper.SolverenNotification.Show("DentalDB.MaterialConfiguration.SceneExist",
-                    "Information", MessageBoxImage.Information, true);
-            }
-
-
             if (workParamsInfoToUse != null)
             {
                 // A switch to the same database, detected by equal hash, does nothing and returns
@@ -77,6 +59,21 @@ namespace DentalDB
                 if (treatment.WorkParamsInfo == null ||
                     treatment.WorkParamsInfo.Hash != workParamsInfoToUse.Hash)
                 {
+
+                    // Both notices are purely informational and shown before the switch; they do not stop
+                    // it, and the user cannot cancel here.
+                    if (Config.ApplicationSettings.NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch &&
+                        ExistConstructionInfoFile(treatment))
+                    {
+                        ShowInformation("DentalDB.MaterialConfiguration.ConstructionInfoExist");
+                    }
+
+                    if (Config.ApplicationSettings.NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch &&
+                        ExistSceneFile(treatment))
+                    {
+                        ShowInformation("DentalDB.MaterialConfiguration.SceneExist");
+                    }
+
                     _daoFactory = DAOFactory.CreateFromWorkParams(workParamsInfoToUse);
                     ToothWorkMaterialGroupController controller = new ToothWorkMaterialGroupController(_daoFactory);
                     controller.DieIdConverter = treatment.IsMultiDieTreatment ? multidieIdConverter : null;
@@ -140,7 +137,7 @@ namespace DentalDB
 
                         if (controller.MaterialGroupList.Count > 0)
                         {
-                            if (!ToothWorkChangeMaterialControl.QueryChangeMaterial(_daoFactory, treatment.WorkParamsInfo, workParamsInfoToUse, controller, _errorString))
+                            if (!QueryChangeMaterial(treatment.WorkParamsInfo, workParamsInfoToUse, controller))
                             {
                                 // Undo the in-place edits made by UpdateToothWork on teeth whose
                                 // material was already valid before the user cancelled. Without
@@ -159,7 +156,7 @@ namespace DentalDB
                                     // material parameters are then reconciled against the
                                     // replacement material's definition.
                                     toothWork.Material = def.Material;
-                                    _errorString.AppendLine(ConfigBase.Translation.StringFormatInvariantCulture("DentalDB.MaterialConfiguration.MaterialReplaced", toothWork.ToothId, materialGroup.MaterialShortName, def.Material.ShortName));
+                                    _errorString.AppendLine(ConfigBase.Translation.StringFormatInvariantCulture("DentalDB.MaterialConfiguration.MaterialReplaced", toothWork.GetToothIdLocalized(), materialGroup.MaterialShortName, def.Material.ShortName));
                                     UpdateToothWork(def, toothWork);
                                 }
                             }
@@ -199,7 +196,7 @@ namespace DentalDB
                             if (!string.IsNullOrEmpty(logFileName))
                                 errorMsg.AppendLine(ConfigBase.Translation.StringFormatInvariantCulture("DentalDB.MaterialConfiguration.DifferentParameter.Details", logFileName));
                             if (Config.ApplicationSettings.NotifyUserWhenMaterialConfigurationAdjustWasRequired)
-                                DentalGUIHelper.SolverenNotification.Show(errorMsg.ToString(), "Information", MessageBoxImage.Information, true);
+                                ShowInformation(errorMsg.ToString());
                         }
                         return workParamsInfoToUse;
                     }
@@ -208,6 +205,23 @@ namespace DentalDB
             return null;
         }
 
+
+        /// <summary>
+        /// Shows an information notice (a translation key or a ready text). Kept apart so that the
+        /// switch itself loads the WPF assemblies only when it shows something.
+        /// </summary>
+        private static void ShowInformation(string messageOrKey)
+        {
+            DentalGUIHelper.SolverenNotification.Show(messageOrKey, "Information", MessageBoxImage.Information, true);
+        }
+
+        /// <summary>
+        /// Asks the user for the replacement materials (see ShowInformation on why it is kept apart).
+        /// </summary>
+        private bool QueryChangeMaterial(WorkParamsInfo oldInfo, WorkParamsInfo newInfo, ToothWorkMaterialGroupController controller)
+        {
+            return ToothWorkChangeMaterialControl.QueryChangeMaterial(_daoFactory, oldInfo, newInfo, controller, _errorString);
+        }
 
         /// <summary>
         /// Check if the treatment has any tooth bridges which are removed or changed by the material switch.

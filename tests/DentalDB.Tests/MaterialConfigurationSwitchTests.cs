@@ -1,0 +1,52 @@
+using System.IO;
+using System.Linq;
+using DentalDB.DataAccess;
+using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
+using DentalDB.DataAccess.Model.Treatment.Parameters;
+using DentalDB.DentalObjects.Utils;
+using DentalDB.Persister.Common.DBPersister;
+using Xunit;
+
+namespace DentalDB.Tests
+{
+    [Collection("Database")]
+    public class MaterialConfigurationSwitchTests
+    {
+        [Fact]
+        public void StoredTreatmentSwitchesKeepingWhatBothConfigurationsHaveAndLogsTheRest()
+        {
+            Config.ApplicationSettings.DataStoragePath = TestFiles.Folder();
+            string standard = File.ReadAllText(Config.ApplicationSettings.WorkParamsDB);
+            string other = TestFiles.Write("Other.xml", standard
+                .Replace("ContentHash=", "Former=")
+                .Replace("<NumericParameter ShortName=\"CementGap\" MinValue=\"0\" MaxValue=\"0.2\" />", "<NumericParameter ShortName=\"CementGap\" MinValue=\"0\" MaxValue=\"0.04\" />")
+                .Replace("<WorkType ShortName=\"Pontic\"", "<WorkType ShortName=\"Bar\""));
+            var treatment = new Treatment { WorkParamsInfo = WorkParamsInfoHelper.FromFileReadOnly(Config.ApplicationSettings.WorkParamsDB), TrayNo = 7 };
+            var crown = new ToothWork { ToothId = "11", WorkTypeString = "Crown", MaterialString = "Zirconia" };
+            crown.AddItem(new NumericToothWorkParameter { ParameterString = "CementGap", Value = 0.125 });
+            treatment.AddToothWork(crown);
+            treatment.AddToothWork(new ToothWork { ToothId = "12", WorkTypeString = "Pontic", MaterialString = "Zirconia" });
+            TreatmentDBWriter.GetInstance().Save(treatment);
+            Treatment stored = DAOFactory.TreatmentDAO.GetItem(treatment.RecordId);
+            stored.UpdateWorkParams();
+            Directory.CreateDirectory(stored.GetProjectAbsolutePath());
+            WorkParamsInfo target = WorkParamsInfoHelper.FromFileReadOnly(other);
+
+            WorkParamsInfo result = new MaterialConfigurationSwitcher().SwitchMaterialConfiguration(stored, null, target);
+
+            Assert.Same(target, result);
+            Assert.Same(target, stored.WorkParamsInfo);
+            ToothWork kept = stored.ToothList.Single();
+            Assert.Equal(0.04, kept.Items.OfType<NumericToothWorkParameter>().Single(p => p.ShortName == "CementGap").Value);
+            Assert.Equal("Chamfer", kept.GetTextualParameter("Margin").ValueString);
+            Assert.Equal("A2", kept.MaterialParameterList.OfType<DataAccess.Model.Treatment.MaterialParameters.ValuedTextualMaterialParameter>().Single().ValueString);
+            string log = File.ReadAllText(Directory.GetFiles(stored.GetProjectAbsolutePath(), "*_materialconfig_switch_*.log").Single());
+            Assert.Contains("DentalDB.MaterialConfiguration.NumericMaxValueExceeded", log);
+            Assert.Contains("DentalDB.MaterialConfiguration.RecoTypeNotExist", log);
+            TreatmentDBWriter.GetInstance().Save(stored);
+            Assert.Equal(target.Hash, DAOFactory.TreatmentDAO.GetItem(stored.RecordId).WorkParamsInfo.Hash);
+            Assert.Null(new MaterialConfigurationSwitcher().SwitchMaterialConfiguration(stored, null, target));
+        }
+    }
+}
