@@ -386,7 +386,7 @@ namespace DentalDB.ViewModels
 					var wpInfoDentalShare = (WorkParamsInfoDentalShare)wpSelect;
 					WorkParamsDescriptor configItem = DentalShareWorkParamList.FirstOrDefault(item =>
 							item.Username == wpInfoDentalShare.Username
-							&& item.Hash_SHA256 == wpInfoDentalShare.Username);
+							&& item.Hash_SHA256 == wpInfoDentalShare.Hash);
 		
 					CurrentWorkParamDS = configItem;
 					if (configItem == null)

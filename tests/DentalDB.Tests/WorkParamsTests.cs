@@ -63,6 +63,19 @@ namespace DentalDB.Tests
         }
 
         [Fact]
+        public void CacheUpdateDropsAlteredCopiesAndAddsTheConfiguredConfiguration()
+        {
+            Directory.CreateDirectory(WorkParamsInfoCache.CacheDir);
+            string altered = Path.Combine(WorkParamsInfoCache.CacheDir, WorkParamsInfoHelper.ComputeHash(new byte[] { 1 }) + ".xml");
+            File.WriteAllText(altered, "<WorkParams />");
+
+            Assert.True(WorkParamsInfoCache.UpdateCache());
+
+            Assert.False(File.Exists(altered));
+            Assert.Equal(DefaultContent, WorkParamsInfoCache.Get(WorkParamsInfoHelper.ComputeHash(DefaultContent)));
+        }
+
+        [Fact]
         public void ToothColourPathTemplateNeedsTheProjectParameterOfItsKey()
         {
             ApplicationSettingsDB settings = Config.ApplicationSettings;

@@ -192,6 +192,15 @@ namespace DentalDB.DentalObjects.Utils
         }
 
         /// <summary>
+        /// Stores the configuration in the database (e.g. a DentalShare configuration, found again
+        /// by <see cref="DataAccess.DAO.WorkParamsInfoDAO.GetLatestForUser"/>).
+        /// </summary>
+        public static void Persist(WorkParamsInfo workParamsInfo)
+        {
+            DataAccess.DAOFactory.WorkParamsInfoDAO.Save(workParamsInfo);
+        }
+
+        /// <summary>
         /// Forgets the user's choice of configuration (settings file and the running settings).
         /// </summary>
         public static void RemoveWorkParamsSettingFromUserSettings()
