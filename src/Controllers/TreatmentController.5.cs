@@ -6,11 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Windows;
 using DentalConfig;
-using DentalConfig.Utils.GlobalNames;
 using DentalConfig.Utils;
-using DentalConfig.Utils.ConfigFileUtil;
 using DentalConfig.FileFilters;
-using DentalConfig.CentralStorage;
 
 using DentalDB.DentalObjects.Controllers;
 using DentalDB.ToothWorkSelection.Controllers;
@@ -20,9 +17,7 @@ using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.Views.Interfaces;
 using DentalDB.Views;
-using DentalDB.DentalObjects.Interfaces;
 using DentalDB.DataAccess.Model.Treatment;
-using DentalDB.DataAccess.Model.Treatment.Files;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DataAccess.Model;
 using DentalDB.Import.Common;
@@ -34,10 +29,7 @@ using DentalDB.Trios;
 using DentalDB.E4D;
 using DentalDB.Utils;
 using DentalDB.Utils.Duplicate;
-using DentalDB.Utils.WorkCostCalc;
-using DentalDB.Utils.History;
 using DentalDB.ImportDP;
-using DentalDB.Import.Plugin;
 
 namespace DentalDB.Controllers
 {

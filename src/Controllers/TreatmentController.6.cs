@@ -8,8 +8,6 @@ using System.Windows.Input;
 using log4net;
 using DentalConfig;               // ApplicationSettings
 using DentalConfig.FileFilters;      // IFilterCustomFunctionHandlerFactory
-using DentalConfig.Properties;       // Resources
-using DentalConfig.ResourceExtractor;
 using DentalDB.Utils.FTP;
 using ApplicationSettingsDB;
 using DBDentalShareConnector;
@@ -17,9 +15,8 @@ using DentalDB.DataAccess;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.Import.Common;
-using DentalDB.Import.Common.Config;
-using DentalDB.Licensing;
 using DentalDB.Views;
+using DentalDB.Views.Interfaces;
 using DentalDB.DentalObjects.Controllers;
 using DentalGUIHelper;
 using System.Windows.Controls;
