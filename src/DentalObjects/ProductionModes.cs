@@ -1,17 +1,19 @@
 namespace DentalDB.DentalObjects
 {
     /// <summary>
-    /// How the editor works: one patient's order, or a batch of dies (multi-die). The values run
-    /// from 0 without gaps, because the switch command cycles through them by number.
+    /// The two production modes of the treatment editor (switched by the SwitchProductionMode
+    /// command, which cycles through the values in order).
     /// </summary>
-    /// <remarks>
-    /// The controller pieces name the patient mode Normal, NormalMode, PROD, Connector, AUFTRAG and
-    /// GoldChart (patient, bridges, material suggestion from the patient, practice defaults), and
-    /// the batch mode MultiDie and TEMPLATE (die descriptions, batch job); they point at these two.
-    /// </remarks>
     public enum ProductionModes
     {
+        /// <summary>
+        /// One job per patient: tooth works with connectors and bridges.
+        /// </summary>
         Normal = 0,
+
+        /// <summary>
+        /// Batch jobs on a die plate: each tooth id is a die that carries a description.
+        /// </summary>
         MultiDie = 1
     }
 }

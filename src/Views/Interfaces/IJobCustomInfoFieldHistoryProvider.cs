@@ -4,15 +4,17 @@ using DentalDB.Base.WorkParameters.Model.Treatment;
 namespace DentalDB.Views.Interfaces
 {
     /// <summary>
-    /// Gives the values entered earlier in a custom info field (most recent first), for the
-    /// field's drop-down list and its preset in new jobs.
+    /// Earlier values entered into a custom info field, for its drop-down and its default.
     /// </summary>
     public interface IJobCustomInfoFieldHistoryProvider
     {
+        /// <summary>
+        /// The earlier values, most recent first; empty when the field keeps no history.
+        /// </summary>
         IEnumerable<string> GetHistory(JobCustomInfoField field);
 
         /// <summary>
-        /// The most recent entry, or null when the field has no history.
+        /// The most recent value, null when there is none.
         /// </summary>
         string GetLastUsedValue(JobCustomInfoField field);
     }
