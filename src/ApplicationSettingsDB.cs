@@ -92,6 +92,11 @@ namespace DentalDB
         public string ExternalNestingQueueDir { get; set; }
 
         /// <summary>
+        /// Order of the materials offered as replacement when a material configuration is switched.
+        /// </summary>
+        public DentalConfig.ApplicationSettings.MaterialSortOrder MaterialSortOrder { get; set; }
+
+        /// <summary>
         /// The display name of a material configuration provider (a key of <see cref="LocalWorkParamsDBList"/>):
         /// the translation of "WorkParamsDBProvider.&lt;key&gt;", else the key.
         /// </summary>
@@ -241,6 +246,13 @@ namespace DentalDB
 
         public int ShowDialogsInMainWindowMinWidth { get; set; }
 
+        #endregion
+
+        #region Imports
+        /// <summary>
+        /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
+        /// </summary>
+        public string SolverenViewer3DPathRooted { get; set; }
         #endregion
     }
 }
