@@ -46,5 +46,13 @@ namespace DentalDB.Utils
             }
             return -1;
         }
+
+        /// <summary>
+        /// The tooth ID at a position (0..15) of the upper or lower jaw.
+        /// </summary>
+        public static string ToothIdAt(bool upper, int index)
+        {
+            return upper ? _upperTeeth[index] : _lowerTeeth[index];
+        }
     }
 }
