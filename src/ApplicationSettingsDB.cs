@@ -1,3 +1,4 @@
+using DentalDB.DentalObjects;
 using DentalConfig;
 using DentalDB.Models;
 
@@ -253,6 +254,20 @@ namespace DentalDB
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
         /// </summary>
         public string SolverenViewer3DPathRooted { get; set; }
+        #endregion
+
+        #region Treatment editor and start
+
+        /// <summary>
+        /// The production mode the treatment editor starts in.
+        /// </summary>
+        public ProductionModes DefaultProductionMode { get; set; }
+
+        /// <summary>
+        /// The stored treatment (record id) opened at start: /StartUpProjectId=id.
+        /// </summary>
+        public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
+
         #endregion
     }
 }

@@ -7,19 +7,19 @@ namespace DentalDB.Controllers
     using System.Drawing;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
 
-    using static DentalDB.Config;
+    using Config = DentalDB.Config;
 
     using DataAccess;
     using DataAccess.Model;
     using DataAccess.Model.Treatment;
 
-    using DBPracticeUploaderPlugin;
 
     using DentalConfig;
     using DentalConfig.Utils;
@@ -29,18 +29,12 @@ namespace DentalDB.Controllers
     using DentalDB.Base.WorkParameters.Model.Materials;
     using DentalDB.Base.WorkParameters.Model.Treatment;
     using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
-    using DentalDB.Base.WorkParameters.Model.Treatment.Parameters.Finishing.Surfaceline;
-    using DentalDB.Base.WorkParameters.Model.Treatment.Results;
     using DentalDB.DentalObjects;
     using DentalDB.DentalObjects.Controllers;
-    using DentalDB.DentalObjects.Models;
-    using DentalDB.DentalObjects.Storables;
     using DentalDB.DentalObjects.Utils;
     using DentalDB.Import.Common;
     using DentalDB.Persister;
     using DentalDB.Persister.Loader;
-    using DentalDB.Persister.Print;
-    using DentalDB.Persister.Save;
     using DentalDB.Properties;
     using DentalDB.ToothWorkSelection.Controllers;
     using DentalDB.ToothWorkSelection.Views;
@@ -51,14 +45,12 @@ namespace DentalDB.Controllers
 
     using DentalGUIHelper;
 
-    using LogicNP.FileView.WPF;
 
     using Microsoft.Win32;
 
     using MultiDiePlugin.Common;
 
     using WPFToothSelectionControlv2;
-    using WPFToothSelectionControlv2.Model;
 
     using DBDentalShareConnector;
     using DBDentalShareConnector.Model;
@@ -290,11 +282,13 @@ namespace DentalDB.Controllers
         }
 
         /// <summary>
-        /// Starts an import from the download folder after login, but only if the download client
-        /// needs no credentials and a dentalshare account was used before for this user.
+        /// After login, refreshes the default material configuration from DentalShare when it
+        /// changed there, and starts an import from the download folder, but only if the download
+        /// client needs no credentials and a dentalshare account was used before for this user.
         /// </summary>
         private async void OnLoggedInToDentalShare()
         {
+            ImportDentalShareDownloadClient();
             if (!AskForCredentialsForDentalshareDownloadClient() && WasDentalshareEverUsedOnThisPCUnderCurrentUser)
             {
                 string downloadDir = DownloadFolderSettings.GetSetting().DownloadFolder;
@@ -421,7 +415,9 @@ namespace DentalDB.Controllers
 
         /// <summary>
         /// Downloads pending projects with the import handlers attached just for that call, then
-        /// processes the sent items once the download-client folder is known.
+        /// processes the sent items once the download-client folder is known. When DentalShare was
+        /// used before on this PC by the current user, it then also watches the download directory
+        /// and starts the external download client.
         /// </summary>
         public async void ActivateDentalShareImporter()
     {
@@ -479,6 +475,159 @@ namespace DentalDB.Controllers
                     DentalShareDirWatcher.ProcessSentItems(task.Result);
                 });
         }
+
+            if (WasDentalshareEverUsedOnThisPCUnderCurrentUser)
+            {
+                String fileDir = DBDentalShareConnector.Config.ApplicationSettings.DownloadDir;
+                // Without a download directory there is nothing to watch, so activation stops
+                // before any event handler is attached.
+                if (String.IsNullOrEmpty(fileDir))
+                {
+                    DentalConfig.SolverenMessageBox.Show("DentalShare download path could not be determined");
+                    return;
+                }
+
+                if (!Directory.Exists(fileDir))
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(fileDir);
+                    }
+                    catch (Exception ex)
+                    {
+                        DentalConfig.SolverenMessageBox.Show("DentalShare download directory could not be created:" + fileDir + Environment.NewLine + ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex));
+                        return;
+                    }
+                }
+
+                // These handlers are added on every call, unlike the conversation-failure handler
+                // below which is guarded by a flag; calling this method twice delivers each import
+                // event twice.
+                DBDentalShareConnector.DentalShareImport.Instance.DentalProjectImported += new EventHandler<DBDentalShareConnector.DentalProjectImportedEventArgs>(DentalShareDentalProjectImported);
+                DBDentalShareConnector.DentalShareImport.Instance.DentalProjectImportFailed += new EventHandler<DBDentalShareConnector.DentalProjectImportFailedEventArgs>(DentalShareDentalProjectImportFailed);
+                DBDentalShareConnector.DentalShareImport.Instance.DentalProjectConflictResolvingRequired += new EventHandler<DBDentalShareConnector.DentalProjectConflictResolvingRequiredEventArgs>(DentalShareDentalProjectConflictResolvingRequired);
+                DBDentalShareConnector.DentalShareHelper.Instance.ProjectStatusUpdated += new DBDentalShareConnector.ProjectStatusUpdatedHandler(Instance_ProjectStatusUpdated);
+                // The flag keeps the conversation-failure handler attached at most once across
+                // repeated activations.
+                if (!_isDentalShareConversationCreationFailedListenenerAttached)
+                {
+                    _isDentalShareConversationCreationFailedListenenerAttached = true;
+                    DBDentalShareConnector.ConversationManager.Instance.ConversationCreationFailed += OnDentalshareConversationCreationFailed;
+                }
+
+                // Handlers are attached before the import starts so that events raised for
+                // projects already in the directory are not missed.
+                DBDentalShareConnector.DentalShareImport.Instance.ImportDentalProjectsFromDentalShare(fileDir);
+
+
+                String downloadClientPath = Config.ApplicationSettings.DentalShareDownloadClient;
+                // Same condition as the outer check; the client start below is only reached when
+                // it holds.
+                if (WasDentalshareEverUsedOnThisPCUnderCurrentUser)
+                {
+                    if (!String.IsNullOrEmpty(downloadClientPath))
+                    {
+                        {
+                            // A relative client path is taken relative to the application's
+                            // startup folder, not the current working directory.
+                            if (!Path.IsPathRooted(downloadClientPath))
+                                downloadClientPath = Path.Combine(System.Windows.Forms.Application.StartupPath, downloadClientPath);
+
+                            // Running instances are found by executable name without extension, so
+                            // any process with the same name counts as the client already running.
+                            String procName = Path.GetFileNameWithoutExtension(downloadClientPath);
+                            Process[] runningProcesses = new Process[0];
+                            try
+                            {
+                                runningProcesses = System.Diagnostics.Process.GetProcessesByName(procName);
+                            }
+                            catch (Exception ex)
+                            {
+                                TreatmentController._logDSI.ErrorFormat("An error occurred while getting dentalshare download process {0}. {1} ", procName, ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex));
+                                return;
+                            }
+
+                            // The client is started only when no instance is running; an existing
+                            // instance is left alone and gets no new credentials.
+                            if (runningProcesses.Length == 0)
+                            {
+                                // The user is asked about storing credentials before the dongle
+                                // check, so the question can appear even when the method then
+                                // returns for lack of a dongle.
+                                Boolean dsShouldStoreCredentials = AskForCredentialsForDentalshareDownloadClient();
+
+                                DentalConfig.ErrorReporting.AddSessionEvent("ActivateDentalShareImporter starts process...");
+                                Process proc;
+                                ProcessStartInfo pi = new ProcessStartInfo();
+                                pi.FileName = downloadClientPath;
+                                pi.WindowStyle = ProcessWindowStyle.Hidden;
+                                // "-intray" is always passed; the dongle serial and "-login" are
+                                // appended after it, giving for example "-intray -dongle <serial>
+                                // -login".
+                                pi.Arguments = "-intray";
+                                var dongle = ToothSelectionControl.GetDongle();
+                                // Without a usable dongle the client is not started at all.
+                                if (dongle == null || dongle == Dongle.NoDongle)
+                                    return;
+                                pi.Arguments += String.Format(" -dongle {0}", dongle.SerialHex);
+                                if (dsShouldStoreCredentials)
+                                {
+                                    Boolean needToLogin = true;
+                                    // Stored login data is verified against the service first; the
+                                    // login dialog appears only when none is stored or
+                                    // verification fails.
+                                    if (DBDentalShareConnector.DentalShareHelper.Instance.IsLoginDataPresent)
+                                    {
+                                        needToLogin = !await DBDentalShareConnector.DentalShareHelper.Instance.VerifyCredentials();
+                                    }
+                                    if (needToLogin)
+                                    {
+                                        DBDentalShareConnector.DentalShareHelper.Instance.ShowLoginDialog(null, DentalConfig.ConfigBase.Translation["Dentalshare.DownloadClient.CredentialsRequired"], false);
+                                        // If the user closes the dialog without logging in, the
+                                        // client is not started, rather than being started without
+                                        // credentials.
+                                        if (!DBDentalShareConnector.DentalShareHelper.Instance.IsLoggedIn)
+                                        {
+                                            SolverenNotification.Show("Dentalshare.DownloadClient.NoCredentialsProvided", "Warning");
+                                            dsShouldStoreCredentials = false;
+                                            return;
+                                        }
+                                    }
+                                }
+                                if (dsShouldStoreCredentials)
+                                {
+                                    // "-login" tells the client to read credentials from standard
+                                    // input; redirecting input requires UseShellExecute to be
+                                    // false.
+                                    pi.Arguments += " -login";
+                                    pi.UseShellExecute = false;
+                                    pi.RedirectStandardInput = true;
+                                }
+                                try
+                                {
+                                    proc = Process.Start(pi);
+                                    if (dsShouldStoreCredentials)
+                                    {
+                                        // Username and password are written as two UTF-8 lines;
+                                        // disposing the writer closes the client's standard input
+                                        // after the second line.
+                                        using (StreamWriter input = new StreamWriter(proc.StandardInput.BaseStream, Encoding.UTF8))
+                                        {
+                                            input.WriteLine(DBDentalShareConnector.DentalShareHelper.Instance.Username);
+                                            input.WriteLine(DBDentalShareConnector.DentalShareHelper.Instance.Password);
+                                        }
+                                    }
+                                }
+                                catch (Exception ex)
+                                {
+                                    TreatmentController._logDSI.ErrorFormat("An error occurred while starting dental share download process {0}. {1}", downloadClientPath, ex);
+                                    DentalGUIHelper.SolverenNotification.Show("Dentalshare.DownloadClientStartupError", "Error", MessageBoxImage.Error, true);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
     }
 
         private void Instance_ProjectStatusUpdated(System.Guid projectGuid, string statusInfoId)
@@ -798,7 +947,7 @@ namespace DentalDB.Controllers
         private IDictionary<string, ToothWorkParams> _toothWorkFormList = new Dictionary<string, ToothWorkParams>();
         private Dictionary<WorkDefinition, CustomWorkDefinition> _persistedCWDCache = new Dictionary<WorkDefinition, CustomWorkDefinition>();
         private Dictionary<TextualParameter, ParamTextValue> _projectTextualParameterCache = new Dictionary<TextualParameter, ParamTextValue>();
-        private ProductionModes _currProductionMode = ProductionModes.PROD;
+        private ProductionModes _currProductionMode = ProductionModes.Normal;
         private IDictionary<string, CustomWorkDefinition> _customDefinitions = new Dictionary<string, CustomWorkDefinition>();
         Dictionary<DentalDB.DataAccess.Model.Practice, Dictionary<string, Double>> _uncommittedChangesNumeric = new Dictionary<DataAccess.Model.Practice, Dictionary<string, Double>>();
         Dictionary<DentalDB.DataAccess.Model.Practice, Dictionary<string, ParamTextValue>> _uncommittedChangesTextual = new Dictionary<DataAccess.Model.Practice, Dictionary<string, ParamTextValue>>();

@@ -12,10 +12,7 @@ using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
-using DentalDB.DentalObjects.Adapters;
-using DentalDB.DentalObjects.Constants;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.DentalObjects.Customer;
 using DentalDB.Import.Common;
 using DentalDB.Import.iTero;
 using DentalDB.Import.iTero.Model;
@@ -23,14 +20,7 @@ using DentalDB.ToothWorkSelection.Controllers;
 using DentalDB.Trios;
 using DentalDB.Views;
 using DentalDB.Views.Interfaces;
-using DentalDB.Views.Interfaces.Customer;
-using DentalDB.Views.Model;
-using MissingFieldsEditor;
 using DentalConfig.FileFilters;
-using DentalConfig.Utils.Types;
-using DentalDB.Controllers.DataStream;
-using DentalDB.DentalObjects.Controllers.DataStream;
-using DentalDB.DentalObjects.Customer.Unity;
 using log4net;
 
 namespace DentalDB.Controllers
@@ -467,15 +457,6 @@ namespace DentalDB.Controllers
 			}
 		}
 
-		/// <summary>
-		/// async void without an await runs synchronously. It is only the event-handler signature,
-		/// and the real work is put on the dispatcher.
-		/// </summary>
-		private async void OnIteroProjectArrived(object sender, ProjectArrivedEventArgs e)
-		{
-			OnIteroProjectArrivedCore(e);
-		}
-		
 		private void OnIteroProjectArrivedCore(ProjectArrivedEventArgs e)
 		{
 			_logSI01.DebugFormat("queueing itero project for import: {0}", e.ProjectFileName);
