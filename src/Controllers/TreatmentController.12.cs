@@ -21,7 +21,6 @@ using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.DentalObjects.CostCalculator;
 using DentalDB.DentalObjects.Utils.Caching;
 using DentalDB.Import.Common;
 using DentalDB.ToothWorkSelection;
@@ -39,9 +38,7 @@ using solverenScanManager;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.Persister.Persisters;
-using DentalDB.ScanImport01;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
-using NetworkCopying;
 
 namespace DentalDB.Controllers
 {

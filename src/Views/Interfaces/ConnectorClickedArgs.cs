@@ -1,13 +1,3 @@
-using DentalDB.Controllers;
-using DentalDB.ViewModels;
-using MigraDoc.DocumentObjectModel;
-using System.Windows;
-using System.Windows.Controls;
-using RalteLin.Share.ViewModels;
-using DentalDB.ToothWorkSelection;
-using RalteLin.Controls;
-using DentalDB.Base.WorkParameters.Model.Features;
-
 namespace DentalDB.Views.Interfaces
 {
     /// <summary>
