@@ -269,5 +269,53 @@ namespace DentalDB
         public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
 
         #endregion
+
+        #region Treatment editor: save, import and open
+
+        /// <summary>
+        /// A MushBite antagonist with work in both jaws needs one jaw of only antagonist or healthy
+        /// teeth before the job is saved.
+        /// </summary>
+        public bool MakeScanModeValidationOnTeeth { get; set; }
+
+        /// <summary>
+        /// Offer to add the antagonist teeth when a new single-jaw job is saved.
+        /// </summary>
+        public bool AskForAutoCompletitionAntagonist { get; set; }
+
+        public bool FullDentureShowSingleJawDenturesNotSupportedNotification { get; set; }
+
+        /// <summary>
+        /// Ending of the preview image written beside a saved project file (base name + postfix).
+        /// </summary>
+        public string TreatmentPreviewPostfix { get; set; }
+
+        /// <summary>
+        /// Name of the tooth-work parameter that holds a die's description (multi-die jobs).
+        /// </summary>
+        public string DieTextualParameterName { get; set; }
+
+        /// <summary>
+        /// The folder the projects received through DentalShare are stored in.
+        /// </summary>
+        public string DataStoragePathReceived { get; set; }
+
+        /// <summary>
+        /// An opened job made with an outdated material configuration is updated (after asking)
+        /// instead of only being checked.
+        /// </summary>
+        public bool AutoUpdateOutdatedMaterialConfiguration { get; set; }
+
+        /// <summary>
+        /// Ids of the import plugins whose jobs open without the completeness warning.
+        /// </summary>
+        public System.Collections.Generic.List<string> CompletenessWarningDisabledPluginIds { get; set; } = new System.Collections.Generic.List<string>();
+
+        public bool IsCompletenessWarningDisabled(string pluginId)
+        {
+            return CompletenessWarningDisabledPluginIds != null && CompletenessWarningDisabledPluginIds.Contains(pluginId);
+        }
+
+        #endregion
     }
 }

@@ -220,7 +220,7 @@ namespace DentalDB.Controllers
                   ValuedTextualTreatmentParameter ap = _workingCopy.TreatmentParameterList.FirstOrDefault(b => b.ParameterString == ANTAGONIST_MARKER);
                   if (ap != null)
                   {
-                    ((ValuedAbstractTreatmentParameter)ap).Value = new TextualTreatmentParameterValue { Parameter = ap.Parameter, ShortName = selectedAntagonist };
+                    ap.Value = new TextualTreatmentParameterValue { Parameter = ap.Parameter, ShortName = selectedAntagonist };
                   }
                 }
                 // Reads the view again so the copy reflects the added antagonist teeth.

@@ -72,7 +72,7 @@ namespace DentalDB.Controllers
             {
                 // In normal mode only the mesial connector flag is taken from the view; in every
                 // other mode the die description is written into a textual parameter instead.
-                if (CurrentProductionMode == ProductionModes.NormalMode)
+                if (CurrentProductionMode == ProductionModes.Normal)
                 {
                     var hasMesialConnector = _treatmentView.IsSetMesialConnector(tw.ToothId);
                     tw.MesialConnector = hasMesialConnector;

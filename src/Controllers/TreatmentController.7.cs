@@ -83,7 +83,7 @@ namespace DentalDB.Controllers
                             importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectTypeSelectionRequired"];
                             importSettings.ImportInfo.ConflictResolveAction = () =>
                                 {
-                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
+                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
                                     switch (selectedProjectType)
                                     {
                                         case 0:
@@ -110,7 +110,7 @@ namespace DentalDB.Controllers
                         // The blocking path asks the same question but uses the answer directly,
                         // without recursion. Index 0 is Standard, 1 is the Lite/recipient-material
                         // type, and anything else cancels.
-                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
+                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
                         switch (choice)
                         {
                             case 0:
@@ -630,7 +630,7 @@ namespace DentalDB.Controllers
         /// </summary>
         private Laboratory GetLabForImportedTreatment(DentalProjectImportInfos dpLoader)
         {
-            var dentalProjectFile = dpLoader.DentalProjectUri;
+            var dentalProjectFile = dpLoader.ProjectFileName;
 
             FileInfo fi = new FileInfo(dentalProjectFile);
             string[] folderStructure = fi.DirectoryName.Split(Path.DirectorySeparatorChar);

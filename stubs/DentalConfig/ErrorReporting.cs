@@ -30,6 +30,21 @@ namespace DentalConfig
         }
 
         /// <summary>
+        /// Reports an exception; a silent report (the user was told already) is only kept with the
+        /// session's events and written to the trace.
+        /// </summary>
+        public static void HandleException(Exception exception, bool silent)
+        {
+            if (!silent)
+            {
+                HandleException(exception);
+                return;
+            }
+            AddSessionEvent("Error: " + exception.Message);
+            System.Diagnostics.Trace.WriteLine(GenerateReportErrorInfoString(exception.ToString(), null));
+        }
+
+        /// <summary>
         /// The text of an error report: the title, the time, the program and the machine, and the
         /// given values (key: value, one a line).
         /// </summary>

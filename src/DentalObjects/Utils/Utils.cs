@@ -43,5 +43,24 @@ namespace DentalDB.DentalObjects.Utils
                 return OpResult.FromError<MaterialFilterDefinition>(ExpandExceptionMessage(ex));
             }
         }
+
+        /// <summary>
+        /// True when the text is a path: not empty, no characters that paths may not hold.
+        /// </summary>
+        public static bool IsValidPath(string path)
+        {
+            if (string.IsNullOrWhiteSpace(path) || path.IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0)
+            {
+                return false;
+            }
+            try
+            {
+                return System.IO.Path.GetFullPath(path) != null;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -10,5 +10,11 @@ namespace DentalDB.Persister.Loader
         public string LaboratoryName { get; set; }
 
         public string PracticeName { get; set; }
+
+        /// <summary>
+        /// Set by the lab choice: the project goes into the default lab and is stored as a job made
+        /// here, not as an imported one.
+        /// </summary>
+        public bool IsProjectImportedFromCadDataAndShallBeHandledAsLocallyCreated { get; set; }
     }
 }

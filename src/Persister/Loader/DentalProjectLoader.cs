@@ -107,7 +107,7 @@ namespace DentalDB.Persister.Loader
                     t.RecordId = existing.RecordId;
                 }
             }
-            if (string.IsNullOrEmpty(t.ImportedFromPath))
+            if (string.IsNullOrEmpty(t.ImportedFromPath) && !infos.IsProjectImportedFromCadDataAndShallBeHandledAsLocallyCreated)
             {
                 t.ImportedFromPath = file;
             }

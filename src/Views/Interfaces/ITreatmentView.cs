@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using DentalDB.Base.WorkParameters.Model.Treatment;
@@ -15,11 +16,11 @@ namespace DentalDB.Views.Interfaces
     /// </summary>
     public interface ITreatmentView : INotifyPropertyChanged
     {
-        Patient Patient { set; }
+        Patient Patient { get; set; }
 
-        Practice Practice { set; }
+        Practice Practice { get; set; }
 
-        Technician Technician { set; }
+        Technician Technician { get; set; }
 
         /// <summary>
         /// Shows the dialog inside the main window, hiding the treatment view when asked to.
@@ -42,5 +43,36 @@ namespace DentalDB.Views.Interfaces
         /// Raised when the user edits the description of a die (multi-die jobs).
         /// </summary>
         event Action<string, IDieUnit> DieDescriptionChanged;
+
+        DateTime Date { get; }
+
+        string Notes { get; }
+
+        long TrayNo { set; }
+
+        /// <summary>
+        /// True when the connector on the mesial side of the tooth is set.
+        /// </summary>
+        bool IsSetMesialConnector(string toothId);
+
+        /// <summary>
+        /// The description the user gave the die (multi-die jobs).
+        /// </summary>
+        string GetDieDescriptionForDieId(string dieId);
+
+        /// <summary>
+        /// Writes the tooth arc as a preview image; the path has no extension yet.
+        /// </summary>
+        void SaveToothArcToFile(string pathWithoutExtension);
+
+        /// <summary>
+        /// The window the view lies in, as the owner of dialogs.
+        /// </summary>
+        Window GetWindow();
+
+        /// <summary>
+        /// True when every die id lies on the die plate.
+        /// </summary>
+        bool IsToothIdsFitsMultidie(List<int> dieIds);
     }
 }
