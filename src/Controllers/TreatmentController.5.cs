@@ -248,13 +248,13 @@ namespace DentalDB.Controllers
           bool allProsteticTeethIsLower = prostheticToothList.Any(x => x.ToothId.StartsWith("3") || x.ToothId.StartsWith("4"));
 
           // Mixed jobs like upper FD and lower MD are not allowed by C2D and will trigger this notification, independently of the background job
-          bool singleProsteticJawDentureIsOk = !(allProsteticTeethIsLower == allProsteticTeethIsUpper);
+          bool singleProsteticJawDentureIsOk = (allProsteticTeethIsLower == allProsteticTeethIsUpper);
 
           // True when prosthetic teeth exist and the job also contains teeth of another work type.
           bool allProsteticTotalTeethIsProstheticInJob = (allProsteticTeethIsLower || allProsteticTeethIsUpper) && _workingCopy.ToothList.Except(prostheticToothList).Any();
 
-          // Because the flag above is false with no prosthetic teeth at all, a job with none still
-          // shows the single-jaw notice whenever this setting is on.
+          // The flag above is false only when prosthetic teeth sit in one jaw alone; jobs without
+          // prosthetic teeth or with them in both jaws get no single-jaw notice.
           if (!singleProsteticJawDentureIsOk && allProsteticTotalTeethIsProstheticInJob)
           {
             DentalGUIHelper.SolverenNotification.Show("DentalDB.FullDenture.SingleAndMixedDentureNotSupported", "Warning.Title", MessageBoxImage.Warning, true);

@@ -162,7 +162,7 @@ namespace DentalDB.Controllers
         {
             // A technician is only required when the setting demands it and the case was not
             // imported; imported cases may be saved without one.
-            var hasTechnician = (Config.ApplicationSettings.TechnicianSelectionRequired &&
+            var hasTechnician = (Config.ApplicationSettings.TechnicianSelectionRequired && _workingCopy != null &&
                 _workingCopy.IsImported == false) ? _treatmentView.Technician != null : true;
             return _treatmentView.Practice != null &&
                 _treatmentView.Patient != null &&
@@ -425,10 +425,10 @@ namespace DentalDB.Controllers
 
             var index = MultiMessageBox.Show(ConfigBase.Translation["FTP.SelectServer2Upload"], items);
             // The cancel entry is appended last, so an index equal to the last position means the
-            // user cancelled; any other index maps straight onto ftpSettingsList because the items
-            // were built in the same order. Example: with 3 servers there are 4 items, and index 3
-            // returns null.
-            if (index == items.Count - 1)
+            // user cancelled, as does a box closed without a choice (-1); any other index maps
+            // straight onto ftpSettingsList because the items were built in the same order.
+            // Example: with 3 servers there are 4 items, and index 3 returns null.
+            if (index < 0 || index >= items.Count - 1)
                 return null;
             else
                 return ftpSettingsList[index];

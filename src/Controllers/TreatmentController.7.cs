@@ -912,8 +912,9 @@ namespace DentalDB.Controllers
                     return false;
             }
 
-            // Release lock for old treatment
-            ReleaseLock();
+            // Release lock for old treatment; reopening the same job keeps the lock just taken.
+            if (CurrentTreatment == null || CurrentTreatment.RecordId != t.RecordId)
+                ReleaseLock();
 
             bool needsTreatmentSaveUpdate = false;
 
@@ -965,8 +966,6 @@ namespace DentalDB.Controllers
             // cancelling it does not bring the prompt back.
             if (t.Practice.IsDataCompletionRequired)
             {
-                DAOFactory.PracticeDAO.Update(t.Practice);
-
                 // The practice and lab are added to the cached lists if they are missing, so the
                 // dialog edits the instance the UI shows.
                 int labIndex = _model.LabList.IndexOf(t.Practice.Laboratory);
@@ -985,6 +984,7 @@ namespace DentalDB.Controllers
                 lab.PracticeList[practiceIndex].IsDataCompletionRequired = false;
 
                 t.Practice.IsDataCompletionRequired = false;
+                DAOFactory.PracticeDAO.Update(t.Practice);
 
                 PracticeController pControler = new PracticeController(lab, _model);
                 EditPractice dialogFormEditPractice = new EditPractice(t.Practice.Laboratory, lab.PracticeList[practiceIndex], pControler, "ScanImportCommon.CompleteNewClientData");
