@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
+using DentalDB.DentalObjects;
+using DentalDB.Persister.Loader;
+using DentalDB.Persister.Persisters;
+using DentalDB.Utils;
+using DentalDB.Utils.FTP;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DentalDB.Tests
+{
+    /// <summary>
+    /// What the treatment editor's save, transfer and import (TreatmentController.5-7) rest on.
+    /// </summary>
+    [Collection("Database")]
+    public class TreatmentEditorTests
+    {
+        [Fact]
+        public void CustomInfoFieldHistoryKeepsTheLatestDistinctValuesInTheRegistry()
+        {
+            string key = @"Software\DentalCAD\DentalDB\MRU\WorkParams\Test" + Guid.NewGuid().ToString("N") + @"\Color";
+            try
+            {
+                HistoryManager history = HistoryManager.Create(key, 2);
+                Assert.Empty(history.HistoryEntries);
+                history.Add("A1");
+                history.Add("B2");
+                history.Add("A1");
+                history.Add("C3");
+                history.Save();
+
+                Assert.Equal(new[] { "C3", "A1" }, HistoryManager.Create(key, 2).HistoryEntries.ToArray());
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(key, false);
+            }
+        }
+
+        [Fact]
+        public void FtpServerListNamesSettingsFilesBesideItAndIsNullWhenMissing()
+        {
+            string list = TestFiles.Write("ftp.xml", "<FTPConfigs><FTPConfig Keyword='' FileName='default.ftp' />"
+                + "<FTPConfig Keyword='Mill' FileName='/srv/mill.ftp' Description='Milling centre' /></FTPConfigs>");
+
+            var servers = FTPConfigSelector.GetAvailFTPConfigDescriptors(list);
+
+            Assert.Equal(Path.Combine(Path.GetDirectoryName(list), "default.ftp"), servers[0].FileName);
+            Assert.Equal("Mill", servers[1].Keyword);
+            Assert.Equal("/srv/mill.ftp", servers[1].FileName);
+            Assert.Null(FTPConfigSelector.GetAvailFTPConfigDescriptors(list + ".missing"));
+        }
+
+        [Fact]
+        public void ProjectChosenAsLocalByTheLabChoiceIsNotMarkedImported()
+        {
+            Config.ApplicationSettings.DataStoragePath = TestFiles.Folder();
+            var model = new LabModel();
+            string error;
+            var lab = new Laboratory { LaboratoryName = "Lab " + Guid.NewGuid() };
+            model.AddLaboratory(lab, out error);
+            var practice = new Practice { PracticeName = "Smile" };
+            model.AddPractice(lab, practice, out error);
+            var job = new Treatment { Practice = practice, Patient = model.AddPatient(practice, "Ann", "Lee", null, out error), TrayNo = 4, ProjectGUID = Guid.NewGuid() };
+            job.AddToothWork(new ToothWork { ToothId = "21", WorkTypeString = "Crown", MaterialString = "Zirconia" });
+            Assert.True(new DentalProjectPersister(job, "2026-12-13", "DentalDB").Save().Success);
+            string warnings = "";
+
+            Treatment imported = new DentalProjectLoader().LoadTreatment(job.GetProjectFullName(), infos => lab, null, null, ref warnings);
+            Treatment local = new DentalProjectLoader().LoadTreatment(job.GetProjectFullName(),
+                infos => { infos.IsProjectImportedFromCadDataAndShallBeHandledAsLocallyCreated = true; return lab; }, null, null, ref warnings);
+
+            Assert.True(imported.IsImported);
+            Assert.False(local.IsImported);
+        }
+    }
+}
