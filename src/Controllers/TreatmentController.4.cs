@@ -9,25 +9,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DentalGUIHelper;
 using NHibernate;
-using ParameterContainers;
 using NHIQuery = NHibernate.IQuery;
 
 using DentalConfig;
-using DentalConfig.ConfigEnums;
 using DentalConfig.FileFilters;
 using DentalConfig.Utils;
 using DentalDB.Configuration;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
-using DentalDB.DataAccess.Model.Practices.Scanner_setups;
-using DentalDB.DataAccess.Model.Reporting;
-using DentalDB.DataAccess.Model.Scanner_setups;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.DentalObjects.Parsers.ToothSelection;
-using DentalDB.DentalObjects.Parsers.ToothWorkSelection.Graphics;
-using DentalDB.DentalObjects.Parsers.ToothWorkSelection.Text;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.DentalObjects.Utils.Caching;
 using DentalDB.Import.Common;
@@ -35,16 +27,12 @@ using DentalDB.Import.iTero;
 using DentalDB.Import.iTero.Model;
 using DentalDB.ThreeM;
 using DentalDB.ToothWorkSelection.Views;
-using DentalDB.ToothWorkSelection.Views.Models;
 using DentalDB.Trios;
-using PluginConnector;
-using TransactionHelpers;
 using DentalDB.ToothWorkSelection.Controllers;
 using DentalDB.Views;
 using DentalDB.Views.Interfaces;
 using DentalDB.E4D;
 
-using WorkFlowStep = DentalDB.CommonStrings;
 
 namespace DentalDB.Controllers
 {
@@ -81,7 +69,7 @@ namespace DentalDB.Controllers
                     if (defaultLab == null)
                     {
                         var message = "Could not obtain default lab.";
-                        ConfigBase.Translation.TryTranslate("ScanImport01.LabMissing", out message);
+                        ConfigBase.Translation.TryTranslate("ScanImport01.LabMissing", ref message);
                         SolverenMessageBox.Show(message);
                         return;
                     }
@@ -103,7 +91,7 @@ namespace DentalDB.Controllers
 							case ImportStatus.Warning:
 							
 								message = "Treatment draft was created from i-Tero file {0}. Some data may not be proceeded and therefore are missing in project:\n{1}";
-								ConfigBase.Translation.TryTranslate("ScanImport01.ImportedWithWarnings", out message);
+								ConfigBase.Translation.TryTranslate("ScanImport01.ImportedWithWarnings", ref message);
 								SolverenMessageBox.Show(string.Format(message, sourceFile, details), ConfigBase.Translation["Warning"], MessageBoxButton.OK, MessageBoxImage.Exclamation);
 								break;
 
@@ -127,7 +115,7 @@ namespace DentalDB.Controllers
                         {
                             case ImportStatus.Failed:
                                 message = "An error occurred while creating job from iTero project.";
-                                ConfigBase.Translation.TryTranslate("ScanImport01.ImportFailed", out message);
+                                ConfigBase.Translation.TryTranslate("ScanImport01.ImportFailed", ref message);
                                 break;
                         }
                         // The message stays empty for any status other than Failed, so no box is
@@ -186,8 +174,8 @@ namespace DentalDB.Controllers
                 }
             }
 
-            // History is cleared before the imported item is added, so it becomes the first and
-            // only history entry.
+            // The per-job undo and change tracking is cleared before the imported item becomes
+            // current (as an unsaved job: its RecordId is 0).
             ClearHistory();
 
             ErrorReporting.AddSessionEvent("Treatment manually imported using scanimport01");
@@ -206,7 +194,7 @@ namespace DentalDB.Controllers
             // Completes the imported data before it becomes current, so SetCurrentTreatment sees
             // the completed treatment.
             CompleteImportedTreatmentData(newItem);
-            SetCurrentTreatment(newItem, addToHistory: true, isProcessingHistoryitem: false);
+            SetCurrentTreatment(newItem, false, false);
             // Launch stays disabled for a newly imported job; it is enabled again by an explicit
             // save.
             CanClickLaunchButton = false;
@@ -297,7 +285,7 @@ namespace DentalDB.Controllers
                 if (defaultLab == null)
                 {
                     var message = "Could not obtain default lab.";
-                    ConfigBase.Translation.TryTranslate("ScanImport02.LabMissing", out message);
+                    ConfigBase.Translation.TryTranslate("ScanImport02.LabMissing", ref message);
                     SolverenMessageBox.Show(message);
                     return;
                 }
@@ -380,7 +368,7 @@ namespace DentalDB.Controllers
                 transaction.Commit();
             }
             CompleteImportedTreatmentData(newItem);
-            SetCurrentTreatment(newItem, addToHistory: true, isProcessingHistoryitem: false);
+            SetCurrentTreatment(newItem, false, false);
             CanClickLaunchButton = false;
             _materialParamCache = new TreatmentMaterialParameterCache();
             ToothWorkParams.ResetFilter();
@@ -451,7 +439,7 @@ namespace DentalDB.Controllers
                 if (defaultLab == null)
                 {
                     var message = "Could not obtain default lab.";
-                    ConfigBase.Translation.TryTranslate("ScanImport03.LabMissing", out message);
+                    ConfigBase.Translation.TryTranslate("ScanImport03.LabMissing", ref message);
                     SolverenMessageBox.Show(message);
                     return;
                 }
@@ -555,7 +543,7 @@ namespace DentalDB.Controllers
                 transaction.Commit();
             }
             CompleteImportedTreatmentData(newItem);
-            SetCurrentTreatment(newItem, addToHistory: true, isProcessingHistoryitem: false);
+            SetCurrentTreatment(newItem, false, false);
             CanClickLaunchButton = false;
             _materialParamCache = new TreatmentMaterialParameterCache();
             ToothWorkParams.ResetFilter();
@@ -633,7 +621,7 @@ namespace DentalDB.Controllers
                 if (defaultLab == null)
                 {
                     var message = "Could not obtain default lab.";
-                    ConfigBase.Translation.TryTranslate("ScanImport04.LabMissing", out message);
+                    ConfigBase.Translation.TryTranslate("ScanImport04.LabMissing", ref message);
                     SolverenMessageBox.Show(message);
                     return;
                 }
@@ -731,7 +719,7 @@ namespace DentalDB.Controllers
                 transaction.Commit();
             }
             CompleteImportedTreatmentData(newItem);
-            SetCurrentTreatment(newItem, addToHistory: true, isProcessingHistoryitem: false);
+            SetCurrentTreatment(newItem, false, false);
             CanClickLaunchButton = false;
             _materialParamCache = new TreatmentMaterialParameterCache();
             ToothWorkParams.ResetFilter();

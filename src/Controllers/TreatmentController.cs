@@ -17,7 +17,6 @@ using Itenso.Windows.Controls.ListViewLayout;
 using DBDentalShareConnector;
 using System.Windows.Threading;
 using System.Data;
-using DentalConfig.Extensions;
 using DentalDB.ToothWorkSelection.Controllers;
 using DentalDB.ToothWorkSelection.Views;
 using DentalDB.Import.iTero;
@@ -25,10 +24,7 @@ using DentalDB.Import.iTero.Model;
 using DentalDB.Utils.Duplicate;
 using DentalDB.Utils.Filter.WorkTypeParameter;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
-using DentalDB.Import.Common.ExportExt;
 using DentalDB.DentalObjects.Utils.Caching;
-using DentalDB.DentalObjects.Model.Stats;
-using DentalDB.DentalObjects.Model.Stats.Ownership;
 using DentalDB.ThreeM;
 using DentalDB.Trios;
 using DentalDB.E4D;
@@ -36,7 +32,6 @@ using PdfSharp;
 using System.Collections.Concurrent;
 using System.Windows.Shapes;
 using WpfFTP;
-using DentalDB.Base.WorkParameters.Model.Treatment.Parameters.Textual;
 using System.Diagnostics.CodeAnalysis;
 using DBDentalShareConnector.Model;
 using DentalDB.Utils.FTP;
@@ -44,7 +39,6 @@ using DentalDB.DentalObjects.Model.Treatment;
 using DentalDB.DentalObjects.Model.Treatment.Parameters;
 using DentalDB.DentalObjects.Model.Treatment.Parameters.Dependent;
 using GalaSoft.MvvmLight.Command;
-using DentalDB.ImplantPlanning;
 
 namespace DentalDB.Controllers
 {
