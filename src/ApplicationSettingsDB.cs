@@ -216,6 +216,51 @@ namespace DentalDB
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
         /// </summary>
         public string SolverenViewer3DPathRooted { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport01ImportMode ScanImport01WatchDirImportMode { get; set; }
+
+        public string iTeroMappingDB { get; set; }
+
+        public int ScanImport01SleepForMsBeforeImport { get; set; }
+
+        public bool ScanImport01DeleteSourceProjectAfterImport { get; set; }
+
+        public string ScanImport02WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport02ImportMode ScanImport02WatchDirImportMode { get; set; }
+
+        /// <summary>
+        /// Extensions (".xml", ".zip") of the 3M case files taken in direct mode and by the toolbar command.
+        /// </summary>
+        public System.Collections.Generic.List<string> ScanImport02DirectModeExtensions { get; set; } = new System.Collections.Generic.List<string>();
+
+        public string ThreeMMappingDB { get; set; }
+
+        public int ScanImport02SleepForMsBeforeImport { get; set; }
+
+        public string ScanImport02BackupDirForImportedProjects { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03ImportMode { get; set; }
+
+        public string ScanImport03WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDirImportMode { get; set; }
+
+        public string ScanImport03WatchDir2 { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDir2ImportMode { get; set; }
+
+        public string TriosMappingDB { get; set; }
+
+        public string ScanImport03BackupDirForImportedProjects { get; set; }
+
+        public string ScanImport04WatchDir { get; set; }
+
+        public string E4DMappingDB { get; set; }
+
+        public string ScanImport04BackupDirForImportedProjects { get; set; }
+
+        public int DentalProjectAutoImportSleepForMsBeforeImport { get; set; }
         #endregion
     }
 }

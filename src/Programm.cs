@@ -433,7 +433,7 @@ namespace DentalDB
         window.DoForceDentalProjectImportOrLoad();
 
         // Import mode Never overrides the ScanImport03 enabled flag.
-        if (Config.ApplicationSettings.ScanImport03ImportMode == ScanImport03ImportMode.Never)
+        if (Config.ApplicationSettings.ScanImport03ImportMode == ScanImport03ImportMode.None)
         {
           Config.ApplicationSettings.ScanImport03Enabled = false;
         }

@@ -93,7 +93,7 @@ namespace DentalDB.Controllers
                     // changes made during conversion do not run TreatmentView_PropertyChanged; it
                     // is attached again right after.
                     _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                    newItem = iTeroConverter.Convert(_model, defaultLab, out eStatus, out details);
+                    newItem = iTeroConverter.Convert(_model, defaultLab, ref eStatus, ref details);
                     _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
                     if (newItem != null)
 					{
@@ -304,7 +304,7 @@ namespace DentalDB.Controllers
                 var eStatus = ImportStatus.Failed;
                 string details = "";
                 _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                newItem = converter.Convert(_model, defaultLab, out eStatus, out details);
+                newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details);
                 _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
 
                 if (newItem != null)
@@ -464,7 +464,7 @@ namespace DentalDB.Controllers
                 // and the failure path shows that text.
                 try
                 {
-                    newItem = converter.Convert(_model, defaultLab, out eStatus, out details, _logSI03);
+                    newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details, _logSI03);
                 }
                 catch (TriosImportScanDataFormatDetectionError)
                 {
@@ -646,7 +646,7 @@ namespace DentalDB.Controllers
                 // failure message instead of an unhandled exception.
                 try
                 {
-                    newItem = converter.Convert(_model, defaultLab, out eStatus, out details);
+                    newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details);
                 }
                 catch (Exception ex)
                 {

@@ -10,10 +10,17 @@ namespace DentalDB.Import.Common
     public static class ImportManager
     {
         private static readonly Dictionary<string, IImportNotificationController> _controllers = new Dictionary<string, IImportNotificationController>();
-        private static readonly Dictionary<string, Func<IImportNotificationController>> _factories = new Dictionary<string, Func<IImportNotificationController>>();
+        private static readonly Dictionary<string, Func<IImportNotificationController>> _factories = new Dictionary<string, Func<IImportNotificationController>>
+        {
+            { "ScanImport01", () => new iTero.IteroNotificationController() },
+            { "ScanImport02", () => new ThreeM.ThreeMNotificationController() },
+            { "ScanImport03", () => new Trios.TriosNotificationController() },
+            { "ScanImport04", () => new E4D.E4DNotificationController() },
+            { "ScanImportDP", () => new ImportDP.DentalProjectNotificationController() }
+        };
 
         /// <summary>
-        /// Tells how the list of an importer is made; it is made when first asked for.
+        /// Tells how the list of another importer (DentalShare's) is made; it is made when first asked for.
         /// </summary>
         public static void Register(string importerId, Func<IImportNotificationController> factory)
         {

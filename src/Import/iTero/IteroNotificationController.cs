@@ -1,0 +1,20 @@
+using DentalDB.Import.Common;
+
+namespace DentalDB.Import.iTero
+{
+    /// <summary>
+    /// The notification list of the iTero import ("ScanImport01").
+    /// </summary>
+    public class IteroNotificationController : AImportNotificationController
+    {
+        public override string ScanImportName
+        {
+            get { return "iTero"; }
+        }
+
+        protected override string GetImporterId()
+        {
+            return "ScanImport01";
+        }
+    }
+}

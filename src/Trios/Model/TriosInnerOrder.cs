@@ -1,0 +1,7 @@
+namespace DentalDB.Trios.Model
+{
+    public class TriosInnerOrder
+    {
+        public TriosRestorationOrder RestorationOrder { get; set; }
+    }
+}
