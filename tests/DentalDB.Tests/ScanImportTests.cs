@@ -94,6 +94,7 @@ namespace DentalDB.Tests
         public void WatcherReportsACaseDroppedIntoItsFolder()
         {
             string folder = TestFiles.Folder();
+            Directory.CreateDirectory(Path.Combine(folder, "case"));
             using (var watcher = new E4DSystemWatcher(folder))
             {
                 var arrived = new List<string>();

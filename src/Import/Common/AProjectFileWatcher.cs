@@ -38,8 +38,9 @@ namespace DentalDB.Import.Common
             if (_watcher == null)
             {
                 _watcher = new FileSystemWatcher(WatchDir) { IncludeSubdirectories = true };
-                _watcher.Created += (s, e) => Report(e.FullPath);
-                _watcher.Renamed += (s, e) => Report(e.FullPath);
+                _watcher.Created += (s, e) => Arrived(e.FullPath);
+                _watcher.Changed += (s, e) => Arrived(e.FullPath);
+                _watcher.Renamed += (s, e) => Arrived(e.FullPath);
                 _watcher.EnableRaisingEvents = true;
             }
             foreach (string file in Directory.GetFiles(WatchDir, "*", SearchOption.AllDirectories).OrderBy(f => f))
@@ -77,6 +78,22 @@ namespace DentalDB.Import.Common
         {
             string relative = file.Substring(WatchDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length).Trim(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             return relative.Count(c => c == Path.DirectorySeparatorChar || c == Path.AltDirectorySeparatorChar);
+        }
+
+        /// <summary>
+        /// A new case folder may be filled before it is watched itself, so its files are looked at too.
+        /// </summary>
+        private void Arrived(string path)
+        {
+            if (Directory.Exists(path))
+            {
+                foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
+                {
+                    Report(file);
+                }
+                return;
+            }
+            Report(path);
         }
 
         private void Report(string file)
