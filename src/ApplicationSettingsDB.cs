@@ -268,6 +268,40 @@ namespace DentalDB
         /// </summary>
         public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
 
+        public bool AllowImport { get; set; }
+
+        public bool ForceSoftwareRenderingMode { get; set; }
+
+        /// <summary>
+        /// The database file lies in the data storage folder (copied there from the program's
+        /// template on first use) instead of the program's db folder.
+        /// </summary>
+        public bool UserCADDataDirAsDBLocation { get; set; }
+
+        /// <summary>
+        /// Database cleanup at start: CleanTreatmentFull turns on both steps below.
+        /// </summary>
+        public bool CleanTreatmentFull { get; set; }
+
+        public bool CleanupTreatmentTree { get; set; }
+
+        public bool CleanupTreatmentParameters { get; set; }
+
+        public bool AllowFallbackToMaterialIconsFromFolder { get; set; }
+
+        public string TreatMaterialPropertyValueAsNoSelection { get; set; }
+
+        public string MaterialPostfixIgnoreCheckUnsetPropertyValueFor { get; set; }
+
+        public bool TreatmentListIsClientChecked { get; set; }
+
+        /// <summary>
+        /// No language file is loaded: the texts show their translation keys.
+        /// </summary>
+        public bool ShowStringsUntranslated { get; set; }
+
+        public bool UseWindowBackgroundFromStyleFirst { get; set; }
+
         #endregion
     }
 }

@@ -21,5 +21,23 @@ namespace DentalDB
         {
             get { return _applicationSettings; }
         }
+
+        /// <summary>
+        /// Checks that the folder of the construction (CAD) data exists or can be created, and can
+        /// be written; otherwise tells the user and returns false.
+        /// </summary>
+        public static bool VerifyAccessRightsCADDataDir()
+        {
+            return VerifyAccessRights(ApplicationSettings.DataStoragePath);
+        }
+
+        /// <summary>
+        /// Checks that the folder of the SQLite database file can be written.
+        /// </summary>
+        public static bool VerifyAccessRightsSQLiteDB(string databaseFile)
+        {
+            string directory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(databaseFile));
+            return VerifyAccessRights(directory);
+        }
     }
 }

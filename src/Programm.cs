@@ -13,7 +13,6 @@ using DentalConfig.Utils;
 using System.Text.RegularExpressions;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
-using DentalDB.View;
 using DentalDB.DentalObjects.Utils;
 using System.ComponentModel;
 using System.Collections;
@@ -566,9 +565,7 @@ namespace DentalDB
             Regex regex = new Regex(@"(Data Source=)((.*?/|.*?\\)?([^\./|^\.\\]+)(?:\.([^\\]*)|));");
 
             var match = regex.Match(sqlsettings.ConnectionString);
-            // A regex with five capture groups always reports six groups, so this test does not
-            // show that the match succeeded.
-            if (match.Groups.Count == 6)
+            if (match.Success)
             {
               var path = match.Groups[2].Value;
               if (!Config.VerifyAccessRightsSQLiteDB(path))

@@ -9,6 +9,7 @@ namespace DentalConfig
     public static class ErrorReporting
     {
         private static readonly List<string> _sessionEvents = new List<string>();
+        private static readonly Dictionary<string, object> _metaData = new Dictionary<string, object>();
 
         /// <summary>
         /// Notes an event of this session; later error reports list the events.
@@ -42,6 +43,13 @@ namespace DentalConfig
             report.AppendLine("Operating system: " + Environment.OSVersion + (Environment.Is64BitOperatingSystem ? " (64-bit)" : ""));
             report.AppendLine("Runtime: " + Environment.Version + (Environment.Is64BitProcess ? " (64-bit process)" : ""));
             report.AppendLine("Machine: " + Environment.MachineName + ", user: " + Environment.UserName);
+            lock (_metaData)
+            {
+                foreach (KeyValuePair<string, object> value in _metaData)
+                {
+                    report.AppendLine(value.Key + ": " + value.Value);
+                }
+            }
             if (arguments != null)
             {
                 foreach (KeyValuePair<string, object> argument in arguments)
@@ -57,6 +65,54 @@ namespace DentalConfig
                 }
             }
             return report.ToString();
+        }
+
+        /// <summary>
+        /// Text of the message shown when an error report could not be made.
+        /// </summary>
+        public static string ErrorOccured
+        {
+            get { return ConfigBase.Translation["ErrorReporting.ErrorOccured"]; }
+        }
+
+        public static string ErrorReportHeader
+        {
+            get { return ConfigBase.Translation["ErrorReporting.ErrorReportHeader"]; }
+        }
+
+        /// <summary>
+        /// Starts the session: earlier session events are dropped.
+        /// </summary>
+        public static void OnApplicationStartup()
+        {
+            lock (_sessionEvents)
+            {
+                _sessionEvents.Clear();
+            }
+            AddSessionEvent("Application started");
+        }
+
+        /// <summary>
+        /// A value every later error report lists (e.g. the build).
+        /// </summary>
+        public static void AddMetaData(string key, object value)
+        {
+            lock (_metaData)
+            {
+                _metaData[key] = value;
+            }
+        }
+
+        /// <summary>
+        /// Reports an exception; a fatal one is noted as such in the report.
+        /// </summary>
+        public static void HandleException(Exception exception, bool fatal)
+        {
+            if (fatal)
+            {
+                AddSessionEvent("Fatal error");
+            }
+            HandleException(exception);
         }
     }
 }
