@@ -6,6 +6,7 @@ using DentalDB.Base.WorkParameters.DAO;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects.Utils;
+using DentalDB.ViewModels;
 using solverenScanManager;
 using Xunit;
 
@@ -73,6 +74,22 @@ namespace DentalDB.Tests
 
             Assert.False(File.Exists(altered));
             Assert.Equal(DefaultContent, WorkParamsInfoCache.Get(WorkParamsInfoHelper.ComputeHash(DefaultContent)));
+        }
+
+        [Fact]
+        public void MachinesOfAConfigurationFileAreListedWithTheStoredChoice()
+        {
+            string preferencesFile = Path.Combine(TestFiles.Folder(), "machines.xml");
+            var preferences = WorkParamsMachinePreferenceList.Load(preferencesFile).Result;
+            var first = new LocalWorkParamDescriptor("Standard", Config.ApplicationSettings.WorkParamsDB, preferences);
+            first.MachineList.Single(m => m.Name == "Print").IsSelected = false;
+            Assert.True(preferences.Save(preferencesFile));
+
+            var descriptor = new LocalWorkParamDescriptor("Standard", Config.ApplicationSettings.WorkParamsDB, WorkParamsMachinePreferenceList.Load(preferencesFile).Result);
+
+            Assert.Equal(new[] { "Mill", "Print" }, descriptor.MachineList.Select(m => m.Name));
+            Assert.Equal(new[] { true, false }, descriptor.MachineList.Select(m => m.IsSelected));
+            Assert.True(descriptor.IsMachineSelectionPossible);
         }
 
         [Fact]
