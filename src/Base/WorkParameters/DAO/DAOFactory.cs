@@ -237,7 +237,7 @@ namespace DentalDB.Base.WorkParameters.DAO
             {
                 parameter.Values.Add(new ParamTextValue { ShortName = Required(v, "ShortName"), Description = (string)v.Attribute("Description") });
             }
-            parameter.DefaultValue = Reference(e, "Default", parameter.FindValueById, false);
+            parameter.DefaultValue = Reference(e, "Default", parameter.FindValueById, true);
             foreach (XElement d in e.Elements("DependentParameter"))
             {
                 parameter.DependentParameterList.Add(ReadDependentParameter(d, parameter.ShortName));
@@ -284,7 +284,7 @@ namespace DentalDB.Base.WorkParameters.DAO
                         definition.NumericParams.Add(new NumericWorkTypeParameter
                         {
                             Parameter = parameter,
-                            Value = p.Attribute("Value") == null ? (double?)null : Number(p, "Value"),
+                            Value = Number(p, "Value"),
                             HiddenFromUser = Flag(p, "HiddenFromUser")
                         });
                     }
