@@ -69,6 +69,16 @@ namespace DentalDB
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
 
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
+
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
         public bool NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch { get; set; }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using DentalDB.DataAccess;
@@ -47,6 +48,17 @@ namespace DentalDB.Tests
             TreatmentDBWriter.GetInstance().Save(stored);
             Assert.Equal(target.Hash, DAOFactory.TreatmentDAO.GetItem(stored.RecordId).WorkParamsInfo.Hash);
             Assert.Null(new MaterialConfigurationSwitcher().SwitchMaterialConfiguration(stored, null, target));
+        }
+
+        [Fact]
+        public void LatestStoredDentalShareConfigurationOfAUserIsFound()
+        {
+            WorkParamsInfoHelper.Persist(new WorkParamsInfoDentalShare { Username = "lab1", DisplayName = "Old", Hash = "1", Date = new DateTime(2020, 1, 1) });
+            WorkParamsInfoHelper.Persist(new WorkParamsInfoDentalShare { Username = "lab1", DisplayName = "New", Hash = "2", Date = new DateTime(2021, 1, 1) });
+            WorkParamsInfoHelper.Persist(new WorkParamsInfoDentalShare { Username = "lab2", DisplayName = "Other", Hash = "3", Date = new DateTime(2022, 1, 1) });
+
+            Assert.Equal("2", DAOFactory.WorkParamsInfoDAO.GetLatestForUser("lab1").Hash);
+            Assert.Null(DAOFactory.WorkParamsInfoDAO.GetLatestForUser("nobody"));
         }
     }
 }
