@@ -22,11 +22,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
