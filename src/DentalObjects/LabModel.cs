@@ -81,6 +81,38 @@ namespace DentalDB.DentalObjects
             _workParams = workParams;
         }
 
+        /// <summary>
+        /// The practice of the multi-die orders: id Int32.MaxValue in the program's own laboratory
+        /// (hidden from the practice lists); created on first use.
+        /// </summary>
+        public Practice MultiDiePractice
+        {
+            get
+            {
+                Laboratory lab = DefaultLaboratory;
+                Practice practice = lab.PracticeList.FirstOrDefault(p => p.PracticeId == int.MaxValue);
+                if (practice == null)
+                {
+                    string exception;
+                    practice = new Practice { PracticeId = int.MaxValue, PracticeName = "MultiDie", PracticeLanguage = "" };
+                    AddPractice(lab, practice, out exception);
+                    if (exception.Length > 0)
+                    {
+                        throw new InvalidOperationException(exception);
+                    }
+                }
+                return practice;
+            }
+        }
+
+        /// <summary>
+        /// The stored order with the latest date, or null.
+        /// </summary>
+        public DataAccess.Model.Treatment.Treatment GetNewestTreatment()
+        {
+            return DAOFactory.TreatmentDAO.GetNewest();
+        }
+
         public void AddLaboratory(Laboratory lab, out string exception)
         {
             exception = string.Empty;

@@ -27,6 +27,14 @@ namespace DentalDB.DataAccess.DAO
         }
 
         /// <summary>
+        /// The order with the latest date, or null.
+        /// </summary>
+        public Treatment GetNewest()
+        {
+            return Query(session => session.CreateQuery("from Treatment t order by t.Date desc, t.RecordId desc").SetMaxResults(1).UniqueResult<Treatment>());
+        }
+
+        /// <summary>
         /// The order with the given project GUID, or null.
         /// </summary>
         public Treatment GetTreatmentByProjectGUID(Guid projectGuid)

@@ -377,6 +377,11 @@ namespace DentalDB.DataAccess.Model.Treatment
             return TreatmentParameterList.FirstOrDefault(p => p.ShortName == shortName);
         }
 
+        public bool HasUnSetTreatmentParams()
+        {
+            return !ValuedTextualTreatmentParameter.AllTextualTreatmentParameterValuesSet(TreatmentParameterList);
+        }
+
         public bool ContainsCustomInfoField(string shortName)
         {
             return CustomInfoFieldList.Any(f => f.FieldId == shortName);
