@@ -23,11 +23,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
@@ -69,6 +69,16 @@ namespace DentalDB
         public bool EnableUnsignedWorkParams { get; set; } = true;
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
+
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
 
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
