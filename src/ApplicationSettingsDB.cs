@@ -222,5 +222,59 @@ namespace DentalDB
         /// </summary>
         public string SolverenViewer3DPathRooted { get; set; }
         #endregion
+
+        #region Sharing
+        public bool ShowDentalShareUploadButton { get; set; }
+
+        /// <summary>
+        /// Start the DentalShare import even when the upload configuration file is missing.
+        /// </summary>
+        public bool DentalShareDownloadIgnoreMissingUploadConfigFile { get; set; }
+
+        /// <summary>
+        /// The DentalShare download client (relative to the program folder).
+        /// </summary>
+        public string DentalShareDownloadClient { get; set; }
+
+        public bool DentalShareIgnoreUploadPreselectionState { get; set; }
+
+        public bool DentalShareWaitUntilNewTimeStampIsGenerated { get; set; }
+
+        public bool DentalshareOmitNotificationForStatusUpdatesWithoutAttachment { get; set; }
+
+        /// <summary>
+        /// Watch the open job's folder for arriving transfers (.transfermetadata).
+        /// </summary>
+        public bool DentalShareWatchProjectDirForUpdates { get; set; }
+
+        public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare material configurations that count as none chosen.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
+
+        /// <summary>
+        /// Show an outdated material configuration by a notice instead of inside the choice.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// The list of FTP servers to upload to (in the configuration folder).
+        /// </summary>
+        public string FTPConfigFile { get; set; }
+
+        public string FTPConfigFileFullName
+        {
+            get { return string.IsNullOrEmpty(FTPConfigFile) ? null : System.IO.Path.Combine(ConfigDir, FTPConfigFile); }
+        }
+
+        /// <summary>
+        /// Extension of the checksum file an upload leaves in the project folder.
+        /// </summary>
+        public string FTPCheckSumFileExtension { get; set; } = ".md5";
+
+        public bool FTPWarnWhenAlreadyUploaded { get; set; }
+        #endregion
     }
 }

@@ -143,7 +143,7 @@ namespace DentalDB.Controllers
             catch { }
             if (changed)
             {
-                    var newParams = await DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamsAsync(wp.Username, wp.DisplayName);
+                    var newParams = DentalObjects.Utils.WorkParamsInfoHelper.FromDentalShare(await DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamsAsync(wp.Username, wp.DisplayName), wp.Username, wp.DisplayName);
                     WorkParamsInfoDentalShare WPDS = newParams as WorkParamsInfoDentalShare;
                     // Only a DentalShare work parameter set is accepted; any other result leaves
                     // the current defaults untouched.

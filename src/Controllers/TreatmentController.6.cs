@@ -313,7 +313,7 @@ namespace DentalDB.Controllers
             try
             {
                 // launch the upload
-                bool res = DentalShareUpload.QueueTreatmentForUpload(treatment, treatmentFullPath);
+                bool res = DentalShareUpload.QueueTreatmentForUpload(treatment.ProjectGUID, treatmentFullPath);
                 // A false result is only logged, the user is not told.
                 if (res == false)
                 {

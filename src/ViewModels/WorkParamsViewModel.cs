@@ -23,10 +23,8 @@ using System.Printing;
 using DentalDB.DentalObjects;
 
 using DBDentalShareConnector.ViewModels;
-using DentalConfig.Localization;
 using DentalDB.DataAccess.Model;
 using DBDentalShareConnector;
-using DentalConfig.Utils.FileHelpers;
 
 namespace DentalDB.ViewModels
 {
@@ -435,7 +433,7 @@ namespace DentalDB.ViewModels
 					// Disables OK and Cancel while the download runs, so the dialog cannot be
 					// closed or confirmed twice; the finally block always re-enables them.
 					_isDentalShareWorkParamsDownloading = true;
-					paramsInfo = await DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamsAsync(CurrentWorkParamDS.Username, CurrentWorkParamDS.DisplayName);
+					paramsInfo = WorkParamsInfoHelper.FromDentalShare(await DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamsAsync(CurrentWorkParamDS.Username, CurrentWorkParamDS.DisplayName), CurrentWorkParamDS.Username, CurrentWorkParamDS.DisplayName);
 				}
 				catch (DBDentalShareAuthentificationException ex)
 				{

@@ -218,6 +218,18 @@ namespace DentalDB.DentalObjects.Utils
             WorkParamsInfo.Default = workParamsInfo;
         }
 
+        /// <summary>
+        /// A DentalShare user's published configuration from its content (as
+        /// DBDentalShareConnector.DentalShareHelper.GetWorkParamsAsync delivers it): checked like a
+        /// configuration file and kept in the cache.
+        /// </summary>
+        public static WorkParamsInfo FromDentalShare(byte[] content, string username, string displayName)
+        {
+            VerifyContent(content);
+            VerifySignature(content, Config.ApplicationSettings.EnableUnsignedWorkParams);
+            return new WorkParamsInfoDentalShare { Username = username, DisplayName = displayName, Hash = WorkParamsInfoCache.Put(content), Description = displayName, Date = DateTime.Now };
+        }
+
         private static void WriteDefaultWorkParamsUri(string uri)
         {
             ApplicationSettingsProviderBase.WriteSettings(Config.ApplicationSettings.UserSettingsFileFullName, "DentalDB",
