@@ -269,5 +269,19 @@ namespace DentalDB
         public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
 
         #endregion
+
+        #region Tooth works
+
+        /// <summary>
+        /// Short name of the work type that marks a missing tooth.
+        /// </summary>
+        public string MissingToothId { get; set; }
+
+        /// <summary>
+        /// A job needs a technician before it is complete.
+        /// </summary>
+        public bool TechnicianSelectionRequired { get; set; }
+
+        #endregion
     }
 }

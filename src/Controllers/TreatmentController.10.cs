@@ -341,12 +341,12 @@ namespace DentalDB.Controllers
         }
 
         /// <summary>
-        /// Outside GoldChart mode, canceling leaves pending changes in place. Only numeric and
+        /// Outside Normal mode, canceling leaves pending changes in place. Only numeric and
         /// textual changes are dropped; dependent-textual changes and the project cache remain.
         /// </summary>
         public void NotifyChangesCanceled(Practice client)
         {
-            if (CurrentProductionMode != ProductionModes.GoldChart)
+            if (CurrentProductionMode != ProductionModes.Normal)
             {
                 return;
             }
@@ -361,7 +361,7 @@ namespace DentalDB.Controllers
         /// </summary>
         public IDictionary<string, double> GetUncommittedDefaultClientChanges(int clientId)
         {
-            if (CurrentProductionMode != ProductionModes.GoldChart)
+            if (CurrentProductionMode != ProductionModes.Normal)
             {
                 return new Dictionary<string, double>();
             }
@@ -377,7 +377,7 @@ namespace DentalDB.Controllers
 
         public IDictionary<string, double> GetUncommittedDefaultClientChanges(Practice client)
         {
-            if (CurrentProductionMode != ProductionModes.GoldChart)
+            if (CurrentProductionMode != ProductionModes.Normal)
             {
                 return new Dictionary<string, double>();
             }
@@ -405,7 +405,7 @@ namespace DentalDB.Controllers
 
         public IDictionary<String, ParamTextValue> GetUncommittedDefaultClientChangesTextual(Practice client)
         {
-            if (CurrentProductionMode != ProductionModes.GoldChart)
+            if (CurrentProductionMode != ProductionModes.Normal)
             {
                 return new Dictionary<String, ParamTextValue>();
             }
@@ -442,7 +442,7 @@ namespace DentalDB.Controllers
 
         public IDictionary<String, String> GetUncommittedDefaultClientChangesDependentTextual(Practice client)
         {
-            if (CurrentProductionMode != ProductionModes.GoldChart)
+            if (CurrentProductionMode != ProductionModes.Normal)
             {
                 return new Dictionary<String, String>();
             }

@@ -80,12 +80,12 @@ namespace DentalDB.Controllers
         }
 
         /// <summary>
-        /// Materials are only suggested in Connector mode. In every other production mode, null is
+        /// Materials are only suggested in Normal mode. In every other production mode, null is
         /// returned and nothing is preselected.
         /// </summary>
         public Material GetMaterialSuggestion(WorkType workType, string toothId)
         {
-            if (CurrentProductionMode == ProductionModes.Connector)
+            if (CurrentProductionMode == ProductionModes.Normal)
                 return GetMaterialSuggestionFromPatient(workType, toothId);
             else
                 return null;
@@ -182,9 +182,9 @@ namespace DentalDB.Controllers
                     message = "DentalDB.Help.Workflow.SelectCustomer";
                     break;
                 case WorkFlowStep.SelectJobDetails:
-                    // The job details step is phrased as setting a patient in Connector mode and
+                    // The job details step is phrased as setting a patient in Normal mode and
                     // as setting a batch job in every other mode.
-                    if (_treatmentView.ProductionMode == ProductionModes.Connector)
+                    if (_treatmentView.ProductionMode == ProductionModes.Normal)
                         message = "DentalDB.Help.Workflow.SetPatient";
                     else
                         message = "DentalDB.Help.Workflow.SetBatchJob";
@@ -196,8 +196,8 @@ namespace DentalDB.Controllers
                     message = "DentalDB.Help.Workflow.SelectTreatmentParam";
                     break;
                 case WorkFlowStep.SelectToothWork:
-                    // Tooth work help uses the Multidie text in every mode except Connector.
-                    if (_treatmentView.ProductionMode == ProductionModes.Connector)
+                    // Tooth work help uses the Multidie text in every mode except Normal.
+                    if (_treatmentView.ProductionMode == ProductionModes.Normal)
                         message = "DentalDB.Help.Workflow.SelectIndication";
                     else
                         message = "DentalDB.Help.Workflow.SelectIndication.Multidie";
@@ -218,7 +218,7 @@ namespace DentalDB.Controllers
             string translation = message;
             // If no translation is found, translation keeps the key string assigned above, so the
             // view shows the raw key rather than an empty text.
-            Translation.TryTranslate(message, ref translation);
+            ConfigBase.Translation.TryTranslate(message, ref translation);
 
             if (step == WorkFlowStep.SelectTreatmentParams)
             {

@@ -232,7 +232,7 @@ namespace DentalDB.Controllers
 
             List<string> teeth = new List<string>();
 
-            if (cpRange == CopyRange.TOOTH)
+            if (cpRange == CopyRange.SINGLE)
             {
                 teeth.Add(toothId);
             }

@@ -87,15 +87,15 @@ namespace DentalDB.Controllers
                 bool bridgeModificationNeeded = false;
                 if (notChangedToAnotherBridgableMaterial)
                 {
-                    // Bridges are only considered in AUFTRAG mode; in other modes updatedBridge
+                    // Bridges are only considered in Normal mode; in other modes updatedBridge
                     // stays null, so the "in bridge" option is never offered.
-                    if (CurrentProductionMode == ProductionModes.AUFTRAG)
+                    if (CurrentProductionMode == ProductionModes.Normal)
                         updatedBridge = _workingCopy.GetTeethInBridge(tw.ToothId, false);
 
                     List<ToothBridge> bridgesNotEligible = new List<ToothBridge>();
                     List<ToothBridge> bridgesToUpdate = new List<ToothBridge>();
 
-                    if (CurrentProductionMode == ProductionModes.AUFTRAG)
+                    if (CurrentProductionMode == ProductionModes.Normal)
                     {
                         List<ToothBridge> bridgesInTreatment = _workingCopy.GetBridgesInTreatment();
                         foreach (ToothBridge bridge in bridgesInTreatment)
@@ -297,8 +297,8 @@ namespace DentalDB.Controllers
                 _workingCopy.AddToothWork(tw);
             }
 
-            // Die descriptions are kept only in TEMPLATE mode.
-            if (CurrentProductionMode == ProductionModes.TEMPLATE)
+            // Die descriptions are kept only in MultiDie mode.
+            if (CurrentProductionMode == ProductionModes.MultiDie)
             {
                 AddOrUpdateDieDescription(tw);
             }
@@ -332,7 +332,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Colors.Pink;
-                ColorParams.TryGetColor("ToothWorkParams.ClientNewDefaultColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientNewDefaultColor", ref color);
                 return color;
             }
         }
@@ -342,7 +342,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Colors.Yellow;
-                ColorParams.TryGetColor("ToothWorkParams.ClientDefaultColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientDefaultColor", ref color);
                 return color;
             }
         }
@@ -352,7 +352,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Color.FromRgb(207, 229, 253);
-                ColorParams.TryGetColor("ToothWorkParams.ClientTextTempColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientTextTempColor", ref color);
                 return color;
             }
         }

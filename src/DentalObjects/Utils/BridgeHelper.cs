@@ -34,5 +34,25 @@ namespace DentalDB.DentalObjects.Utils
             }
             return dissolved;
         }
+
+        /// <summary>
+        /// Sets the connectors between the bridge's neighbouring teeth from their materials: joined
+        /// when all teeth have one material that allows connectors, else removed (the bridge is
+        /// dissolved). A connector is held by the tooth on the distal side of the link.
+        /// </summary>
+        public static void ProceedConnectorsInBridge(ToothBridge bridge)
+        {
+            List<ToothWork> teeth = bridge.ToList();
+            bool connect = teeth.Select(t => t.MaterialString).Distinct().Count() == 1
+                && !teeth.Any(t => t.Material != null && t.Material.NoBridgeConnectors);
+            for (int i = 0; i + 1 < teeth.Count; i++)
+            {
+                int index = DentalDB.Utils.TeethNumberingHelper.IndexOfTooth(teeth[i].ToothId);
+                // Positions 0-7 are the right side of the jaw (the connector is on the first tooth
+                // of the pair), 8-15 the left side (on the second).
+                ToothWork holder = index < 8 ? teeth[i] : teeth[i + 1];
+                holder.MesialConnector = connect;
+            }
+        }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using MultiDiePlugin.Common;
@@ -15,11 +17,11 @@ namespace DentalDB.Views.Interfaces
     /// </summary>
     public interface ITreatmentView : INotifyPropertyChanged
     {
-        Patient Patient { set; }
+        Patient Patient { get; set; }
 
-        Practice Practice { set; }
+        Practice Practice { get; set; }
 
-        Technician Technician { set; }
+        Technician Technician { get; set; }
 
         /// <summary>
         /// Shows the dialog inside the main window, hiding the treatment view when asked to.
@@ -31,7 +33,7 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         void UnSetDialog(UIElement dialog);
 
-        ProductionModes ProductionMode { set; }
+        ProductionModes ProductionMode { get; set; }
 
         /// <summary>
         /// Raised when the user picks another value of a textual treatment parameter.
@@ -42,5 +44,74 @@ namespace DentalDB.Views.Interfaces
         /// Raised when the user edits the description of a die (multi-die jobs).
         /// </summary>
         event Action<string, IDieUnit> DieDescriptionChanged;
+
+        #region Tooth works, workflow advice and job data (TreatmentController.8-12)
+
+        string Notes { get; }
+
+        WorkParamsInfo WorkParamsInfo { set; }
+
+        /// <summary>
+        /// Whether the treatment has works in the upper and the lower jaw.
+        /// </summary>
+        bool BothJawsHasReconstructions { set; }
+
+        /// <summary>
+        /// Marks the tooth whose restoration dialog is open.
+        /// </summary>
+        void MarkTooth(string toothId);
+
+        void UnmarkTooth(string toothId);
+
+        /// <summary>
+        /// Removes the work shown on one tooth.
+        /// </summary>
+        void ClearToothWork(string toothId);
+
+        /// <summary>
+        /// Removes the works shown on all teeth.
+        /// </summary>
+        void ClearToothWork();
+
+        /// <summary>
+        /// Shows these tooth works (each on its tooth), keeping the others shown.
+        /// </summary>
+        void SetToothWorkList(IEnumerable<ToothWork> toothWorks);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the back of the jaw, or null.
+        /// </summary>
+        string GetDistalToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the middle of the jaw, or null.
+        /// </summary>
+        string GetMesialToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// Shows the advice for the next step; helpKey names its online help.
+        /// </summary>
+        void SetWorkFlowAdvice(string helpKey, string text);
+
+        void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws);
+
+        void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider);
+
+        /// <summary>
+        /// The folder and id of the job's project files.
+        /// </summary>
+        void SetProjectFileSystemInfo(string projectPath, string projectId);
+
+        /// <summary>
+        /// Raised when the user edits the value of a custom info field.
+        /// </summary>
+        event Action<ValuedJobCustomInfoField, string> CustomInfoFieldValueChanged;
+
+        /// <summary>
+        /// Raised when the user clicks the connector of a tooth.
+        /// </summary>
+        event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #endregion
     }
 }

@@ -361,6 +361,34 @@ namespace DentalDB.DataAccess.Model.Treatment
             return bridges;
         }
 
+        /// <summary>
+        /// The bridge the tooth is in; for a tooth in no bridge null, or with
+        /// <paramref name="includeLooseTooth"/> a bridge of that tooth alone.
+        /// </summary>
+        public ToothBridge GetTeethInBridge(string toothId, bool includeLooseTooth)
+        {
+            ToothBridge bridge = GetBridgesInTreatment().FirstOrDefault(b => b.ToothIdList.Contains(toothId));
+            if (bridge == null && includeLooseTooth && ContainsToothWork(toothId))
+            {
+                bridge = new ToothBridge(new[] { GetToothWork(toothId) });
+            }
+            return bridge;
+        }
+
+        public bool IsToothInBridge(string toothId)
+        {
+            return GetTeethInBridge(toothId, false) != null;
+        }
+
+        /// <summary>
+        /// The tooth works in no bridge.
+        /// </summary>
+        public IEnumerable<ToothWork> GetLooseTeeth()
+        {
+            List<string> inBridges = GetBridgesInTreatment().SelectMany(b => b.ToothIdList).ToList();
+            return ToothList.Where(t => !inBridges.Contains(t.ToothId)).ToList();
+        }
+
         public bool WorkInBothJaw()
         {
             var jaws = ToothList.Select(ToothNumber).Where(n => n > 0 && n < 100).Select(n => n / 10 <= 2).Distinct();
