@@ -23,11 +23,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
@@ -69,6 +69,16 @@ namespace DentalDB
         public bool EnableUnsignedWorkParams { get; set; } = true;
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
+
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
 
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
@@ -312,6 +322,108 @@ namespace DentalDB
         /// The stored treatment (record id) opened at start: /StartUpProjectId=id.
         /// </summary>
         public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
+
+        public bool AllowImport { get; set; }
+
+        public bool ForceSoftwareRenderingMode { get; set; }
+
+        /// <summary>
+        /// The database file lies in the data storage folder (copied there from the program's
+        /// template on first use) instead of the program's db folder.
+        /// </summary>
+        public bool UserCADDataDirAsDBLocation { get; set; }
+
+        /// <summary>
+        /// Database cleanup at start: CleanTreatmentFull turns on both steps below.
+        /// </summary>
+        public bool CleanTreatmentFull { get; set; }
+
+        public bool CleanupTreatmentTree { get; set; }
+
+        public bool CleanupTreatmentParameters { get; set; }
+
+        public bool AllowFallbackToMaterialIconsFromFolder { get; set; }
+
+        public string TreatMaterialPropertyValueAsNoSelection { get; set; }
+
+        public string MaterialPostfixIgnoreCheckUnsetPropertyValueFor { get; set; }
+
+        public bool TreatmentListIsClientChecked { get; set; }
+
+        /// <summary>
+        /// No language file is loaded: the texts show their translation keys.
+        /// </summary>
+        public bool ShowStringsUntranslated { get; set; }
+
+        public bool UseWindowBackgroundFromStyleFirst { get; set; }
+
+        #endregion
+
+        #region Sharing
+        public bool ShowDentalShareUploadButton { get; set; }
+
+        /// <summary>
+        /// Start the DentalShare import even when the upload configuration file is missing.
+        /// </summary>
+        public bool DentalShareDownloadIgnoreMissingUploadConfigFile { get; set; }
+
+        /// <summary>
+        /// The DentalShare download client (relative to the program folder).
+        /// </summary>
+        public string DentalShareDownloadClient { get; set; }
+
+        public bool DentalShareIgnoreUploadPreselectionState { get; set; }
+
+        public bool DentalShareWaitUntilNewTimeStampIsGenerated { get; set; }
+
+        public bool DentalshareOmitNotificationForStatusUpdatesWithoutAttachment { get; set; }
+
+        /// <summary>
+        /// Watch the open job's folder for arriving transfers (.transfermetadata).
+        /// </summary>
+        public bool DentalShareWatchProjectDirForUpdates { get; set; }
+
+        public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare material configurations that count as none chosen.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
+
+        /// <summary>
+        /// Show an outdated material configuration by a notice instead of inside the choice.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// The list of FTP servers to upload to (in the configuration folder).
+        /// </summary>
+        public string FTPConfigFile { get; set; }
+
+        public string FTPConfigFileFullName
+        {
+            get { return string.IsNullOrEmpty(FTPConfigFile) ? null : System.IO.Path.Combine(ConfigDir, FTPConfigFile); }
+        }
+
+        /// <summary>
+        /// Extension of the checksum file an upload leaves in the project folder.
+        /// </summary>
+        public string FTPCheckSumFileExtension { get; set; } = ".md5";
+
+        public bool FTPWarnWhenAlreadyUploaded { get; set; }
+        #endregion
+
+        #region Tooth works
+
+        /// <summary>
+        /// Short name of the work type that marks a missing tooth.
+        /// </summary>
+        public string MissingToothId { get; set; }
+
+        /// <summary>
+        /// A job needs a technician before it is complete.
+        /// </summary>
+        public bool TechnicianSelectionRequired { get; set; }
 
         #endregion
     }

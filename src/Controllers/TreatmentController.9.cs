@@ -15,45 +15,22 @@ using DentalDB.ToothWorkSelection.Views;
 using DentalConfig;
 using static DentalConfig.ConfigBase;
 using DentalDB.ToothWorkSelection.Controllers;
-using DentalDB.ToothWorkSelection.Exceptions;
 using DentalDB.Import.Common;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.Dentists;
 using System.Windows;
-using DentalDB.DataAccess.Dental;
 using GalaSoft.MvvmLight.Messaging;
-using DentalDB.ToothWorkSelection.Message;
 using System.Windows.Media;
-using DentalDB.Base.Relinker;
-using WPFToothSelectionControlv2.Control;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
 using DentalDB.Base.WorkParameters.DAO;
-using DentalDB.Base.DAL;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
 using DentalConfigControl;
-using DentalDB.DataAccess.Model.Dental;
-using DentalConfigControl.WorkFlows;
 using DentalDB.DentalObjects;
-using DentalDB.DentalObjects.Order;
-using DentalDB.DentalObjects.Properties;
-using DentalDB.DentalObjects.Wrappers;
-using DentalDB.Import.Common.Utils;
 using Ionic.Zip;
-using DentalDB.DentalObjects.Controllers.Dents;
 using DentalConfig.FileFilters;
 using System.ComponentModel;
-using DentalDB.DentalObjects.Controllers.DieInfoRelated;
 using static DentalDB.Config;
 using GalaSoft.MvvmLight.Command;
-using DentalDB.DentalObjects.Events;
-using DentalDB.Base.Events;
-using WPFBase.Tools;
-using DentalDB.DentalObjects.Utils.Validations;
-using DentalDB.IO_Root;
-using DentalDB.DentalObjects.DTO;
-using DentalDB.DentalObjects.Utils.Search;
-using DentalDB.DentalObjects.PopupDialogs;
 
 namespace DentalDB.Controllers
 {
@@ -110,15 +87,15 @@ namespace DentalDB.Controllers
                 bool bridgeModificationNeeded = false;
                 if (notChangedToAnotherBridgableMaterial)
                 {
-                    // Bridges are only considered in AUFTRAG mode; in other modes updatedBridge
+                    // Bridges are only considered in Normal mode; in other modes updatedBridge
                     // stays null, so the "in bridge" option is never offered.
-                    if (CurrentProductionMode == ProductionModes.AUFTRAG)
+                    if (CurrentProductionMode == ProductionModes.Normal)
                         updatedBridge = _workingCopy.GetTeethInBridge(tw.ToothId, false);
 
                     List<ToothBridge> bridgesNotEligible = new List<ToothBridge>();
                     List<ToothBridge> bridgesToUpdate = new List<ToothBridge>();
 
-                    if (CurrentProductionMode == ProductionModes.AUFTRAG)
+                    if (CurrentProductionMode == ProductionModes.Normal)
                     {
                         List<ToothBridge> bridgesInTreatment = _workingCopy.GetBridgesInTreatment();
                         foreach (ToothBridge bridge in bridgesInTreatment)
@@ -320,8 +297,8 @@ namespace DentalDB.Controllers
                 _workingCopy.AddToothWork(tw);
             }
 
-            // Die descriptions are kept only in TEMPLATE mode.
-            if (CurrentProductionMode == ProductionModes.TEMPLATE)
+            // Die descriptions are kept only in MultiDie mode.
+            if (CurrentProductionMode == ProductionModes.MultiDie)
             {
                 AddOrUpdateDieDescription(tw);
             }
@@ -355,7 +332,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Colors.Pink;
-                ColorParams.TryGetColor("ToothWorkParams.ClientNewDefaultColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientNewDefaultColor", ref color);
                 return color;
             }
         }
@@ -365,7 +342,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Colors.Yellow;
-                ColorParams.TryGetColor("ToothWorkParams.ClientDefaultColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientDefaultColor", ref color);
                 return color;
             }
         }
@@ -375,7 +352,7 @@ namespace DentalDB.Controllers
             get
             {
                 Color color = Color.FromRgb(207, 229, 253);
-                ColorParams.TryGetColor("ToothWorkParams.ClientTextTempColor", ref color);
+                ConfigBase.ColorParams.TryGetColor("ToothWorkParams.ClientTextTempColor", ref color);
                 return color;
             }
         }

@@ -34,7 +34,7 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         void UnSetDialog(UIElement dialog);
 
-        ProductionModes ProductionMode { set; }
+        ProductionModes ProductionMode { get; set; }
 
         /// <summary>
         /// Raised when the user picks another value of a textual treatment parameter.
@@ -46,15 +46,76 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         event Action<string, IDieUnit> DieDescriptionChanged;
 
+        #region Tooth works, workflow advice and job data (TreatmentController.8-12)
+
+        string Notes { get; set; }
+
+        WorkParamsInfo WorkParamsInfo { set; }
+
         /// <summary>
-        /// Raised when the user edits the value of a custom info field (the new value).
+        /// Whether the treatment has works in the upper and the lower jaw.
+        /// </summary>
+        bool BothJawsHasReconstructions { set; }
+
+        /// <summary>
+        /// Marks the tooth whose restoration dialog is open.
+        /// </summary>
+        void MarkTooth(string toothId);
+
+        void UnmarkTooth(string toothId);
+
+        /// <summary>
+        /// Removes the work shown on one tooth.
+        /// </summary>
+        void ClearToothWork(string toothId);
+
+        /// <summary>
+        /// Removes the works shown on all teeth.
+        /// </summary>
+        void ClearToothWork();
+
+        /// <summary>
+        /// Shows these tooth works (each on its tooth), keeping the others shown.
+        /// </summary>
+        void SetToothWorkList(IEnumerable<ToothWork> toothWorks);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the back of the jaw, or null.
+        /// </summary>
+        string GetDistalToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the middle of the jaw, or null.
+        /// </summary>
+        string GetMesialToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// Shows the advice for the next step; helpKey names its online help.
+        /// </summary>
+        void SetWorkFlowAdvice(string helpKey, string text);
+
+        void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws);
+
+        void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider);
+
+        /// <summary>
+        /// The folder and id of the job's project files.
+        /// </summary>
+        void SetProjectFileSystemInfo(string projectPath, string projectId);
+
+        /// <summary>
+        /// Raised when the user edits the value of a custom info field.
         /// </summary>
         event Action<ValuedJobCustomInfoField, string> CustomInfoFieldValueChanged;
 
         /// <summary>
-        /// Empties the tooth chart and the tooth-work list.
+        /// Raised when the user clicks the connector of a tooth.
         /// </summary>
-        void ClearToothWork();
+        event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #endregion
+
+        #region Job header, print and launch (TreatmentController.cs, .3, .4)
 
         bool IsTreatmentLocallyImported { set; }
 
@@ -64,31 +125,7 @@ namespace DentalDB.Views.Interfaces
 
         long TrayNo { set; }
 
-        string Notes { get; set; }
-
         string ProjectUniqueId { set; }
-
-        /// <summary>
-        /// The material configuration the job's tooth works are chosen from.
-        /// </summary>
-        WorkParamsInfo WorkParamsInfo { set; }
-
-        void SetToothWorkList(IList<ToothWork> toothWorks);
-
-        /// <summary>
-        /// Shows the job's textual parameters; bothJaws tells whether the job has works in both jaws.
-        /// </summary>
-        void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool bothJaws);
-
-        /// <summary>
-        /// Shows the job's custom info fields; their drop-down lists come from the history provider.
-        /// </summary>
-        void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider);
-
-        /// <summary>
-        /// The saved job's folder and project id (both null while it cannot be launched).
-        /// </summary>
-        void SetProjectFileSystemInfo(string projectPath, string projectId);
 
         /// <summary>
         /// A picture of the tooth chart, for the printed order sheet.
@@ -99,5 +136,7 @@ namespace DentalDB.Views.Interfaces
         /// The die plate of a multi-die job (for the printed batch page).
         /// </summary>
         IMultiDie MultiDieUnit { get; }
+
+        #endregion
     }
 }
