@@ -8,20 +8,15 @@ using DentalConfig;
 using System.IO;
 using log4net;
 using Microsoft.VisualBasic.ApplicationServices;
-using DentalDB.Library;
 using log4net.Config;
 using DentalConfig.Utils;
 using System.Text.RegularExpressions;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
-using DentalDB.View;
 using DentalDB.DentalObjects.Utils;
-using DentalDB.Logic;
-using DentalConfig.Interfaces;
 using System.ComponentModel;
 using System.Collections;
 using System.Net.Mail;
-using DentalDB.MultiDie;
 using System.Windows.Controls;
 using DentalConfigControl;
 using DentalDB.Utils;
@@ -570,9 +565,7 @@ namespace DentalDB
             Regex regex = new Regex(@"(Data Source=)((.*?/|.*?\\)?([^\./|^\.\\]+)(?:\.([^\\]*)|));");
 
             var match = regex.Match(sqlsettings.ConnectionString);
-            // A regex with five capture groups always reports six groups, so this test does not
-            // show that the match succeeded.
-            if (match.Groups.Count == 6)
+            if (match.Success)
             {
               var path = match.Groups[2].Value;
               if (!Config.VerifyAccessRightsSQLiteDB(path))
