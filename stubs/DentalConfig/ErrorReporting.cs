@@ -31,19 +31,6 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// Reports an exception to the user; with <paramref name="rethrow"/> the exception is then
-        /// thrown on, else the caller goes on.
-        /// </summary>
-        public static void HandleException(Exception exception, bool rethrow)
-        {
-            HandleException(exception);
-            if (rethrow)
-            {
-                throw exception;
-            }
-        }
-
-        /// <summary>
         /// The text of an error report: the title, the time, the program and the machine, and the
         /// given values (key: value, one a line).
         /// </summary>
