@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media.Imaging;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using MultiDiePlugin.Common;
@@ -32,7 +34,7 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         void UnSetDialog(UIElement dialog);
 
-        ProductionModes ProductionMode { set; }
+        ProductionModes ProductionMode { get; set; }
 
         /// <summary>
         /// Raised when the user picks another value of a textual treatment parameter.
@@ -44,11 +46,100 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         event Action<string, IDieUnit> DieDescriptionChanged;
 
-        DateTime Date { get; }
+        #region Tooth works, workflow advice and job data (TreatmentController.8-12)
 
-        string Notes { get; }
+        string Notes { get; set; }
+
+        WorkParamsInfo WorkParamsInfo { set; }
+
+        /// <summary>
+        /// Whether the treatment has works in the upper and the lower jaw.
+        /// </summary>
+        bool BothJawsHasReconstructions { set; }
+
+        /// <summary>
+        /// Marks the tooth whose restoration dialog is open.
+        /// </summary>
+        void MarkTooth(string toothId);
+
+        void UnmarkTooth(string toothId);
+
+        /// <summary>
+        /// Removes the work shown on one tooth.
+        /// </summary>
+        void ClearToothWork(string toothId);
+
+        /// <summary>
+        /// Removes the works shown on all teeth.
+        /// </summary>
+        void ClearToothWork();
+
+        /// <summary>
+        /// Shows these tooth works (each on its tooth), keeping the others shown.
+        /// </summary>
+        void SetToothWorkList(IEnumerable<ToothWork> toothWorks);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the back of the jaw, or null.
+        /// </summary>
+        string GetDistalToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// The neighbour of the tooth towards the middle of the jaw, or null.
+        /// </summary>
+        string GetMesialToothIdForTooth(string toothId);
+
+        /// <summary>
+        /// Shows the advice for the next step; helpKey names its online help.
+        /// </summary>
+        void SetWorkFlowAdvice(string helpKey, string text);
+
+        void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws);
+
+        void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider);
+
+        /// <summary>
+        /// The folder and id of the job's project files.
+        /// </summary>
+        void SetProjectFileSystemInfo(string projectPath, string projectId);
+
+        /// <summary>
+        /// Raised when the user edits the value of a custom info field.
+        /// </summary>
+        event Action<ValuedJobCustomInfoField, string> CustomInfoFieldValueChanged;
+
+        /// <summary>
+        /// Raised when the user clicks the connector of a tooth.
+        /// </summary>
+        event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #endregion
+
+        #region Job header, print and launch (TreatmentController.cs, .3, .4)
+
+        bool IsTreatmentLocallyImported { set; }
+
+        bool IsTreatmentDentalShareImported { set; }
+
+        DateTime Date { get; set; }
 
         long TrayNo { set; }
+
+        string ProjectUniqueId { set; }
+
+        /// <summary>
+        /// A picture of the tooth chart, for the printed order sheet.
+        /// </summary>
+        BitmapSource ToothSelectionControlAsImage { get; }
+
+        /// <summary>
+        /// The die plate of a multi-die job (for the printed batch page).
+        /// </summary>
+        IMultiDie MultiDieUnit { get; }
+
+        #endregion
+
+        #region Save, transfer and open (TreatmentController.5-7)
 
         /// <summary>
         /// True when the connector on the mesial side of the tooth is set.
@@ -74,5 +165,7 @@ namespace DentalDB.Views.Interfaces
         /// True when every die id lies on the die plate.
         /// </summary>
         bool IsToothIdsFitsMultidie(List<int> dieIds);
+
+        #endregion
     }
 }
