@@ -34,6 +34,7 @@ namespace DentalDB.Utils
                 {
                     // AllowsTransparency must be set before the window is first shown, so this has
                     // to come before Show or ShowDialog.
+                    d.WindowStyle = WindowStyle.None;
                     d.AllowsTransparency = true;
                     d.Background = Brushes.Transparent;
                 }

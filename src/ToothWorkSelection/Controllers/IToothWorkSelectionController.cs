@@ -33,5 +33,12 @@ namespace DentalDB.ToothWorkSelection.Controllers
         ParamValueHighlightColorResolver GetColorResolver(NumericEnumWorkTypeParameter wdParam, WorkDefinition wd, Practice practice, ref double? defaultValue);
 
         ParamValueHighlightColorResolver GetColorResolver(TextualWorkTypeParameter wdParam, WorkDefinition wd, Practice p, ref ParamTextValue defaultValue);
+
+        bool ContainsValueFor(Material m, MaterialProperty matProp);
+
+        /// <summary>
+        /// The value last chosen in this treatment for the property of the material.
+        /// </summary>
+        TextualMaterialParameterValue GetMaterialParameterValue(Material mat, MaterialProperty matProperty);
     }
 }
