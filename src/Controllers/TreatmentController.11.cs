@@ -446,8 +446,8 @@ namespace DentalDB.Controllers
                             }
                             break;
                         }
-                    // Any step not listed for imported jobs, such as SelectCustomer,
-                    // SelectJobDetails or SelecteTechnician, falls back to SelectAction.
+                    // Any step not listed for imported jobs, such as SelectCustomer
+                    // or SelecteTechnician, falls back to SelectAction.
                     default:
                         {
                             CurrentWorkFlowStep = WorkFlowStep.SelectAction;

@@ -52,13 +52,13 @@ namespace DentalDB.Controllers
       if (_currentTreatment == null) return;
 
       ITreatmentView view = sender as ITreatmentView;
-      SuggestWorkFlowStep(view);
 
       if (view == null)
       {
         SolverenMessageBox.Show("Something wrong in TreatmentController");
         return;
       }
+      SuggestWorkFlowStep(view);
       // A treatment with RecordId 0 has not been saved yet, so per-field change tracking is
       // skipped for it.
       if (_currentTreatment.RecordId == 0)
@@ -108,7 +108,7 @@ namespace DentalDB.Controllers
             {
               _changedValues["Technician"] = technician;
               // A technician change blocks launching here only when the settings require a
-              // technician. Line 130 still decides the final value.
+              // technician. The launch state set after the switch still decides the final value.
               if (Config.ApplicationSettings.TechnicianSelectionRequired)
                 CanClickLaunchButton = false;
             }
