@@ -23,11 +23,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
@@ -69,6 +69,16 @@ namespace DentalDB
         public bool EnableUnsignedWorkParams { get; set; } = true;
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
+
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
 
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
@@ -254,6 +264,51 @@ namespace DentalDB
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
         /// </summary>
         public string SolverenViewer3DPathRooted { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport01ImportMode ScanImport01WatchDirImportMode { get; set; }
+
+        public string iTeroMappingDB { get; set; }
+
+        public int ScanImport01SleepForMsBeforeImport { get; set; }
+
+        public bool ScanImport01DeleteSourceProjectAfterImport { get; set; }
+
+        public string ScanImport02WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport02ImportMode ScanImport02WatchDirImportMode { get; set; }
+
+        /// <summary>
+        /// Extensions (".xml", ".zip") of the 3M case files taken in direct mode and by the toolbar command.
+        /// </summary>
+        public System.Collections.Generic.List<string> ScanImport02DirectModeExtensions { get; set; } = new System.Collections.Generic.List<string>();
+
+        public string ThreeMMappingDB { get; set; }
+
+        public int ScanImport02SleepForMsBeforeImport { get; set; }
+
+        public string ScanImport02BackupDirForImportedProjects { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03ImportMode { get; set; }
+
+        public string ScanImport03WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDirImportMode { get; set; }
+
+        public string ScanImport03WatchDir2 { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDir2ImportMode { get; set; }
+
+        public string TriosMappingDB { get; set; }
+
+        public string ScanImport03BackupDirForImportedProjects { get; set; }
+
+        public string ScanImport04WatchDir { get; set; }
+
+        public string E4DMappingDB { get; set; }
+
+        public string ScanImport04BackupDirForImportedProjects { get; set; }
+
+        public int DentalProjectAutoImportSleepForMsBeforeImport { get; set; }
         #endregion
 
         #region Treatment editor and start
@@ -268,6 +323,84 @@ namespace DentalDB
         /// </summary>
         public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
 
+        public bool AllowImport { get; set; }
+
+        public bool ForceSoftwareRenderingMode { get; set; }
+
+        /// <summary>
+        /// The database file lies in the data storage folder (copied there from the program's
+        /// template on first use) instead of the program's db folder.
+        /// </summary>
+        public bool UserCADDataDirAsDBLocation { get; set; }
+
+        /// <summary>
+        /// Database cleanup at start: CleanTreatmentFull turns on both steps below.
+        /// </summary>
+        public bool CleanTreatmentFull { get; set; }
+
+        public bool CleanupTreatmentTree { get; set; }
+
+        public bool CleanupTreatmentParameters { get; set; }
+
+        public bool AllowFallbackToMaterialIconsFromFolder { get; set; }
+
+        public string TreatMaterialPropertyValueAsNoSelection { get; set; }
+
+        public string MaterialPostfixIgnoreCheckUnsetPropertyValueFor { get; set; }
+
+        public bool TreatmentListIsClientChecked { get; set; }
+
+        /// <summary>
+        /// No language file is loaded: the texts show their translation keys.
+        /// </summary>
+        public bool ShowStringsUntranslated { get; set; }
+
+        public bool UseWindowBackgroundFromStyleFirst { get; set; }
+
+        #endregion
+
+        #region Sharing
+        public bool ShowDentalShareUploadButton { get; set; }
+
+        /// <summary>
+        /// Start the DentalShare import even when the upload configuration file is missing.
+        /// </summary>
+        public bool DentalShareDownloadIgnoreMissingUploadConfigFile { get; set; }
+
+        /// <summary>
+        /// The DentalShare download client (relative to the program folder).
+        /// </summary>
+        public string DentalShareDownloadClient { get; set; }
+
+        public bool DentalShareIgnoreUploadPreselectionState { get; set; }
+
+        public bool DentalShareWaitUntilNewTimeStampIsGenerated { get; set; }
+
+        public bool DentalshareOmitNotificationForStatusUpdatesWithoutAttachment { get; set; }
+
+        /// <summary>
+        /// Watch the open job's folder for arriving transfers (.transfermetadata).
+        /// </summary>
+        public bool DentalShareWatchProjectDirForUpdates { get; set; }
+
+        public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
+
+        /// <summary>
+        /// The list of FTP servers to upload to (in the configuration folder).
+        /// </summary>
+        public string FTPConfigFile { get; set; }
+
+        public string FTPConfigFileFullName
+        {
+            get { return string.IsNullOrEmpty(FTPConfigFile) ? null : System.IO.Path.Combine(ConfigDir, FTPConfigFile); }
+        }
+
+        /// <summary>
+        /// Extension of the checksum file an upload leaves in the project folder.
+        /// </summary>
+        public string FTPCheckSumFileExtension { get; set; } = ".md5";
+
+        public bool FTPWarnWhenAlreadyUploaded { get; set; }
         #endregion
 
         #region Tooth works

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media.Imaging;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -47,7 +48,7 @@ namespace DentalDB.Views.Interfaces
 
         #region Tooth works, workflow advice and job data (TreatmentController.8-12)
 
-        string Notes { get; }
+        string Notes { get; set; }
 
         WorkParamsInfo WorkParamsInfo { set; }
 
@@ -111,6 +112,30 @@ namespace DentalDB.Views.Interfaces
         /// Raised when the user clicks the connector of a tooth.
         /// </summary>
         event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #endregion
+
+        #region Job header, print and launch (TreatmentController.cs, .3, .4)
+
+        bool IsTreatmentLocallyImported { set; }
+
+        bool IsTreatmentDentalShareImported { set; }
+
+        DateTime Date { get; set; }
+
+        long TrayNo { set; }
+
+        string ProjectUniqueId { set; }
+
+        /// <summary>
+        /// A picture of the tooth chart, for the printed order sheet.
+        /// </summary>
+        BitmapSource ToothSelectionControlAsImage { get; }
+
+        /// <summary>
+        /// The die plate of a multi-die job (for the printed batch page).
+        /// </summary>
+        IMultiDie MultiDieUnit { get; }
 
         #endregion
     }
