@@ -83,7 +83,7 @@ namespace DentalDB.Controllers
                             importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectTypeSelectionRequired"];
                             importSettings.ImportInfo.ConflictResolveAction = () =>
                                 {
-                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
+                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
                                     switch (selectedProjectType)
                                     {
                                         case 0:
@@ -110,7 +110,7 @@ namespace DentalDB.Controllers
                         // The blocking path asks the same question but uses the answer directly,
                         // without recursion. Index 0 is Standard, 1 is the Lite/recipient-material
                         // type, and anything else cancels.
-                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
+                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
                         switch (choice)
                         {
                             case 0:
@@ -630,7 +630,7 @@ namespace DentalDB.Controllers
         /// </summary>
         private Laboratory GetLabForImportedTreatment(DentalProjectImportInfos dpLoader)
         {
-            var dentalProjectFile = dpLoader.DentalProjectUri;
+            var dentalProjectFile = dpLoader.ProjectFileName;
 
             FileInfo fi = new FileInfo(dentalProjectFile);
             string[] folderStructure = fi.DirectoryName.Split(Path.DirectorySeparatorChar);
@@ -912,8 +912,9 @@ namespace DentalDB.Controllers
                     return false;
             }
 
-            // Release lock for old treatment
-            ReleaseLock();
+            // Release lock for old treatment; reopening the same job keeps the lock just taken.
+            if (CurrentTreatment == null || CurrentTreatment.RecordId != t.RecordId)
+                ReleaseLock();
 
             bool needsTreatmentSaveUpdate = false;
 
@@ -965,8 +966,6 @@ namespace DentalDB.Controllers
             // cancelling it does not bring the prompt back.
             if (t.Practice.IsDataCompletionRequired)
             {
-                DAOFactory.PracticeDAO.Update(t.Practice);
-
                 // The practice and lab are added to the cached lists if they are missing, so the
                 // dialog edits the instance the UI shows.
                 int labIndex = _model.LabList.IndexOf(t.Practice.Laboratory);
@@ -985,6 +984,7 @@ namespace DentalDB.Controllers
                 lab.PracticeList[practiceIndex].IsDataCompletionRequired = false;
 
                 t.Practice.IsDataCompletionRequired = false;
+                DAOFactory.PracticeDAO.Update(t.Practice);
 
                 PracticeController pControler = new PracticeController(lab, _model);
                 EditPractice dialogFormEditPractice = new EditPractice(t.Practice.Laboratory, lab.PracticeList[practiceIndex], pControler, "ScanImportCommon.CompleteNewClientData");
