@@ -385,15 +385,6 @@ namespace DentalDB
 
         public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
 
-        /// <summary>
-        /// Hashes of DentalShare material configurations that count as none chosen.
-        /// </summary>
-        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
-
-        /// <summary>
-        /// Show an outdated material configuration by a notice instead of inside the choice.
-        /// </summary>
-        public bool UseLegacyMaterialConfigurationWarning { get; set; }
 
         /// <summary>
         /// The list of FTP servers to upload to (in the configuration folder).

@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.Controllers;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Utils;
@@ -30,10 +35,13 @@ namespace DentalDB
         private Practice _practice;
         private Patient _patient;
         private Technician _technician;
+        private ProductionModes _productionMode;
+        private readonly ObservableCollection<ToothWork> _toothWorks = new ObservableCollection<ToothWork>();
 
         public DentalDBMain()
         {
             InitializeComponent();
+            lbToothWorks.ItemsSource = _toothWorks;
             Background = DentalDBInterface.BackgroundImage();
             _model = new LabModel();
             _mainController = new MainController(_model, this);
@@ -48,10 +56,15 @@ namespace DentalDB
 
         public event Action<string, IDieUnit> DieDescriptionChanged;
 
+        public event Action<ValuedJobCustomInfoField, string> CustomInfoFieldValueChanged;
+
+        public event Action<ConnectorClickedArgs> ConnectorClicked;
+
         #region ITreatmentView
 
         public Patient Patient
         {
+            get { return _patient; }
             set
             {
                 _patient = value;
@@ -62,6 +75,7 @@ namespace DentalDB
 
         public Practice Practice
         {
+            get { return _practice; }
             set
             {
                 _practice = value;
@@ -72,6 +86,7 @@ namespace DentalDB
 
         public Technician Technician
         {
+            get { return _technician; }
             set
             {
                 _technician = value;
@@ -82,7 +97,118 @@ namespace DentalDB
 
         public ProductionModes ProductionMode
         {
-            set { tbProductionMode.Text = ConfigBase.Translation[value.ToString()]; }
+            get { return _productionMode; }
+            set
+            {
+                _productionMode = value;
+                tbProductionMode.Text = ConfigBase.Translation[value.ToString()];
+            }
+        }
+
+        public string Notes
+        {
+            get { return tbNotes.Text; }
+        }
+
+        public WorkParamsInfo WorkParamsInfo
+        {
+            set { tbWorkParams.Text = value == null ? string.Empty : value.ToString(); }
+        }
+
+        public bool BothJawsHasReconstructions { private get; set; }
+
+        public void MarkTooth(string toothId)
+        {
+            lbToothWorks.SelectedItem = _toothWorks.FirstOrDefault(w => w.ToothId == toothId);
+        }
+
+        public void UnmarkTooth(string toothId)
+        {
+            var selected = lbToothWorks.SelectedItem as ToothWork;
+            if (selected != null && selected.ToothId == toothId)
+            {
+                lbToothWorks.SelectedItem = null;
+            }
+        }
+
+        public void ClearToothWork(string toothId)
+        {
+            foreach (var work in _toothWorks.Where(w => w.ToothId == toothId).ToList())
+            {
+                _toothWorks.Remove(work);
+            }
+        }
+
+        public void ClearToothWork()
+        {
+            _toothWorks.Clear();
+        }
+
+        public void SetToothWorkList(IEnumerable<ToothWork> toothWorks)
+        {
+            foreach (var work in toothWorks)
+            {
+                ClearToothWork(work.ToothId);
+                _toothWorks.Add(work);
+            }
+        }
+
+        /// <summary>
+        /// The neighbour away from the middle of the jaw (18 for 17, 28 for 27), or null after the
+        /// last tooth.
+        /// </summary>
+        public string GetDistalToothIdForTooth(string toothId)
+        {
+            int index = TeethNumberingHelper.IndexOfTooth(toothId);
+            if (index < 0)
+            {
+                return null;
+            }
+            int distal = index < 8 ? index - 1 : index + 1;
+            return distal < 0 || distal > 15 ? null : TeethNumberingHelper.ToothIdAt(TeethNumberingHelper.IsUpperTooth(toothId), distal);
+        }
+
+        /// <summary>
+        /// The neighbour towards the middle of the jaw; for a central incisor the one across the
+        /// middle (21 for 11).
+        /// </summary>
+        public string GetMesialToothIdForTooth(string toothId)
+        {
+            int index = TeethNumberingHelper.IndexOfTooth(toothId);
+            if (index < 0)
+            {
+                return null;
+            }
+            return TeethNumberingHelper.ToothIdAt(TeethNumberingHelper.IsUpperTooth(toothId), index < 8 ? index + 1 : index - 1);
+        }
+
+        public void SetWorkFlowAdvice(string helpKey, string text)
+        {
+            tbWorkFlowAdvice.Text = text;
+            tbWorkFlowAdvice.ToolTip = helpKey;
+        }
+
+        public void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws)
+        {
+            icTreatmentParameters.ItemsSource = parameters == null ? null
+                : parameters.Where(p => workInBothJaws || p.Value == null || !p.Value.DisabledOnSingleJaw).ToList();
+        }
+
+        public void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider)
+        {
+            icCustomInfoFields.ItemsSource = fields == null ? null : fields.Select(f => new
+            {
+                Field = f,
+                Name = f.Field == null ? f.FieldId : f.Field.Description,
+                Value = f.Value,
+                History = f.Field == null || historyProvider == null ? new List<string>() : historyProvider.GetHistory(f.Field).ToList()
+            }).ToList();
+        }
+
+        public void SetProjectFileSystemInfo(string projectPath, string projectId)
+        {
+            tbProject.Text = projectId;
+            tbProject.ToolTip = projectPath;
         }
 
         public void SetDialog(UIElement dialog, bool hideMainView)
@@ -218,6 +344,29 @@ namespace DentalDB
         }
 
         #endregion
+
+        private void TreatmentParameter_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var comboBox = (ComboBox)sender;
+            var parameter = comboBox.Tag as ValuedTextualTreatmentParameter;
+            var value = comboBox.SelectedItem as TextualTreatmentParameterValue;
+            var handler = TreatmentTextualParameterValueChanged;
+            if (parameter != null && value != null && value != parameter.Value && handler != null)
+            {
+                handler(parameter, value);
+            }
+        }
+
+        private void CustomInfoField_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var comboBox = (ComboBox)sender;
+            var field = comboBox.Tag as ValuedJobCustomInfoField;
+            var handler = CustomInfoFieldValueChanged;
+            if (field != null && comboBox.Text != (field.Value ?? string.Empty) && handler != null)
+            {
+                handler(field, comboBox.Text);
+            }
+        }
 
         /// <summary>
         /// Closing the window goes through the close command, which asks about unsaved changes and

@@ -55,7 +55,6 @@ namespace DentalDB.Controllers
     using DBDentalShareConnector;
     using DBDentalShareConnector.Model;
     using DentalConfig.FileFilters;
-    using Backup;
     using DBDentalShareConnector.Transfer;
     using log4net;
     #region Controller
@@ -629,6 +628,16 @@ namespace DentalDB.Controllers
                 }
             }
     }
+
+        /// <summary>
+        /// After a log-on to DentalShare the download client's sent items are looked up again and
+        /// processed.
+        /// </summary>
+        private void LoggedOnFromDentalShareClient()
+        {
+            DentalShareDirWatcher.DetermineDentalShareDownloadClientSentItems(
+                (Task<string> task) => DentalShareDirWatcher.ProcessSentItems(task.Result));
+        }
 
         private void Instance_ProjectStatusUpdated(System.Guid projectGuid, string statusInfoId)
         {
