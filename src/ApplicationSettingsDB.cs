@@ -22,11 +22,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
@@ -69,6 +69,16 @@ namespace DentalDB
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
 
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
+
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
         public bool NotifyUserWhenScenesExistsBeforeMaterialConfigurationSwitch { get; set; }
@@ -90,6 +100,11 @@ namespace DentalDB
         /// Folder with one subfolder per material holding the designs queued for production.
         /// </summary>
         public string ExternalNestingQueueDir { get; set; }
+
+        /// <summary>
+        /// Order of the materials offered as replacement when a material configuration is switched.
+        /// </summary>
+        public DentalConfig.ApplicationSettings.MaterialSortOrder MaterialSortOrder { get; set; }
 
         /// <summary>
         /// The display name of a material configuration provider (a key of <see cref="LocalWorkParamsDBList"/>):
@@ -261,6 +276,38 @@ namespace DentalDB
         public string ScanImport04BackupDirForImportedProjects { get; set; }
 
         public int DentalProjectAutoImportSleepForMsBeforeImport { get; set; }
+        #endregion
+
+        #region Practices, patients and technicians
+
+        public bool HidePatientBirthday { get; set; }
+
+        public bool PracticeRequireEmail { get; set; }
+
+        /// <summary>
+        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// </summary>
+        public string AcceptKeywordAsValidEmail { get; set; }
+
+        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
+
+        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
+
+        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+
+        /// <summary>
+        /// Language (short name) of a practice created by a scan import.
+        /// </summary>
+        public string ScanImport01_DefaultLanguage { get; set; }
+
+        /// <summary>
+        /// Dialogs are shown inside the main window when it is at least this high and wide; with
+        /// both 0 they open in their own window.
+        /// </summary>
+        public int ShowDialogsInMainWindowMinHeight { get; set; }
+
+        public int ShowDialogsInMainWindowMinWidth { get; set; }
+
         #endregion
     }
 }
