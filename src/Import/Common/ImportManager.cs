@@ -12,11 +12,11 @@ namespace DentalDB.Import.Common
         private static readonly Dictionary<string, IImportNotificationController> _controllers = new Dictionary<string, IImportNotificationController>();
         private static readonly Dictionary<string, Func<IImportNotificationController>> _factories = new Dictionary<string, Func<IImportNotificationController>>
         {
-            { "ScanImport01", () => new iTero.IteroNotificationController() },
-            { "ScanImport02", () => new ThreeM.ThreeMNotificationController() },
-            { "ScanImport03", () => new Trios.TriosNotificationController() },
-            { "ScanImport04", () => new E4D.E4DNotificationController() },
-            { "ScanImportDP", () => new ImportDP.DentalProjectNotificationController() }
+            { "ScanImport01", () => new ScanImport01.IteroNotificationController() },
+            { "ScanImport02", () => new ScanImport02.ThreeMNotificationController() },
+            { "ScanImport03", () => new ScanImport03.TriosNotificationController() },
+            { "ScanImport04", () => new ScanImport04.E4DNotificationController() },
+            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() }
         };
 
         /// <summary>

@@ -1,6 +1,6 @@
 using DentalDB.Import.Common;
 
-namespace DentalDB.Import.iTero
+namespace DentalDB.ScanImport01
 {
     /// <summary>
     /// The notification list of the iTero import ("ScanImport01").

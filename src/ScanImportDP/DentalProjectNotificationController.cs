@@ -1,6 +1,6 @@
 using DentalDB.Import.Common;
 
-namespace DentalDB.ImportDP
+namespace DentalDB.ScanImportDP
 {
     /// <summary>
     /// The notification list of the Dental project import ("ScanImportDP").

@@ -1,6 +1,6 @@
 using DentalDB.Import.Common;
 
-namespace DentalDB.E4D
+namespace DentalDB.ScanImport04
 {
     /// <summary>
     /// The notification list of the E4D import ("ScanImport04").

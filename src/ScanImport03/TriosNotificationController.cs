@@ -1,6 +1,6 @@
 using DentalDB.Import.Common;
 
-namespace DentalDB.Trios
+namespace DentalDB.ScanImport03
 {
     /// <summary>
     /// The notification list of the TRIOS import ("ScanImport03").

@@ -1,6 +1,6 @@
 using DentalDB.Import.Common;
 
-namespace DentalDB.ThreeM
+namespace DentalDB.ScanImport02
 {
     /// <summary>
     /// The notification list of the 3M import ("ScanImport02").
