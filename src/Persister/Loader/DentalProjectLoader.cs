@@ -46,12 +46,7 @@ namespace DentalDB.Persister.Loader
                 return null;
             }
 
-            var infos = new DentalProjectImportInfos
-            {
-                ProjectFileName = file,
-                LaboratoryName = DentalProjectLoadHelper.ReadAttribute(root, "Laboratory", "Name"),
-                PracticeName = projectPractice.PracticeName
-            };
+            var infos = new DentalProjectImportInfos { DentalProjectUri = file };
             Laboratory lab = (labChooser == null ? null : labChooser(infos)) ?? defaultLab;
             if (lab == null)
             {
@@ -107,7 +102,12 @@ namespace DentalDB.Persister.Loader
                     t.RecordId = existing.RecordId;
                 }
             }
-            if (string.IsNullOrEmpty(t.ImportedFromPath))
+            if (infos.IsProjectImportedFromCadDataAndShallBeHandledAsLocallyCreated)
+            {
+                t.EnforceHandleAsLocal = true;
+                t.ImportedFromPath = null;
+            }
+            else if (string.IsNullOrEmpty(t.ImportedFromPath))
             {
                 t.ImportedFromPath = file;
             }

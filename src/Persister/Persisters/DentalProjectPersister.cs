@@ -74,10 +74,6 @@ namespace DentalDB.Persister.Persisters
             }
             if (t.Practice != null)
             {
-                if (t.Practice.Laboratory != null)
-                {
-                    root.Add(new XElement("Laboratory", Optional("Name", t.Practice.Laboratory.LaboratoryName)));
-                }
                 root.Add(new XElement("Client", new XAttribute("Id", t.Practice.PracticeId), Optional("Name", t.Practice.PracticeName), Optional("EMail", t.Practice.EMail)));
             }
             if (t.Patient != null)
