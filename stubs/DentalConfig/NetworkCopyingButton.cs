@@ -15,6 +15,14 @@ namespace DentalConfig
         /// </summary>
         public bool RemoveProjectDirectoryFromNetworkPath { get; set; }
 
+        /// <summary>
+        /// The upload path with the environment variables (%NAME%) put in.
+        /// </summary>
+        public string UploadPathResolved
+        {
+            get { return UploadPath == null ? null : System.Environment.ExpandEnvironmentVariables(UploadPath); }
+        }
+
         public bool IsUploadPathValid()
         {
             return !string.IsNullOrWhiteSpace(UploadPath);
