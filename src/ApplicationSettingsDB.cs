@@ -22,11 +22,11 @@ namespace DentalDB
         private string _workParamsDB;
 
         /// <summary>
-        /// The standard material configuration file; by default the one shipped in the program's db folder.
+        /// The standard material configuration file (relative to the program's folder); by default the one shipped in its db folder.
         /// </summary>
         public string WorkParamsDB
         {
-            get { return _workParamsDB ?? System.IO.Path.Combine(AppDir, "db", "WorkParams.xml"); }
+            get { return System.IO.Path.Combine(AppDir, _workParamsDB ?? System.IO.Path.Combine("db", "WorkParams.xml")); }
             set { _workParamsDB = value; }
         }
 
@@ -68,6 +68,16 @@ namespace DentalDB
         public bool EnableUnsignedWorkParams { get; set; } = true;
 
         public bool ForceWorkParamsInfoCacheUpdate { get; set; }
+
+        /// <summary>
+        /// The selection dialog warns of an outdated configuration with a notice instead of inline.
+        /// </summary>
+        public bool UseLegacyMaterialConfigurationWarning { get; set; }
+
+        /// <summary>
+        /// Hashes of DentalShare configurations that count as no configuration.
+        /// </summary>
+        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
 
         public bool NotifyUserWhenConstructionDataExistsBeforeMaterialConfigurationSwitch { get; set; }
 
@@ -221,6 +231,83 @@ namespace DentalDB
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
         /// </summary>
         public string SolverenViewer3DPathRooted { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport01ImportMode ScanImport01WatchDirImportMode { get; set; }
+
+        public string iTeroMappingDB { get; set; }
+
+        public int ScanImport01SleepForMsBeforeImport { get; set; }
+
+        public bool ScanImport01DeleteSourceProjectAfterImport { get; set; }
+
+        public string ScanImport02WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport02ImportMode ScanImport02WatchDirImportMode { get; set; }
+
+        /// <summary>
+        /// Extensions (".xml", ".zip") of the 3M case files taken in direct mode and by the toolbar command.
+        /// </summary>
+        public System.Collections.Generic.List<string> ScanImport02DirectModeExtensions { get; set; } = new System.Collections.Generic.List<string>();
+
+        public string ThreeMMappingDB { get; set; }
+
+        public int ScanImport02SleepForMsBeforeImport { get; set; }
+
+        public string ScanImport02BackupDirForImportedProjects { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03ImportMode { get; set; }
+
+        public string ScanImport03WatchDir { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDirImportMode { get; set; }
+
+        public string ScanImport03WatchDir2 { get; set; }
+
+        public DentalDB.DentalObjects.ScanImport03ImportMode ScanImport03WatchDir2ImportMode { get; set; }
+
+        public string TriosMappingDB { get; set; }
+
+        public string ScanImport03BackupDirForImportedProjects { get; set; }
+
+        public string ScanImport04WatchDir { get; set; }
+
+        public string E4DMappingDB { get; set; }
+
+        public string ScanImport04BackupDirForImportedProjects { get; set; }
+
+        public int DentalProjectAutoImportSleepForMsBeforeImport { get; set; }
+        #endregion
+
+        #region Practices, patients and technicians
+
+        public bool HidePatientBirthday { get; set; }
+
+        public bool PracticeRequireEmail { get; set; }
+
+        /// <summary>
+        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// </summary>
+        public string AcceptKeywordAsValidEmail { get; set; }
+
+        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
+
+        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
+
+        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+
+        /// <summary>
+        /// Language (short name) of a practice created by a scan import.
+        /// </summary>
+        public string ScanImport01_DefaultLanguage { get; set; }
+
+        /// <summary>
+        /// Dialogs are shown inside the main window when it is at least this high and wide; with
+        /// both 0 they open in their own window.
+        /// </summary>
+        public int ShowDialogsInMainWindowMinHeight { get; set; }
+
+        public int ShowDialogsInMainWindowMinWidth { get; set; }
+
         #endregion
 
         #region Sharing
@@ -248,16 +335,6 @@ namespace DentalDB
         public bool DentalShareWatchProjectDirForUpdates { get; set; }
 
         public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
-
-        /// <summary>
-        /// Hashes of DentalShare material configurations that count as none chosen.
-        /// </summary>
-        public System.Collections.Generic.List<string> DentalshareWorkParamsHashesTreatedAsNotSet { get; set; } = new System.Collections.Generic.List<string>();
-
-        /// <summary>
-        /// Show an outdated material configuration by a notice instead of inside the choice.
-        /// </summary>
-        public bool UseLegacyMaterialConfigurationWarning { get; set; }
 
         /// <summary>
         /// The list of FTP servers to upload to (in the configuration folder).

@@ -145,7 +145,7 @@ namespace DentalDB.Views.Import
         private bool Filter(object o)
         {
             var lab = o as Laboratory;
-            if (o == null)
+            if (lab == null)
             {
                 return false;
             }
@@ -154,6 +154,9 @@ namespace DentalDB.Views.Import
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // Set by the constructor after the bindings were made, without notification.
+            OnPropertyChanged("LabList");
+            OnPropertyChanged("AllowHandleAsLocal");
         }
 
         private void bSubmit_Click(object sender, RoutedEventArgs e)
@@ -205,6 +208,8 @@ namespace DentalDB.Views.Import
 
         private void ldLabDetails_SaveButtonClicked()
         {
+            // The saved (new or edited) laboratory becomes the selection.
+            CurrentLab = ldLabDetails.Controller.CurrentLaboratory;
             IsEditMode = false;
             gridMain.Children.Remove(ldLabDetails);
             ldLabDetails = null;
