@@ -5,21 +5,12 @@ using System.Xml.Serialization;
 namespace DentalDB.Utils.FTP
 {
     /// <summary>
-    /// Reads the list of FTP servers a job may be uploaded to:
-    /// <code>
-    /// &lt;FTPConfigs&gt;
-    ///   &lt;FTPConfig Keyword="" FileName="ftp-default.xml" Description="" Icon="" /&gt;
-    /// &lt;/FTPConfigs&gt;
-    /// </code>
+    /// Reads the FTP configuration file: <c>&lt;FTPConfigs&gt;&lt;FTPConfig … /&gt;…&lt;/FTPConfigs&gt;</c>.
     /// </summary>
     public static class FTPConfigSelector
     {
-        private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(List<FTPConfigDescriptor>),
-            null, new System.Type[0], new XmlRootAttribute("FTPConfigs"), null);
-
         /// <summary>
-        /// The servers of the list file, null when the file is missing. A relative FileName lies
-        /// beside the list file.
+        /// The servers listed, their settings files made absolute; null when there is no such file.
         /// </summary>
         public static List<FTPConfigDescriptor> GetAvailFTPConfigDescriptors(string configFile)
         {
@@ -27,20 +18,16 @@ namespace DentalDB.Utils.FTP
             {
                 return null;
             }
-            List<FTPConfigDescriptor> descriptors;
-            using (Stream stream = File.OpenRead(configFile))
+            List<FTPConfigDescriptor> list;
+            using (var stream = File.OpenRead(configFile))
             {
-                descriptors = (List<FTPConfigDescriptor>)_serializer.Deserialize(stream);
+                list = (List<FTPConfigDescriptor>)new XmlSerializer(typeof(List<FTPConfigDescriptor>), new XmlRootAttribute("FTPConfigs")).Deserialize(stream);
             }
-            string folder = Path.GetDirectoryName(Path.GetFullPath(configFile));
-            foreach (FTPConfigDescriptor descriptor in descriptors)
+            foreach (FTPConfigDescriptor descriptor in list)
             {
-                if (!string.IsNullOrEmpty(descriptor.FileName) && !Path.IsPathRooted(descriptor.FileName))
-                {
-                    descriptor.FileName = Path.Combine(folder, descriptor.FileName);
-                }
+                descriptor.FileName = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(configFile)), descriptor.FileName ?? "");
             }
-            return descriptors;
+            return list;
         }
     }
 }
