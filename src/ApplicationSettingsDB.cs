@@ -435,12 +435,12 @@ namespace DentalDB
         /// <summary>
         /// Ending of the preview image written beside a saved project file (base name + postfix).
         /// </summary>
-        public string TreatmentPreviewPostfix { get; set; }
+        public string TreatmentPreviewPostfix { get; set; } = "_preview";
 
         /// <summary>
         /// Name of the tooth-work parameter that holds a die's description (multi-die jobs).
         /// </summary>
-        public string DieTextualParameterName { get; set; }
+        public string DieTextualParameterName { get; set; } = "DieDescription";
 
         /// <summary>
         /// The folder the projects received through DentalShare are stored in.
