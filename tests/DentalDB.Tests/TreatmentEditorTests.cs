@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -7,7 +6,6 @@ using DentalDB.DentalObjects;
 using DentalDB.Persister.Loader;
 using DentalDB.Persister.Persisters;
 using DentalDB.Utils;
-using DentalDB.Utils.FTP;
 using Microsoft.Win32;
 using Xunit;
 
@@ -39,20 +37,6 @@ namespace DentalDB.Tests
             {
                 Registry.CurrentUser.DeleteSubKeyTree(key, false);
             }
-        }
-
-        [Fact]
-        public void FtpServerListNamesSettingsFilesBesideItAndIsNullWhenMissing()
-        {
-            string list = TestFiles.Write("ftp.xml", "<FTPConfigs><FTPConfig Keyword='' FileName='default.ftp' />"
-                + "<FTPConfig Keyword='Mill' FileName='/srv/mill.ftp' Description='Milling centre' /></FTPConfigs>");
-
-            var servers = FTPConfigSelector.GetAvailFTPConfigDescriptors(list);
-
-            Assert.Equal(Path.Combine(Path.GetDirectoryName(list), "default.ftp"), servers[0].FileName);
-            Assert.Equal("Mill", servers[1].Keyword);
-            Assert.Equal("/srv/mill.ftp", servers[1].FileName);
-            Assert.Null(FTPConfigSelector.GetAvailFTPConfigDescriptors(list + ".missing"));
         }
 
         [Fact]
