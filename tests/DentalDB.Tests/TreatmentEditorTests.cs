@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using DentalDB.Controllers;
+using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
@@ -60,6 +62,37 @@ namespace DentalDB.Tests
 
             Assert.True(imported.IsImported);
             Assert.False(local.IsImported);
+        }
+
+        [Fact]
+        public void OpeningLocksTheJobAndClearsItsUnreadFlagInTheDatabase()
+        {
+            // The statements SetTreatment (TreatmentController.7) runs when a job is opened.
+            var model = new LabModel();
+            string error;
+            var lab = new Laboratory { LaboratoryName = "Lab " + Guid.NewGuid() };
+            model.AddLaboratory(lab, out error);
+            var practice = new Practice { PracticeName = "Smile" };
+            model.AddPractice(lab, practice, out error);
+            var job = new Treatment { Practice = practice, Patient = model.AddPatient(practice, "Ann", "Lee", null, out error), TrayNo = 9, IsUnread = true };
+            job.AddToothWork(new ToothWork { ToothId = "11", WorkTypeString = "Crown", MaterialString = "Zirconia" });
+            Assert.True(new DBTreatmentSaver().Save(job, out error), error);
+            Func<string> lockedBy = () => HibernateUtil.Instance.GetSession().CreateQuery("SELECT t.LockedBy FROM Treatment t WHERE t.RecordId=:recordId")
+                .SetInt64("recordId", job.RecordId).UniqueResult<string>();
+            Assert.False(Treatment.IsLocked(lockedBy()));
+            HibernateUtil.Instance.CloseSession();
+
+            var session = HibernateUtil.Instance.GetSession();
+            var tx = session.BeginTransaction();
+            session.CreateSQLQuery("Update Treatment set lockedby=:lockedBy where treatment_id=:id").SetString("lockedBy", "ann$pc1").SetInt64("id", job.RecordId).ExecuteUpdate();
+            job.IsUnread = false;
+            session.CreateSQLQuery("UPDATE Treatment set flags=:flags WHERE treatment_id=:id").SetInt64("flags", job.Flags).SetInt64("id", job.RecordId).ExecuteUpdate();
+            tx.Commit();
+            HibernateUtil.Instance.CloseSession();
+
+            Assert.True(Treatment.IsLocked(lockedBy()));
+            HibernateUtil.Instance.CloseSession();
+            Assert.False(DAOFactory.TreatmentDAO.GetItem(job.RecordId).IsUnread);
         }
     }
 }
