@@ -42,6 +42,14 @@ namespace DentalDB.DataAccess.Model.Treatment
             return fields.All(f => f.Field == null || !f.Field.IsRequired || !string.IsNullOrWhiteSpace(f.Value));
         }
 
+        /// <summary>
+        /// The field's display name; its id while the field is not resolved.
+        /// </summary>
+        public string Description
+        {
+            get { return _field != null && !string.IsNullOrEmpty(_field.Description) ? _field.Description : FieldId; }
+        }
+
         public ValuedJobCustomInfoField CloneField()
         {
             var copy = (ValuedJobCustomInfoField)MemberwiseClone();
