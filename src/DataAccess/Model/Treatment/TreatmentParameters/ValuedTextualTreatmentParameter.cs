@@ -44,9 +44,9 @@ namespace DentalDB.DataAccess.Model.Treatment.TreatmentParameters
             }
         }
 
-        public IEnumerable<TextualTreatmentParameterValue> ParameterList
+        public IList<TextualTreatmentParameterValue> ParameterList
         {
-            get { return Parameter == null ? Enumerable.Empty<TextualTreatmentParameterValue>() : Parameter.ParameterValueList; }
+            get { return Parameter == null ? new List<TextualTreatmentParameterValue>() : Parameter.ParameterValueList; }
         }
 
         public override string Description
