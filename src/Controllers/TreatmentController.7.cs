@@ -5,56 +5,34 @@ using GalaSoft.MvvmLight.Messaging;
 using DentalConfig;
 using DentalConfig.FileFilters;
 using static DentalDB.Config;
-using DentalDB.Persister.Setter;
-using DentalDB.Persister.Writer;
 using DentalDB.Properties;
 using DentalDB.ToothWorkSelection.Controllers;
-using DentalDB.ToothWorkSelection.ViewModel;
 using NHibernate;
 using log4net;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.DentalObjects;
-using DentalDB.Log;
 using DentalGUIHelper;
 using DentalDB.DataAccess.Model;
 using System.IO;
-using DentalDB.DentalObjects.Loader;
 using System.Collections.Generic;
 using DentalDB.DataAccess.Model.Treatment;
-using DentalDB.Relocator;
-using DentalDB.RestrictionChecker;
-using MultiDieUtil;
 using WPFToothSelectionControlv2;
 using System.Windows.Threading;
-using DentalDB.EventLog;
 using DentalDB.DataAccess;
 using DentalDB.Import.Common;
 using DentalDB.Persister.Loader;
 using DentalDB.Views.Import;
-using DentalDB.Persister.Model;
 using DentalDB.Persister.Common;
-using DentalDB.Persister.Setter.Common;
 using DentalDB.Controllers;
 using DentalDB.Views.Interfaces;
 using GalaSoft.MvvmLight;
 using System.Diagnostics;
 using Microsoft.VisualBasic.FileIO;
-using DentalDB.Persister.Writer.Toosl;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.PersistenceHandling;
-using DentalDB.Persister.Settings;
 using DentalDB.Utils;
-using DentalDB.InProcessCommunication;
-using DentalDB.ScanImportCommon;
 using DentalDB.Views;
-using DentalDB.Views.Export;
 using System.IO.Compression;
-using DentalDBDataTransfer;
-using DentalDB.DataAccess.Model.Catalog;
 using Itenso.Windows.Controls.ListViewLayout;
-using DentalDB.Common;
-using DentalDB.DataAccess.Model.Dentalshare;
-using DentalDB.DataAccess.Model.Settings;
 
 namespace DentalDB.Controllers
 {
@@ -105,7 +83,7 @@ namespace DentalDB.Controllers
                             importSettings.ImportInfo.Error = ConfigBase.Translation["DentalDB.Import.DentalProjectTypeSelectionRequired"];
                             importSettings.ImportInfo.ConflictResolveAction = () =>
                                 {
-                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
+                                    var selectedProjectType = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel" );
                                     switch (selectedProjectType)
                                     {
                                         case 0:
@@ -132,7 +110,7 @@ namespace DentalDB.Controllers
                         // The blocking path asks the same question but uses the answer directly,
                         // without recursion. Index 0 is Standard, 1 is the Lite/recipient-material
                         // type, and anything else cancels.
-                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
+                        var choice = MultiMessageBox.Show("Warning.Title", "DentalDB.Import.DentalProjectTypeDetectionFailed", (Window)null, "DentalDB.Import.DentalProjectTypeDetectionFailed.Standard", "DentalDB.Import.DentalProjectTypeDetectionFailed.RecipientMaterialConfiguration", "DentalDB.Import.DentalProjectTypeDetectionFailed.Cancel");
                         switch (choice)
                         {
                             case 0:
@@ -652,7 +630,7 @@ namespace DentalDB.Controllers
         /// </summary>
         private Laboratory GetLabForImportedTreatment(DentalProjectImportInfos dpLoader)
         {
-            var dentalProjectFile = dpLoader.DentalProjectUri;
+            var dentalProjectFile = dpLoader.ProjectFileName;
 
             FileInfo fi = new FileInfo(dentalProjectFile);
             string[] folderStructure = fi.DirectoryName.Split(Path.DirectorySeparatorChar);

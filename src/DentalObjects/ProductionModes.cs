@@ -1,16 +1,19 @@
 namespace DentalDB.DentalObjects
 {
     /// <summary>
-    /// The treatment editor's production modes: a normal job, a multi-die (batch) job, and the
-    /// special views the editor switches to.
+    /// The two production modes of the treatment editor (switched by the SwitchProductionMode
+    /// command, which cycles through the values in order).
     /// </summary>
     public enum ProductionModes
     {
-        Normal,
-        MultiDie,
-        Connector,
-        AUFTRAG,
-        TEMPLATE,
-        GoldChart
+        /// <summary>
+        /// One job per patient: tooth works with connectors and bridges.
+        /// </summary>
+        Normal = 0,
+
+        /// <summary>
+        /// Batch jobs on a die plate: each tooth id is a die that carries a description.
+        /// </summary>
+        MultiDie = 1
     }
 }
