@@ -361,5 +361,28 @@ namespace DentalDB
         }
 
         #endregion
+
+        #region Treatment list and printing
+
+        public bool IsAadvaIOSImportEnabled { get; set; }
+
+        /// <summary>
+        /// The path template names a folder of its own for each project (purging removes only it).
+        /// </summary>
+        public bool IsPathTemplateProjectSpecific { get; set; }
+
+        public bool TechnicianSelectionEnabled { get; set; }
+
+        /// <summary>
+        /// Format of a printed practice or laboratory id ("{0}" is the id).
+        /// </summary>
+        public string ClientIdFormat { get; set; } = "{0}";
+
+        /// <summary>
+        /// Format of a printed technician id ("{0}" is the id).
+        /// </summary>
+        public string TechIdFormat { get; set; } = "{0}";
+
+        #endregion
     }
 }

@@ -101,5 +101,25 @@ namespace DentalDB.DentalObjects
         /// Switches the material configuration of the current treatment.
         /// </summary>
         public static readonly RoutedUICommand SwitchWorkParamsDB = new RoutedUICommand("SwitchWorkParamsDB", "SwitchWorkParamsDB", typeof(Commands));
+
+        /// <summary>
+        /// Hides the given stored treatments (a list or one description) in the treatment list.
+        /// </summary>
+        public static readonly RoutedUICommand HideTreatment = new RoutedUICommand("HideTreatment", "HideTreatment", typeof(Commands));
+
+        /// <summary>
+        /// Shows the given hidden treatments again.
+        /// </summary>
+        public static readonly RoutedUICommand RestoreTreatment = new RoutedUICommand("RestoreTreatment", "RestoreTreatment", typeof(Commands));
+
+        /// <summary>
+        /// Purges hidden treatments from the database (optionally with their folders).
+        /// </summary>
+        public static readonly RoutedUICommand DeleteTreatment = new RoutedUICommand("DeleteTreatment", "DeleteTreatment", typeof(Commands));
+
+        /// <summary>
+        /// Opens the data folders of the given treatments in Explorer.
+        /// </summary>
+        public static readonly RoutedUICommand OpenInExplorerTreatment = new RoutedUICommand("OpenInExplorerTreatment", "OpenInExplorerTreatment", typeof(Commands));
     }
 }

@@ -1,17 +1,9 @@
 using DentalConfig;
-using DentalDB.Utility;
-using DentalObjects;
-using DentalObjects.Imaging;
-using DentalObjects.Visualization3D;
-using DentalObjects.Visualization3D.Materials;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
-using NetworkCopying.Base;
-using SystemExtensions.Base.Logging;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Windows;
 using System.Windows.Input;
-using _3D = DentalObjects.Visualization3D;
 using System.Runtime.Remoting.Channels;
 using System.Timers;
 using DentalDB.Properties;

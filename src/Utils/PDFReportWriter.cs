@@ -71,7 +71,7 @@ namespace DentalDB.Utils
             return new PdfPage
             {
                 Size = PageSize.A4,
-                Orientation = PageOrientation.Landscape,
+                Orientation = PdfSharp.PageOrientation.Landscape,
             };
         }
 

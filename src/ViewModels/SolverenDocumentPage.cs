@@ -52,9 +52,9 @@ namespace DentalDB.ViewModels
 
             // The empty-path bindings pass the whole data context on, and the converter only uses
             // the parameter as a translation key, giving for example "Page 2 of 5".
-            pageBinding.Bindings.Add(new Binding("") { Converter = Config.Translation, ConverterParameter = "!DentalDB.UI.Print.Page" });
+            pageBinding.Bindings.Add(new Binding("") { Converter = new TranslationConverter(), ConverterParameter = "!DentalDB.UI.Print.Page" });
             pageBinding.Bindings.Add(new Binding("PageNumber"));
-            pageBinding.Bindings.Add(new Binding("") { Converter = Config.Translation, ConverterParameter = "!DentalDB.UI.Print.PageOf" });
+            pageBinding.Bindings.Add(new Binding("") { Converter = new TranslationConverter(), ConverterParameter = "!DentalDB.UI.Print.PageOf" });
             pageBinding.Bindings.Add(new Binding("Document.PageCount"));
             // The binding has no explicit source and so takes its values from the DataContext,
             // which must be this page object for the footer to fill in.

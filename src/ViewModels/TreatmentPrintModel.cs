@@ -3,7 +3,6 @@ using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.Properties;
 using DentalDB.Utils;
-using dorlaNia.Patients.Manager;
 using MultiDiePlugin.Common;
 using System;
 using System.Collections.Generic;

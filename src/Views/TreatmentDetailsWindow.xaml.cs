@@ -5,10 +5,8 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using DentalDB.TreatmentPreview;
 using DentalConfig;
-using DentalDB.DataAccess.Management;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
-using DentalDBClient;
 
 
 namespace DentalDB.Views

@@ -20,7 +20,6 @@ using NHibernate.Transform;
 using NHibernate.Type;
 
 using ListViewLayout = Itenso.Windows.Controls.ListViewLayout;
-using FileView = LogicNP.FileView.WPF;
 
 using DentalConfig;
 using DentalConfig.Utils;
@@ -28,12 +27,9 @@ using DentalDB.Controllers;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.DAO;
 using DentalDB.DataAccess.Model.Treatment;
-using DentalDB.DataAccess.Model.Users;
 using DentalDB.DentalObjects;
-using DentalDB.MFCF;
 using DentalDB.Utils;
 using DentalGUIHelper;
-using NetworkCopying;
 
 namespace DentalDB.Views {
 

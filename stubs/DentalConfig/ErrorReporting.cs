@@ -117,17 +117,5 @@ namespace DentalConfig
                 _metaData[key] = value;
             }
         }
-
-        /// <summary>
-        /// Reports an exception; a fatal one is noted as such in the report.
-        /// </summary>
-        public static void HandleException(Exception exception, bool fatal)
-        {
-            if (fatal)
-            {
-                AddSessionEvent("Fatal error");
-            }
-            HandleException(exception);
-        }
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using SolverenOutlook;
 using DentalDB.ViewModels;
 using DentalConfig;
 using DentalGUIHelper;
@@ -230,7 +229,7 @@ namespace DentalDB.Views.Printing
       private void UserControl_LayoutUpdated(object sender, EventArgs e)
       {
          // LayoutUpdated fires after every layout pass, so this walk runs repeatedly, not once.
-         ConfigBase.VisualTreeConfigurator.Walk(this);
+         VisualTreeConfigurator.Walk(this);
       }
    }
 }

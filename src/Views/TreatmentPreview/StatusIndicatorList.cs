@@ -9,6 +9,16 @@ namespace DentalDB.Views.TreatmentPreview
     public class StatusIndicatorList : ObservableCollection<StatusIndicator>
     {
         /// <summary>
+        /// The steps of an order whose data files show in its folder: scan, model, construction.
+        /// </summary>
+        public StatusIndicatorList()
+        {
+            Add(new StatusIndicator("DentalDB.TreatmentPreview.Scan", "{0}*.scanInfo"));
+            Add(new StatusIndicator("DentalDB.TreatmentPreview.Model", "{0}*.modelInfo"));
+            Add(new StatusIndicator("DentalDB.TreatmentPreview.Construction", "{0}*.constructionInfo"));
+        }
+
+        /// <summary>
         /// Updates every indicator from the files of the project folder.
         /// </summary>
         public void UpdateStatus(string path, string projectName)

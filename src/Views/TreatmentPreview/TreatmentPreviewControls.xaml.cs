@@ -1,5 +1,4 @@
 using DentalConfig;
-using SystemExtensions;using SystemExtensions.Base.Logging;using SystemExtensions.Base.Windows;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;

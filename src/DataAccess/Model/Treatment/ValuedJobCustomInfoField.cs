@@ -48,5 +48,13 @@ namespace DentalDB.DataAccess.Model.Treatment
             copy.Id = 0;
             return copy;
         }
+
+        /// <summary>
+        /// The field's caption (its short name while the field is unresolved).
+        /// </summary>
+        public string Description
+        {
+            get { return Field != null ? Field.Description : FieldId; }
+        }
     }
 }

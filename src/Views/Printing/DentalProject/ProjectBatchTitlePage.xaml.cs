@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using SolverenOutlook;
 using DentalConfig;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.ViewModels;

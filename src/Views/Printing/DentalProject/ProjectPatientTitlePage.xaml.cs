@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using SolverenOutlook;
 using DentalConfig;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.ViewModels;
