@@ -135,6 +135,7 @@ namespace DentalDB.ViewModels
             // remove a page.
             page.PageNumber = _pages.Count + 1;
             _pages.Add(page);
+            RaisePropertyChanged("PageCount");
         }
 
         public OpResult SaveAsPDF(string fileName)

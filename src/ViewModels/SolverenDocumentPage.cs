@@ -59,6 +59,7 @@ namespace DentalDB.ViewModels
             // The binding has no explicit source and so takes its values from the DataContext,
             // which must be this page object for the footer to fill in.
             pageText.SetBinding(TextBlock.TextProperty, pageBinding);
+            pageText.DataContext = this;
             DockPanel.SetDock(pageText, Dock.Bottom);
             dockPanel.Children.Add(pageText);
 

@@ -96,7 +96,7 @@ namespace DentalDB.Views {
 
             // Each import button is removed when its own setting is off, leaving only the enabled
             // sources in the uniform grid.
-            var importEnabled = Config.ApplicationSettings.AllowImport || Config.ApplicationSettings.ScanImport01Enabled || Config.ApplicationSettings.ScanImport02Enabled || Config.ApplicationSettings.ScanImport03Enabled;
+            var importEnabled = Config.ApplicationSettings.AllowImport || Config.ApplicationSettings.ScanImport01Enabled || Config.ApplicationSettings.ScanImport02Enabled || Config.ApplicationSettings.ScanImport03Enabled || Config.ApplicationSettings.ScanImport04Enabled || Config.ApplicationSettings.IsAadvaIOSImportEnabled;
             if (!importEnabled) {
                 importContainer.Visibility = System.Windows.Visibility.Collapsed;
             }
@@ -137,7 +137,7 @@ namespace DentalDB.Views {
                             " t.RecordId, t.Date, t.TrayNo," +
                             " t.Practice.Laboratory.LaboratoryId, t.Practice.Laboratory.LaboratoryName," +
                             " t.Practice.PracticeId, t.Practice.PracticeName, t.Practice.PracticeAddress.Country, " +
-                            " t.Patient.PatientId, t.Patient.FirstName,t.Patient.LastName, " +
+                            " t.Patient.PatientId, t.Patient.FirstName,t.Patient.LastName, t.Patient.DateOfBirth, " +
                             " t.Technician.TechnicianId, " +
                             " t.Technician.FirstName, t.Technician.LastName, " +
                             " t.Notes, t.Moonlighting, t.Flags, t.ImportedFromPath, t.ProjectGUID, t.DentalshareStatus) " +
@@ -273,7 +273,7 @@ namespace DentalDB.Views {
         /// A column id that no column has leaves the current sort unchanged.
         /// </summary>
         public void Sort(SortableListView listView, string colId, ListSortDirection sortOrder) {
-            SortableGridViewColumn col = (((ListView)listView).View as GridView).Columns.FirstOrDefault(c => (c as SortableGridViewColumn).SortPropertyName == colId) as SortableGridViewColumn;
+            SortableGridViewColumn col = (((ListView)listView).View as GridView).Columns.FirstOrDefault(c => (c as SortableGridViewColumn)?.SortPropertyName == colId) as SortableGridViewColumn;
             if (col != null) {
                 listView.SortColumn = col;
                 listView.SortDirection = sortOrder;
@@ -722,6 +722,12 @@ namespace DentalDB.Views {
             // the data folders, and 1 (No) removes only the database records.
             if (purgeConfirmationResult == 2) return;
             bool deleteProjectData = purgeConfirmationResult == 0;
+            //in case of non project specific paths (for more details - see CR - 3.2.1, CR – 3.2.3, CR – 3.2.6, CR –3.2.2(Option 2): Path based on scan type level),
+            //it can potentially remove several projects at once, so need additional confirmation
+            if (deleteProjectData && !Config.ApplicationSettings.IsPathTemplateProjectSpecific) {
+                int confirmationResult = MultiMessageBox.Show("Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved", new[] { "Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved.Remove", "Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved.Cancel" });
+                deleteProjectData = confirmationResult == 0;
+            }
             StringBuilder output = new StringBuilder();
             foreach (TreatmentDescription item in descs) {
                 ISession session = DentalDB.DataAccess.HibernateUtil.Instance.GetSession();
@@ -750,12 +756,6 @@ namespace DentalDB.Views {
                         // delete keeps it visible.
                         TreatmentDescriptionList.Remove(item);
                         if (deleteProjectData) {
-                            //in case of non project specific paths (for more details - see CR - 3.2.1, CR – 3.2.3, CR – 3.2.6, CR –3.2.2(Option 2): Path based on scan type level),
-                            //it can potentially remove several projects at once, so need additional confirmation
-                            if (deleteProjectData && !Config.ApplicationSettings.IsPathTemplateProjectSpecific) {
-                                int confirmationResult = MultiMessageBox.Show("Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved", new[] { "Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved.Remove", "Warning.ProjectFileDataRemoving.ToManyFilesCouldBeRemoved.Cancel" });
-                                deleteProjectData = confirmationResult == 0;
-                            }
                             if (deleteProjectData) {
                                 //prevent removal of application data path
                                 var androidProjectsDirectoryRemovalRequired = false;
@@ -810,9 +810,10 @@ namespace DentalDB.Views {
 
         private static string NormalizePath(string path) {
             // Example: "c:/data/" and "C:\Data" both become "C:\DATA". The Uri step also accepts
-            // file URIs. A relative path makes the Uri constructor throw, and the purge loop's
-            // catch handles that.
-            return System.IO.Path.GetFullPath(new Uri(path).LocalPath)
+            // file URIs. An empty path (a storage root not set) stays empty.
+            if (string.IsNullOrEmpty(path)) return path;
+            Uri uri;
+            return System.IO.Path.GetFullPath(Uri.TryCreate(path, UriKind.Absolute, out uri) ? uri.LocalPath : path)
                        .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)
                        .ToUpperInvariant();
         }
