@@ -1051,6 +1051,16 @@ namespace DentalDB.Views {
             }
         }
 
+        /// <summary>
+        /// Opens the details window (folder status, load, hide, restore, purge) of the selected order.
+        /// </summary>
+        private void DetailsButton_Click(object sender, RoutedEventArgs e) {
+            var description = lvLocalTreatments.SelectedItem as TreatmentDescription;
+            if (description != null) {
+                new TreatmentDetailsWindow(this) { Owner = Window.GetWindow(this), TreatmentDescription = description }.Show();
+            }
+        }
+
         private void TreatmentPreviewControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
             var preview = sender as DentalDB.TreatmentPreview.TreatmentPreviewControl;
             if (preview != null) {
