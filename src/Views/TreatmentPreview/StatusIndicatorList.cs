@@ -13,9 +13,9 @@ namespace DentalDB.Views.TreatmentPreview
         /// </summary>
         public StatusIndicatorList()
         {
-            Add(new StatusIndicator("DentalDB.TreatmentPreview.Scan", "{0}*.scanInfo"));
-            Add(new StatusIndicator("DentalDB.TreatmentPreview.Model", "{0}*.modelInfo"));
-            Add(new StatusIndicator("DentalDB.TreatmentPreview.Construction", "{0}*.constructionInfo"));
+            Add(new StatusIndicator("Scan", "{0}*.scanInfo"));
+            Add(new StatusIndicator("Model", "{0}*.modelInfo"));
+            Add(new StatusIndicator("Construction", "{0}*.constructionInfo"));
         }
 
         /// <summary>
