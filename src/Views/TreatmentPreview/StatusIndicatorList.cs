@@ -9,6 +9,16 @@ namespace DentalDB.Views.TreatmentPreview
     public class StatusIndicatorList : ObservableCollection<StatusIndicator>
     {
         /// <summary>
+        /// The steps of an order whose data files show in its folder: scan, model, construction.
+        /// </summary>
+        public StatusIndicatorList()
+        {
+            Add(new StatusIndicator("Scan", "{0}*.scanInfo"));
+            Add(new StatusIndicator("Model", "{0}*.modelInfo"));
+            Add(new StatusIndicator("Construction", "{0}*.constructionInfo"));
+        }
+
+        /// <summary>
         /// Updates every indicator from the files of the project folder.
         /// </summary>
         public void UpdateStatus(string path, string projectName)

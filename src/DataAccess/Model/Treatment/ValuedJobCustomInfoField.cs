@@ -42,19 +42,19 @@ namespace DentalDB.DataAccess.Model.Treatment
             return fields.All(f => f.Field == null || !f.Field.IsRequired || !string.IsNullOrWhiteSpace(f.Value));
         }
 
-        /// <summary>
-        /// The field's display name; its id while the field is not resolved.
-        /// </summary>
-        public string Description
-        {
-            get { return _field != null && !string.IsNullOrEmpty(_field.Description) ? _field.Description : FieldId; }
-        }
-
         public ValuedJobCustomInfoField CloneField()
         {
             var copy = (ValuedJobCustomInfoField)MemberwiseClone();
             copy.Id = 0;
             return copy;
+        }
+
+        /// <summary>
+        /// The field's caption (its short name while the field is unresolved).
+        /// </summary>
+        public string Description
+        {
+            get { return Field != null ? Field.Description : FieldId; }
         }
     }
 }
