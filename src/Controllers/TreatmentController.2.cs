@@ -82,7 +82,7 @@ namespace DentalDB.Controllers
                 {
                     importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport01.JobCreationFailed", error);
-                    TriosNotificationController.AddProject(importInfo);
+                    IteroNotificationController.AddProject(importInfo);
                     return;
                 }
                 _logSI01.InfoFormat("ScanImport01 project {0} successfully saved", treatment.ImportedOrderId);
@@ -124,7 +124,7 @@ namespace DentalDB.Controllers
                 if (_3dFilesChanged)
                 {
                     importInfo.ImportState = ImportState.PartiallyImported;
-                    importInfo.Error = error3d;
+                    importInfo.Error = error;
                     importInfo.ConflictResolveAction = () =>
                     {
                         // This runs only when the user resolves the entry. It repeats the whole
@@ -133,6 +133,7 @@ namespace DentalDB.Controllers
                         _logSI01.InfoFormat("ScanImport01 - 3D-data copy failed. enqueuing for manual resolve. Project id {0}, location {1}", treatment.ImportedOrderId, converter.iTeroProject.ProjectPath);
                         ImportIteroProject(converter.iTeroProject.ProjectFileName, true, false);
                     };
+                    IteroNotificationController.AddProject(importInfo);
                 }
                 else
                 {
@@ -168,7 +169,7 @@ namespace DentalDB.Controllers
                         {
                             // With automatic directory naming only the trigger file is removed,
                             // which leaves the shared folder and its other projects untouched.
-                            string triggerFileNameToRemove = importInfo.OriginProjectPath;
+                            string triggerFileNameToRemove = importInfo.ImportProjectOriginalFullTriggerFileName;
                             if (File.Exists(triggerFileNameToRemove))
                             {
                                 try
@@ -423,7 +424,7 @@ namespace DentalDB.Controllers
                     _logSI02.ErrorFormat("ScanImport02: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, patientCreationError);
                     importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport02.PatientCreationFailed", patientCreationError);
-                    TriosNotificationController.AddProject(importInfo);
+                    _3MNotificationController.AddProject(importInfo);
                     return;
                 }
                 else
@@ -443,7 +444,7 @@ namespace DentalDB.Controllers
             {
                 importInfo.ImportState = ImportState.Error;
                 importInfo.Error = Config.Translation.StringFormat("ScanImport02.JobCreationFailed", error);
-                TriosNotificationController.AddProject(importInfo);
+                _3MNotificationController.AddProject(importInfo);
                 return;
             }
             _logSI02.InfoFormat("ScanImport02 project {0} successfully saved", treatment.ImportedOrderId);

@@ -121,9 +121,7 @@ namespace DentalDB.Controllers
                     _logSI02.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
                     ei.Error = Config.Translation.StringFormat("ScanImport04.PatientCreationFailed", createPatientError);
                     ei.ImportState = ImportState.Error;
-                    // This failure goes to the Trios notification controller, while the later
-                    // outcomes of this method go to the E4D one.
-                    TriosNotificationController.AddProject(ei);
+                    E4DNotificationController.AddProject(ei);
                     return;
                 }
                 else
@@ -148,7 +146,7 @@ namespace DentalDB.Controllers
             {
                 ei.Error = Config.Translation.StringFormat("ScanImport04.JobCreationFailed", error);
                 ei.ImportState = ImportState.Error;
-                TriosNotificationController.AddProject(ei);
+                E4DNotificationController.AddProject(ei);
             }
             else
             {
