@@ -55,13 +55,8 @@ namespace DentalDB.Import.Common
         public ImportInfo ActiveProject { get; set; }
 
         /// <summary>
-        /// The command of an action on the active entry, as the popup binds it.
+        /// The command of an action on the active entry.
         /// </summary>
-        public ICommand GetCommand(CommandAction action)
-        {
-            return this[action];
-        }
-
         protected virtual ICommand this[CommandAction action]
         {
             get

@@ -14,10 +14,5 @@ namespace DentalDB.Import.Common
         public string HeaderTranslationKey { get; private set; }
 
         public string PropertyName { get; private set; }
-
-        public string Header
-        {
-            get { return DentalConfig.ConfigBase.Translation[HeaderTranslationKey]; }
-        }
     }
 }

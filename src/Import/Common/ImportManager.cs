@@ -48,19 +48,5 @@ namespace DentalDB.Import.Common
                 return controller;
             }
         }
-
-        /// <summary>
-        /// All lists made so far.
-        /// </summary>
-        public static IEnumerable<IImportNotificationController> Controllers
-        {
-            get
-            {
-                lock (_controllers)
-                {
-                    return new List<IImportNotificationController>(_controllers.Values);
-                }
-            }
-        }
     }
 }
