@@ -185,7 +185,7 @@ namespace DentalDB.Controllers
 				_logSI03.ErrorFormat("Failed to convert project {0}: {1}", triosProjectFileName, e);
 				// The order number comes from the converter's project, so it is only there when
 				// the project file was read before the exception was thrown.
-				importInfo.ProjectId = converter.TriosProject.InnerOrder.RestorationOrder.OrderInfo.ThreeShapeOrderNo;
+				importInfo.ProjectId = converter.TriosProject?.InnerOrder?.RestorationOrder?.OrderInfo?.ThreeShapeOrderNo;
 				importInfo.OriginProjectPath = converter.TriosProjectDir;
 				if (e is TriosImportNonUniquePracticeException)
 				{
@@ -275,7 +275,7 @@ namespace DentalDB.Controllers
 					// Parse warnings are dropped when the import matches the stored job except for
 					// date and notes.
 					importInfo.Error = sameDiff ? "" : warnings;
-					ScanImport03_SaveTreatmentAndImportData(treatment, converter, warnings);
+					ScanImport03_SaveTreatmentAndImportData(treatment, converter, importInfo.Error);
 				}
 			}
 		}
@@ -551,7 +551,7 @@ namespace DentalDB.Controllers
 				};
 				stateObject.PracticeCreatorDel = (l, lm, n, advice) => PracticeCreator(l, lm, n, advice);
 				stateObject.PostponeInteraction = false;
-				importInfo.ConflictResolveAction = () => { ImportIteroProject(fileName, stateObject); };
+				importInfo.ConflictResolveAction = () => { ImportIteroProject(importInfo.ImportProjectOriginalFullTriggerFileName, stateObject); };
 				importInfo.ProjectId = e.CaseId;
 				IteroNotificationController.AddProject(importInfo);
 				return;
