@@ -1,40 +1,22 @@
 using DentalConfig;
-using DentalConfig.Common.Samples;
 using static DentalConfig.ConfigBase;
 using DentalConfig.FileFilters;
 using DentalDB.Base.WorkParameters.Model;
 using DentalDB.Base.WorkParameters.Model.Materials;
-using DentalDB.Base.WorkParameters.Model.Tooth;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model;
-using DentalDB.DataAccess.Model.Tooth;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.Events;
 using DentalDB.Import.Common;
-using DentalDB.Import.Controller;
-using DentalDB.Import.Controller.WorkflowTracking;
-using DentalDB.Import.Data;
-using DentalDB.Import.DentalConfig;
-using DentalDB.Import.MultiDiePlugin;
-using DentalDB.Logging;
-using DentalDB.MostUsedTreatmentConfiguration;
-using DentalDB.OrderManagement;
-using DentalDB.ScanImport.Common;
 using DentalDB.ToothWorkSelection;
 using DentalDB.ToothWorkSelection.Controllers;
-using DentalDB.ToothWorkSelection.DataAccess.MostUsedConfiguration;
-using DentalDB.ToothWorkSelection.Model;
 using DentalDB.Views;
-using DentalDB.Views.DentalDBView;
 using DentalDB.Views.Interfaces;
-using DentalDB.Win32;
 using log4net;
-using NetworkCopying;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -98,12 +80,12 @@ namespace DentalDB.Controllers
         }
 
         /// <summary>
-        /// Materials are only suggested in Connector mode. In every other production mode, null is
+        /// Materials are only suggested in Normal mode. In every other production mode, null is
         /// returned and nothing is preselected.
         /// </summary>
         public Material GetMaterialSuggestion(WorkType workType, string toothId)
         {
-            if (CurrentProductionMode == ProductionModes.Connector)
+            if (CurrentProductionMode == ProductionModes.Normal)
                 return GetMaterialSuggestionFromPatient(workType, toothId);
             else
                 return null;
@@ -200,9 +182,9 @@ namespace DentalDB.Controllers
                     message = "DentalDB.Help.Workflow.SelectCustomer";
                     break;
                 case WorkFlowStep.SelectJobDetails:
-                    // The job details step is phrased as setting a patient in Connector mode and
+                    // The job details step is phrased as setting a patient in Normal mode and
                     // as setting a batch job in every other mode.
-                    if (_treatmentView.ProductionMode == ProductionModes.Connector)
+                    if (_treatmentView.ProductionMode == ProductionModes.Normal)
                         message = "DentalDB.Help.Workflow.SetPatient";
                     else
                         message = "DentalDB.Help.Workflow.SetBatchJob";
@@ -214,8 +196,8 @@ namespace DentalDB.Controllers
                     message = "DentalDB.Help.Workflow.SelectTreatmentParam";
                     break;
                 case WorkFlowStep.SelectToothWork:
-                    // Tooth work help uses the Multidie text in every mode except Connector.
-                    if (_treatmentView.ProductionMode == ProductionModes.Connector)
+                    // Tooth work help uses the Multidie text in every mode except Normal.
+                    if (_treatmentView.ProductionMode == ProductionModes.Normal)
                         message = "DentalDB.Help.Workflow.SelectIndication";
                     else
                         message = "DentalDB.Help.Workflow.SelectIndication.Multidie";
@@ -236,7 +218,7 @@ namespace DentalDB.Controllers
             string translation = message;
             // If no translation is found, translation keeps the key string assigned above, so the
             // view shows the raw key rather than an empty text.
-            Translation.TryTranslate(message, ref translation);
+            ConfigBase.Translation.TryTranslate(message, ref translation);
 
             if (step == WorkFlowStep.SelectTreatmentParams)
             {

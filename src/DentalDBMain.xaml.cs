@@ -1,0 +1,390 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using DentalConfig;
+using DentalConfig.Utils;
+using DentalDB.Base.WorkParameters.Model.Treatment;
+using DentalDB.Controllers;
+using DentalDB.DataAccess;
+using DentalDB.DataAccess.Model;
+using DentalDB.DataAccess.Model.Treatment;
+using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
+using DentalDB.DentalObjects;
+using DentalDB.DentalObjects.Utils;
+using DentalDB.Utils;
+using DentalDB.Views;
+using DentalDB.Views.Interfaces;
+using MultiDiePlugin.Common;
+
+namespace DentalDB
+{
+    /// <summary>
+    /// The main window: the treatment editor's view. It creates the lab model, the main controller
+    /// (practice, patient and technician screens) and the treatment controller, and passes the
+    /// start's activation calls on to the treatment controller.
+    /// </summary>
+    public partial class DentalDBMain : Window, ITreatmentView
+    {
+        private readonly LabModel _model;
+        private readonly MainController _mainController;
+        private readonly TreatmentController _controller;
+        private Practice _practice;
+        private Patient _patient;
+        private Technician _technician;
+        private ProductionModes _productionMode;
+        private readonly ObservableCollection<ToothWork> _toothWorks = new ObservableCollection<ToothWork>();
+
+        public DentalDBMain()
+        {
+            InitializeComponent();
+            lbToothWorks.ItemsSource = _toothWorks;
+            Background = DentalDBInterface.BackgroundImage();
+            _model = new LabModel();
+            _mainController = new MainController(_model, this);
+            _controller = new TreatmentController(_model, this);
+            DataContext = _controller;
+            VisualTreeConfigurator.Walk(this);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public event Action<ValuedTextualTreatmentParameter, TextualTreatmentParameterValue> TreatmentTextualParameterValueChanged;
+
+        public event Action<string, IDieUnit> DieDescriptionChanged;
+
+        public event Action<ValuedJobCustomInfoField, string> CustomInfoFieldValueChanged;
+
+        public event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #region ITreatmentView
+
+        public Patient Patient
+        {
+            get { return _patient; }
+            set
+            {
+                _patient = value;
+                tbPatient.Text = value == null ? string.Empty : value.ToString();
+                OnPropertyChanged("Patient");
+            }
+        }
+
+        public Practice Practice
+        {
+            get { return _practice; }
+            set
+            {
+                _practice = value;
+                tbPractice.Text = value == null ? string.Empty : value.ToString();
+                OnPropertyChanged("Practice");
+            }
+        }
+
+        public Technician Technician
+        {
+            get { return _technician; }
+            set
+            {
+                _technician = value;
+                tbTechnician.Text = value == null ? string.Empty : value.ToString();
+                OnPropertyChanged("Technician");
+            }
+        }
+
+        public ProductionModes ProductionMode
+        {
+            get { return _productionMode; }
+            set
+            {
+                _productionMode = value;
+                tbProductionMode.Text = ConfigBase.Translation[value.ToString()];
+            }
+        }
+
+        public string Notes
+        {
+            get { return tbNotes.Text; }
+        }
+
+        public WorkParamsInfo WorkParamsInfo
+        {
+            set { tbWorkParams.Text = value == null ? string.Empty : value.ToString(); }
+        }
+
+        public bool BothJawsHasReconstructions { private get; set; }
+
+        public void MarkTooth(string toothId)
+        {
+            lbToothWorks.SelectedItem = _toothWorks.FirstOrDefault(w => w.ToothId == toothId);
+        }
+
+        public void UnmarkTooth(string toothId)
+        {
+            var selected = lbToothWorks.SelectedItem as ToothWork;
+            if (selected != null && selected.ToothId == toothId)
+            {
+                lbToothWorks.SelectedItem = null;
+            }
+        }
+
+        public void ClearToothWork(string toothId)
+        {
+            foreach (var work in _toothWorks.Where(w => w.ToothId == toothId).ToList())
+            {
+                _toothWorks.Remove(work);
+            }
+        }
+
+        public void ClearToothWork()
+        {
+            _toothWorks.Clear();
+        }
+
+        public void SetToothWorkList(IEnumerable<ToothWork> toothWorks)
+        {
+            foreach (var work in toothWorks)
+            {
+                ClearToothWork(work.ToothId);
+                _toothWorks.Add(work);
+            }
+        }
+
+        /// <summary>
+        /// The neighbour away from the middle of the jaw (18 for 17, 28 for 27), or null after the
+        /// last tooth.
+        /// </summary>
+        public string GetDistalToothIdForTooth(string toothId)
+        {
+            int index = TeethNumberingHelper.IndexOfTooth(toothId);
+            if (index < 0)
+            {
+                return null;
+            }
+            int distal = index < 8 ? index - 1 : index + 1;
+            return distal < 0 || distal > 15 ? null : TeethNumberingHelper.ToothIdAt(TeethNumberingHelper.IsUpperTooth(toothId), distal);
+        }
+
+        /// <summary>
+        /// The neighbour towards the middle of the jaw; for a central incisor the one across the
+        /// middle (21 for 11).
+        /// </summary>
+        public string GetMesialToothIdForTooth(string toothId)
+        {
+            int index = TeethNumberingHelper.IndexOfTooth(toothId);
+            if (index < 0)
+            {
+                return null;
+            }
+            return TeethNumberingHelper.ToothIdAt(TeethNumberingHelper.IsUpperTooth(toothId), index < 8 ? index + 1 : index - 1);
+        }
+
+        public void SetWorkFlowAdvice(string helpKey, string text)
+        {
+            tbWorkFlowAdvice.Text = text;
+            tbWorkFlowAdvice.ToolTip = helpKey;
+        }
+
+        public void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws)
+        {
+            icTreatmentParameters.ItemsSource = parameters == null ? null
+                : parameters.Where(p => workInBothJaws || p.Value == null || !p.Value.DisabledOnSingleJaw).ToList();
+        }
+
+        public void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider)
+        {
+            icCustomInfoFields.ItemsSource = fields == null ? null : fields.Select(f => new
+            {
+                Field = f,
+                Name = f.Field == null ? f.FieldId : f.Field.Description,
+                Value = f.Value,
+                History = f.Field == null || historyProvider == null ? new List<string>() : historyProvider.GetHistory(f.Field).ToList()
+            }).ToList();
+        }
+
+        public void SetProjectFileSystemInfo(string projectPath, string projectId)
+        {
+            tbProject.Text = projectId;
+            tbProject.ToolTip = projectPath;
+        }
+
+        public void SetDialog(UIElement dialog, bool hideMainView)
+        {
+            dialogHost.Children.Add(dialog);
+            if (hideMainView)
+            {
+                mainView.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        public void UnSetDialog(UIElement dialog)
+        {
+            dialogHost.Children.Remove(dialog);
+            if (dialogHost.Children.Count == 0)
+            {
+                mainView.Visibility = Visibility.Visible;
+            }
+        }
+
+        #endregion
+
+        #region Called by the start (Programm)
+
+        public void ActivateIteroImporter()
+        {
+            _controller.ActivateIteroImporter();
+        }
+
+        public void ActivateTriosImporter()
+        {
+            _controller.ActivateTriosImporter();
+        }
+
+        public void Activate3MImporter()
+        {
+            _controller.Activate3MImporter();
+        }
+
+        public void ActivateE4DImporter()
+        {
+            _controller.ActivateE4DImporter();
+        }
+
+        public void ActivateDentalProjectAutoImport()
+        {
+            _controller.ActivateDentalProjectAutoImport();
+        }
+
+        public void ActivateDentalShareImporter()
+        {
+            _controller.ActivateDentalShareImporter();
+        }
+
+        public void ActivateDentalShareWorkParamsWatcher()
+        {
+            _controller.ActivateDentalShareWorkParamsWatcher();
+        }
+
+        /// <summary>
+        /// Imports the dental project named by /ForceDentalProjectImport=file, or imports and opens
+        /// the one named by /ForceDentalProjectImportAndLoad=file.
+        /// </summary>
+        public void DoForceDentalProjectImportOrLoad()
+        {
+            bool load;
+            string fileName = CommandLineOptions.GetDentalProjectToImport(out load);
+            if (fileName != null)
+            {
+                ForceDentalProjectImport(fileName, load);
+            }
+        }
+
+        public void ForceDentalProjectImport(string dentalProjectFileName, bool loadWhenImported)
+        {
+            _controller.ImportTreatmentFromPath(ImportTreatmentSettings.CreateForceImport(dentalProjectFileName, _model, loadWhenImported));
+        }
+
+        /// <summary>
+        /// Opens the stored treatment with that record id in the editor.
+        /// </summary>
+        public void LoadTreatmentFromId(string id)
+        {
+            long recordId;
+            if (!long.TryParse(id, out recordId))
+            {
+                SolverenMessageBox.Show(string.Format("'{0}' is not a treatment id.", id));
+                return;
+            }
+            try
+            {
+                _controller.SetTreatment(DAOFactory.TreatmentDAO.GetItem(recordId));
+            }
+            catch (Exception ex)
+            {
+                SolverenMessageBox.Show(ex.GetExceptionMessageIncludingInnerExceptions());
+            }
+        }
+
+        #endregion
+
+        #region Screens and windows
+
+        private void bLaboratory_Click(object sender, RoutedEventArgs e)
+        {
+            var details = new LaboratoryDetails { Controller = new LaboratoryController(_model) };
+            UI.CreateOrActivateFullScreenWindow(details, ConfigBase.Translation["Laboratory"]);
+        }
+
+        private void bPractice_Click(object sender, RoutedEventArgs e)
+        {
+            Commands.EditPractice.Execute(new object[] { _model.DefaultLaboratory, _practice }, this);
+        }
+
+        private void bPatient_Click(object sender, RoutedEventArgs e)
+        {
+            Commands.EditPatient.Execute(new object[] { _practice, _patient }, this);
+        }
+
+        private void bTechnician_Click(object sender, RoutedEventArgs e)
+        {
+            Commands.EditTechnician.Execute(new object[] { _model.DefaultLaboratory, _technician }, this);
+        }
+
+        private void bSettings_Click(object sender, RoutedEventArgs e)
+        {
+            DialogHelper.ShowDialog(new SettingsWindow(), this);
+        }
+
+        private void bAbout_Click(object sender, RoutedEventArgs e)
+        {
+            DialogHelper.ShowDialog(new AboutWindow(), this);
+        }
+
+        #endregion
+
+        private void TreatmentParameter_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var comboBox = (ComboBox)sender;
+            var parameter = comboBox.Tag as ValuedTextualTreatmentParameter;
+            var value = comboBox.SelectedItem as TextualTreatmentParameterValue;
+            var handler = TreatmentTextualParameterValueChanged;
+            if (parameter != null && value != null && value != parameter.Value && handler != null)
+            {
+                handler(parameter, value);
+            }
+        }
+
+        private void CustomInfoField_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var comboBox = (ComboBox)sender;
+            var field = comboBox.Tag as ValuedJobCustomInfoField;
+            var handler = CustomInfoFieldValueChanged;
+            if (field != null && comboBox.Text != (field.Value ?? string.Empty) && handler != null)
+            {
+                handler(field, comboBox.Text);
+            }
+        }
+
+        /// <summary>
+        /// Closing the window goes through the close command, which asks about unsaved changes and
+        /// ends the program (the program ends only on an explicit shutdown).
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = true;
+            Commands.CloseApplication.Execute(null, this);
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            var handler = PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}
