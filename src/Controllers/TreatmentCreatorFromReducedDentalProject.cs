@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.DAO;
-using DentalDB.DataAccess.DAO.Treatment;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.Parameters;

@@ -46,7 +46,7 @@ namespace DentalDB.DataAccess.Model.Treatment
             }
         }
 
-        public static AToothWorkParameter FindNumericParameter(string shortName, IList<AToothWorkParameter> parameters)
+        public static NumericToothWorkParameter FindNumericParameter(string shortName, IList<AToothWorkParameter> parameters)
         {
             return parameters.OfType<NumericToothWorkParameter>().FirstOrDefault(p => p.ShortName == shortName);
         }

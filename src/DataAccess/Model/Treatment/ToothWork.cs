@@ -82,6 +82,11 @@ namespace DentalDB.DataAccess.Model.Treatment
             get { return Items.OfType<TextualToothWorkParameter>(); }
         }
 
+        public IEnumerable<NumericToothWorkParameter> NumericParameters
+        {
+            get { return Items.OfType<NumericToothWorkParameter>(); }
+        }
+
         /// <summary>
         /// The tooth number in the configured notation; ids that are no tooth number (dies) as they are.
         /// </summary>

@@ -215,6 +215,11 @@ namespace DentalDB.DataAccess.Model.Treatment
             return StorageName();
         }
 
+        public static string StoragePath(Treatment treatment)
+        {
+            return treatment.StoragePath();
+        }
+
         public string GetProjectId()
         {
             return StorageName();
@@ -261,6 +266,11 @@ namespace DentalDB.DataAccess.Model.Treatment
                     string value = parameter.ValueString;
                     parameter.Value = parameter.TextParameter == null ? null : parameter.TextParameter.FindValueById(value);
                     parameter.ValueString = value;
+                }
+                foreach (NumericToothWorkParameter parameter in toothWork.NumericParameters)
+                {
+                    var workTypeParameter = definition == null ? null : definition.NumericParams.FirstOrDefault(p => p.ShortName == parameter.ParameterString);
+                    parameter.NumParameter = workTypeParameter == null ? null : workTypeParameter.Parameter;
                 }
                 foreach (ValuedTextualMaterialParameter parameter in toothWork.MaterialParameterList.OfType<ValuedTextualMaterialParameter>())
                 {
