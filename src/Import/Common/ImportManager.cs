@@ -16,19 +16,9 @@ namespace DentalDB.Import.Common
             { "ScanImport02", () => new ScanImport02.ThreeMNotificationController() },
             { "ScanImport03", () => new ScanImport03.TriosNotificationController() },
             { "ScanImport04", () => new ScanImport04.E4DNotificationController() },
-            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() }
+            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() },
+            { "DentalShareImport", () => new Controllers.DentalShareNotificationController() }
         };
-
-        /// <summary>
-        /// Tells how the list of another importer (DentalShare's) is made; it is made when first asked for.
-        /// </summary>
-        public static void Register(string importerId, Func<IImportNotificationController> factory)
-        {
-            lock (_controllers)
-            {
-                _factories[importerId] = factory;
-            }
-        }
 
         public static IImportNotificationController GetNotificationController(string importerId)
         {
