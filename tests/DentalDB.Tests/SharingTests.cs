@@ -136,6 +136,32 @@ namespace DentalDB.Tests
         }
 
         [Fact]
+        public void TransferAppearingInTheDownloadFolderIsTakenOver()
+        {
+            string downloadDir = TestFiles.Folder();
+            var imported = new ManualResetEventSlim();
+            DentalProjectImportedEventArgs received = null;
+            EventHandler<DentalProjectImportedEventArgs> onImported = (s, e) => { received = e; imported.Set(); };
+            DentalShareImport.Instance.DentalProjectImported += onImported;
+            try
+            {
+                DentalShareImport.Instance.ImportDentalProjectsFromDentalShare(downloadDir);
+                // The download client drops the transfer of a partner into the folder.
+                DBDentalShareConnector.Config.ApplicationSettings.ServerDir = downloadDir;
+                UseShare("lab");
+                Assert.True(DentalShareUpload.QueueTreatmentForUpload(Guid.NewGuid(), Project("P8", "<DentalProject />")));
+                Assert.True(imported.Wait(10000));
+                Assert.Equal(Path.Combine(downloadDir, "lab@north", "P8"), received.ProjectPath);
+                Assert.True(File.Exists(Path.Combine(received.ProjectPath, "P8_upper.stl")));
+            }
+            finally
+            {
+                DentalShareImport.Instance.DentalProjectImported -= onImported;
+                DentalShareHelper.Instance.Dispose();
+            }
+        }
+
+        [Fact]
         public void TransferMetadataArrivingInTheProjectFolderIsNoticed()
         {
             string dir = TestFiles.Folder();

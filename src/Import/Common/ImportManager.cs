@@ -16,7 +16,8 @@ namespace DentalDB.Import.Common
             { "ScanImport02", () => new ScanImport02.ThreeMNotificationController() },
             { "ScanImport03", () => new ScanImport03.TriosNotificationController() },
             { "ScanImport04", () => new ScanImport04.E4DNotificationController() },
-            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() }
+            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() },
+            { "DentalShareImport", () => new DentalDB.Controllers.DentalShareNotificationController() }
         };
 
         /// <summary>

@@ -1,7 +1,9 @@
 // Replacement for the maker's DBDentalShareConnector library (not to be had): takes over the
 // projects that the download client puts into the download folder.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace DBDentalShareConnector
@@ -12,7 +14,7 @@ namespace DBDentalShareConnector
     public class DentalShareImport : ITransferEvents
     {
         private static readonly Lazy<DentalShareImport> _instance = new Lazy<DentalShareImport>(() => new DentalShareImport());
-        private FileSystemWatcher _watcher;
+        private Timer _timer;
         private SynchronizationContext _context;
 
         public static DentalShareImport Instance
@@ -27,36 +29,44 @@ namespace DBDentalShareConnector
         public event EventHandler<DentalProjectConflictResolvingRequiredEventArgs> DentalProjectConflictResolvingRequired;
 
         /// <summary>
-        /// Takes over the transfers in the folder now, then each one that appears there (a
-        /// transfer's .transfermetadata is written last).
+        /// Takes over the transfers in the folder now, then each one that appears there (looked
+        /// for every two seconds; a transfer's .transfermetadata is written last). A conflict is
+        /// reported once.
         /// </summary>
         public void ImportDentalProjectsFromDentalShare(string dir)
         {
             _context = SynchronizationContext.Current;
             Directory.CreateDirectory(dir);
             TransferFolder.ImportAll(dir, this);
-            if (_watcher != null)
+            Stop();
+            var reported = new HashSet<string>(Directory.GetDirectories(dir), StringComparer.OrdinalIgnoreCase);
+            _timer = new Timer(state =>
             {
-                _watcher.Dispose();
-            }
-            _watcher = new FileSystemWatcher(dir, "*" + Model.DentalshareTransferMetadata.Extension) { IncludeSubdirectories = true };
-            _watcher.Created += (sender, e) =>
-            {
-                string folder = Path.GetDirectoryName(e.FullPath);
-                if (string.Equals(Path.GetDirectoryName(folder), Path.GetFullPath(dir).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
+                lock (reported)
                 {
-                    Raise(() => TransferFolder.Import(dir, folder, this));
+                    try
+                    {
+                        foreach (string folder in Directory.GetDirectories(dir).Where(f => !reported.Contains(f)
+                            && Directory.GetFiles(f, "*" + Model.DentalshareTransferMetadata.Extension).Any()))
+                        {
+                            reported.Add(folder);
+                            Raise(() => TransferFolder.Import(dir, folder, this));
+                        }
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        // The folder is not reachable now; it is looked at again next time.
+                    }
                 }
-            };
-            _watcher.EnableRaisingEvents = true;
+            }, null, 2000, 2000);
         }
 
         internal void Stop()
         {
-            if (_watcher != null)
+            if (_timer != null)
             {
-                _watcher.Dispose();
-                _watcher = null;
+                _timer.Dispose();
+                _timer = null;
             }
         }
 
