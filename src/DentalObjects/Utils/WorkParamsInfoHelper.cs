@@ -221,11 +221,19 @@ namespace DentalDB.DentalObjects.Utils
         /// <summary>
         /// A DentalShare user's published configuration from its content (as
         /// DBDentalShareConnector.DentalShareHelper.GetWorkParamsAsync delivers it): checked like a
-        /// configuration file and kept in the cache.
+        /// configuration file and kept in the cache. Invalid content throws an InvalidDataException
+        /// (as the configuration choice catches it).
         /// </summary>
         public static WorkParamsInfo FromDentalShare(byte[] content, string username, string displayName)
         {
-            VerifyContent(content);
+            try
+            {
+                VerifyContent(content);
+            }
+            catch (InvalidWorkParamsDataException ex)
+            {
+                throw new InvalidDataException(ex.Message, ex);
+            }
             VerifySignature(content, Config.ApplicationSettings.EnableUnsignedWorkParams);
             return new WorkParamsInfoDentalShare { Username = username, DisplayName = displayName, Hash = WorkParamsInfoCache.Put(content), Description = displayName, Date = DateTime.Now };
         }
