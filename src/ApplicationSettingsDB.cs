@@ -1,3 +1,4 @@
+using DentalDB.DentalObjects;
 using DentalConfig;
 using DentalDB.Models;
 
@@ -226,6 +227,38 @@ namespace DentalDB
 
         #endregion
 
+        #region Practices, patients and technicians
+
+        public bool HidePatientBirthday { get; set; }
+
+        public bool PracticeRequireEmail { get; set; }
+
+        /// <summary>
+        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// </summary>
+        public string AcceptKeywordAsValidEmail { get; set; }
+
+        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
+
+        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
+
+        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+
+        /// <summary>
+        /// Language (short name) of a practice created by a scan import.
+        /// </summary>
+        public string ScanImport01_DefaultLanguage { get; set; }
+
+        /// <summary>
+        /// Dialogs are shown inside the main window when it is at least this high and wide; with
+        /// both 0 they open in their own window.
+        /// </summary>
+        public int ShowDialogsInMainWindowMinHeight { get; set; }
+
+        public int ShowDialogsInMainWindowMinWidth { get; set; }
+
+        #endregion
+
         #region Imports
         /// <summary>
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
@@ -278,35 +311,51 @@ namespace DentalDB
         public int DentalProjectAutoImportSleepForMsBeforeImport { get; set; }
         #endregion
 
-        #region Practices, patients and technicians
-
-        public bool HidePatientBirthday { get; set; }
-
-        public bool PracticeRequireEmail { get; set; }
+        #region Treatment editor and start
 
         /// <summary>
-        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// The production mode the treatment editor starts in.
         /// </summary>
-        public string AcceptKeywordAsValidEmail { get; set; }
-
-        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
-
-        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
-
-        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+        public ProductionModes DefaultProductionMode { get; set; }
 
         /// <summary>
-        /// Language (short name) of a practice created by a scan import.
+        /// The stored treatment (record id) opened at start: /StartUpProjectId=id.
         /// </summary>
-        public string ScanImport01_DefaultLanguage { get; set; }
+        public string StartupProjectId { get; set; } = CommandLineOptions.StartupProjectId;
+
+        public bool AllowImport { get; set; }
+
+        public bool ForceSoftwareRenderingMode { get; set; }
 
         /// <summary>
-        /// Dialogs are shown inside the main window when it is at least this high and wide; with
-        /// both 0 they open in their own window.
+        /// The database file lies in the data storage folder (copied there from the program's
+        /// template on first use) instead of the program's db folder.
         /// </summary>
-        public int ShowDialogsInMainWindowMinHeight { get; set; }
+        public bool UserCADDataDirAsDBLocation { get; set; }
 
-        public int ShowDialogsInMainWindowMinWidth { get; set; }
+        /// <summary>
+        /// Database cleanup at start: CleanTreatmentFull turns on both steps below.
+        /// </summary>
+        public bool CleanTreatmentFull { get; set; }
+
+        public bool CleanupTreatmentTree { get; set; }
+
+        public bool CleanupTreatmentParameters { get; set; }
+
+        public bool AllowFallbackToMaterialIconsFromFolder { get; set; }
+
+        public string TreatMaterialPropertyValueAsNoSelection { get; set; }
+
+        public string MaterialPostfixIgnoreCheckUnsetPropertyValueFor { get; set; }
+
+        public bool TreatmentListIsClientChecked { get; set; }
+
+        /// <summary>
+        /// No language file is loaded: the texts show their translation keys.
+        /// </summary>
+        public bool ShowStringsUntranslated { get; set; }
+
+        public bool UseWindowBackgroundFromStyleFirst { get; set; }
 
         #endregion
 
@@ -336,6 +385,7 @@ namespace DentalDB
 
         public bool DentalShareCheckLongTaskIsRunningBeforeUnloadingProject { get; set; }
 
+
         /// <summary>
         /// The list of FTP servers to upload to (in the configuration folder).
         /// </summary>
@@ -352,6 +402,20 @@ namespace DentalDB
         public string FTPCheckSumFileExtension { get; set; } = ".md5";
 
         public bool FTPWarnWhenAlreadyUploaded { get; set; }
+        #endregion
+
+        #region Tooth works
+
+        /// <summary>
+        /// Short name of the work type that marks a missing tooth.
+        /// </summary>
+        public string MissingToothId { get; set; }
+
+        /// <summary>
+        /// A job needs a technician before it is complete.
+        /// </summary>
+        public bool TechnicianSelectionRequired { get; set; }
+
         #endregion
     }
 }

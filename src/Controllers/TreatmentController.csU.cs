@@ -12,10 +12,7 @@ using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
-using DentalDB.DentalObjects.Adapters;
-using DentalDB.DentalObjects.Constants;
 using DentalDB.DentalObjects.Controllers;
-using DentalDB.DentalObjects.Customer;
 using DentalDB.Import.Common;
 using DentalDB.Import.iTero;
 using DentalDB.Import.iTero.Model;
@@ -23,14 +20,7 @@ using DentalDB.ToothWorkSelection.Controllers;
 using DentalDB.Trios;
 using DentalDB.Views;
 using DentalDB.Views.Interfaces;
-using DentalDB.Views.Interfaces.Customer;
-using DentalDB.Views.Model;
-using MissingFieldsEditor;
 using DentalConfig.FileFilters;
-using DentalConfig.Utils.Types;
-using DentalDB.Controllers.DataStream;
-using DentalDB.DentalObjects.Controllers.DataStream;
-using DentalDB.DentalObjects.Customer.Unity;
 using log4net;
 
 namespace DentalDB.Controllers
@@ -195,7 +185,7 @@ namespace DentalDB.Controllers
 				_logSI03.ErrorFormat("Failed to convert project {0}: {1}", triosProjectFileName, e);
 				// The order number comes from the converter's project, so it is only there when
 				// the project file was read before the exception was thrown.
-				importInfo.ProjectId = converter.TriosProject.InnerOrder.RestorationOrder.OrderInfo.ThreeShapeOrderNo;
+				importInfo.ProjectId = converter.TriosProject?.InnerOrder?.RestorationOrder?.OrderInfo?.ThreeShapeOrderNo;
 				importInfo.OriginProjectPath = converter.TriosProjectDir;
 				if (e is TriosImportNonUniquePracticeException)
 				{
@@ -285,7 +275,7 @@ namespace DentalDB.Controllers
 					// Parse warnings are dropped when the import matches the stored job except for
 					// date and notes.
 					importInfo.Error = sameDiff ? "" : warnings;
-					ScanImport03_SaveTreatmentAndImportData(treatment, converter, warnings);
+					ScanImport03_SaveTreatmentAndImportData(treatment, converter, importInfo.Error);
 				}
 			}
 		}
@@ -467,15 +457,6 @@ namespace DentalDB.Controllers
 			}
 		}
 
-		/// <summary>
-		/// async void without an await runs synchronously. It is only the event-handler signature,
-		/// and the real work is put on the dispatcher.
-		/// </summary>
-		private async void OnIteroProjectArrived(object sender, ProjectArrivedEventArgs e)
-		{
-			OnIteroProjectArrivedCore(e);
-		}
-		
 		private void OnIteroProjectArrivedCore(ProjectArrivedEventArgs e)
 		{
 			_logSI01.DebugFormat("queueing itero project for import: {0}", e.ProjectFileName);
@@ -570,7 +551,7 @@ namespace DentalDB.Controllers
 				};
 				stateObject.PracticeCreatorDel = (l, lm, n, advice) => PracticeCreator(l, lm, n, advice);
 				stateObject.PostponeInteraction = false;
-				importInfo.ConflictResolveAction = () => { ImportIteroProject(fileName, stateObject); };
+				importInfo.ConflictResolveAction = () => { ImportIteroProject(importInfo.ImportProjectOriginalFullTriggerFileName, stateObject); };
 				importInfo.ProjectId = e.CaseId;
 				IteroNotificationController.AddProject(importInfo);
 				return;
