@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media.Imaging;
+using DBDentalShareConnector.Model;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -136,6 +137,11 @@ namespace DentalDB.Views.Interfaces
         /// The die plate of a multi-die job (for the printed batch page).
         /// </summary>
         IMultiDie MultiDieUnit { get; }
+
+        /// <summary>
+        /// Shows the job's DentalShare conversations (null: none, e.g. for an unsaved job).
+        /// </summary>
+        void SetDentalshareConversations(IList<Conversation> conversations);
 
         #endregion
     }
