@@ -144,5 +144,34 @@ namespace DentalDB.Views.Interfaces
         void SetDentalshareConversations(IList<Conversation> conversations);
 
         #endregion
+
+        #region Save, transfer and open (TreatmentController.5-7)
+
+        /// <summary>
+        /// True when the connector on the mesial side of the tooth is set.
+        /// </summary>
+        bool IsSetMesialConnector(string toothId);
+
+        /// <summary>
+        /// The description the user gave the die (multi-die jobs).
+        /// </summary>
+        string GetDieDescriptionForDieId(string dieId);
+
+        /// <summary>
+        /// Writes the tooth arc as a preview image; the path has no extension yet.
+        /// </summary>
+        void SaveToothArcToFile(string pathWithoutExtension);
+
+        /// <summary>
+        /// The window the view lies in, as the owner of dialogs.
+        /// </summary>
+        Window GetWindow();
+
+        /// <summary>
+        /// True when every die id lies on the die plate.
+        /// </summary>
+        bool IsToothIdsFitsMultidie(List<int> dieIds);
+
+        #endregion
     }
 }
