@@ -487,5 +487,20 @@ namespace DentalDB
         public string TechIdFormat { get; set; } = "{0}";
 
         #endregion
+
+        #region Treatment editor: new jobs and scanner imports (TreatmentController .cs-.4)
+
+        /// <summary>
+        /// A new job takes the practice, patient and technician of the newest stored job (at the
+        /// first start) or of the job shown before.
+        /// </summary>
+        public bool SavePosition { get; set; }
+
+        /// <summary>
+        /// Id of the practice (of the program's own laboratory) for chairside jobs; 0: none.
+        /// </summary>
+        public int ChairsideClientId { get; set; }
+
+        #endregion
     }
 }

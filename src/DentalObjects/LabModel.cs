@@ -247,6 +247,45 @@ namespace DentalDB.DentalObjects
             OnPropertyChanged("TechnicianList");
         }
 
+        /// <summary>
+        /// The practice that new orders get in clinician (chairside) mode, and imported projects
+        /// that name none: the practice of the program's own laboratory whose id the setting
+        /// ChairsideClientId gives; null while it is not set (0) or not found.
+        /// </summary>
+        public Practice ChairSidePractice
+        {
+            get
+            {
+                int id = Config.ApplicationSettings.ChairsideClientId;
+                return id == 0 ? null : DefaultLaboratory.PracticeList.FirstOrDefault(p => p.PracticeId == id);
+            }
+        }
+
+        /// <summary>
+        /// The practice that every ScanImport04 (E4D) project is assigned to: the practice named
+        /// "ScanImport04" of the program's own laboratory, or null before it is created.
+        /// </summary>
+        public Practice ScanImport04Practice
+        {
+            get { return DefaultLaboratory.PracticeList.FirstOrDefault(p => p.PracticeName == ScanImport04PracticeName); }
+        }
+
+        public bool ScanImport04DummyPracticeExists()
+        {
+            return ScanImport04Practice != null;
+        }
+
+        /// <summary>
+        /// Creates <see cref="ScanImport04Practice"/>; false with the reason in error when it cannot.
+        /// </summary>
+        public bool CreateScanImport04DummyPractice(out string error)
+        {
+            AddPractice(DefaultLaboratory, new Practice { PracticeName = ScanImport04PracticeName, PracticeLanguage = "" }, out error);
+            return error.Length == 0;
+        }
+
+        private const string ScanImport04PracticeName = "ScanImport04";
+
         private static int NextId(IEnumerable<int> ids)
         {
             return ids.DefaultIfEmpty(0).Max() + 1;
