@@ -82,7 +82,7 @@ namespace DentalDB.Controllers
                 {
                     importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport01.JobCreationFailed", error);
-                    TriosNotificationController.AddProject(importInfo);
+                    IteroNotificationController.AddProject(importInfo);
                     return;
                 }
                 _logSI01.InfoFormat("ScanImport01 project {0} successfully saved", treatment.ImportedOrderId);
@@ -106,7 +106,7 @@ namespace DentalDB.Controllers
                 if (!_3dDataCopied)
                 {
                     importInfo.ImportState = ImportState.Error;
-                    importInfo.Error = Config.Translation.StringFormat(Config.Translation.StringFormat("ScanImport01.ProjectFilesCopyingError", itp.ProjectPath, data3dPath, error));
+                    importInfo.Error = Config.Translation.StringFormat("ScanImport01.ProjectFilesCopyingError", itp.ProjectPath, data3dPath, error);
                     IteroNotificationController.AddProject(importInfo);
                     return;
                 }
@@ -124,7 +124,7 @@ namespace DentalDB.Controllers
                 if (_3dFilesChanged)
                 {
                     importInfo.ImportState = ImportState.PartiallyImported;
-                    importInfo.Error = error3d;
+                    importInfo.Error = string.Join(Environment.NewLine, _3dFilesCopyout);
                     importInfo.ConflictResolveAction = () =>
                     {
                         // This runs only when the user resolves the entry. It repeats the whole
@@ -133,6 +133,7 @@ namespace DentalDB.Controllers
                         _logSI01.InfoFormat("ScanImport01 - 3D-data copy failed. enqueuing for manual resolve. Project id {0}, location {1}", treatment.ImportedOrderId, converter.iTeroProject.ProjectPath);
                         ImportIteroProject(converter.iTeroProject.ProjectFileName, true, false);
                     };
+                    IteroNotificationController.AddProject(importInfo);
                 }
                 else
                 {
@@ -168,7 +169,7 @@ namespace DentalDB.Controllers
                         {
                             // With automatic directory naming only the trigger file is removed,
                             // which leaves the shared folder and its other projects untouched.
-                            string triggerFileNameToRemove = importInfo.OriginProjectPath;
+                            string triggerFileNameToRemove = importInfo.ImportProjectOriginalFullTriggerFileName;
                             if (File.Exists(triggerFileNameToRemove))
                             {
                                 try
@@ -295,12 +296,18 @@ namespace DentalDB.Controllers
                 // to rely on the converter's copied data and not on the original folder.
                 converter.RemoveDirectSourceOnConvert = true;
                 // The view's change handler is detached while Convert fills in the treatment, so
-                // that building it is not treated as user edits. If Convert throws, the handler is
-                // not attached again on this path.
+                // that building it is not treated as user edits; it is attached again also when
+                // Convert throws.
                 _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                treatment = converter.Convert(_model, lab, ref status, ref warnings);
-                _logSI02.InfoFormat("ScanImport02 project {0} convertered, internal order id {1}", _3mProjectFileName, treatment.ImportedOrderId);
-                _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                try
+                {
+                    treatment = converter.Convert(_model, lab, ref status, ref warnings);
+                    _logSI02.InfoFormat("ScanImport02 project {0} convertered, internal order id {1}", _3mProjectFileName, treatment.ImportedOrderId);
+                }
+                finally
+                {
+                    _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                }
             }
             catch (_3MImportException ex)
             {
@@ -377,7 +384,7 @@ namespace DentalDB.Controllers
                     // A re-import that matches the existing job clears the warnings, so that a
                     // repeat import is not shown with old parse warnings.
                     importInfo.Error = isSameExceptDateAndNotes ? "" : warnings;
-                    ScanImport02_SaveTreatmentAndImportData(treatment, converter, warnings);
+                    ScanImport02_SaveTreatmentAndImportData(treatment, converter, importInfo.Error);
                 }
             }
         }
@@ -423,7 +430,7 @@ namespace DentalDB.Controllers
                     _logSI02.ErrorFormat("ScanImport02: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, patientCreationError);
                     importInfo.ImportState = ImportState.Error;
                     importInfo.Error = Config.Translation.StringFormat("ScanImport02.PatientCreationFailed", patientCreationError);
-                    TriosNotificationController.AddProject(importInfo);
+                    _3MNotificationController.AddProject(importInfo);
                     return;
                 }
                 else
@@ -443,7 +450,7 @@ namespace DentalDB.Controllers
             {
                 importInfo.ImportState = ImportState.Error;
                 importInfo.Error = Config.Translation.StringFormat("ScanImport02.JobCreationFailed", error);
-                TriosNotificationController.AddProject(importInfo);
+                _3MNotificationController.AddProject(importInfo);
                 return;
             }
             _logSI02.InfoFormat("ScanImport02 project {0} successfully saved", treatment.ImportedOrderId);
@@ -632,9 +639,15 @@ namespace DentalDB.Controllers
             try
             {
                 _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                treatment = converter.Convert(_model, lab, ref status, ref warnings);
-                _logSI04.InfoFormat("ScanImport04 project {0} convertered, internal order id {1}", e4dProjectFileName, treatment.ImportedOrderId);
-                _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                try
+                {
+                    treatment = converter.Convert(_model, lab, ref status, ref warnings);
+                    _logSI04.InfoFormat("ScanImport04 project {0} convertered, internal order id {1}", e4dProjectFileName, treatment.ImportedOrderId);
+                }
+                finally
+                {
+                    _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                }
             }
             catch (Exception ex)
             {
@@ -650,15 +663,16 @@ namespace DentalDB.Controllers
 
             if (status == ImportStatus.Failed)
             {
-                _logSI04.ErrorFormat("ScanImport04 project {0} could not be converted.", converter.ProjectFileName, warnings);
+                _logSI04.ErrorFormat("ScanImport04 project {0} could not be converted. {1}", converter.ProjectFileName, warnings);
                 importInfo.ProjectId = converter.E4DProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
+                importInfo.Error = warnings;
                 importInfo.ImportState = ImportState.Error;
                 E4DNotificationController.AddProject(importInfo);
             }
             else if (status == ImportStatus.UserCancel)
             {
-                _logSI04.DebugFormat("ScanImport02 projet import was aborted by user. Project {0}", converter.ProjectFileName);
+                _logSI04.DebugFormat("ScanImport04 projet import was aborted by user. Project {0}", converter.ProjectFileName);
             }
             else if (status == ImportStatus.Succeeded || status == ImportStatus.Warning) // the only successfull cases. Other cases will either throw an ImportException (see above), or return an ImportStatus.Failed
             {
@@ -692,7 +706,7 @@ namespace DentalDB.Controllers
                     }
 
                     importInfo.Error = isSameExceptDateAndNotes ? "" : warnings;
-                    ScanImport04_SaveTreatmentAndImportData(treatment, converter, warnings);
+                    ScanImport04_SaveTreatmentAndImportData(treatment, converter, importInfo.Error);
                 }
             }
         }

@@ -75,12 +75,10 @@ namespace DentalDB.Controllers
                     // for the failure.
                     createPatientError = createPatientError ?? "";
                     createPatientError += "treatment.Practice==null " + (treatment.Practice == null);
-                    _logSI02.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
+                    _logSI04.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
                     ei.Error = Config.Translation.StringFormat("ScanImport04.PatientCreationFailed", createPatientError);
                     ei.ImportState = ImportState.Error;
-                    // This failure goes to the Trios notification controller, while the later
-                    // outcomes of this method go to the E4D one.
-                    TriosNotificationController.AddProject(ei);
+                    E4DNotificationController.AddProject(ei);
                     return;
                 }
                 else
@@ -105,7 +103,7 @@ namespace DentalDB.Controllers
             {
                 ei.Error = Config.Translation.StringFormat("ScanImport04.JobCreationFailed", error);
                 ei.ImportState = ImportState.Error;
-                TriosNotificationController.AddProject(ei);
+                E4DNotificationController.AddProject(ei);
             }
             else
             {
@@ -231,8 +229,8 @@ namespace DentalDB.Controllers
             }
             catch (Exception e)
             {
-                _logDPAI.Error("An error occurred creating ScanImport02 watcher", e);
-                SolverenMessageBox.Show(Config.Translation.StringFormat("ScanImport02.AutomaticImportSetupFailed", watchDir, e.GetExceptionMessageIncludingInnerExceptions()));
+                _logDPAI.Error("An error occurred creating DentalProject watcher", e);
+                SolverenMessageBox.Show(Config.Translation.StringFormat("ScanImportDP.AutomaticImportSetupFailed", watchDir, e.GetExceptionMessageIncludingInnerExceptions()));
                 return;
             }
 

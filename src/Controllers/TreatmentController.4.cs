@@ -81,8 +81,14 @@ namespace DentalDB.Controllers
                     // changes made during conversion do not run TreatmentView_PropertyChanged; it
                     // is attached again right after.
                     _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                    newItem = iTeroConverter.Convert(_model, defaultLab, ref eStatus, ref details);
-                    _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                    try
+                    {
+                        newItem = iTeroConverter.Convert(_model, defaultLab, ref eStatus, ref details);
+                    }
+                    finally
+                    {
+                        _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                    }
                     if (newItem != null)
 					{
 						string message = "";
@@ -292,8 +298,14 @@ namespace DentalDB.Controllers
                 var eStatus = ImportStatus.Failed;
                 string details = "";
                 _treatmentView.PropertyChanged -= TreatmentView_PropertyChanged;
-                newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details);
-                _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                try
+                {
+                    newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details);
+                }
+                finally
+                {
+                    _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;
+                }
 
                 if (newItem != null)
                 {
