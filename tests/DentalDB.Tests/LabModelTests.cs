@@ -145,5 +145,29 @@ namespace DentalDB.Tests
             Assert.Null(DAOFactory.PracticeDAO.GetItem(practice.Id));
             Assert.Null(DAOFactory.PatientDAO.GetItem(bo.Id));
         }
+
+        [Fact]
+        public void ScanImport04PracticeIsCreatedInTheOwnLabAndChairsidePracticeFollowsItsSetting()
+        {
+            string error;
+            if (!_model.ScanImport04DummyPracticeExists())
+            {
+                Assert.True(_model.CreateScanImport04DummyPractice(out error));
+            }
+            Practice e4d = _model.ScanImport04Practice;
+            Assert.Same(_model.DefaultLaboratory, e4d.Laboratory);
+            Assert.Contains(new LabModel().DefaultLaboratory.PracticeList, p => p.PracticeId == e4d.PracticeId);
+
+            Assert.Null(_model.ChairSidePractice);
+            Config.ApplicationSettings.ChairsideClientId = e4d.PracticeId;
+            try
+            {
+                Assert.Same(e4d, _model.ChairSidePractice);
+            }
+            finally
+            {
+                Config.ApplicationSettings.ChairsideClientId = 0;
+            }
+        }
 }
 }
