@@ -75,7 +75,7 @@ namespace DentalDB.Controllers
                     // for the failure.
                     createPatientError = createPatientError ?? "";
                     createPatientError += "treatment.Practice==null " + (treatment.Practice == null);
-                    _logSI02.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
+                    _logSI04.ErrorFormat("ScanImport04: creation of patient failed for project {0}. Error: {1}", treatment.ImportedOrderId, createPatientError);
                     ei.Error = Config.Translation.StringFormat("ScanImport04.PatientCreationFailed", createPatientError);
                     ei.ImportState = ImportState.Error;
                     E4DNotificationController.AddProject(ei);
@@ -229,8 +229,8 @@ namespace DentalDB.Controllers
             }
             catch (Exception e)
             {
-                _logDPAI.Error("An error occurred creating ScanImport02 watcher", e);
-                SolverenMessageBox.Show(Config.Translation.StringFormat("ScanImport02.AutomaticImportSetupFailed", watchDir, e.GetExceptionMessageIncludingInnerExceptions()));
+                _logDPAI.Error("An error occurred creating DentalProject watcher", e);
+                SolverenMessageBox.Show(Config.Translation.StringFormat("ScanImportDP.AutomaticImportSetupFailed", watchDir, e.GetExceptionMessageIncludingInnerExceptions()));
                 return;
             }
 
