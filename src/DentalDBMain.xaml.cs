@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalDB.Base.WorkParameters.Model.Treatment;
@@ -19,6 +20,7 @@ using DentalDB.Utils;
 using DentalDB.Views;
 using DentalDB.Views.Interfaces;
 using MultiDiePlugin.Common;
+using WPFToothSelectionControlv2;
 
 namespace DentalDB
 {
@@ -47,6 +49,9 @@ namespace DentalDB
             _mainController = new MainController(_model, this);
             _controller = new TreatmentController(_model, this);
             DataContext = _controller;
+            toothChart.ToothClicked += ToothChart_ToothClicked;
+            toothChart.ToothDropped += (from, to) => _controller.CopyToothWork(from.ToothNumber.ToString(), to.ToothNumber.ToString(), true);
+            toothChart.ToolTipProvider = ToothChart_ToolTip;
             VisualTreeConfigurator.Walk(this);
         }
 
@@ -386,5 +391,36 @@ namespace DentalDB
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
+        #region Tooth chart
+
+        /// <summary>
+        /// A click opens the tooth's restoration dialog; with Ctrl the last action (work or clear)
+        /// is repeated on the tooth, with Shift on every tooth from the last modified one on.
+        /// </summary>
+        private void ToothChart_ToothClicked(object sender, ToothEventArgs e)
+        {
+            string toothId = e.ToothNumber.ToString();
+            if (Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                _controller.ProceedToothWorkModifications(toothId, TreatmentController.CopyRange.SINGLE);
+            }
+            else if (Keyboard.Modifiers == ModifierKeys.Shift)
+            {
+                _controller.ProceedToothWorkModifications(toothId, TreatmentController.CopyRange.RANGE);
+            }
+            else
+            {
+                _controller.ToothClicked(e);
+            }
+        }
+
+        private object ToothChart_ToolTip(int tooth)
+        {
+            ToothWork work = _toothWorks.FirstOrDefault(w => w.ToothId == tooth.ToString());
+            return work == null ? null : _controller.CreateToolTip(work);
+        }
+
+        #endregion
     }
 }
