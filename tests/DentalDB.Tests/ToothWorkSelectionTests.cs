@@ -7,6 +7,7 @@ using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
+using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.ToothWorkSelection;
 using DentalDB.ToothWorkSelection.Controllers;
@@ -17,7 +18,7 @@ namespace DentalDB.Tests
     public class ToothWorkSelectionTests
     {
         [Fact]
-        public void DialogBuildsTheWorkWithDependentValuesOfTheChosenValueAndChecksUnsetProperties()
+        public void DialogBuildsTheWorkAndThePracticeDefaultsWithDependentValuesOfTheChosenValueAndChecksUnsetProperties()
         {
             DAOFactory factory = DAOFactory.FromContent(File.ReadAllBytes(Config.ApplicationSettings.WorkParamsDB));
             WorkDefinition wd = factory.WorkTypeDAO.GetItem("Crown").GetWorkDefinition("Zirconia");
@@ -39,6 +40,14 @@ namespace DentalDB.Tests
             Assert.True(tw.MesialConnector);
             Assert.Equal("90", tw.GetTextualParameter("Margin").DependentParameterList.Single(d => d.DependentParameterString == angle).DependentParamValueString);
             Assert.Equal("A3", tw.MaterialParameterList.OfType<ValuedTextualMaterialParameter>().Single().ValueString);
+
+            var existing = new CustomWorkDefinition();
+            existing.ParamList.Add(new NumericToothWorkParameter { ParameterString = "CementGap", Value = 0.1 });
+            CustomWorkDefinition defaults = ToothWorkParamsController.ToPracticeDefaults(existing, null, wd, tw);
+            Assert.Same(existing, defaults);
+            Assert.Equal("Crown", defaults.WorkTypeString);
+            Assert.Equal(0.07, ((NumericToothWorkParameter)CustomWorkDefinition.FindNumericParameter("CementGap", defaults.ParamList)).Value);
+            Assert.Equal("Shoulder", ((TextualToothWorkParameter)CustomWorkDefinition.FindTextualParameter("Margin", defaults.ParamList)).ValueString);
 
             Assert.True(ToothWorkParamsController.HasUnsetMaterialProperty(wd.Material, new[] { shade.FindValueById("A1") }, "A1", "Glaze"));
             Assert.False(ToothWorkParamsController.HasUnsetMaterialProperty(wd.Material, new[] { shade.FindValueById("A1") }, "A1", "nia"));

@@ -40,5 +40,15 @@ namespace DentalDB.ToothWorkSelection.Controllers
         /// The value last chosen in this treatment for the property of the material.
         /// </summary>
         TextualMaterialParameterValue GetMaterialParameterValue(Material mat, MaterialProperty matProperty);
+
+        /// <summary>
+        /// The practice's defaults for the work type and material changed in this session, or null.
+        /// </summary>
+        CustomWorkDefinition GetCustomDefinition(Practice p, WorkType wt, Material m);
+
+        /// <summary>
+        /// Makes the definition the practice's defaults; they are stored with the treatment.
+        /// </summary>
+        void UpdateCustomDefinition(Practice p, CustomWorkDefinition cwd);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DentalDB.Base.WorkParameters.Model.Materials;
 using DentalDB.Base.WorkParameters.Model.Treatment.Parameters;
+using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.MaterialParameters;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
@@ -102,6 +103,22 @@ namespace DentalDB.ToothWorkSelection.Controllers
                 tw.MaterialParameterList.Add(new ValuedTextualMaterialParameter { Parameter = material.Key, Value = material.Value });
             }
             return tw;
+        }
+
+        /// <summary>
+        /// The practice's defaults for the work's definition made the values of <paramref name="tw"/>:
+        /// the practice's existing definition (if any) with its values replaced, else a new one.
+        /// </summary>
+        public static CustomWorkDefinition ToPracticeDefaults(CustomWorkDefinition existing, Practice practice, WorkDefinition wd, ToothWork tw)
+        {
+            CustomWorkDefinition cwd = existing ?? new CustomWorkDefinition { Practice = practice };
+            cwd.WorkDefinitionEntry = wd;
+            cwd.ParamList.Clear();
+            foreach (AToothWorkParameter parameter in tw.Items)
+            {
+                cwd.ParamList.Add(parameter.CloneParameter());
+            }
+            return cwd;
         }
     }
 }
