@@ -464,5 +464,43 @@ namespace DentalDB
         }
 
         #endregion
+
+        #region Treatment list and printing
+
+        public bool IsAadvaIOSImportEnabled { get; set; }
+
+        /// <summary>
+        /// The path template names a folder of its own for each project (purging removes only it).
+        /// </summary>
+        public bool IsPathTemplateProjectSpecific { get; set; }
+
+        public bool TechnicianSelectionEnabled { get; set; }
+
+        /// <summary>
+        /// Format of a printed practice or laboratory id ("{0}" is the id).
+        /// </summary>
+        public string ClientIdFormat { get; set; } = "{0}";
+
+        /// <summary>
+        /// Format of a printed technician id ("{0}" is the id).
+        /// </summary>
+        public string TechIdFormat { get; set; } = "{0}";
+
+        #endregion
+
+        #region Treatment editor: new jobs and scanner imports (TreatmentController .cs-.4)
+
+        /// <summary>
+        /// A new job takes the practice, patient and technician of the newest stored job (at the
+        /// first start) or of the job shown before.
+        /// </summary>
+        public bool SavePosition { get; set; }
+
+        /// <summary>
+        /// Id of the practice (of the program's own laboratory) for chairside jobs; 0: none.
+        /// </summary>
+        public int ChairsideClientId { get; set; }
+
+        #endregion
     }
 }
