@@ -16,7 +16,7 @@ namespace DentalConfig
         public bool RemoveProjectDirectoryFromNetworkPath { get; set; }
 
         /// <summary>
-        /// The upload path with its environment variables (%NAME%) expanded.
+        /// The upload path with the environment variables (%NAME%) put in.
         /// </summary>
         public string UploadPathResolved
         {
