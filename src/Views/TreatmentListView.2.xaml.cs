@@ -1,20 +1,14 @@
 using System.Windows;
 using DentalConfig;
-using DentalDB.TreatmentPreview;
 using DentalDB.Controllers;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Media.Media3D;
-using SystemExtensions;using SystemExtensions.Base.Logging;using SystemExtensions.Base.Windows;
 using System.Windows.Threading;
 using System.Diagnostics.Contracts;
 using DentalDB.DataAccess.Model.Treatment;
-using DentalObjects;
-using XmlSerialization;
-using DentalObjects.Visualization3D;
 using DentalConfigControl;
-using NetworkCopying;
 
 
 namespace DentalDB.Views
