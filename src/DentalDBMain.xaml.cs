@@ -36,6 +36,7 @@ namespace DentalDB
         private Patient _patient;
         private Technician _technician;
         private ProductionModes _productionMode;
+        private bool _closeRequested;
         private readonly ObservableCollection<ToothWork> _toothWorks = new ObservableCollection<ToothWork>();
 
         public DentalDBMain()
@@ -315,7 +316,11 @@ namespace DentalDB
         private void bLaboratory_Click(object sender, RoutedEventArgs e)
         {
             var details = new LaboratoryDetails { Controller = new LaboratoryController(_model) };
-            UI.CreateOrActivateFullScreenWindow(details, ConfigBase.Translation["Laboratory"]);
+            var window = UI.CreateOrActivateFullScreenWindow(details, ConfigBase.Translation["Laboratory"]);
+            if (window != null)
+            {
+                window.ShowDialog();
+            }
         }
 
         private void bPractice_Click(object sender, RoutedEventArgs e)
@@ -374,8 +379,20 @@ namespace DentalDB
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (_closeRequested)
+            {
+                return;
+            }
             e.Cancel = true;
-            Commands.CloseApplication.Execute(null, this);
+            _closeRequested = true;
+            try
+            {
+                Commands.CloseApplication.Execute(null, this);
+            }
+            finally
+            {
+                _closeRequested = false;
+            }
         }
 
         private void OnPropertyChanged(string propertyName)
