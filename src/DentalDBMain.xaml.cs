@@ -5,6 +5,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using DBDentalShareConnector.Model;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalDB.Base.WorkParameters.Model.Treatment;
@@ -37,6 +40,9 @@ namespace DentalDB
         private Technician _technician;
         private ProductionModes _productionMode;
         private bool _closeRequested;
+        private DateTime _date = DateTime.Now;
+        private bool _isLocallyImported;
+        private bool _isDentalShareImported;
         private readonly ObservableCollection<ToothWork> _toothWorks = new ObservableCollection<ToothWork>();
 
         public DentalDBMain()
@@ -109,6 +115,142 @@ namespace DentalDB
         public string Notes
         {
             get { return tbNotes.Text; }
+            set { tbNotes.Text = value; }
+        }
+
+        public bool IsTreatmentLocallyImported
+        {
+            set
+            {
+                _isLocallyImported = value;
+                ShowImportOrigin();
+            }
+        }
+
+        public bool IsTreatmentDentalShareImported
+        {
+            set
+            {
+                _isDentalShareImported = value;
+                ShowImportOrigin();
+            }
+        }
+
+        /// <summary>
+        /// The job's date: the day picked, at the time of day the job was given.
+        /// </summary>
+        public DateTime Date
+        {
+            get { return dpDate.SelectedDate.HasValue ? dpDate.SelectedDate.Value.Date + _date.TimeOfDay : _date; }
+            set
+            {
+                _date = value;
+                dpDate.SelectedDate = value;
+            }
+        }
+
+        public long TrayNo
+        {
+            set { tbTrayNo.Text = value.ToString(); }
+        }
+
+        public string ProjectUniqueId
+        {
+            set { tbProjectUniqueId.Text = value; }
+        }
+
+        /// <summary>
+        /// The tooth works as shown, as a picture (for the order sheet and the project preview).
+        /// </summary>
+        public BitmapSource ToothSelectionControlAsImage
+        {
+            get
+            {
+                int width = (int)Math.Ceiling(lbToothWorks.ActualWidth);
+                int height = (int)Math.Ceiling(lbToothWorks.ActualHeight);
+                if (width == 0 || height == 0)
+                {
+                    return null;
+                }
+                var bitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
+                bitmap.Render(lbToothWorks);
+                return bitmap;
+            }
+        }
+
+        /// <summary>
+        /// The multi-die plug-in's die plate; this window hosts no multi-die plug-in, so there is none.
+        /// </summary>
+        public IMultiDie MultiDieUnit
+        {
+            get { return null; }
+        }
+
+        public void SetDentalshareConversations(IList<Conversation> conversations)
+        {
+            icConversations.ItemsSource = conversations;
+        }
+
+        public bool IsSetMesialConnector(string toothId)
+        {
+            var work = _toothWorks.FirstOrDefault(w => w.ToothId == toothId);
+            return work != null && work.MesialConnector;
+        }
+
+        public string GetDieDescriptionForDieId(string dieId)
+        {
+            var unit = MultiDieUnit;
+            int id;
+            if (unit == null || !int.TryParse(dieId, out id))
+            {
+                return null;
+            }
+            for (int i = 0; i < unit.DieCount; i++)
+            {
+                if (unit[i] != null && unit[i].DieId == id)
+                {
+                    return unit[i].Label;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Saves <see cref="ToothSelectionControlAsImage"/> as pathWithoutExtension.png.
+        /// </summary>
+        public void SaveToothArcToFile(string pathWithoutExtension)
+        {
+            var image = ToothSelectionControlAsImage;
+            if (image == null)
+            {
+                return;
+            }
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(image));
+            using (var stream = System.IO.File.Create(pathWithoutExtension + ".png"))
+            {
+                encoder.Save(stream);
+            }
+        }
+
+        public Window GetWindow()
+        {
+            return this;
+        }
+
+        /// <summary>
+        /// Whether every die id has its place on the die plate (1 to its die count).
+        /// </summary>
+        public bool IsToothIdsFitsMultidie(List<int> dieIds)
+        {
+            var unit = MultiDieUnit;
+            return unit != null && dieIds.All(id => id >= 1 && id <= unit.DieCount);
+        }
+
+        private void ShowImportOrigin()
+        {
+            tbImported.Text = _isDentalShareImported ? ConfigBase.Translation["DentalShare"]
+                : _isLocallyImported ? ConfigBase.Translation["Imported"] : string.Empty;
         }
 
         public WorkParamsInfo WorkParamsInfo

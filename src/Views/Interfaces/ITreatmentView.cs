@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Media.Imaging;
+using DBDentalShareConnector.Model;
 using DentalDB.Base.WorkParameters.Model.Treatment;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -47,7 +49,7 @@ namespace DentalDB.Views.Interfaces
 
         #region Tooth works, workflow advice and job data (TreatmentController.8-12)
 
-        string Notes { get; }
+        string Notes { get; set; }
 
         WorkParamsInfo WorkParamsInfo { set; }
 
@@ -111,6 +113,64 @@ namespace DentalDB.Views.Interfaces
         /// Raised when the user clicks the connector of a tooth.
         /// </summary>
         event Action<ConnectorClickedArgs> ConnectorClicked;
+
+        #endregion
+
+        #region Job header, print and launch (TreatmentController.cs, .3, .4)
+
+        bool IsTreatmentLocallyImported { set; }
+
+        bool IsTreatmentDentalShareImported { set; }
+
+        DateTime Date { get; set; }
+
+        long TrayNo { set; }
+
+        string ProjectUniqueId { set; }
+
+        /// <summary>
+        /// A picture of the tooth chart, for the printed order sheet.
+        /// </summary>
+        BitmapSource ToothSelectionControlAsImage { get; }
+
+        /// <summary>
+        /// The die plate of a multi-die job (for the printed batch page).
+        /// </summary>
+        IMultiDie MultiDieUnit { get; }
+
+        /// <summary>
+        /// Shows the job's DentalShare conversations (null: none, e.g. for an unsaved job).
+        /// </summary>
+        void SetDentalshareConversations(IList<Conversation> conversations);
+
+        #endregion
+
+        #region Save, transfer and open (TreatmentController.5-7)
+
+        /// <summary>
+        /// True when the connector on the mesial side of the tooth is set.
+        /// </summary>
+        bool IsSetMesialConnector(string toothId);
+
+        /// <summary>
+        /// The description the user gave the die (multi-die jobs).
+        /// </summary>
+        string GetDieDescriptionForDieId(string dieId);
+
+        /// <summary>
+        /// Writes the tooth arc as a preview image; the path has no extension yet.
+        /// </summary>
+        void SaveToothArcToFile(string pathWithoutExtension);
+
+        /// <summary>
+        /// The window the view lies in, as the owner of dialogs.
+        /// </summary>
+        Window GetWindow();
+
+        /// <summary>
+        /// True when every die id lies on the die plate.
+        /// </summary>
+        bool IsToothIdsFitsMultidie(List<int> dieIds);
 
         #endregion
     }
