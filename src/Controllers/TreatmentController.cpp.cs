@@ -752,7 +752,7 @@ namespace DentalDB.Controllers
                         }
                         catch (Exception ex)
                         {
-                            _logDSI.ErrorFormat("An error occurred while sending confirmation receipt for project {0}", e.ProjectGUID, ex);
+                            _logDSI.ErrorFormat("An error occurred while sending confirmation receipt for project {0}. {1}", e.ProjectGUID, ex);
                         }
                     }
 
@@ -798,7 +798,7 @@ namespace DentalDB.Controllers
                         {
                             if (_logDSI.IsErrorEnabled)
                             {
-                                _logDSI.ErrorFormat("An error occurred creating import settings for dentalshare and project {0}. ", currDentalProjectFileName, ex);
+                                _logDSI.ErrorFormat("An error occurred creating import settings for dentalshare and project {0}. {1}", currDentalProjectFileName, ex);
                             }
                             // One project whose settings cannot be built ends the whole handler.
                             // The remaining projects in this transfer are not imported and no

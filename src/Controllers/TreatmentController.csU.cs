@@ -509,7 +509,7 @@ namespace DentalDB.Controllers
 				}
 				catch (Exception e)
 				{
-					_logSI01.ErrorFormat("Error unzipping Project {0}", fileName, e);
+					_logSI01.ErrorFormat("Error unzipping Project {0}: {1}", fileName, e);
 					return;
 				}
 			}
