@@ -333,8 +333,15 @@ namespace DentalDB
 
         public void SetTextualTreatmentParameters(IList<ValuedTextualTreatmentParameter> parameters, bool workInBothJaws)
         {
-            icTreatmentParameters.ItemsSource = parameters == null ? null
-                : parameters.Where(p => workInBothJaws || p.Value == null || !p.Value.DisabledOnSingleJaw).ToList();
+            // Values marked for both jaws only are offered when the job has works in both jaws.
+            icTreatmentParameters.ItemsSource = parameters == null ? null : parameters.Select(p => new
+            {
+                Parameter = p,
+                Description = p.Description,
+                Values = (p.ParameterList ?? Enumerable.Empty<TextualTreatmentParameterValue>())
+                    .Where(v => workInBothJaws || !v.DisabledOnSingleJaw).ToList(),
+                Value = p.Value
+            }).ToList();
         }
 
         public void SetCustomInfoFields(IList<ValuedJobCustomInfoField> fields, IJobCustomInfoFieldHistoryProvider historyProvider)
