@@ -17,19 +17,8 @@ namespace DentalDB.Import.Common
             { "ScanImport03", () => new ScanImport03.TriosNotificationController() },
             { "ScanImport04", () => new ScanImport04.E4DNotificationController() },
             { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() },
-            { "DentalShareImport", () => new DentalDB.Controllers.DentalShareNotificationController() }
+            { "DentalShareImport", () => new Controllers.DentalShareNotificationController() }
         };
-
-        /// <summary>
-        /// Tells how the list of another importer (DentalShare's) is made; it is made when first asked for.
-        /// </summary>
-        public static void Register(string importerId, Func<IImportNotificationController> factory)
-        {
-            lock (_controllers)
-            {
-                _factories[importerId] = factory;
-            }
-        }
 
         public static IImportNotificationController GetNotificationController(string importerId)
         {
@@ -47,20 +36,6 @@ namespace DentalDB.Import.Common
                     _controllers[importerId] = controller;
                 }
                 return controller;
-            }
-        }
-
-        /// <summary>
-        /// All lists made so far.
-        /// </summary>
-        public static IEnumerable<IImportNotificationController> Controllers
-        {
-            get
-            {
-                lock (_controllers)
-                {
-                    return new List<IImportNotificationController>(_controllers.Values);
-                }
             }
         }
     }
