@@ -42,7 +42,7 @@ namespace DentalDB.Tests
         }
 
         [Fact]
-        public void ProjectChosenAsLocalByTheLabChoiceIsNotMarkedImported()
+        public void LabChoiceTakesAProjectAsLocalOrCancelsItsImport()
         {
             Config.ApplicationSettings.DataStoragePath = TestFiles.Folder();
             var model = new LabModel();
@@ -62,6 +62,10 @@ namespace DentalDB.Tests
 
             Assert.True(imported.IsImported);
             Assert.False(local.IsImported);
+
+            // A cancelled lab choice ends the import without an error (the default lab is not taken).
+            Assert.Null(new DentalProjectLoader().LoadTreatment(job.GetProjectFullName(), infos => null, null, lab, ref warnings));
+            Assert.Equal("", warnings);
         }
 
         [Fact]

@@ -47,7 +47,12 @@ namespace DentalDB.Persister.Loader
             }
 
             var infos = new DentalProjectImportInfos { DentalProjectUri = file };
-            Laboratory lab = (labChooser == null ? null : labChooser(infos)) ?? defaultLab;
+            // A lab choice that gives no lab (the user cancelled it) ends the load silently.
+            Laboratory lab = labChooser == null ? defaultLab : labChooser(infos);
+            if (lab == null && labChooser != null)
+            {
+                return null;
+            }
             if (lab == null)
             {
                 errMsg = Append(errMsg, ConfigBase.Translation["DentalDB.Import.Error.NoLaboratory"]);
