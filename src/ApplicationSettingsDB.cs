@@ -227,6 +227,38 @@ namespace DentalDB
 
         #endregion
 
+        #region Practices, patients and technicians
+
+        public bool HidePatientBirthday { get; set; }
+
+        public bool PracticeRequireEmail { get; set; }
+
+        /// <summary>
+        /// A text accepted in place of a practice's e-mail address when one is required.
+        /// </summary>
+        public string AcceptKeywordAsValidEmail { get; set; }
+
+        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
+
+        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
+
+        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
+
+        /// <summary>
+        /// Language (short name) of a practice created by a scan import.
+        /// </summary>
+        public string ScanImport01_DefaultLanguage { get; set; }
+
+        /// <summary>
+        /// Dialogs are shown inside the main window when it is at least this high and wide; with
+        /// both 0 they open in their own window.
+        /// </summary>
+        public int ShowDialogsInMainWindowMinHeight { get; set; }
+
+        public int ShowDialogsInMainWindowMinWidth { get; set; }
+
+        #endregion
+
         #region Imports
         /// <summary>
         /// Full path of the 3D viewer, looked up by the file filters as "SolverenViewer3DPath".
@@ -327,38 +359,6 @@ namespace DentalDB
 
         #endregion
 
-        #region Practices, patients and technicians
-
-        public bool HidePatientBirthday { get; set; }
-
-        public bool PracticeRequireEmail { get; set; }
-
-        /// <summary>
-        /// A text accepted in place of a practice's e-mail address when one is required.
-        /// </summary>
-        public string AcceptKeywordAsValidEmail { get; set; }
-
-        public CustomerIdOptions CustomerIdOptions { get; set; } = new CustomerIdOptions();
-
-        public CountryLanguageSortOrder CountryLanguageSortOrder { get; set; }
-
-        public CountryLanguageGroupOrder CountryLanguageGroupOrder { get; set; }
-
-        /// <summary>
-        /// Language (short name) of a practice created by a scan import.
-        /// </summary>
-        public string ScanImport01_DefaultLanguage { get; set; }
-
-        /// <summary>
-        /// Dialogs are shown inside the main window when it is at least this high and wide; with
-        /// both 0 they open in their own window.
-        /// </summary>
-        public int ShowDialogsInMainWindowMinHeight { get; set; }
-
-        public int ShowDialogsInMainWindowMinWidth { get; set; }
-
-        #endregion
-
         #region Sharing
         public bool ShowDentalShareUploadButton { get; set; }
 
@@ -414,6 +414,92 @@ namespace DentalDB
         /// A job needs a technician before it is complete.
         /// </summary>
         public bool TechnicianSelectionRequired { get; set; }
+
+        #endregion
+
+        #region Treatment editor: save, import and open
+
+        /// <summary>
+        /// A MushBite antagonist with work in both jaws needs one jaw of only antagonist or healthy
+        /// teeth before the job is saved.
+        /// </summary>
+        public bool MakeScanModeValidationOnTeeth { get; set; }
+
+        /// <summary>
+        /// Offer to add the antagonist teeth when a new single-jaw job is saved.
+        /// </summary>
+        public bool AskForAutoCompletitionAntagonist { get; set; }
+
+        public bool FullDentureShowSingleJawDenturesNotSupportedNotification { get; set; }
+
+        /// <summary>
+        /// Ending of the preview image written beside a saved project file (base name + postfix).
+        /// </summary>
+        public string TreatmentPreviewPostfix { get; set; } = "_preview";
+
+        /// <summary>
+        /// Name of the tooth-work parameter that holds a die's description (multi-die jobs).
+        /// </summary>
+        public string DieTextualParameterName { get; set; } = "DieDescription";
+
+        /// <summary>
+        /// The folder the projects received through DentalShare are stored in.
+        /// </summary>
+        public string DataStoragePathReceived { get; set; }
+
+        /// <summary>
+        /// An opened job made with an outdated material configuration is updated (after asking)
+        /// instead of only being checked.
+        /// </summary>
+        public bool AutoUpdateOutdatedMaterialConfiguration { get; set; }
+
+        /// <summary>
+        /// Ids of the import plugins whose jobs open without the completeness warning.
+        /// </summary>
+        public System.Collections.Generic.List<string> CompletenessWarningDisabledPluginIds { get; set; } = new System.Collections.Generic.List<string>();
+
+        public bool IsCompletenessWarningDisabled(string pluginId)
+        {
+            return CompletenessWarningDisabledPluginIds != null && CompletenessWarningDisabledPluginIds.Contains(pluginId);
+        }
+
+        #endregion
+
+        #region Treatment list and printing
+
+        public bool IsAadvaIOSImportEnabled { get; set; }
+
+        /// <summary>
+        /// The path template names a folder of its own for each project (purging removes only it).
+        /// </summary>
+        public bool IsPathTemplateProjectSpecific { get; set; }
+
+        public bool TechnicianSelectionEnabled { get; set; }
+
+        /// <summary>
+        /// Format of a printed practice or laboratory id ("{0}" is the id).
+        /// </summary>
+        public string ClientIdFormat { get; set; } = "{0}";
+
+        /// <summary>
+        /// Format of a printed technician id ("{0}" is the id).
+        /// </summary>
+        public string TechIdFormat { get; set; } = "{0}";
+
+        #endregion
+
+        #region Treatment editor: new jobs and scanner imports (TreatmentController .cs-.4)
+
+        /// <summary>
+        /// A new job takes the practice, patient and technician of the newest stored job (at the
+        /// first start) or of the job shown before.
+        /// </summary>
+        public bool SavePosition { get; set; }
+
+        /// <summary>
+        /// Id of the practice (of the program's own laboratory) for chairside jobs; 0: none.
+        /// </summary>
+        public int ChairsideClientId { get; set; }
 
         #endregion
     }

@@ -31,16 +31,18 @@ namespace DentalConfig
         }
 
         /// <summary>
-        /// Reports an exception to the user; with <paramref name="rethrow"/> the exception is then
-        /// thrown on, else the caller goes on.
+        /// Reports an exception; a silent report (the user was told already) is only kept with the
+        /// session's events and written to the trace.
         /// </summary>
-        public static void HandleException(Exception exception, bool rethrow)
+        public static void HandleException(Exception exception, bool silent)
         {
-            HandleException(exception);
-            if (rethrow)
+            if (!silent)
             {
-                throw exception;
+                HandleException(exception);
+                return;
             }
+            AddSessionEvent("Error: " + exception.Message);
+            System.Diagnostics.Trace.WriteLine(GenerateReportErrorInfoString(exception.ToString(), null));
         }
 
         /// <summary>
