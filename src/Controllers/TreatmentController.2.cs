@@ -124,7 +124,7 @@ namespace DentalDB.Controllers
                 if (_3dFilesChanged)
                 {
                     importInfo.ImportState = ImportState.PartiallyImported;
-                    importInfo.Error = error;
+                    importInfo.Error = string.Join(Environment.NewLine, _3dFilesCopyout);
                     importInfo.ConflictResolveAction = () =>
                     {
                         // This runs only when the user resolves the entry. It repeats the whole
