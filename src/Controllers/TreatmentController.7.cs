@@ -630,7 +630,7 @@ namespace DentalDB.Controllers
         /// </summary>
         private Laboratory GetLabForImportedTreatment(DentalProjectImportInfos dpLoader)
         {
-            var dentalProjectFile = dpLoader.ProjectFileName;
+            var dentalProjectFile = dpLoader.DentalProjectUri;
 
             FileInfo fi = new FileInfo(dentalProjectFile);
             string[] folderStructure = fi.DirectoryName.Split(Path.DirectorySeparatorChar);

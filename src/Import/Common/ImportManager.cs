@@ -12,23 +12,13 @@ namespace DentalDB.Import.Common
         private static readonly Dictionary<string, IImportNotificationController> _controllers = new Dictionary<string, IImportNotificationController>();
         private static readonly Dictionary<string, Func<IImportNotificationController>> _factories = new Dictionary<string, Func<IImportNotificationController>>
         {
-            { "ScanImport01", () => new iTero.IteroNotificationController() },
-            { "ScanImport02", () => new ThreeM.ThreeMNotificationController() },
-            { "ScanImport03", () => new Trios.TriosNotificationController() },
-            { "ScanImport04", () => new E4D.E4DNotificationController() },
-            { "ScanImportDP", () => new ImportDP.DentalProjectNotificationController() }
+            { "ScanImport01", () => new ScanImport01.IteroNotificationController() },
+            { "ScanImport02", () => new ScanImport02.ThreeMNotificationController() },
+            { "ScanImport03", () => new ScanImport03.TriosNotificationController() },
+            { "ScanImport04", () => new ScanImport04.E4DNotificationController() },
+            { "ScanImportDP", () => new ScanImportDP.DentalProjectNotificationController() },
+            { "DentalShareImport", () => new Controllers.DentalShareNotificationController() }
         };
-
-        /// <summary>
-        /// Tells how the list of another importer (DentalShare's) is made; it is made when first asked for.
-        /// </summary>
-        public static void Register(string importerId, Func<IImportNotificationController> factory)
-        {
-            lock (_controllers)
-            {
-                _factories[importerId] = factory;
-            }
-        }
 
         public static IImportNotificationController GetNotificationController(string importerId)
         {
@@ -46,20 +36,6 @@ namespace DentalDB.Import.Common
                     _controllers[importerId] = controller;
                 }
                 return controller;
-            }
-        }
-
-        /// <summary>
-        /// All lists made so far.
-        /// </summary>
-        public static IEnumerable<IImportNotificationController> Controllers
-        {
-            get
-            {
-                lock (_controllers)
-                {
-                    return new List<IImportNotificationController>(_controllers.Values);
-                }
             }
         }
     }

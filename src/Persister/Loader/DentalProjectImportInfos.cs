@@ -1,19 +1,16 @@
 namespace DentalDB.Persister.Loader
 {
     /// <summary>
-    /// What a dental project says about where it comes from, for choosing the lab it goes into.
+    /// The dental project being imported, for choosing the lab it goes into; the chooser may ask to
+    /// handle it as a job created here.
     /// </summary>
     public class DentalProjectImportInfos
     {
-        public string ProjectFileName { get; set; }
-
-        public string LaboratoryName { get; set; }
-
-        public string PracticeName { get; set; }
+        public string DentalProjectUri { get; set; }
 
         /// <summary>
-        /// Set by the lab choice: the project goes into the default lab and is stored as a job made
-        /// here, not as an imported one.
+        /// The project (from this program's own data) goes into the default lab as a local job, not
+        /// as an imported one.
         /// </summary>
         public bool IsProjectImportedFromCadDataAndShallBeHandledAsLocallyCreated { get; set; }
     }

@@ -3,17 +3,21 @@ using System.Xml.Serialization;
 namespace DentalDB.Utils.FTP
 {
     /// <summary>
-    /// One FTP server of the upload list: the file of its connection settings, and how the server
-    /// choice shows it (an empty keyword is the default server).
+    /// An FTP server to upload to, as the FTP configuration file lists it:
+    /// <c>&lt;FTPConfig Keyword="…" FileName="server settings file" Description="…" Icon="…" /&gt;</c>.
     /// </summary>
     [XmlType("FTPConfig")]
     public class FTPConfigDescriptor
     {
+        /// <summary>
+        /// Names the location (translation keys FTP.UploadLocation.&lt;Keyword&gt;.*); empty: the
+        /// default location.
+        /// </summary>
         [XmlAttribute]
         public string Keyword { get; set; }
 
         /// <summary>
-        /// The server's connection settings file, handed to the FTP upload.
+        /// The server's settings file for WpfFTP (relative to the configuration file's folder).
         /// </summary>
         [XmlAttribute]
         public string FileName { get; set; }
@@ -22,7 +26,7 @@ namespace DentalDB.Utils.FTP
         public string Description { get; set; }
 
         /// <summary>
-        /// Icon file; a relative path lies in the program folder.
+        /// An icon file (relative to the program folder).
         /// </summary>
         [XmlAttribute]
         public string Icon { get; set; }
