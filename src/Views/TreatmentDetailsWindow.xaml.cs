@@ -38,6 +38,7 @@ namespace DentalDB.Views
                 {
                     previewControl.SetTreatmentPathInfo(_treatmentDescription.FullPath, _treatmentDescription.GetProjectId());
                 }
+                ShowPreviewImage(_treatmentDescription);
                 // Raised after the preview is updated, so listeners see the new description
                 // already applied.
                 this.OnPropertyChanged("TreatmentDescription");
@@ -45,6 +46,28 @@ namespace DentalDB.Views
         }
 
 
+
+        /// <summary>
+        /// Shows the tooth chart picture the editor saves beside the project file (none if missing).
+        /// </summary>
+        private void ShowPreviewImage(TreatmentDescription description)
+        {
+            imageTreatmentPreview.Source = null;
+            if (description == null)
+            {
+                return;
+            }
+            string file = System.IO.Path.Combine(description.FullPath, description.GetProjectId() + Config.ApplicationSettings.TreatmentPreviewPostfix + ".png");
+            if (System.IO.File.Exists(file))
+            {
+                var image = new System.Windows.Media.Imaging.BitmapImage();
+                image.BeginInit();
+                image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                image.UriSource = new System.Uri(file);
+                image.EndInit();
+                imageTreatmentPreview.Source = image;
+            }
+        }
 
         /// <summary>
         /// tlw may be null; every action handler then does nothing.
