@@ -46,9 +46,12 @@ namespace DentalDB
 
             // The page must be measured and arranged at full page size before asking what text did
             // not fit, otherwise the overflow is computed against an unlaid-out element.
-            e.Measure(new Size(xpsDocument.Width, xpsDocument.Height));
-            e.Arrange(new Rect(new Point(), pageSize));
-            e.UpdateLayout();
+            // The page's own wrapper (padding and footer) is laid out, so the notes get the room
+            // they have on the printed page.
+            FrameworkElement pageLayout = xpsDocument[xpsDocument.PageCount - 1].Content;
+            pageLayout.Measure(new Size(xpsDocument.Width, xpsDocument.Height));
+            pageLayout.Arrange(new Rect(new Point(), pageSize));
+            pageLayout.UpdateLayout();
 
             string fittingText = null;
                 
@@ -62,12 +65,13 @@ namespace DentalDB
 
                 NotesContinued reportNC = new NotesContinued(fittingText, _currentTreatment.GetProjectId());
 
-                reportNC.Measure(new Size(xpsDocument.Width, xpsDocument.Height));
-                reportNC.Arrange(new Rect(new Point(), pageSize));
-                
-                reportNC.UpdateLayout();
-
                 xpsDocument.AddPage(reportNC);
+                pageLayout = xpsDocument[xpsDocument.PageCount - 1].Content;
+
+                pageLayout.Measure(new Size(xpsDocument.Width, xpsDocument.Height));
+                pageLayout.Arrange(new Rect(new Point(), pageSize));
+                
+                pageLayout.UpdateLayout();
 
                 fittingText = reportNC.GetNotFittingText();
             }
