@@ -10,7 +10,8 @@ namespace DentalGUIHelper
     public static class UIHelper
     {
         /// <summary>
-        /// The start of the text block's text that fits into its laid-out size.
+        /// The start of the text block's text that fits into its laid-out size, without its line
+        /// breaks (as the lines show it); nothing fits into a block without size.
         /// </summary>
         public static string GetTextFromVisual(TextBlock textBlock)
         {
@@ -19,7 +20,7 @@ namespace DentalGUIHelper
             double height = textBlock.ActualHeight;
             if (width <= 0 || height <= 0)
             {
-                return text;
+                return "";
             }
             Typeface typeface = new Typeface(textBlock.FontFamily, textBlock.FontStyle, textBlock.FontWeight, textBlock.FontStretch);
             int low = 0;
@@ -39,7 +40,7 @@ namespace DentalGUIHelper
                     high = middle - 1;
                 }
             }
-            return text.Substring(0, low);
+            return text.Substring(0, low).Replace("\r", "").Replace("\n", "");
         }
     }
 }
