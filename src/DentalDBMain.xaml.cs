@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using DBDentalShareConnector.Model;
 using DentalConfig;
 using DentalConfig.Utils;
@@ -529,7 +530,9 @@ namespace DentalDB
 
         /// <summary>
         /// Closing the window goes through the close command, which asks about unsaved changes and
-        /// ends the program (the program ends only on an explicit shutdown).
+        /// ends the program (the program ends only on an explicit shutdown). The shutdown closes
+        /// this window again; it runs (at normal priority) before the flag is reset (at background
+        /// priority), so the command is not asked twice.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
@@ -545,8 +548,13 @@ namespace DentalDB
             }
             finally
             {
-                _closeRequested = false;
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => _closeRequested = false));
             }
+        }
+
+        private void bClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
 
         private void OnPropertyChanged(string propertyName)
