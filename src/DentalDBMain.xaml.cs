@@ -517,6 +517,20 @@ namespace DentalDB
             }
         }
 
+        /// <summary>
+        /// A tooth work's check box sets its connector to the mesial neighbour (a bridge).
+        /// </summary>
+        private void MesialConnector_Click(object sender, RoutedEventArgs e)
+        {
+            var checkBox = (CheckBox)sender;
+            var handler = ConnectorClicked;
+            if (handler != null)
+            {
+                bool newValue = checkBox.IsChecked == true;
+                handler(new ConnectorClickedArgs((string)checkBox.Tag, newValue, !newValue));
+            }
+        }
+
         private void CustomInfoField_LostFocus(object sender, RoutedEventArgs e)
         {
             var comboBox = (ComboBox)sender;
