@@ -60,6 +60,7 @@ namespace DentalDB
             toothChart.ToothClicked += ToothChart_ToothClicked;
             toothChart.ToothDropped += (from, to) => _controller.CopyToothWork(from.ToothNumber.ToString(), to.ToothNumber.ToString(), true);
             toothChart.ToolTipProvider = ToothChart_ToolTip;
+            tbNotes.TextChanged += (sender, e) => OnPropertyChanged("Notes");
             VisualTreeConfigurator.Walk(this);
         }
 
