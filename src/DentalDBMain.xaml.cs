@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using DBDentalShareConnector.Model;
 using DentalConfig;
 using DentalConfig.Utils;
@@ -59,6 +60,7 @@ namespace DentalDB
             toothChart.ToothClicked += ToothChart_ToothClicked;
             toothChart.ToothDropped += (from, to) => _controller.CopyToothWork(from.ToothNumber.ToString(), to.ToothNumber.ToString(), true);
             toothChart.ToolTipProvider = ToothChart_ToolTip;
+            tbNotes.TextChanged += (sender, e) => OnPropertyChanged("Notes");
             VisualTreeConfigurator.Walk(this);
         }
 
@@ -516,6 +518,20 @@ namespace DentalDB
             }
         }
 
+        /// <summary>
+        /// A tooth work's check box sets its connector to the mesial neighbour (a bridge).
+        /// </summary>
+        private void MesialConnector_Click(object sender, RoutedEventArgs e)
+        {
+            var checkBox = (CheckBox)sender;
+            var handler = ConnectorClicked;
+            if (handler != null)
+            {
+                bool newValue = checkBox.IsChecked == true;
+                handler(new ConnectorClickedArgs((string)checkBox.Tag, newValue, !newValue));
+            }
+        }
+
         private void CustomInfoField_LostFocus(object sender, RoutedEventArgs e)
         {
             var comboBox = (ComboBox)sender;
@@ -529,7 +545,9 @@ namespace DentalDB
 
         /// <summary>
         /// Closing the window goes through the close command, which asks about unsaved changes and
-        /// ends the program (the program ends only on an explicit shutdown).
+        /// ends the program (the program ends only on an explicit shutdown). The shutdown closes
+        /// this window again; it runs (at normal priority) before the flag is reset (at background
+        /// priority), so the command is not asked twice.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
@@ -545,8 +563,13 @@ namespace DentalDB
             }
             finally
             {
-                _closeRequested = false;
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => _closeRequested = false));
             }
+        }
+
+        private void bClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
 
         private void OnPropertyChanged(string propertyName)
