@@ -375,6 +375,11 @@ namespace DentalDB.Views {
         }
         #endregion
         internal void bLoadTreatment_Click(object sender, RoutedEventArgs e) {
+            // The "Load" button of a row takes the mouse press, so its row is selected here.
+            var rowDescription = sender is FrameworkElement ? ((FrameworkElement)sender).DataContext as TreatmentDescription : null;
+            if (rowDescription != null) {
+                lvLocalTreatments.SelectedItem = rowDescription;
+            }
             if (lvLocalTreatments == null || lvLocalTreatments.SelectedItems.Count != 1) {
                 SolverenMessageBox.Show(ConfigBase.Translation["SelectTreatmentFirst"]);
                 return;
