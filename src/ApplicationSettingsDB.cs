@@ -197,6 +197,11 @@ namespace DentalDB
         /// </summary>
         public string MultiDiePluginName { get; set; }
 
+        /// <summary>
+        /// The number of dies on the die plate of the multi-die production.
+        /// </summary>
+        public int MultiDieCount { get; set; } = 12;
+
         public bool ScanImport01Enabled { get; set; }
 
         public bool ScanImport01AutoImportEnabled { get; set; }

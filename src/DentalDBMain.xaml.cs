@@ -47,6 +47,7 @@ namespace DentalDB
         private bool _isLocallyImported;
         private bool _isDentalShareImported;
         private readonly ObservableCollection<ToothWork> _toothWorks = new ObservableCollection<ToothWork>();
+        private readonly DiePlate _diePlate = new DiePlate(Config.ApplicationSettings.MultiDieCount);
 
         public DentalDBMain()
         {
@@ -61,6 +62,11 @@ namespace DentalDB
             toothChart.ToothDropped += (from, to) => _controller.CopyToothWork(from.ToothNumber.ToString(), to.ToothNumber.ToString(), true);
             toothChart.ToolTipProvider = ToothChart_ToolTip;
             tbNotes.TextChanged += (sender, e) => OnPropertyChanged("Notes");
+            if (Config.ApplicationSettings.MultiDieEnabled)
+            {
+                icDies.ItemsSource = _diePlate.Dies;
+                icDies.Visibility = Visibility.Visible;
+            }
             VisualTreeConfigurator.Walk(this);
         }
 
@@ -186,11 +192,11 @@ namespace DentalDB
         }
 
         /// <summary>
-        /// The multi-die plug-in's die plate; this window hosts no multi-die plug-in, so there is none.
+        /// The die plate of the multi-die production; none while multi-die is switched off.
         /// </summary>
         public IMultiDie MultiDieUnit
         {
-            get { return null; }
+            get { return Config.ApplicationSettings.MultiDieEnabled ? _diePlate : null; }
         }
 
         public void SetDentalshareConversations(IList<Conversation> conversations)
@@ -246,12 +252,29 @@ namespace DentalDB
         }
 
         /// <summary>
-        /// Whether every die id has its place on the die plate (1 to its die count).
+        /// Whether every die id (100 + the die's number) has its place on the die plate.
         /// </summary>
         public bool IsToothIdsFitsMultidie(List<int> dieIds)
         {
             var unit = MultiDieUnit;
-            return unit != null && dieIds.All(id => id >= 1 && id <= unit.DieCount);
+            return unit != null && dieIds.All(id => id > 100 && id - 100 <= unit.DieCount);
+        }
+
+        private void Die_Click(object sender, RoutedEventArgs e)
+        {
+            var die = (DieUnit)((FrameworkElement)sender).Tag;
+            _controller.DieClicked(new DieEventArgs(die.DieId, die.Label));
+        }
+
+        private void DieLabel_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var box = (TextBox)sender;
+            var die = (DieUnit)box.Tag;
+            if (box.Text != die.Label)
+            {
+                die.Label = box.Text;
+                DieDescriptionChanged?.Invoke(box.Text, die);
+            }
         }
 
         private void ShowImportOrigin()
@@ -300,6 +323,13 @@ namespace DentalDB
             {
                 ClearToothWork(work.ToothId);
                 _toothWorks.Add(work);
+                var dieDescription = work.GetTextualParameter(Config.ApplicationSettings.DieTextualParameterName);
+                int dieId;
+                if (dieDescription != null && int.TryParse(work.ToothId, out dieId) && dieId > 100 && dieId - 100 <= _diePlate.DieCount)
+                {
+                    _diePlate.Dies[dieId - 101].Label = dieDescription.ValueString;
+                    icDies.Items.Refresh();
+                }
             }
         }
 

@@ -1,5 +1,8 @@
 using System.IO;
 
+// The tests share the program's static settings (Config.ApplicationSettings): they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DentalDB.Tests
 {
     /// <summary>
