@@ -236,11 +236,12 @@ namespace DentalDB.DataAccess.Model.Treatment
         }
 
         /// <summary>
-        /// The folder the order was imported from, or null.
+        /// The name of the order's original folder (the upload's sub-folder): the folder it was
+        /// imported from, else its own project folder.
         /// </summary>
         public string GetProjectOriginalDirectory()
         {
-            return IsImported ? Path.GetDirectoryName(ImportedFromPath) : null;
+            return IsImported ? Path.GetFileName(Path.GetDirectoryName(ImportedFromPath)) : StoragePath();
         }
 
         /// <summary>
