@@ -285,7 +285,7 @@ namespace DentalDB
         /// <summary>
         /// Extensions (".xml", ".zip") of the 3M case files taken in direct mode and by the toolbar command.
         /// </summary>
-        public System.Collections.Generic.List<string> ScanImport02DirectModeExtensions { get; set; } = new System.Collections.Generic.List<string>();
+        public System.Collections.Generic.List<string> ScanImport02DirectModeExtensions { get; set; } = new System.Collections.Generic.List<string> { ".xml", ".zip" };
 
         public string ThreeMMappingDB { get; set; }
 
