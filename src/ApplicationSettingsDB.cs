@@ -305,7 +305,16 @@ namespace DentalDB
 
         public string TriosMappingDB { get; set; }
 
-        public string ScanImport03BackupDirForImportedProjects { get; set; }
+        private string _scanImport03BackupDirForImportedProjects;
+
+        /// <summary>
+        /// Where an imported TRIOS project's folder is moved; by default a folder in the data storage.
+        /// </summary>
+        public string ScanImport03BackupDirForImportedProjects
+        {
+            get { return _scanImport03BackupDirForImportedProjects ?? System.IO.Path.Combine(DataStoragePath, "ScanImport03Backup"); }
+            set { _scanImport03BackupDirForImportedProjects = value; }
+        }
 
         public string ScanImport04WatchDir { get; set; }
 
