@@ -73,7 +73,7 @@ namespace DentalDB.DataAccess
             configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionDriver, settings.DriverClass);
             configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, settings.ConnectionString);
             // The schema follows the mappings; /RecreateDatabase drops and creates it anew.
-            bool recreate = System.Environment.GetCommandLineArgs().Any(a => a.Equals("/RecreateDatabase", StringComparison.OrdinalIgnoreCase));
+            bool recreate = CommandLineOptions.RecreateDatabase;
             configuration.SetProperty(NHibernate.Cfg.Environment.Hbm2ddlAuto, recreate ? "create" : "update");
 
             Assembly assembly = typeof(HibernateUtil).Assembly;
