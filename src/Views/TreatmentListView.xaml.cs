@@ -137,7 +137,7 @@ namespace DentalDB.Views {
                             " t.RecordId, t.Date, t.TrayNo," +
                             " t.Practice.Laboratory.LaboratoryId, t.Practice.Laboratory.LaboratoryName," +
                             " t.Practice.PracticeId, t.Practice.PracticeName, t.Practice.PracticeAddress.Country, " +
-                            " t.Patient.PatientId, t.Patient.FirstName,t.Patient.LastName, t.Patient.DateOfBirth, " +
+                            " t.Patient.PatientId, t.Patient.FirstName,t.Patient.LastName, " +
                             " t.Technician.TechnicianId, " +
                             " t.Technician.FirstName, t.Technician.LastName, " +
                             " t.Notes, t.Moonlighting, t.Flags, t.ImportedFromPath, t.ProjectGUID, t.DentalshareStatus) " +

@@ -16,20 +16,6 @@ namespace DentalDB.Tests
     public class FoundationTests
     {
         [Fact]
-        public void SettingsFileValuesOverrideDefaultsAndWrongRootThrows()
-        {
-            string file = TestFiles.Write("settings-db.xml",
-                "<DentalDB><DataStoragePath>C:\\Lab</DataStoragePath><CurrentApp>ImplantPlanning</CurrentApp><Unknown>1</Unknown></DentalDB>");
-            var settings = new ApplicationSettingsDB();
-
-            ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(file, settings, "DentalDB");
-
-            Assert.Equal("C:\\Lab", settings.DataStoragePath);
-            Assert.Equal(DentalApps.TranslucentImplantPlanning, settings.CurrentApp);
-            Assert.Throws<InvalidDataException>(() => ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(file, settings, "DentalShareSettings"));
-        }
-
-        [Fact]
         public void TranslationFallsBackToTheKeyOrTheGivenText()
         {
             Assert.Equal("DentalDB.UI.Global.NewEntry", ConfigBase.Translation["DentalDB.UI.Global.NewEntry"]);

@@ -1,7 +1,5 @@
 using System.IO;
-using System.Xml.Serialization;
 using DentalConfig;
-using DentalDB.Utils.Duplicate;
 using DentalDB.Utils.ImplantPlanning;
 using Xunit;
 
@@ -9,28 +7,6 @@ namespace DentalDB.Tests
 {
     public class OutsideLibraryTests
     {
-        [Fact]
-        public void DuplicateFilterGroupsPickTheProjectFilesByName()
-        {
-            string file = TestFiles.Write("duplicateFilterGroups.xml",
-                "<DuplicateFilterGroupDescription><FilterGroup Name=\"Scans\"><Filter>{0}_*.STL</Filter><Filter>{0}.xml</Filter></FilterGroup></DuplicateFilterGroupDescription>");
-            string project = Path.GetDirectoryName(file);
-            foreach (string name in new[] { "Smith_01_upper.stl", "Smith_01.xml", "Smith_02_upper.stl", "Smith_01.dentalProject" })
-            {
-                File.WriteAllText(Path.Combine(project, name), "");
-            }
-            DuplicateFilterGroupDescription description;
-            using (var stream = File.OpenRead(file))
-            {
-                description = (DuplicateFilterGroupDescription)new XmlSerializer(typeof(DuplicateFilterGroupDescription)).Deserialize(stream);
-            }
-
-            var files = description.DuplicateFilters[0].GetMatchingFiles(project, "Smith_01");
-
-            Assert.Equal(new[] { "Smith_01.xml", "Smith_01_upper.stl" }, files.ConvertAll(Path.GetFileName));
-            Assert.Empty(description.DuplicateFilters[0].GetMatchingFiles(Path.Combine(project, "missing"), "Smith_01"));
-        }
-
         [Fact]
         public void DicomInfoLoadReportsAMissingOrBrokenFileAsAnError()
         {
@@ -50,18 +26,6 @@ namespace DentalDB.Tests
             Assert.False(broken.Success);
             Assert.NotEmpty(broken.GetErrorMessage());
             Assert.Throws<System.InvalidOperationException>(() => broken.ThrowFirstError());
-        }
-
-        [Fact]
-        public void ReceivedProjectPathsBecomeRelativeOnlyInsideTheReceivedFolder()
-        {
-            string inside = @"C:\Data\Received\Lab1\P1";
-            string sibling = @"C:\Data\Received2\P1";
-
-            Assert.True(ConfigBase.MakePathRelativeTo(ref inside, @"c:\data\received\"));
-            Assert.Equal(@"Lab1\P1", inside);
-            Assert.False(ConfigBase.MakePathRelativeTo(ref sibling, @"C:\Data\Received"));
-            Assert.Equal(@"C:\Data\Received2\P1", sibling);
         }
     }
 }

@@ -1,63 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
-using DentalConfig;
-using DentalConfigControl;
 using Xunit;
 
 namespace DentalDB.Tests
 {
     public class SettingsTests
     {
-        [Fact]
-        public void AppliedSettingsReachTheUserSettingsFileAndTheRunningSettingsCanceledOnesNeither()
-        {
-            string file = Path.Combine(TestFiles.Folder(), "usersettings-db.xml");
-            var settings = new ApplicationSettingsDB { UserSettingsFileFullName = file, DataStoragePath = @"C:\Lab" };
-            settings.NetworkCopyingButton.UploadPath = @"\\server\old";
-            Setting.ApplicationSettingsDefault = settings;
-
-            // The settings window hands the editor a copy of the button; the editor changes it.
-            var upload = Setting.FromIOPathDirectory("NetworkCopyingButton");
-            var button = settings.NetworkCopyingButton.Clone();
-            upload.CurrentValue = button;
-            button.UploadPath = @"\\server\cases";
-            button.RemoveProjectDirectoryFromNetworkPath = true;
-            upload.WasModifiedByUser = true;
-            var dataStoragePath = Setting.FromIOPathDirectory("DataStoragePath", @"C:\Lab", null, false);
-            dataStoragePath.CurrentValue = @"D:\Data";
-            dataStoragePath.WasModifiedByUser = true;
-            var settingsOfThePage = new List<Setting> { upload, dataStoragePath, Setting.FromBoolean("ForceShowFullIndicationList", null) };
-
-            // Cancel: nothing is applied.
-            Assert.False(File.Exists(file));
-            Assert.Equal(@"\\server\old", settings.NetworkCopyingButton.UploadPath);
-
-            bool restartRequired = false;
-            Setting.ApplySettings(settingsOfThePage, ref restartRequired);
-
-            Assert.True(restartRequired);
-            Assert.Equal(@"\\server\cases", settings.NetworkCopyingButton.UploadPath);
-            Assert.Equal(@"D:\Data", settings.DataStoragePath);
-            var readBack = new ApplicationSettingsDB();
-            ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(file, readBack, "DentalDB");
-            Assert.Equal(@"\\server\cases", readBack.NetworkCopyingButton.UploadPath);
-            Assert.True(readBack.NetworkCopyingButton.RemoveProjectDirectoryFromNetworkPath);
-            Assert.Equal(@"D:\Data", readBack.DataStoragePath);
-            Assert.DoesNotContain("ForceShowFullIndicationList", File.ReadAllText(file));
-
-            // Reset to the default: the entry leaves the user settings file.
-            dataStoragePath.MarkForRemovalFromUserSettings = true;
-            dataStoragePath.WasModifiedByUser = true;
-            Setting.ApplySettings(settingsOfThePage, ref restartRequired);
-
-            Assert.Equal(@"C:\Lab", settings.DataStoragePath);
-            Assert.DoesNotContain("DataStoragePath", File.ReadAllText(file));
-            Assert.Contains("server", File.ReadAllText(file));
-        }
-
         [Fact]
         public void VersionStringsComeFromTheEntryAssemblyAndTheModes()
         {

@@ -23,7 +23,7 @@ namespace DentalDB.DataAccess.Model.Treatment
 
         public TreatmentDescription(long recordId, DateTime date, long trayNo, int laboratoryId, string laboratoryName,
             int practiceId, string practiceName, string country, int patientId, string patientFirstName, string patientLastName,
-            DateTime? patientDayOfBirth, int technicianId, string technicianFirstName, string technicianLastName, string notes, int moonlighting, long flags,
+            int technicianId, string technicianFirstName, string technicianLastName, string notes, int moonlighting, long flags,
             string importedFromPath, Guid? projectGUID, string dentalshareStatus)
         {
             RecordId = recordId;
@@ -37,7 +37,6 @@ namespace DentalDB.DataAccess.Model.Treatment
             PatientId = patientId;
             PatientFirstName = patientFirstName;
             PatientLastName = patientLastName;
-            PatientDayOfBirth = patientDayOfBirth;
             TechnicianId = technicianId;
             TechnicianFirstName = technicianFirstName;
             TechnicianLastName = technicianLastName;
