@@ -12,7 +12,7 @@ using System.Windows.Media.Animation;
 
 namespace DentalDB.Views
 {
-    public partial class LaboratoryDetails : UserControl, AbstractView
+    public partial class LaboratoryDetails : UserControl, AbstractView, INotifyPropertyChanged
     {
         /// <summary>
         /// Backs NewEntryButtonVisible, which the XAML binds through BoolToVisibility to show or
@@ -42,6 +42,10 @@ namespace DentalDB.Views
                 _controller = value;
                 _controller.PropertyChanged += _controller_PropertyChanged;
                 _controller.NotifyEmptyListEvent += _controller_NotifyEmptyListEvent;
+                // The XAML binds through Controller, which hosts set after InitializeComponent has
+                // made the bindings; they take the new controller from this notice.
+                if (PropertyChanged != null)
+                    PropertyChanged(this, new PropertyChangedEventArgs("Controller"));
                 // The new-entry button starts disabled when the controller has no laboratories,
                 // since there is no existing entry to leave.
                 if (!DesignerProperties.GetIsInDesignMode(this))
@@ -54,6 +58,8 @@ namespace DentalDB.Views
 
 
         public event SaveButtonClickedHandler SaveButtonClicked;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         protected void OnSaveButtonClicked()
         {
