@@ -421,6 +421,7 @@ namespace DentalDB.Controllers
         public async void ActivateDentalShareImporter()
     {
         InitAndSetupDentalshareOnce();
+        DentalShareNotificationController.Controller = this;
 
         // The lookup of the sent-items folder starts before the download, so it can finish while
         // the download runs.
