@@ -20,6 +20,7 @@ using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.TreatmentParameters;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Utils;
+using DentalDB.Import.Common;
 using DentalDB.Utils;
 using DentalDB.Views;
 using DentalDB.Views.Interfaces;
@@ -53,6 +54,8 @@ namespace DentalDB
         {
             InitializeComponent();
             lbToothWorks.ItemsSource = _toothWorks;
+            icImportNotifications.ItemsSource = new[] { "ScanImport01", "ScanImport02", "ScanImport03", "ScanImport04", "ScanImportDP", "DentalShareImport" }
+                .Select(ImportManager.GetNotificationController).ToList();
             Background = DentalDBInterface.BackgroundImage();
             _model = new LabModel();
             _mainController = new MainController(_model, this);

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
@@ -76,6 +78,14 @@ namespace DentalDB.Import.Common
                         return new RelayCommand(o => { if (ActiveProject != null) Projects.Remove(ActiveProject); });
                 }
             }
+        }
+
+        /// <summary>
+        /// The command of each action on the active entry by the action's name, for the view.
+        /// </summary>
+        public IDictionary<string, ICommand> Commands
+        {
+            get { return Enum.GetValues(typeof(CommandAction)).Cast<CommandAction>().ToDictionary(a => a.ToString(), a => this[a]); }
         }
 
         protected virtual bool PutNewEntryOnTop
