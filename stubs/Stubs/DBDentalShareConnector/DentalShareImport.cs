@@ -1,5 +1,6 @@
 // Replacement for the maker's DBDentalShareConnector library (not to be had): takes over the
-// projects that the download client puts into the download folder.
+// projects that the download client puts into the download folder, and while it runs fetches
+// them there from the share folder as the download client would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,8 @@ namespace DBDentalShareConnector
 
         /// <summary>
         /// Takes over the transfers in the folder now, then each one that appears there (looked
-        /// for every two seconds; a transfer's .transfermetadata is written last). A conflict is
+        /// for every two seconds; a transfer's .transfermetadata is written last), among them
+        /// those for the logged-in user that are fetched from the share folder. A conflict is
         /// reported once.
         /// </summary>
         public void ImportDentalProjectsFromDentalShare(string dir)
@@ -51,6 +53,11 @@ namespace DBDentalShareConnector
                         {
                             reported.Add(folder);
                             Raise(() => TransferFolder.Import(dir, folder, this));
+                        }
+                        DentalShareHelper helper = DentalShareHelper.Instance;
+                        if (helper.IsLoggedIn)
+                        {
+                            TransferFolder.Fetch(Config.ApplicationSettings.ServerDir, dir, helper.Partner);
                         }
                     }
                     catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)

@@ -79,6 +79,27 @@ namespace DBDentalShareConnector
         }
 
         /// <summary>
+        /// Moves the transfers for the partner ("user@domain") from the share folder into the
+        /// download folder: those another partner sent to him or to no one in particular.
+        /// </summary>
+        internal static void Fetch(string serverDir, string downloadDir, string partner)
+        {
+            if (!Directory.Exists(serverDir))
+            {
+                return;
+            }
+            foreach (string folder in Directory.GetDirectories(serverDir))
+            {
+                DentalshareTransferMetadata metadata = LoadMetadata(folder);
+                if (metadata != null && !string.Equals(metadata.Sender, partner, StringComparison.OrdinalIgnoreCase)
+                    && (string.IsNullOrEmpty(metadata.Recipient) || string.Equals(metadata.Recipient, partner, StringComparison.OrdinalIgnoreCase)))
+                {
+                    Directory.Move(folder, Path.Combine(downloadDir, Path.GetFileName(folder)));
+                }
+            }
+        }
+
+        /// <summary>
         /// Moves a received transfer into &lt;download folder&gt;\&lt;sender&gt;\&lt;project name&gt;, the
         /// project's folder, and reports it. When it carries a project file that differs from the
         /// one received there before, a conflict is reported instead; its callback takes it over.
