@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using DentalDB.Base.WorkParameters.Model.Materials;
+using DentalDB.Controllers;
 using DentalDB.DataAccess;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -64,6 +65,11 @@ namespace DentalDB.Tests
             long found = 0;
             Assert.True(DAOFactory.TreatmentDAO.TreatmentExists(treatment.Date, 4, practice.Id.LaboratoryId, ref found));
             Assert.Equal(treatment.RecordId, found);
+            var first = new Treatment { Practice = practice };
+            var second = new Treatment { Practice = practice };
+            Assert.True(new DBTreatmentSaver().Save(first, out error) && new DBTreatmentSaver().Save(second, out error), error);
+            Assert.Equal(new[] { 5L, 6L }, new[] { first.TrayNo, second.TrayNo });
+            Assert.NotEqual(first.StoragePath(), second.StoragePath());
 
             var copy = (Treatment)byId.Clone();
             copy.GetToothWork("11").MaterialString = "Gold";

@@ -66,6 +66,16 @@ namespace DentalDB.DataAccess.DAO
             return id.HasValue;
         }
 
+        /// <summary>
+        /// The next free tray number of that day in that laboratory: one above its highest.
+        /// </summary>
+        public long GetNextTrayNo(DateTime date, int laboratoryId)
+        {
+            long? highest = Query(session => session.CreateQuery("select max(t.TrayNo) from Treatment t where t.Date >= :day and t.Date < :nextDay and t.Practice.Id.LaboratoryId = :labId")
+                .SetParameter("day", date.Date).SetParameter("nextDay", date.Date.AddDays(1)).SetParameter("labId", laboratoryId).UniqueResult<long?>());
+            return (highest ?? 0) + 1;
+        }
+
         public void UpdateDentalshareStatus(Guid projectGuid, string status)
         {
             InTransaction(session => session.CreateQuery("update Treatment t set t.DentalshareStatus = :status where t.ProjectGUID = :guid")
