@@ -311,7 +311,7 @@ namespace DentalDB.Controllers
             }
             catch (_3MImportException ex)
             {
-                importInfo.ProjectId = converter.ThreeMProject.ProjectId;
+                importInfo.ProjectId = converter.ThreeMProject?.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
                 if (ex is _3MImportNonUniquePracticeException)
                 {
@@ -651,7 +651,7 @@ namespace DentalDB.Controllers
             }
             catch (Exception ex)
             {
-                importInfo.ProjectId = converter.E4DProject.ProjectId;
+                importInfo.ProjectId = converter.E4DProject?.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
                 importInfo.ImportState = ImportState.Error;
                 _logSI04.ErrorFormat("ScanImport04 project {0} convesion crashed.", converter.ProjectFileName);

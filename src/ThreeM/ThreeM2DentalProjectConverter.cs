@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DentalConfig.Utils;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
@@ -34,7 +35,8 @@ namespace DentalDB.ThreeM
 
         /// <summary>
         /// Throws <see cref="_3MImportScanDataFormatDetectionError"/> for a case without scans and
-        /// <see cref="_3MImportNonUniquePracticeException"/> for an ambiguous practice without selector.
+        /// <see cref="_3MImportNonUniquePracticeException"/> for an ambiguous or unknown practice without
+        /// selector, <see cref="_3MImportException"/> for an unreadable case.
         /// </summary>
         public Treatment Convert(LabModel model, Laboratory lab, ref ImportStatus status, ref string warnings)
         {
@@ -50,7 +52,15 @@ namespace DentalDB.ThreeM
                 }
                 RemoveDirectSource(source);
             }
-            ThreeMProject = Read<ThreeMProject>(ProjectFileName);
+            try
+            {
+                ThreeMProject = Read<ThreeMProject>(ProjectFileName);
+            }
+            catch (InvalidOperationException e)
+            {
+                // The serializer's answer to a case file that is not the expected XML.
+                throw new _3MImportException(e.GetExceptionMessageIncludingInnerExceptions());
+            }
             if (string.IsNullOrEmpty(ThreeMProject.ProjectId))
             {
                 throw new _3MImportException("No project id in " + ProjectFileName);
@@ -60,7 +70,7 @@ namespace DentalDB.ThreeM
                 throw new _3MImportScanDataFormatDetectionError(ProjectDir);
             }
             Func<Practice> chooseOne = _practiceSelector == null ? (Func<Practice>)null : () => _practiceSelector(lab, model, ThreeMProject.Practice);
-            Practice practice = FindPractice(model, lab, ThreeMProject.Practice, chooseOne, () => new _3MImportNonUniquePracticeException(ThreeMProject.Practice), ref warnings);
+            Practice practice = FindPractice(lab, ThreeMProject.Practice, chooseOne, () => new _3MImportNonUniquePracticeException(ThreeMProject.Practice));
             if (practice == null)
             {
                 status = ImportStatus.UserCancel;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DentalConfig;
+using DentalConfig.Utils;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
@@ -56,7 +57,8 @@ namespace DentalDB.Trios
 
         /// <summary>
         /// Throws <see cref="TriosImportScanDataFormatDetectionError"/> for an order without scans and
-        /// <see cref="TriosImportNonUniquePracticeException"/> for an ambiguous client without selector.
+        /// <see cref="TriosImportNonUniquePracticeException"/> for an ambiguous or unknown client without
+        /// selector, <see cref="TriosImportException"/> for an unreadable order.
         /// </summary>
         public Treatment Convert(LabModel model, Laboratory lab, ref ImportStatus status, ref string warnings, ILog log)
         {
@@ -69,7 +71,15 @@ namespace DentalDB.Trios
                     throw new TriosImportException("No order file in " + _sourceFile);
                 }
             }
-            TriosProject = Read<TriosProject>(ProjectFileName);
+            try
+            {
+                TriosProject = Read<TriosProject>(ProjectFileName);
+            }
+            catch (InvalidOperationException e)
+            {
+                // The serializer's answer to an order file that is not the expected XML.
+                throw new TriosImportException(e.GetExceptionMessageIncludingInnerExceptions());
+            }
             TriosOrderInfo order = TriosProject.InnerOrder == null || TriosProject.InnerOrder.RestorationOrder == null ? null : TriosProject.InnerOrder.RestorationOrder.OrderInfo;
             if (order == null || string.IsNullOrEmpty(order.ThreeShapeOrderNo))
             {
@@ -81,7 +91,7 @@ namespace DentalDB.Trios
             }
             log.DebugFormat("Converting TRIOS order {0}", order.ThreeShapeOrderNo);
             Func<Practice> chooseOne = _practiceSelector == null ? (Func<Practice>)null : () => _practiceSelector(lab, model, order.Client);
-            Practice practice = FindPractice(model, lab, order.Client, chooseOne, () => new TriosImportNonUniquePracticeException(order.Client), ref warnings);
+            Practice practice = FindPractice(lab, order.Client, chooseOne, () => new TriosImportNonUniquePracticeException(order.Client));
             if (practice == null)
             {
                 status = ImportStatus.UserCancel;
