@@ -97,34 +97,22 @@ namespace DentalDB.Import.Common
         }
 
         /// <summary>
-        /// The lab's practice of that name. None: a new practice of that name is added, to be
-        /// completed by the user. Several: <paramref name="chooseOne"/> picks one (null when
-        /// cancelled), or without it <paramref name="nonUnique"/> is thrown.
+        /// The lab's practice of that name. None or several: <paramref name="chooseOne"/> picks one
+        /// (null when cancelled), or without it <paramref name="nonUnique"/> is thrown; a practice is
+        /// never created here, only by the iTero converter's practice creator when handed in.
         /// </summary>
-        protected static Practice FindPractice(LabModel model, Laboratory lab, string name, Func<Practice> chooseOne, Func<Exception> nonUnique, ref string warnings)
+        protected static Practice FindPractice(Laboratory lab, string name, Func<Practice> chooseOne, Func<Exception> nonUnique)
         {
             List<Practice> matches = lab.PracticeList.Where(p => string.Equals(p.PracticeName, name, StringComparison.CurrentCultureIgnoreCase)).ToList();
             if (matches.Count == 1)
             {
                 return matches[0];
             }
-            if (matches.Count > 1 || string.IsNullOrWhiteSpace(name))
+            if (chooseOne == null)
             {
-                if (chooseOne == null)
-                {
-                    throw nonUnique();
-                }
-                return chooseOne();
+                throw nonUnique();
             }
-            var practice = new Practice { PracticeName = name, IsDataCompletionRequired = true };
-            string error;
-            model.AddPractice(lab, practice, out error);
-            if (!string.IsNullOrEmpty(error))
-            {
-                throw new InvalidOperationException(error);
-            }
-            warnings = Append(warnings, ConfigBase.Translation.StringFormat("ScanImportCommon.NewClientCreated", name));
-            return practice;
+            return chooseOne();
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace DentalDB.Import.iTero
             else
             {
                 Func<Practice> chooseOne = postponeInteraction || _practiceSelector == null ? (Func<Practice>)null : () => _practiceSelector(lab, model);
-                practice = FindPractice(model, lab, data.DoctorName, chooseOne, () => new IteroImportNonUniquePracticeException(data.DoctorName, data.CaseId), ref warnings);
+                practice = FindPractice(lab, data.DoctorName, chooseOne, () => new IteroImportNonUniquePracticeException(data.DoctorName, data.CaseId));
             }
             if (practice == null)
             {
