@@ -72,7 +72,7 @@ namespace DentalDB.Tests
         }
 
         [Fact]
-        public void TriosOrderWithoutScansOrWithAmbiguousClientIsRefused()
+        public void CaseWithoutScansUnreadableOrWithAmbiguousOrUnknownClientIsRefused()
         {
             var model = new LabModel();
             string error;
@@ -88,6 +88,16 @@ namespace DentalDB.Tests
                 .Convert(model, lab, ref status, ref warnings, LogManager.GetLogger("ScanImport03")));
             Assert.Throws<TriosImportNonUniquePracticeException>(() => new Trios2DentalProjectConverter(CaseFile(TestFiles.Folder(), "7.3ox", order), null)
                 .Convert(model, lab, ref status, ref warnings, LogManager.GetLogger("ScanImport03")));
+            Assert.Throws<TriosImportException>(() => new Trios2DentalProjectConverter(CaseFile(TestFiles.Folder(), "8.3ox", "<TriosProject>"), null)
+                .Convert(model, lab, ref status, ref warnings, LogManager.GetLogger("ScanImport03")));
+            Assert.Throws<_3MImportException>(() => new ThreeM2DentalProjectConverter(CaseFile(TestFiles.Folder(), "P2.xml", "<ThreeMProject"), null).Convert(model, lab, ref status, ref warnings));
+
+            // An automatic iTero import leaves an unknown doctor to the entry's retry, which hands in the creator.
+            string unknown = CaseFile(TestFiles.Folder(), "itero_export_5.xml", "<iTeroExport><TreatmentData CaseId='5' DoctorName='Nova' />" + Tooth + "</iTeroExport>");
+            Assert.Throws<IteroImportNonUniquePracticeException>(() => new iTero2DentalProjectConverter(unknown, null, null, null).Convert(model, lab, ref status, ref warnings, true));
+            Assert.DoesNotContain(lab.PracticeList, p => p.PracticeName == "Nova");
+            var nova = new Practice { PracticeName = "Nova" };
+            Assert.Same(nova, new iTero2DentalProjectConverter(unknown, null, null, (l, m, n, a) => nova).Convert(model, lab, ref status, ref warnings).Practice);
         }
 
         [Fact]
