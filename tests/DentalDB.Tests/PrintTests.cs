@@ -24,6 +24,9 @@ namespace DentalDB.Tests
             job.AddToothWork(new ToothWork { ToothId = "12", WorkTypeString = "Pontic", MaterialString = "Zirconia", MesialConnector = true });
             job.AddToothWork(new ToothWork { ToothId = "11", WorkTypeString = "Crown", MaterialString = "Zirconia" });
             job.AddToothWork(new ToothWork { ToothId = "36", WorkTypeString = "Inlay", MaterialString = "Gold" });
+            job.AddToothWork(new ToothWork { ToothId = "33", WorkTypeString = "Crown", MaterialString = "Gold" });
+            job.AddToothWork(new ToothWork { ToothId = "34", WorkTypeString = "Pontic", MaterialString = "Gold", MesialConnector = true });
+            job.AddToothWork(new ToothWork { ToothId = "35", WorkTypeString = "Crown", MaterialString = "Gold", MesialConnector = true });
 
             var sheet = new TreatmentPrintModel(job);
 
@@ -31,7 +34,9 @@ namespace DentalDB.Tests
             Assert.Equal(new[] { "18", "17", "16", "15", "14", "13", "12", "11" }, sheet.Quandrant1.Select(t => t.ToothId));
             Assert.Equal("Crown | Zirconia, A2", sheet.ToothList.Single(t => t.ToothId == "13").RestorationInfo);
             Assert.Equal("", sheet.ToothList.Single(t => t.ToothId == "14").RestorationInfo);
-            var bridge = sheet.BridgesList.Single();
+            var bridge = sheet.BridgesList.Single(b => b.IsUpper);
+            var lower = sheet.BridgesList.Single(b => !b.IsUpper);
+            Assert.Equal(new[] { "33", "35" }, new[] { lower.FirstToothID, lower.LastToothID });
             Assert.Equal("Zirconia,A2", bridge.Description);
             Assert.Equal(3, bridge.Length);
             Assert.True(sheet.IsInTheBridge("12"));

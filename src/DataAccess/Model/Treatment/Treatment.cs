@@ -337,7 +337,9 @@ namespace DentalDB.DataAccess.Model.Treatment
         /// </summary>
         /// <summary>
         /// The bridges: runs of neighbouring teeth of one jaw joined by mesial connectors (a
-        /// connector joins a tooth to its neighbour towards the middle of the jaw).
+        /// connector joins a tooth to its neighbour towards the middle of the jaw). Upper runs are
+        /// listed from the patient's right (18) to left, lower runs from the left (38) to right, the
+        /// order BridgeInfo expects.
         /// </summary>
         public List<ToothBridge> GetBridgesInTreatment()
         {
@@ -363,7 +365,7 @@ namespace DentalDB.DataAccess.Model.Treatment
                     {
                         if (run.Count > 1)
                         {
-                            bridges.Add(new ToothBridge(run));
+                            bridges.Add(new ToothBridge(upper ? run : Enumerable.Reverse(run)));
                         }
                         run = new List<ToothWork>();
                     }
