@@ -135,10 +135,11 @@ namespace DentalDB.Tests
             var tom = new Technician { FirstName = "Tom" };
             _model.AddTechnician(lab, tom, out error);
 
-            _model.RemovePatient(practice, ann);
+            _model.RemovePatient(practice, DAOFactory.PatientDAO.GetItem(ann.Id));
             Assert.Equal(new[] { bo }, practice.PatientList);
             Assert.Null(DAOFactory.PatientDAO.GetItem(ann.Id));
-            _model.RemoveTechnician(lab, tom);
+            _model.RemoveTechnician(lab, DAOFactory.TechnicianDAO.GetItem(tom.Id));
+            Assert.Empty(lab.TechnicianList);
             Assert.Empty(DAOFactory.LaboratoryDAO.GetItem(lab.LaboratoryId).TechnicianList);
             _model.RemovePractice(lab, practice);
             Assert.Empty(lab.PracticeList);

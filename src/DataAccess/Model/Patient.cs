@@ -42,6 +42,17 @@ namespace DentalDB.DataAccess.Model
 
         public DateTime? DateOfBirth { get; set; }
 
+        public override bool Equals(object obj)
+        {
+            var other = obj as Patient;
+            return other != null && other.Id.Equals(Id);
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
+
         public override string ToString()
         {
             return FirstName + " " + LastName;

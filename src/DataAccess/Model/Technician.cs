@@ -22,6 +22,17 @@ namespace DentalDB.DataAccess.Model
 
         public string LastName { get; set; }
 
+        public override bool Equals(object obj)
+        {
+            var other = obj as Technician;
+            return other != null && other.Id.Equals(Id);
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
+
         public override string ToString()
         {
             return FirstName + " " + LastName;
