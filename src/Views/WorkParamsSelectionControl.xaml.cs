@@ -1,46 +1,38 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DentalConfig;
-using DentalConfig.Utils;
 using DentalDB.DataAccess.Model;
-using DentalDB.DentalObjects.Utils;
 using DentalDB.ViewModels;
 
 namespace DentalDB.Views
 {
     /// <summary>
-    /// The choice of a material configuration among the local ones (the standard configuration and
-    /// <see cref="ApplicationSettingsDB.LocalWorkParamsDBList"/>).
+    /// The view of <see cref="WorkParamsViewModel"/>: the choice of a material configuration among
+    /// the local ones and those published on DentalShare (with its login), and of the machines of a
+    /// local one.
     /// </summary>
     public partial class WorkParamsSelectionControl : UserControl, IDentalToolWindowConfirmOrRequestClosing, IDentalToolWindowDialogResult
     {
+        private readonly WorkParamsViewModel _viewModel;
         private bool? _dialogResult;
 
         public WorkParamsSelectionControl(WorkParamsInfo current)
         {
             InitializeComponent();
-            WorkParamsMachinePreferenceList preferences = WorkParamsMachinePreferenceList.Load(WorkParamsMachinePreferenceList.FileLocation).Result
-                ?? new WorkParamsMachinePreferenceList();
-            ApplicationSettingsDB settings = Config.ApplicationSettings;
-            var files = new Dictionary<string, string> { { "Standard", settings.WorkParamsDB } };
-            foreach (KeyValuePair<string, string> entry in settings.LocalWorkParamsDBList ?? new Dictionary<string, string>())
+            _viewModel = new WorkParamsViewModel(current);
+            _viewModel.RequestCloseView += (selectionDone, wpInfo) =>
             {
-                files[entry.Key] = entry.Value;
-            }
-            List<LocalWorkParamDescriptor> descriptors = files.Select(f => new LocalWorkParamDescriptor(f.Key, f.Value, preferences)).ToList();
-            _workParamsList.ItemsSource = descriptors;
-            WorkParamsInfoLocal currentLocal = (current ?? WorkParamsInfo.Default) as WorkParamsInfoLocal;
-            _workParamsList.SelectedItem = currentLocal == null ? null
-                : descriptors.FirstOrDefault(d => string.Equals(Path.GetFullPath(d.FileName), currentLocal.FullFileName, StringComparison.OrdinalIgnoreCase));
+                Selection = wpInfo;
+                _dialogResult = selectionDone;
+                RequestClosing?.Invoke(this);
+            };
+            DataContext = _viewModel;
             VisualTreeConfigurator.Walk(this);
         }
 
         /// <summary>
-        /// The configuration chosen, read from its file; null when the choice was cancelled.
+        /// The configuration chosen; null when the choice was cancelled.
         /// </summary>
         public WorkParamsInfo Selection { get; private set; }
 
@@ -61,53 +53,40 @@ namespace DentalDB.Views
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
             };
-            control.RequestClosing += sender => window.Close();
-            return window.ShowDialog() == true ? control.Selection : null;
-        }
-
-        public bool ConfirmClosing()
-        {
-            return true;
-        }
-
-        private void ButtonOk_Click(object sender, RoutedEventArgs e)
-        {
-            var descriptor = _workParamsList.SelectedItem as LocalWorkParamDescriptor;
-            if (descriptor == null)
-            {
-                return;
-            }
             try
             {
-                Selection = WorkParamsInfoHelper.FromFileReadOnly(descriptor.FileName, Config.ApplicationSettings.EnableUnsignedWorkParams);
-                if (_useSelectionAsDefault.IsChecked == true)
-                {
-                    WorkParamsInfoHelper.UpdateDefaultWorkParams(Selection);
-                }
+                return window.ShowDialog() == true ? control.Selection : null;
             }
-            catch (WorkParamsSignatureMismatchException)
+            finally
             {
-                SolverenMessageBox.Show(ConfigBase.Translation["SignatureVerificationWorkParamsError"],
-                    ConfigBase.Translation["WorkParams.VerficationError.Title"], MessageBoxButton.OK, MessageBoxImage.Error);
-                return;
+                control._viewModel.Dispose();
             }
-            catch (Exception ex)
-            {
-                SolverenMessageBox.Show(ConfigBase.Translation.StringFormat("MaterialConfiguration.LocalLoadFailed", descriptor.FileName, ex.GetExceptionMessageIncludingInnerExceptions()));
-                return;
-            }
-            Close(true);
         }
 
-        private void ButtonCancel_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// Closing the window cancels the choice as Cancel does; not while a download runs.
+        /// </summary>
+        public bool ConfirmClosing()
         {
-            Close(false);
+            bool canCancel = _viewModel.CancelCommand.CanExecute(null);
+            if (canCancel)
+            {
+                _viewModel.CancelCommand.Execute(null);
+            }
+            return canCancel;
         }
 
-        private void Close(bool selectionDone)
+        private void List_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            _dialogResult = selectionDone;
-            RequestClosing?.Invoke(this);
+            if (_viewModel.OkCommand.CanExecute(null))
+            {
+                _viewModel.OkCommand.Execute(null);
+            }
+        }
+
+        private void ButtonLogin_Click(object sender, RoutedEventArgs e)
+        {
+            _viewModel.DentalShareView.LoginCommand.Execute(_password.Password);
         }
     }
 }
