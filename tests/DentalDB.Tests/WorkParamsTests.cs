@@ -94,7 +94,7 @@ namespace DentalDB.Tests
         }
 
         [Fact]
-        public void PublishedConfigurationCountsAsChangedOnlyWhenItIsPublishedAnew()
+        public async System.Threading.Tasks.Task PublishedConfigurationCountsAsChangedOnlyWhenItIsPublishedAnew()
         {
             // The check at login (TreatmentController.13) asks with the user and the hash of the
             // configuration the choice made of the download.
@@ -104,7 +104,7 @@ namespace DentalDB.Tests
             DentalShareHelper.Instance.Login("lab1", "pw");
             string published = Path.Combine(Directory.CreateDirectory(Path.Combine(share.WorkParamsDir, "lab1")).FullName, "Zirconia.xml");
             File.WriteAllBytes(published, DefaultContent);
-            WorkParamsInfo chosen = WorkParamsInfoHelper.FromDentalShare(DentalShareHelper.Instance.GetWorkParamsAsync("lab1", "Zirconia").Result, "lab1", "Zirconia");
+            WorkParamsInfo chosen = WorkParamsInfoHelper.FromDentalShare(await DentalShareHelper.Instance.GetWorkParamsAsync("lab1", "Zirconia"), "lab1", "Zirconia");
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(published), "Later.xml"), "<WorkParams />");
 
             Assert.False(DentalShareHelper.Instance.IsWorkParamChanged("lab1", chosen.Hash));
