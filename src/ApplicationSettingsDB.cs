@@ -36,10 +36,24 @@ namespace DentalDB
         /// </summary>
         public string WorkParamsDBProviderSelected { get; set; }
 
+        private System.Collections.Generic.Dictionary<string, string> _localWorkParamsDBList = new System.Collections.Generic.Dictionary<string, string>();
+
         /// <summary>
-        /// The local material configurations offered for selection: provider key to file.
+        /// The local material configurations offered for selection: provider key to file. The
+        /// standard configuration (<see cref="WorkParamsDB"/>) is among them as "Standard".
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, string> LocalWorkParamsDBList { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
+        public System.Collections.Generic.Dictionary<string, string> LocalWorkParamsDBList
+        {
+            get
+            {
+                if (_localWorkParamsDBList != null && !_localWorkParamsDBList.ContainsKey("Standard"))
+                {
+                    _localWorkParamsDBList["Standard"] = WorkParamsDB;
+                }
+                return _localWorkParamsDBList;
+            }
+            set { _localWorkParamsDBList = value; }
+        }
 
         /// <summary>
         /// The selected provider's configuration file, else <see cref="WorkParamsDB"/>.
