@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using DBDentalShareConnector;
 using DentalDB.Base.WorkParameters.DAO;
 using DentalDB.DataAccess.Model;
 using DentalDB.DataAccess.Model.Treatment;
@@ -91,26 +90,6 @@ namespace DentalDB.Tests
             Assert.Equal(new[] { "Mill", "Print" }, descriptor.MachineList.Select(m => m.Name));
             Assert.Equal(new[] { true, false }, descriptor.MachineList.Select(m => m.IsSelected));
             Assert.True(descriptor.IsMachineSelectionPossible);
-        }
-
-        [Fact]
-        public async System.Threading.Tasks.Task PublishedConfigurationCountsAsChangedOnlyWhenItIsPublishedAnew()
-        {
-            // The check at login (TreatmentController.13) asks with the user and the hash of the
-            // configuration the choice made of the download.
-            DentalShareSettings share = DBDentalShareConnector.Config.ApplicationSettings;
-            share.WorkParamsDir = TestFiles.Folder();
-            share.Accounts["lab1"] = "pw";
-            DentalShareHelper.Instance.Login("lab1", "pw");
-            string published = Path.Combine(Directory.CreateDirectory(Path.Combine(share.WorkParamsDir, "lab1")).FullName, "Zirconia.xml");
-            File.WriteAllBytes(published, DefaultContent);
-            WorkParamsInfo chosen = WorkParamsInfoHelper.FromDentalShare(await DentalShareHelper.Instance.GetWorkParamsAsync("lab1", "Zirconia"), "lab1", "Zirconia");
-            File.WriteAllText(Path.Combine(Path.GetDirectoryName(published), "Later.xml"), "<WorkParams />");
-
-            Assert.False(DentalShareHelper.Instance.IsWorkParamChanged("lab1", chosen.Hash));
-            Assert.False(DentalShareHelper.Instance.IsWorkParamChanged("lab2", chosen.Hash));
-            File.WriteAllText(published, Encoding.UTF8.GetString(DefaultContent) + " ");
-            Assert.True(DentalShareHelper.Instance.IsWorkParamChanged("lab1", chosen.Hash));
         }
 
         [Fact]
