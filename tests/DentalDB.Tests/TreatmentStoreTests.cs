@@ -70,6 +70,10 @@ namespace DentalDB.Tests
             Assert.True(new DBTreatmentSaver().Save(first, out error) && new DBTreatmentSaver().Save(second, out error), error);
             Assert.Equal(new[] { 5L, 6L }, new[] { first.TrayNo, second.TrayNo });
             Assert.NotEqual(first.StoragePath(), second.StoragePath());
+            first.TrayNo = 0;
+            Assert.True(new DBTreatmentSaver().Save(first, out error), error);
+            Assert.Equal(7L, first.TrayNo);
+            Assert.NotEqual(first.StoragePath(), second.StoragePath());
 
             var copy = (Treatment)byId.Clone();
             copy.GetToothWork("11").MaterialString = "Gold";

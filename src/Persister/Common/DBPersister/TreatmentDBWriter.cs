@@ -5,8 +5,8 @@ namespace DentalDB.Persister.Common.DBPersister
 {
     /// <summary>
     /// Writes an order with its tooth works and values to the database: a new order (RecordId 0)
-    /// is inserted and gets its id, with tray number 0 also the next free tray number of its day
-    /// (before its folder and project file are named after it); a stored one is updated.
+    /// is inserted and gets its id, a stored one is updated; one with tray number 0, new or stored,
+    /// gets the next free tray number of its day (before its folder and project file are named after it).
     /// </summary>
     public class TreatmentDBWriter : ITreatmentPersister
     {
@@ -19,7 +19,7 @@ namespace DentalDB.Persister.Common.DBPersister
 
         public void Save(Treatment treatment)
         {
-            if (treatment.RecordId == 0 && treatment.TrayNo == 0)
+            if (treatment.TrayNo == 0)
             {
                 treatment.TrayNo = DAOFactory.TreatmentDAO.GetNextTrayNo(treatment.Date, treatment.Practice == null ? 0 : treatment.Practice.Id.LaboratoryId);
             }
