@@ -52,7 +52,7 @@ namespace DBDentalShareConnector
                             && Directory.GetFiles(f, "*" + Model.DentalshareTransferMetadata.Extension).Any()))
                         {
                             reported.Add(folder);
-                            Raise(() => TransferFolder.Import(dir, folder, this));
+                            TransferFolder.Raise(_context, () => TransferFolder.Import(dir, folder, this));
                         }
                         DentalShareHelper helper = DentalShareHelper.Instance;
                         if (helper.IsLoggedIn)
@@ -74,18 +74,6 @@ namespace DBDentalShareConnector
             {
                 _timer.Dispose();
                 _timer = null;
-            }
-        }
-
-        private void Raise(Action action)
-        {
-            if (_context != null && SynchronizationContext.Current != _context)
-            {
-                _context.Post(state => action(), null);
-            }
-            else
-            {
-                action();
             }
         }
 

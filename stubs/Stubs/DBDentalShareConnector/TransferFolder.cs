@@ -100,6 +100,21 @@ namespace DBDentalShareConnector
         }
 
         /// <summary>
+        /// Runs the action on the context the events were subscribed on, if called from another thread.
+        /// </summary>
+        internal static void Raise(SynchronizationContext context, Action action)
+        {
+            if (context != null && SynchronizationContext.Current != context)
+            {
+                context.Post(state => action(), null);
+            }
+            else
+            {
+                action();
+            }
+        }
+
+        /// <summary>
         /// Moves a received transfer into &lt;download folder&gt;\&lt;sender&gt;\&lt;project name&gt;, the
         /// project's folder, and reports it. When it carries a project file that differs from the
         /// one received there before, a conflict is reported instead; its callback takes it over.
