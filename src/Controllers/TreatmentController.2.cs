@@ -131,7 +131,7 @@ namespace DentalDB.Controllers
                         // ScanImport01 import with the flags passed as true and false, so the
                         // converter's copy step runs again instead of resuming where it stopped.
                         _logSI01.InfoFormat("ScanImport01 - 3D-data copy failed. enqueuing for manual resolve. Project id {0}, location {1}", treatment.ImportedOrderId, converter.iTeroProject.ProjectPath);
-                        ImportIteroProject(converter.iTeroProject.ProjectFileName, true, false);
+                        ImportIteroProject(importInfo.ImportProjectOriginalFullTriggerFileName, true, false);
                     };
                     IteroNotificationController.AddProject(importInfo);
                 }
@@ -302,7 +302,7 @@ namespace DentalDB.Controllers
                 try
                 {
                     treatment = converter.Convert(_model, lab, ref status, ref warnings);
-                    _logSI02.InfoFormat("ScanImport02 project {0} convertered, internal order id {1}", _3mProjectFileName, treatment.ImportedOrderId);
+                    _logSI02.InfoFormat("ScanImport02 project {0} convertered, internal order id {1}", _3mProjectFileName, treatment?.ImportedOrderId);
                 }
                 finally
                 {
@@ -320,7 +320,7 @@ namespace DentalDB.Controllers
                     {
                         // Re-entering with immediatePracticeResolving set to true lets the user
                         // choose the practice during the second conversion.
-                        Import3MProject(_3mProjectFileName, true);
+                        Import3MProject(converter.ProjectFileName, true);
                     };
                     _logSI02.InfoFormat("Enqueuing ScanImport02 project {0} for practice resolving", converter.ProjectFileName);
                     importInfo.ImportState = ImportState.Conflict;
@@ -346,7 +346,7 @@ namespace DentalDB.Controllers
 
             if (status == ImportStatus.Failed)
             {
-                _logSI02.ErrorFormat("ScanImport02 project {0} could not be converted.", converter.ProjectFileName, warnings);
+                _logSI02.ErrorFormat("ScanImport02 project {0} could not be converted. {1}", converter.ProjectFileName, warnings);
                 importInfo.Error = warnings;
                 importInfo.ImportState = ImportState.Error;
                 _3MNotificationController.AddProject(importInfo);
@@ -642,7 +642,7 @@ namespace DentalDB.Controllers
                 try
                 {
                     treatment = converter.Convert(_model, lab, ref status, ref warnings);
-                    _logSI04.InfoFormat("ScanImport04 project {0} convertered, internal order id {1}", e4dProjectFileName, treatment.ImportedOrderId);
+                    _logSI04.InfoFormat("ScanImport04 project {0} convertered, internal order id {1}", e4dProjectFileName, treatment?.ImportedOrderId);
                 }
                 finally
                 {

@@ -302,6 +302,10 @@ namespace DentalDB.Controllers
                 {
                     newItem = converter.Convert(_model, defaultLab, ref eStatus, ref details);
                 }
+                catch (Exception ex)
+                {
+                    details = ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex);
+                }
                 finally
                 {
                     _treatmentView.PropertyChanged += TreatmentView_PropertyChanged;

@@ -510,6 +510,10 @@ namespace DentalDB.Controllers
 				catch (Exception e)
 				{
 					_logSI01.ErrorFormat("Error unzipping Project {0}: {1}", fileName, e);
+					importInfo.ImportState = ImportState.Error;
+					importInfo.Error = ConfigBase.Translation.StringFormat("ScanImport01.GenericImportError", fileName,
+						DentalConfig.Utils.ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(e));
+					IteroNotificationController.AddProject(importInfo);
 					return;
 				}
 			}
