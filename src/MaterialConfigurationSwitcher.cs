@@ -539,6 +539,7 @@ namespace DentalDB
                 if (toothParam.ValueString != textParam.Value.ShortName)
                 {
                     toothValue = textParam.Value;
+                    toothParam.Value = toothValue;
                     _errorString.AppendLine(ConfigBase.Translation.StringFormatInvariantCulture("DentalDB.MaterialConfiguration.TextualParameter.HiddenReplaced",
                         toothId, textParam.ShortName, toothParam.ValueString, textParam.Value.ShortName));
                 }

@@ -22,12 +22,16 @@ namespace DentalDB.Tests
             string other = TestFiles.Write("Other.xml", standard
                 .Replace("ContentHash=", "Former=")
                 .Replace("<NumericParameter ShortName=\"CementGap\" MinValue=\"0\" MaxValue=\"0.2\" />", "<NumericParameter ShortName=\"CementGap\" MinValue=\"0\" MaxValue=\"0.04\" />")
-                .Replace("<WorkType ShortName=\"Pontic\"", "<WorkType ShortName=\"Bar\""));
+                .Replace("<WorkType ShortName=\"Pontic\"", "<WorkType ShortName=\"Bar\"")
+                .Replace("<Textual Parameter=\"Margin\" />", "<Textual Parameter=\"Margin\" Value=\"Shoulder\" HiddenFromUser=\"true\" />"));
             var treatment = new Treatment { WorkParamsInfo = WorkParamsInfoHelper.FromFileReadOnly(Config.ApplicationSettings.WorkParamsDB), TrayNo = 7 };
             var crown = new ToothWork { ToothId = "11", WorkTypeString = "Crown", MaterialString = "Zirconia" };
             crown.AddItem(new NumericToothWorkParameter { ParameterString = "CementGap", Value = 0.125 });
             treatment.AddToothWork(crown);
             treatment.AddToothWork(new ToothWork { ToothId = "12", WorkTypeString = "Pontic", MaterialString = "Zirconia" });
+            var temporary = new ToothWork { ToothId = "21", WorkTypeString = "Crown", MaterialString = "PMMA" };
+            temporary.AddItem(new TextualToothWorkParameter { ParameterString = "Margin", ValueString = "Chamfer" });
+            treatment.AddToothWork(temporary);
             TreatmentDBWriter.GetInstance().Save(treatment);
             Treatment stored = DAOFactory.TreatmentDAO.GetItem(treatment.RecordId);
             stored.UpdateWorkParams();
@@ -38,9 +42,11 @@ namespace DentalDB.Tests
 
             Assert.Same(target, result);
             Assert.Same(target, stored.WorkParamsInfo);
-            ToothWork kept = stored.ToothList.Single();
+            Assert.Null(stored.GetToothWork("12"));
+            ToothWork kept = stored.GetToothWork("11");
             Assert.Equal(0.04, kept.Items.OfType<NumericToothWorkParameter>().Single(p => p.ShortName == "CementGap").Value);
             Assert.Equal("Chamfer", kept.GetTextualParameter("Margin").ValueString);
+            Assert.Equal("Shoulder", stored.GetToothWork("21").GetTextualParameter("Margin").ValueString);
             Assert.Equal("A2", kept.MaterialParameterList.OfType<DataAccess.Model.Treatment.MaterialParameters.ValuedTextualMaterialParameter>().Single().ValueString);
             string log = File.ReadAllText(Directory.GetFiles(stored.GetProjectAbsolutePath(), "*_materialconfig_switch_*.log").Single());
             Assert.Contains("DentalDB.MaterialConfiguration.NumericMaxValueExceeded", log);
