@@ -609,14 +609,14 @@ namespace DentalDB
           {
             if (File.Exists(fileName))
             {
-              // One backup folder per second, named by local time with a 12-hour clock, so 1 AM
-              // and 1 PM runs can share a folder; overwrite is enabled for that case.
-              var tempDir = System.IO.Path.GetTempPath() + @"\DB_Sqlite_backup\" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss", System.Globalization.CultureInfo.InvariantCulture);
+              // One backup folder per second, named by local time; the postfix names the copy, so
+              // the backups before both cleanups of one start keep apart.
+              var tempDir = System.IO.Path.GetTempPath() + @"\DB_Sqlite_backup\" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture);
               if (!Directory.Exists(tempDir))
               {
                 Directory.CreateDirectory(tempDir);
               }
-              File.Copy(fileName, Path.Combine(tempDir, Path.GetFileName(fileName)), true);
+              File.Copy(fileName, Path.Combine(tempDir, postfix + "_" + Path.GetFileName(fileName)), true);
               return true;
             }
           }
