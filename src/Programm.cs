@@ -858,9 +858,10 @@ namespace DentalDB
 
         string startupProjectId = GetStartupProjectIdFromCommandLine(eventArgs.CommandLine);
 
-        if (!string.IsNullOrEmpty(startupProjectId))
+        var dentalDbMain = app.MainWindow as DentalDBMain;
+        if (!string.IsNullOrEmpty(startupProjectId) && dentalDbMain != null)
         {
-          ((DentalDBMain)app.MainWindow).LoadTreatmentFromId(startupProjectId);
+          dentalDbMain.LoadTreatmentFromId(startupProjectId);
         }
       }
 
