@@ -52,7 +52,8 @@ namespace DentalDB {
 
                 foreach (ToothWork tw in materialGroup) {
                     var workType = _daoFactory.WorkTypeDAO.GetItem(tw.WorkTypeString);
-                    usedMaterialCollection.Add(workType.UsedMaterials);
+                    // A work type the configuration lacks offers no material.
+                    usedMaterialCollection.Add(workType != null ? workType.UsedMaterials : Enumerable.Empty<WorkDefinition>());
                 }
 
                 // GroupBy never yields an empty group, so Aggregate without a seed always has a

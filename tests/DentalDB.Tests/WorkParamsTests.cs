@@ -121,10 +121,11 @@ namespace DentalDB.Tests
             controller.Add(new ToothWork { ToothId = "102", WorkTypeString = "Pontic", MaterialString = "Gold" });
             controller.Add(new ToothWork { ToothId = "103", WorkTypeString = "Crown", MaterialString = "Titanium" });
             controller.Add(new ToothWork { ToothId = "104", WorkTypeString = "Antagonist", MaterialString = "Titanium" });
+            controller.Add(new ToothWork { ToothId = "105", WorkTypeString = "Inlay", MaterialString = "Titanium" });
 
             controller.BuildGroups();
 
-            Assert.Equal(3, controller.MaterialGroupList.Count);
+            Assert.Equal(4, controller.MaterialGroupList.Count);
             ToothWorkMaterialGroup gold = controller.MaterialGroupList[0];
             Assert.Equal("Gold", gold.MaterialShortName);
             Assert.Equal("Die 101, Die 102", gold.TeethIDs);
