@@ -502,15 +502,18 @@ namespace DentalDB.ViewModels
 				}
 			}
 
-			// If storing the default fails the dialog stays open and nothing else is saved.
+			// If storing the default fails the error is shown, the dialog stays open and nothing
+			// else is saved.
 			if (UseSelectionAsDefault)
 			{
 				try
 				{
 					WorkParamsInfoHelper.UpdateDefaultWorkParams(paramsInfo);
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					SolverenMessageBox.Show("An error occurred storing the material configuration as default." + Environment.NewLine +
+						ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(ex), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
 					return;
 				}
 			}
