@@ -147,7 +147,7 @@ public class ToothWorkPrintModel
                 if (string.IsNullOrEmpty(construction) && string.IsNullOrEmpty(material) && string.IsNullOrEmpty(color))
                     return string.Empty;
                 string name = construction;
-                if (!string.IsNullOrEmpty(name))
+                if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(material))
                     name += " | ";
                 name += material;
                 // Separators appear only between non-empty parts, e.g. "Crown | Zirconia, A2",
