@@ -139,19 +139,24 @@ namespace DentalDB
                 try
                 {
                     // When not debugging, an unreadable user settings file is deleted so the next
-                    // start does not fail on it again.
+                    // start does not fail on it again; the user is told whether it was.
+                    bool deleted = false;
                     if (!Debugger.IsAttached)
                     {
                         try
                         {
                             if (System.IO.File.Exists(((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName))
                                 System.IO.File.Delete(((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName);
+                            deleted = true;
                         }
                         catch (Exception)
                         {
                         }
                     }
-                    SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and was deleted." + Environment.NewLine + "The changes you have made in settings window of DentalDB are lost.", "Warning", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    if (deleted)
+                        SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and was deleted." + Environment.NewLine + "The changes you have made in settings window of DentalDB are lost.", "Warning", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    else
+                        SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and could not be deleted:" + Environment.NewLine + ((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 catch
                 {
