@@ -39,8 +39,7 @@ namespace DentalDB.ViewModels
             get
             {
                 // The filter list is parsed lazily, once, on first access; a parse failure leaves
-                // _mfd null, so later reads retry the parse and may append the same machines again
-                // to _machineList.
+                // _mfd null and the list empty, so later reads retry the parse.
                 if (HasMaterialFilterEmbedded && _mfd == null)
                 {
                    
@@ -79,11 +78,13 @@ namespace DentalDB.ViewModels
                    
                     
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // Any parse error yields an empty or partial machine list instead of an
-                        // exception from a property getter bound to the view.
+                        // Any parse error yields an empty machine list instead of an exception
+                        // from a property getter bound to the view; the error is recorded.
                         _mfd = null;
+                        _machineList.Clear();
+                        ErrorReporting.AddSessionEvent(string.Format("Error reading the machines of material configuration file {0}:\r\n{1}", FileName, ex.GetExceptionMessageIncludingInnerExceptions()));
                     }
                 }
                 return _machineList;
