@@ -54,7 +54,7 @@ namespace DentalDB.ViewModels
 
             _patientController = patientcontroller;
             _patientView = CollectionViewSource.GetDefaultView(_patientController.PatientList);
-            _patientView.Filter += PatientFilter;
+            _patientView.Filter = PatientFilter;
 
             _udpdateCommand = new RelayCommand(ExecuteUpdate);
             _newCommand = new RelayCommand(ExecuteNew);

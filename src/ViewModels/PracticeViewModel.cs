@@ -183,7 +183,7 @@ namespace DentalDB.ViewModels
             _practiceView = CollectionViewSource.GetDefaultView(_practiceController.PracticeList);
             // Every refresh of the practice view runs PracticeFilter, which reads _allowAll and
             // _name.
-            _practiceView.Filter += PracticeFilter;
+            _practiceView.Filter = PracticeFilter;
             _udpdateCommand = new RelayCommand(ExecuteUpdate);
             _newCommand = new RelayCommand(ExecuteNew);
             _deleteCommand = new RelayCommand(ExecuteDelete);

@@ -283,7 +283,7 @@ namespace DentalDB.ViewModels
             // The default view is shared with any other binding to the same list, so the filter
             // set here applies there too.
             this._technicianView = CollectionViewSource.GetDefaultView(_technicianController.TechnicianList);
-            this._technicianView.Filter += TechnicianFilter;
+            this._technicianView.Filter = TechnicianFilter;
 
             _udpdateCommand = new RelayCommand(ExecuteUpdate);
             _newCommand = new RelayCommand(ExecuteNew);
