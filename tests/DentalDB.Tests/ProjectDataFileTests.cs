@@ -24,7 +24,8 @@ namespace DentalDB.Tests
             new XDocument(new XElement("DicomInfo", new XElement("MachineName", Environment.MachineName), new XElement("DicomSelectedParentFolder", scans),
                 new XElement("DicomFullDataRelativePaths", new XElement("DicomRelativeFilePath", Path.Combine("series", "1.dcm")), new XElement("DicomRelativeFilePath", Path.Combine("series", "2.dcm"))))).Save(info);
 
-            var files = new DicomHelper(project, "P42").GetFinalFiles(CancellationToken.None, null).Result;
+            var helper = new DicomHelper(project, "P42");
+            var files = helper.GetFinalFiles(CancellationToken.None, null).Result;
 
             string zipFile = Path.Combine(project, "P42-dicomData.zip");
             Assert.Equal(zipFile, files.Single());
@@ -33,6 +34,13 @@ namespace DentalDB.Tests
                 Assert.Equal(new[] { "series/1.dcm", "series/2.dcm" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n));
             }
             Assert.False(File.Exists(info));
+            Assert.Equal(new[] { zipFile }, helper.GetFilesRequired());
+
+            // No source, or an info file from another computer: nothing to zip.
+            Assert.Empty(new DicomHelper(TestFiles.Folder(), "P42").GetFinalFiles(CancellationToken.None, null).Result);
+            string other = TestFiles.Write("P42" + KnownExtensions.DicomInfoExtension, "<DicomInfo><MachineName>OTHER-PC</MachineName></DicomInfo>");
+            Assert.Empty(new DicomHelper(Path.GetDirectoryName(other), "P42").GetFinalFiles(CancellationToken.None, null).Result);
+            Assert.True(File.Exists(other));
         }
 
         [Fact]

@@ -113,8 +113,8 @@ namespace DentalDB.Utils.ImplantPlanning
         }
 
         /// <summary>
-        /// The info file is chosen only on the first call, but its contents are reloaded every
-        /// time, so the zip flag always matches the latest load.
+        /// The info file is chosen on the first call and again after zipping deleted it, and its
+        /// contents are reloaded every time, so the zip flag always matches the latest load.
         /// </summary>
         public IEnumerable<string> GetFilesRequired()
         {
@@ -189,14 +189,14 @@ namespace DentalDB.Utils.ImplantPlanning
 
                     finalFilesUsed.Add(zipFileName);
                 }
-                else
+                else if (checkZipExtensionRequired != INVALID_FILE_NAME)
                 {
                     var finalZip = GetDicomArchiveName();
 
 
 
-                    // Reached with the placeholder too; _dicomInfo is null when no info file
-                    // loaded, so this line needs one to have loaded.
+                    // The placeholder names no file and is left out above, so an info file has
+                    // loaded here.
                     await ZipDataAsync(finalZip, finalFilesReq, _dicomInfo.DicomSelectedParentFolder, Ionic.Zlib.CompressionLevel.BestSpeed, progress, ct);
                     if (ct.IsCancellationRequested)
                         return finalFilesUsed;
@@ -207,6 +207,8 @@ namespace DentalDB.Utils.ImplantPlanning
                     {
                         DelegateHelper.ExecuteActionUntilCompleteOrTriesExceeded(() => File.Delete(_dicomInfoFileUsed), "DicomInfoHelper.DeleteDicomInfo");
                         finalFilesUsed.Add(finalZip);
+                        // The next call chooses again and so finds the archive.
+                        _dicomInfoFileUsed = null;
                     }
 
                 }
