@@ -44,6 +44,26 @@ namespace DentalDB.Tests
         }
 
         [Fact]
+        public void JawScanOfTheImplantPlanIsCopiedIntoTheProject()
+        {
+            string project = TestFiles.Folder();
+            File.WriteAllText(Path.Combine(project, "scan.stl"), "jaw");
+            new XDocument(new XElement("ImplantPlanningInfo",
+                new XElement("ImplantPlanningInputFiles", new XElement("ImplantPlanningInputFile", new XElement("FileName", "scan.stl"), new XElement("ToothPartType", "UnsegmentedJaw"))),
+                new XElement("JawThatWasUsedForPlanning", "upper"),
+                new XElement("DicomRegistrationInformation", new XElement("AvailableDicomRegistrationObjects", new XElement("DicomRegistrationObjectInformation", new XElement("FileName", "scan.stl"), new XElement("RegistrationObjectChecksum", "c1"))),
+                    new XElement("RegistrationObjectChecksumUsedForRegistration", "c1")))).Save(Path.Combine(project, "20160102-120334-P42-upperjaw" + KnownExtensions.ImplantPlanningExtension));
+
+            var helper = new ImplantPlanningInfoHelper(project, "P42");
+            var copied = helper.GetOpticalScanCustomFunctionHandler().GetFinalFiles(CancellationToken.None, null).Result;
+
+            Assert.Equal(Path.Combine(project, "P42-upperjaw.stl"), copied.Single());
+            Assert.Equal("jaw", File.ReadAllText(copied.Single()));
+            // The registration object is the jaw scan itself: no second copy.
+            Assert.Empty(helper.GetRegistrationScanCustomFunctionHandler().GetFinalFiles(CancellationToken.None, null).Result);
+        }
+
+        [Fact]
         public void ProjectNameIsRewrittenInMetaDataFilesAfterARename()
         {
             string file = TestFiles.Write("2026-12-01_3.scanInfo", "<ScanInfo><ProjectName>2026-12-01_3</ProjectName><ProjectDir>C:\\data\\2026-12-01_3</ProjectDir><FileName>2026-12-01_3_upper.stl</FileName><Note>2026-12-01_3</Note></ScanInfo>");

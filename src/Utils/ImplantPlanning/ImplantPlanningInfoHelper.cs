@@ -145,7 +145,7 @@ namespace DentalDB.Utils.ImplantPlanning
                 ImplantPlanningInputFile jawObject = ipi.FindJawScanDesignWasMadeFor();
                 if (jawObject != null && !string.IsNullOrEmpty(jawObject.FileName))
                 {
-                    opticalScanFullPath = Path.GetFullPath(jawObject.FileName);
+                    opticalScanFullPath = Path.GetFullPath(Path.Combine(this.ProjectDir, jawObject.FileName));
                     string path = Path.GetDirectoryName(opticalScanFullPath);
                     string opticalScanFileOrig = Path.GetFileName(opticalScanFullPath);
                     string newOpticalScanFileName = Path.Combine(this.ProjectDir, GetOpticalScanWelnodorName(opticalScanFullPath));
@@ -173,9 +173,8 @@ namespace DentalDB.Utils.ImplantPlanning
                 if (dicomRegistrationObjectUsed != null && !string.IsNullOrEmpty(dicomRegistrationObjectUsed.FileName))
                 {
                     string dicomRegistrationObjectFullPath = dicomRegistrationObjectUsed.FileName;
-                    // A relative registration path is resolved against ProjectDir.
-                    // Path.GetFullPath on the jaw scan above resolves against the process's
-                    // current directory instead.
+                    // A relative registration path is resolved against ProjectDir, as the jaw
+                    // scan's above.
                     if (!Path.IsPathRooted(dicomRegistrationObjectFullPath))
                     {
                         dicomRegistrationObjectFullPath = Path.GetFullPath(Path.Combine(this.ProjectDir, dicomRegistrationObjectFullPath));
