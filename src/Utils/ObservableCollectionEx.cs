@@ -30,6 +30,16 @@ namespace DentalDB.Utils
             item.PropertyChanged -= this.item_PropertyChanged;
         }
 
+        protected override void ClearItems()
+        {
+            // Clear does not go through RemoveItem, so every item is unhooked here.
+            foreach (T item in this)
+            {
+                item.PropertyChanged -= this.item_PropertyChanged;
+            }
+            base.ClearItems();
+        }
+
         protected override void SetItem(int index, T item)
         {
             T item2 = this[index];

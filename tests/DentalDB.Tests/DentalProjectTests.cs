@@ -8,6 +8,7 @@ using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DentalObjects;
 using DentalDB.Persister.Loader;
 using DentalDB.Persister.Persisters;
+using DentalDB.Utils;
 using Xunit;
 
 namespace DentalDB.Tests
@@ -66,6 +67,19 @@ namespace DentalDB.Tests
             File.WriteAllText(file, "<DentalProject Type='Lite'><Client Name='Smile' /></DentalProject>");
             Assert.Null(new DentalProjectReducedLoader().LoadTreatment(file, ref warnings));
             Assert.Contains("DentalDB.Import.Error.EmptyToothList", warnings);
+        }
+
+        [Fact]
+        public void OrderListReportsChangesOfItsRowsOnly()
+        {
+            var row = new TreatmentDescription();
+            var list = new ObservableCollectionEx<TreatmentDescription> { row };
+            int changes = 0;
+            list.CollectionChanged += (s, e) => changes++;
+            row.Moonlighting = 1;
+            list.Clear();
+            row.Moonlighting = 0;
+            Assert.Equal(2, changes);
         }
     }
 }
