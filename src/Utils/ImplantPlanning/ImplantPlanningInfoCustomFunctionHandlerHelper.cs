@@ -57,7 +57,7 @@ namespace DentalDB.Utils.ImplantPlanning
 
             string inputFileExtension = Path.GetExtension(inputFile);
             //only worry about files referenced by implant plans
-            if (!string.Equals(inputFileExtension, KnownExtensions.ImplantPlanningExtension))
+            if (!string.Equals(inputFileExtension, KnownExtensions.ImplantPlanningExtension, System.StringComparison.InvariantCultureIgnoreCase))
                 return dependentFiles;
 
             var match = _jawMatcher.Match(inputFile);
