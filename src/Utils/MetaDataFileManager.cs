@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace DentalDB.Utils
@@ -82,9 +83,9 @@ namespace DentalDB.Utils
                             element.Value = newProjectDir;
                             break;
                         case ("filename"):
-                            // Replace matches case exactly. With old name "P1", the value
-                            // "p1_x.stl" passes the check above but is left unchanged.
-                            element.Value = element.Value.Replace(oldProjectName, newProjectName);
+                            // The old name is replaced in any letter case, as the check above
+                            // finds it: with old name "P1", "p1_x.stl" becomes "<new>_x.stl".
+                            element.Value = Regex.Replace(element.Value, Regex.Escape(oldProjectName), m => newProjectName, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
                             break;
                         default:
