@@ -100,33 +100,40 @@ namespace DentalDB.Utils
             pageLayout.UpdateLayout();
 
             var pkg = Package.Open(tempFile1, FileMode.Create);
-            var doc = new XpsDocument(pkg);
+            try
+            {
+                var doc = new XpsDocument(pkg);
 
-            var pt = new PrintTicket();
-            pt.PageMediaSize = new PageMediaSize(origWidth, origHeight);
-            pt.PageBorderless = new PageBorderless?(PageBorderless.Borderless);
+                var pt = new PrintTicket();
+                pt.PageMediaSize = new PageMediaSize(origWidth, origHeight);
+                pt.PageBorderless = new PageBorderless?(PageBorderless.Borderless);
 
-            var xw = XpsDocument.CreateXpsDocumentWriter(doc);
-            xw.Write(pageLayout as Visual, pt);
+                var xw = XpsDocument.CreateXpsDocumentWriter(doc);
+                xw.Write(pageLayout as Visual, pt);
 
-            // The package must be closed before the converter reads tempFile1.
-            doc.Close();
-            pkg.Close();
+                // The package must be closed before the converter reads tempFile1.
+                doc.Close();
+                pkg.Close();
 
-            XpsConverter.Convert(tempFile1, tempFile2, 0);
+                XpsConverter.Convert(tempFile1, tempFile2, 0);
 
-            var gfx = XGraphics.FromPdfPage(page);
-            var img = XPdfForm.FromFile(tempFile2);
-            // The converted PDF is drawn at its own point size from the top-left corner of the
-            // page.
-            gfx.DrawImage(img, new XRect(0, 0, img.PointWidth, img.PointHeight));
+                var gfx = XGraphics.FromPdfPage(page);
+                var img = XPdfForm.FromFile(tempFile2);
+                // The converted PDF is drawn at its own point size from the top-left corner of the
+                // page.
+                gfx.DrawImage(img, new XRect(0, 0, img.PointWidth, img.PointHeight));
+            }
+            finally
+            {
+                // Close does nothing when the package is closed already.
+                pkg.Close();
+                File.Delete(tempFile1);
+                File.Delete(tempFile2);
 
-            File.Delete(tempFile1);
-            File.Delete(tempFile2);
-
-            // Restoring the original size leaves the on-screen element as it was before export.
-            pageLayout.Width = origPaneWidth;
-            pageLayout.Height = origPaneHeight;
+                // Restoring the original size leaves the on-screen element as it was before export.
+                pageLayout.Width = origPaneWidth;
+                pageLayout.Height = origPaneHeight;
+            }
         }
     }
 }
