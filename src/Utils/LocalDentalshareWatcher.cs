@@ -28,7 +28,7 @@ namespace DentalDB.Utils
         {
             // A callback that arrives after Stop has cleared EnableRaisingEvents is dropped, so no
             // handler runs once Stop has returned.
-            if (_fileWatcher.EnableRaisingEvents == false)
+            if (((FileSystemWatcher)sender).EnableRaisingEvents == false)
             {
                 return;
             }
@@ -44,12 +44,23 @@ namespace DentalDB.Utils
 
         public void Start()
         {
+            // Stop released the watcher; a new one takes its place.
+            if (_fileWatcher == null)
+            {
+                _fileWatcher = new FileSystemWatcher(_watchDir, "*.transfermetadata");
+                _fileWatcher.Created += OnFileCreated;
+            }
             _fileWatcher.EnableRaisingEvents = true;
         }
 
         public void Stop()
         {
-            _fileWatcher.EnableRaisingEvents = false;
+            if (_fileWatcher != null)
+            {
+                _fileWatcher.EnableRaisingEvents = false;
+                _fileWatcher.Dispose();
+                _fileWatcher = null;
+            }
         }
     }
 }
