@@ -24,7 +24,8 @@ namespace DentalDB.Tests
             new XDocument(new XElement("DicomInfo", new XElement("MachineName", Environment.MachineName), new XElement("DicomSelectedParentFolder", scans),
                 new XElement("DicomFullDataRelativePaths", new XElement("DicomRelativeFilePath", Path.Combine("series", "1.dcm")), new XElement("DicomRelativeFilePath", Path.Combine("series", "2.dcm"))))).Save(info);
 
-            var files = new DicomHelper(project, "P42").GetFinalFiles(CancellationToken.None, null).Result;
+            var helper = new DicomHelper(project, "P42");
+            var files = helper.GetFinalFiles(CancellationToken.None, null).Result;
 
             string zipFile = Path.Combine(project, "P42-dicomData.zip");
             Assert.Equal(zipFile, files.Single());
@@ -33,6 +34,33 @@ namespace DentalDB.Tests
                 Assert.Equal(new[] { "series/1.dcm", "series/2.dcm" }, zip.Entries.Select(e => e.FileName).OrderBy(n => n));
             }
             Assert.False(File.Exists(info));
+            Assert.Equal(new[] { zipFile }, helper.GetFilesRequired());
+
+            // No source, or an info file from another computer: nothing to zip.
+            Assert.Empty(new DicomHelper(TestFiles.Folder(), "P42").GetFinalFiles(CancellationToken.None, null).Result);
+            string other = TestFiles.Write("P42" + KnownExtensions.DicomInfoExtension, "<DicomInfo><MachineName>OTHER-PC</MachineName></DicomInfo>");
+            Assert.Empty(new DicomHelper(Path.GetDirectoryName(other), "P42").GetFinalFiles(CancellationToken.None, null).Result);
+            Assert.True(File.Exists(other));
+        }
+
+        [Fact]
+        public void JawScanOfTheImplantPlanIsCopiedIntoTheProject()
+        {
+            string project = TestFiles.Folder();
+            File.WriteAllText(Path.Combine(project, "scan.stl"), "jaw");
+            new XDocument(new XElement("ImplantPlanningInfo",
+                new XElement("ImplantPlanningInputFiles", new XElement("ImplantPlanningInputFile", new XElement("FileName", "scan.stl"), new XElement("ToothPartType", "UnsegmentedJaw"))),
+                new XElement("JawThatWasUsedForPlanning", "upper"),
+                new XElement("DicomRegistrationInformation", new XElement("AvailableDicomRegistrationObjects", new XElement("DicomRegistrationObjectInformation", new XElement("FileName", "scan.stl"), new XElement("RegistrationObjectChecksum", "c1"))),
+                    new XElement("RegistrationObjectChecksumUsedForRegistration", "c1")))).Save(Path.Combine(project, "20160102-120334-P42-upperjaw" + KnownExtensions.ImplantPlanningExtension));
+
+            var helper = new ImplantPlanningInfoHelper(project, "P42");
+            var copied = helper.GetOpticalScanCustomFunctionHandler().GetFinalFiles(CancellationToken.None, null).Result;
+
+            Assert.Equal(Path.Combine(project, "P42-upperjaw.stl"), copied.Single());
+            Assert.Equal("jaw", File.ReadAllText(copied.Single()));
+            // The registration object is the jaw scan itself: no second copy.
+            Assert.Empty(helper.GetRegistrationScanCustomFunctionHandler().GetFinalFiles(CancellationToken.None, null).Result);
         }
 
         [Fact]
