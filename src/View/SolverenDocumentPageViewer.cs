@@ -25,8 +25,8 @@ namespace DentalDB.View
         #region Properties
 
         /// <summary>
-        /// Setting a document recalculates PageCount and page commands become re-evaluated;
-        /// MasterPageNumber is not re-coerced here.
+        /// Setting a document recalculates PageCount, re-coerces MasterPageNumber into the new
+        /// document's pages and has the page commands re-evaluated.
         /// </summary>
         public static DependencyProperty DocumentProperty = DependencyProperty.Register(
             "Document",
@@ -260,6 +260,7 @@ namespace DentalDB.View
 
         protected virtual void OnDocumentChanged()
         {
+            CoerceValue(MasterPageNumberProperty);
             UpdateReadOnlyProperties(true, true);
         }
         void UpdateReadOnlyProperties(bool pageCountChanged, bool masterPageChanged)
