@@ -71,6 +71,7 @@ namespace DentalDB.Views.Settings
 
             if (_networkCopyingSetting == null)
             {
+               _button2Edit = null;
                SetValue(CurrentDirectoryProperty, "");
                cbAddProjectDirectoryToNetworkPath.IsChecked = false;
             }
