@@ -345,6 +345,7 @@ namespace DentalDB.Views
             tBCity.Text = "";
             tBZip.Text = "";
             tBStreet.Text = "";
+            tBEmail.Text = "";
             // Index -1 leaves both combo boxes without a selection, which bSave_Click stores as
             // empty strings.
             cbCountry.SelectedIndex = -1;
