@@ -106,12 +106,13 @@ namespace DentalDB.Views
             }
             set
             {
-                if (IsPracticeIdValid())
+                // The check reads the text box, so the new id is put in first and the old one
+                // restored when it fails.
+                string oldId = tBPracticeId.Text;
+                tBPracticeId.Text = value;
+                if (!IsPracticeIdValid())
                 {
-                    tBPracticeId.Text = value;
-                }
-                else
-                {
+                    tBPracticeId.Text = oldId;
                     throw new ArgumentException("Practice id is not valid");
                 }
             }
