@@ -122,11 +122,11 @@ namespace DentalDB.Views
         {
             get
             {
-                return bSave.Visibility == Visibility.Visible;
+                return bNewEntry.Visibility == Visibility.Visible;
             }
             set
             {
-                bSave.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+                bNewEntry.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
