@@ -142,7 +142,8 @@ namespace DentalDB.Views
             }
             catch (System.Exception ecx)
             {
-
+                // A control left half built fails later far from the cause, so the error goes on.
+                throw;
             }
         }
 
