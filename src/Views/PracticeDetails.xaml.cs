@@ -162,7 +162,8 @@ namespace DentalDB.Views
                 {
                     case 0: //save
                         this.bSave_Click(null, null);
-                        return true;
+                        // A refused save (message shown) leaves the entry new and the view open.
+                        return !IsNewPracticeEntry;
                     case 1: //discard
                         return true;
                     default:
