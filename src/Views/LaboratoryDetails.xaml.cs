@@ -112,8 +112,8 @@ namespace DentalDB.Views
         #endregion
 
         /// <summary>
-        /// Errors from InitializeComponent are swallowed, so a failure leaves named controls null
-        /// and later handlers will throw.
+        /// Errors from InitializeComponent are passed on, so a failure never leaves a view with
+        /// null named controls.
         /// </summary>
         public LaboratoryDetails()
         {
@@ -123,6 +123,7 @@ namespace DentalDB.Views
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
