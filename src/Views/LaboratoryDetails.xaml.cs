@@ -218,7 +218,7 @@ namespace DentalDB.Views
 
             Laboratory newLaboratory = new Laboratory();
             // An empty id box leaves LaboratoryId at the Laboratory default. IsValidData allows
-            // only digits, so int.Parse fails only when the number overflows an int.
+            // only digits that fit an int, so int.Parse does not fail.
             if (tBLaboratoryId.Text.Length > 0)
                 newLaboratory.LaboratoryId = int.Parse(tBLaboratoryId.Text);
             newLaboratory.LaboratoryName = tBLaboratoryName.Text;
@@ -268,10 +268,12 @@ namespace DentalDB.Views
        
         private bool IsValidData()
         {
-            // The pattern uses "*", so an empty id passes and the id may be left out. Name and
-            // language are required.
+            // The pattern uses "*", so an empty id passes and the id may be left out; a typed id
+            // must fit an int. Name and language are required.
+            int labId;
             return tBLaboratoryName.Text.Length > 0 && cbLanguage.SelectedItem != null
-                && Regex.IsMatch(tBLaboratoryId.Text, @"^[0-9]*$");
+                && Regex.IsMatch(tBLaboratoryId.Text, @"^[0-9]*$")
+                && (tBLaboratoryId.Text.Length == 0 || int.TryParse(tBLaboratoryId.Text, out labId));
         }
 
         private void bNewEntry_Click(object sender, RoutedEventArgs e)
