@@ -182,9 +182,8 @@ namespace DentalDB.Views
                     Practice p = new Practice();
                     if (tBPracticeId.Text.Length > 0)
                     {
-                        // IsValidData has already ensured digits only, but a value above
-                        // int.MaxValue (2147483647) still throws OverflowException when MaxLength
-                        // allows ten or more digits.
+                        // IsValidData has already ensured digits only that fit an int, also when
+                        // MaxLength allows ten or more digits.
                         p.PracticeId = int.Parse(tBPracticeId.Text);
                     }
                     p.PracticeName = tBPracticeName.Text != null ? tBPracticeName.Text.Trim() : tBPracticeName.Text;
@@ -306,7 +305,9 @@ namespace DentalDB.Views
             // The pattern also matches an empty ID, and the length limits apply only to non-empty
             // text, so a blank ID is valid. With MinLength 4 and MaxLength 6: "" and "12345" pass,
             // "123" and "12a45" fail.
-            bool withinRegex = Regex.IsMatch(tBPracticeId.Text, @"^[0-9]*$");
+            int id;
+            bool withinRegex = Regex.IsMatch(tBPracticeId.Text, @"^[0-9]*$")
+                && (tBPracticeId.Text.Length == 0 || int.TryParse(tBPracticeId.Text, out id));
             bool validLenght = true;
 
             if (tBPracticeId.Text.Length > 0)
