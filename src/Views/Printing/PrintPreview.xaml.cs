@@ -127,6 +127,7 @@ namespace DentalDB.Views.Printing
             catch (Exception ex)
             {
                SolverenMessageBox.Show(ConfigBase.Translation["ErrorGeneratingPagesToPrint"] + System.Environment.NewLine + ex);
+               return;
             }
 
 
