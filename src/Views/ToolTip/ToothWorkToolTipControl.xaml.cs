@@ -51,8 +51,9 @@ namespace DentalDB.Views.ToolTip
             set
             {
                 // The old rows and separator are cleared before the empty check, so assigning null
-                // or an empty dictionary leaves the tooltip with no parameter section.
-                _parameterNameValueList.Clear();
+                // or an empty dictionary leaves the tooltip with no parameter section. A new local
+                // list is taken, as the value may be the one the getter returned.
+                _parameterNameValueList = new Dictionary<string, string>();
                 ParameterContainer.Children.Clear();
 
                 // The separator shows only when at least one parameter row follows it.
@@ -78,7 +79,7 @@ namespace DentalDB.Views.ToolTip
                 foreach (var keyValue in value)
                 {
                     // Add throws on a duplicate key, which cannot happen while copying from a
-                    // dictionary, because the local list was just cleared.
+                    // dictionary into the new local list.
                     _parameterNameValueList.Add(keyValue);
 
                     var rowDef1 = new RowDefinition();
