@@ -53,7 +53,7 @@ namespace DentalDB.Views
 
 		/// <summary>
 		/// When the parameter has no value, a temporary entry built from its value string is added
-		/// to the parameter list so the combo box can display it; this changes the shared list.
+		/// to this control's copy of the parameter list so the combo box can display it.
 		/// </summary>
 		public ValuedTextualParameterCtrl(ValuedTextualTreatmentParameter param, bool bothJawsHasReconstructions)
 		{
@@ -64,9 +64,10 @@ namespace DentalDB.Views
 			{
 				specialCase = true;
 				this.tempValue = new TextualTreatmentParameterValue { Parameter = this._valuedParam.Parameter, ShortName = this.ValuedParam.ValueString };
-				this._valuedParam.ParameterList.Add(this.tempValue);
 			}
 			this._availValues = new ObservableCollection<TextualTreatmentParameterValue>(this._valuedParam.ParameterList);
+			if (specialCase)
+				this._availValues.Add(this.tempValue);
 
 			// Hide values, which are not supported on a double or single jaw restoration
 			this._valuesViewSource = CollectionViewSource.GetDefaultView(this._availValues);
