@@ -209,11 +209,12 @@ namespace DentalDB.Views
 				else if (this._valuedParam.EnforcedValueString != null && !this._valuedParam.IsPersisted)
 				{
 					// When no list entry matches the enforced short name, a new value is created
-					// for selection only; it is not added to the item list.
-					var match = this._valuedParam.ParameterList.FirstOrDefault(b => this._valuedParam.EnforcedValueString.Equals(b.ShortName));
+					// and added to this control's items, so the combo box can show it.
+					var match = this._availValues.FirstOrDefault(b => this._valuedParam.EnforcedValueString.Equals(b.ShortName));
 					if (match == null)
 					{
 						match = new TextualTreatmentParameterValue { Parameter = this._valuedParam.Parameter, ShortName = this._valuedParam.EnforcedValueString };
+						this._availValues.Add(match);
 					}
 					this.cbAvalValues.SelectedItem = match;
 				}
