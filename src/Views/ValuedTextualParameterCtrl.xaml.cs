@@ -221,7 +221,8 @@ namespace DentalDB.Views
 				else
 					this.cbAvalValues.SelectedItem = _valuedParam.Value;
 
-				// Activate logic
+				// Activate logic (once, also when the control is loaded again)
+				this.cbAvalValues.SelectionChanged -= new SelectionChangedEventHandler(this.cbAvalValues_SelectionChanged);
 				this.cbAvalValues.SelectionChanged += new SelectionChangedEventHandler(this.cbAvalValues_SelectionChanged);
 			}
 		}
