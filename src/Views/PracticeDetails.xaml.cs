@@ -106,12 +106,13 @@ namespace DentalDB.Views
             }
             set
             {
-                if (IsPracticeIdValid())
+                // The check reads the text box, so the new id is put in first and the old one
+                // restored when it fails.
+                string oldId = tBPracticeId.Text;
+                tBPracticeId.Text = value;
+                if (!IsPracticeIdValid())
                 {
-                    tBPracticeId.Text = value;
-                }
-                else
-                {
+                    tBPracticeId.Text = oldId;
                     throw new ArgumentException("Practice id is not valid");
                 }
             }
@@ -121,11 +122,11 @@ namespace DentalDB.Views
         {
             get
             {
-                return bSave.Visibility == Visibility.Visible;
+                return bNewEntry.Visibility == Visibility.Visible;
             }
             set
             {
-                bSave.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+                bNewEntry.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -141,7 +142,8 @@ namespace DentalDB.Views
             }
             catch (System.Exception ecx)
             {
-
+                // A control left half built fails later far from the cause, so the error goes on.
+                throw;
             }
         }
 
@@ -160,7 +162,8 @@ namespace DentalDB.Views
                 {
                     case 0: //save
                         this.bSave_Click(null, null);
-                        return true;
+                        // A refused save (message shown) leaves the entry new and the view open.
+                        return !IsNewPracticeEntry;
                     case 1: //discard
                         return true;
                     default:
@@ -179,9 +182,8 @@ namespace DentalDB.Views
                     Practice p = new Practice();
                     if (tBPracticeId.Text.Length > 0)
                     {
-                        // IsValidData has already ensured digits only, but a value above
-                        // int.MaxValue (2147483647) still throws OverflowException when MaxLength
-                        // allows ten or more digits.
+                        // IsValidData has already ensured digits only that fit an int, also when
+                        // MaxLength allows ten or more digits.
                         p.PracticeId = int.Parse(tBPracticeId.Text);
                     }
                     p.PracticeName = tBPracticeName.Text != null ? tBPracticeName.Text.Trim() : tBPracticeName.Text;
@@ -303,7 +305,9 @@ namespace DentalDB.Views
             // The pattern also matches an empty ID, and the length limits apply only to non-empty
             // text, so a blank ID is valid. With MinLength 4 and MaxLength 6: "" and "12345" pass,
             // "123" and "12a45" fail.
-            bool withinRegex = Regex.IsMatch(tBPracticeId.Text, @"^[0-9]*$");
+            int id;
+            bool withinRegex = Regex.IsMatch(tBPracticeId.Text, @"^[0-9]*$")
+                && (tBPracticeId.Text.Length == 0 || int.TryParse(tBPracticeId.Text, out id));
             bool validLenght = true;
 
             if (tBPracticeId.Text.Length > 0)
@@ -345,6 +349,7 @@ namespace DentalDB.Views
             tBCity.Text = "";
             tBZip.Text = "";
             tBStreet.Text = "";
+            tBEmail.Text = "";
             // Index -1 leaves both combo boxes without a selection, which bSave_Click stores as
             // empty strings.
             cbCountry.SelectedIndex = -1;

@@ -53,7 +53,7 @@ namespace DentalDB.Views
 
 		/// <summary>
 		/// When the parameter has no value, a temporary entry built from its value string is added
-		/// to the parameter list so the combo box can display it; this changes the shared list.
+		/// to this control's copy of the parameter list so the combo box can display it.
 		/// </summary>
 		public ValuedTextualParameterCtrl(ValuedTextualTreatmentParameter param, bool bothJawsHasReconstructions)
 		{
@@ -64,9 +64,10 @@ namespace DentalDB.Views
 			{
 				specialCase = true;
 				this.tempValue = new TextualTreatmentParameterValue { Parameter = this._valuedParam.Parameter, ShortName = this.ValuedParam.ValueString };
-				this._valuedParam.ParameterList.Add(this.tempValue);
 			}
 			this._availValues = new ObservableCollection<TextualTreatmentParameterValue>(this._valuedParam.ParameterList);
+			if (specialCase)
+				this._availValues.Add(this.tempValue);
 
 			// Hide values, which are not supported on a double or single jaw restoration
 			this._valuesViewSource = CollectionViewSource.GetDefaultView(this._availValues);
@@ -208,18 +209,20 @@ namespace DentalDB.Views
 				else if (this._valuedParam.EnforcedValueString != null && !this._valuedParam.IsPersisted)
 				{
 					// When no list entry matches the enforced short name, a new value is created
-					// for selection only; it is not added to the item list.
-					var match = this._valuedParam.ParameterList.FirstOrDefault(b => this._valuedParam.EnforcedValueString.Equals(b.ShortName));
+					// and added to this control's items, so the combo box can show it.
+					var match = this._availValues.FirstOrDefault(b => this._valuedParam.EnforcedValueString.Equals(b.ShortName));
 					if (match == null)
 					{
 						match = new TextualTreatmentParameterValue { Parameter = this._valuedParam.Parameter, ShortName = this._valuedParam.EnforcedValueString };
+						this._availValues.Add(match);
 					}
 					this.cbAvalValues.SelectedItem = match;
 				}
 				else
 					this.cbAvalValues.SelectedItem = _valuedParam.Value;
 
-				// Activate logic
+				// Activate logic (once, also when the control is loaded again)
+				this.cbAvalValues.SelectionChanged -= new SelectionChangedEventHandler(this.cbAvalValues_SelectionChanged);
 				this.cbAvalValues.SelectionChanged += new SelectionChangedEventHandler(this.cbAvalValues_SelectionChanged);
 			}
 		}
