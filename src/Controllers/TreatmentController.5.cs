@@ -295,7 +295,10 @@ namespace DentalDB.Controllers
           }
         }
 
-        SaveTreatment(_currentTreatment, setLock, fts);
+        if (!SaveTreatment(_currentTreatment, setLock, fts))
+        {
+          return false;
+        }
 
         CurrentTreatment = _currentTreatment;
         // Runs on CurrentTreatment after the property is set again from the just-saved treatment.
@@ -306,7 +309,7 @@ namespace DentalDB.Controllers
       return result;
     }
 
-    protected void SaveTreatment(Treatment treatment, bool setLock, TreatmentSaver ts)
+    protected bool SaveTreatment(Treatment treatment, bool setLock, TreatmentSaver ts)
     {
       // The lock is set only on first save; existing jobs keep their current lock owner.
       if (setLock && treatment.RecordId == 0)
@@ -340,7 +343,7 @@ namespace DentalDB.Controllers
         SolverenMessageBox.Show(errmsg, "",
           MessageBoxButton.OK, MessageBoxImage.Error);
 
-        return;
+        return false;
       }
 
       _treatmentView.TrayNo = treatment.TrayNo;
@@ -477,6 +480,7 @@ namespace DentalDB.Controllers
       this.threeMProjectConverter = null;
       this._triosProjectConverter = null;
       this._e4dProjectConverter = null;
+      return true;
     }
 
     private void SaveJobCustomInfoFieldHistory()
