@@ -461,9 +461,8 @@ namespace DentalDB.Controllers
                         
             if (TreatmentHasUnsavedChanges())
             {
-                // Returned indices: 0 saves, 1 discards, 2 cancels. Discard falls through to
-                // shutdown without releasing the lock, because the lock is released only on the
-                // branch with no unsaved changes.
+                // Returned indices: 0 saves, 1 discards, 2 cancels. A successful save releases
+                // the lock itself; discard releases it here.
                 var optionMessages = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
                 switch (optionMessages)
                 {
@@ -477,6 +476,9 @@ namespace DentalDB.Controllers
                             }
                             
                         }
+                        break;
+                    case 1:
+                        ReleaseLock();
                         break;
                     case 2:
                         return;
@@ -614,9 +616,9 @@ namespace DentalDB.Controllers
             SetCurrentTreatment(duplicateTreatment, true, true);
             if (!SaveTreatment( true))
             {
-                // On a failed save the original treatment is restored, but its lock, released
-                // above, is not taken again.
-                CurrentTreatment = oldTreatment;
+                // On a failed save the original treatment is restored and its lock, released
+                // above, is taken again.
+                SetTreatment(oldTreatment, true);
                 return;
             }
 
