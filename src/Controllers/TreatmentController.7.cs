@@ -889,8 +889,8 @@ namespace DentalDB.Controllers
                     }
 
                     tx.Commit();
-                    // The previous holder from the query is stored, not the new LockId.
-                    t.LockedBy = tlock;
+                    // The order holds the lock just written, so saving it keeps the lock.
+                    t.LockedBy = lockTreatment ? LockId : tlock;
 
                 }
                 catch (Exception ex)
