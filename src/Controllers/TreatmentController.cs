@@ -129,9 +129,18 @@ namespace DentalDB.Controllers
         /// </summary>
         private void SetCurrentTreatment(Treatment value, bool useEnforcedNewMarker, bool newMarkerValue)
         {
-            // An order reloaded with the same RecordId counts as the same order. Its pending
-            // change tracking and its watcher and conversation watch are kept across the reload.
-            bool sameTreatment = value != null && _currentTreatment != null && _currentTreatment.RecordId == value.RecordId;
+            // check for corrupt tooth list:
+            if (value != null && value.ToothList != null && value.ToothList.Count > 0 && !value.IsToothDataValid)
+            {
+                SolverenMessageBox.Show("Invalid data in treatment found. Send the file to your distributor!");
+                // Returning here leaves the previous order, its working copy, its dialogs, its
+                // watches and the view untouched.
+                return;
+            }
+            // The same order object, or a saved order reloaded with the same RecordId, counts as
+            // the same order (two unsaved orders both have RecordId 0). Its pending change
+            // tracking and its conversation watch are kept across the reload.
+            bool sameTreatment = value != null && _currentTreatment != null && (ReferenceEquals(_currentTreatment, value) || (_currentTreatment.RecordId == value.RecordId && value.RecordId != 0));
             // ToArray takes a snapshot, so closing a form cannot change the dictionary while it is
             // being enumerated.
             foreach (var form in _toothWorkFormList.Values.ToArray())
@@ -169,15 +178,6 @@ namespace DentalDB.Controllers
                 // int.MaxValue practice. In every other case the previous mode stays.
                 if (value.ToothList != null && value.ToothList.Count > 0)
                 {
-                    // check for corrupt tooth list:
-                    if (!value.IsToothDataValid)
-                    {
-                        SolverenMessageBox.Show("Invalid data in treatment found. Send the file to your distributor!");
-                        // Returning here leaves the previous order, its working copy and the view
-                        // untouched. The dialogs are already closed and the old watches are
-                        // already released.
-                        return;
-                    }
                     CurrentProductionMode = (value.IsMultiDieTreatment) ? ProductionModes.MultiDie : ProductionModes.Normal;
                     _treatmentView.ProductionMode = CurrentProductionMode;
                 }
@@ -315,7 +315,13 @@ namespace DentalDB.Controllers
                     if (Config.ApplicationSettings.DentalShareWatchProjectDirForUpdates)
                     {
                         // A new watcher is created on every call for a saved order. When the same
-                        // record is set again, the earlier watcher is not stopped above.
+                        // record is set again, the earlier watcher was not stopped above, so it is
+                        // stopped here.
+                        if (_networkShareDentalshareWatcher != null)
+                        {
+                            _networkShareDentalshareWatcher.ProjectUpdated -= _networkShareDentalshareWatcher_ProjectUpdated;
+                            _networkShareDentalshareWatcher.Stop();
+                        }
                         _networkShareDentalshareWatcher = new LocalDentalshareWatcher(_workingCopy.GetProjectAbsolutePath());
                         _networkShareDentalshareWatcher.ProjectUpdated += _networkShareDentalshareWatcher_ProjectUpdated;
                         _networkShareDentalshareWatcher.Start();
