@@ -147,9 +147,8 @@ namespace DentalDB.Controllers
 
       if (cf != null)
       {
-        // A field whose stored value is null is never added to the changed set here, whatever the
-        // new value is.
-        if (cf.Value != null && !cf.Value.Equals(newValue))
+        // A stored null value counts as empty, as the view shows it.
+        if (!(cf.Value ?? string.Empty).Equals(newValue))
         {
           _changedCustomInfoValues.Add(cf.FieldId);
         }
@@ -224,6 +223,7 @@ namespace DentalDB.Controllers
                       var path = Path.GetTempFileName();
                       new DentalProjectPersister(_workingCopy).Save(path);
                       sb.AppendLine(File.ReadAllText(path));
+                      File.Delete(path);
                   }
                   catch{}
                   // This appends the raw work params database file. Read failures are ignored for
