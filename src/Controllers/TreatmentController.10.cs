@@ -37,6 +37,13 @@ namespace DentalDB.Controllers
         /// </summary>
         public ParamValueHighlightColorResolver GetColorResolver(NumericToothWorkParameter param, WorkDefinition wd, Practice practice, ref double? defaultValue)
         {
+            // The cache holds the persisted definitions of one practice; a call for another
+            // practice empties it first.
+            if (!Equals(_persistedCWDCachePractice, practice))
+            {
+                _persistedCWDCache.Clear();
+                _persistedCWDCachePractice = practice;
+            }
             // The persisted definition is looked up once per WorkDefinition and then reused. A
             // null result is cached too, so a missing definition is not queried again until
             // SaveCustomDefinitions clears the cache.

@@ -956,6 +956,7 @@ namespace DentalDB.Controllers
 
         private IDictionary<string, ToothWorkParams> _toothWorkFormList = new Dictionary<string, ToothWorkParams>();
         private Dictionary<WorkDefinition, CustomWorkDefinition> _persistedCWDCache = new Dictionary<WorkDefinition, CustomWorkDefinition>();
+        private DataAccess.Model.Practice _persistedCWDCachePractice;
         private Dictionary<TextualParameter, ParamTextValue> _projectTextualParameterCache = new Dictionary<TextualParameter, ParamTextValue>();
         private ProductionModes _currProductionMode = ProductionModes.Normal;
         private IDictionary<string, CustomWorkDefinition> _customDefinitions = new Dictionary<string, CustomWorkDefinition>();
