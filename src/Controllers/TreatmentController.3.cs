@@ -194,6 +194,8 @@ namespace DentalDB.Controllers
         
         #region dental project
         #region dental project watcher
+        private AProjectFileWatcher<ProjectArrivedEventArgs> _dentalProjectWatcher;
+
         /// <summary>
         /// creates or replaces (on settings changed) the DP import watcher.
         /// </summary>
@@ -221,6 +223,14 @@ namespace DentalDB.Controllers
         /// </summary>
         private void SetupDentalProjectSystemWatcher(string watchDir)
         {
+            // A watcher set up before (the settings changed) is stopped, so it does not import
+            // beside the new one.
+            if (_dentalProjectWatcher != null)
+            {
+                _dentalProjectWatcher.ProjectArrived -= OnDentalProjectArrived;
+                _dentalProjectWatcher.Dispose();
+                _dentalProjectWatcher = null;
+            }
             AProjectFileWatcher<ProjectArrivedEventArgs> watcher = null;
             try
             {
@@ -240,6 +250,7 @@ namespace DentalDB.Controllers
                 // same watcher.
                 watcher.ProjectArrived -= OnDentalProjectArrived;
                 watcher.ProjectArrived += OnDentalProjectArrived;
+                _dentalProjectWatcher = watcher;
                 _logDPAI.Info("Starting manual project import...");
                 // Start is logged as a manual import of projects that are already in the folder,
                 // and it finishes before the log line below.
@@ -252,12 +263,13 @@ namespace DentalDB.Controllers
         private void OnDentalProjectArrived(object sender, ProjectArrivedEventArgs e)
         {
             //implicit sync. to ui context
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,(Action) (() =>
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,(Action) (async () =>
                                                                                 {
+                // The wait is awaited, so the interface stays responsive meanwhile.
                 var sleep = Config.ApplicationSettings.DentalProjectAutoImportSleepForMsBeforeImport;
                 if (sleep > 0)
                 {
-                    Thread.Sleep(sleep);
+                    await System.Threading.Tasks.Task.Delay(sleep);
                 }
                 ErrorReporting.AddSessionEvent("DentalProjectArrived(" + e.ProjectFileName+")");
                 ImportDentalProjectInBackground(e.ProjectFileName);
