@@ -732,9 +732,9 @@ namespace DentalDB.Controllers
 
         private void ExecutePrintTreatment(object sender, ExecutedRoutedEventArgs e)
         {
-            // The print copy takes the header fields from the view, which may hold unsaved edits,
-            // but the report itself is built from _currentTreatment.
-            Treatment printTreatment = new Treatment();
+            // The report is built from a copy of the order whose header fields come from the
+            // view, which may hold unsaved edits.
+            Treatment printTreatment = (Treatment)_currentTreatment.Clone();
             printTreatment.TrayNo = _currentTreatment.TrayNo;
             printTreatment.Practice = _treatmentView.Practice;
             printTreatment.Technician = _treatmentView.Technician;
@@ -745,7 +745,7 @@ namespace DentalDB.Controllers
 
             ErrorReporting.AddSessionEvent(string.Format("Generating job {0} print preview", _currentTreatment.TraceId));
             PrintPreview previewWindow = new PrintPreview();
-            var document = ReportCreator.Create(_currentTreatment, _treatmentView.ToothSelectionControlAsImage, _treatmentView.MultiDieUnit);
+            var document = ReportCreator.Create(printTreatment, _treatmentView.ToothSelectionControlAsImage, _treatmentView.MultiDieUnit);
             previewWindow.SuggestedStorageDirectory = _currentTreatment.GetProjectAbsolutePath();
             previewWindow.SuggestedFileName = _currentTreatment.StorageName();
             previewWindow.Document = document;
