@@ -314,9 +314,8 @@ namespace DentalDB.Controllers
                     {
                         return true; //Download client is never used
                     }
-                    // A missing value reads as "". Only "x" counts as "not specified", so an empty
-                    // value is taken as a specified mode.
-                    string savedCred = (rk.GetValue("UseDentalCadCred", "").ToString());
+                    // A missing value reads as null and, like "x", counts as "not specified".
+                    string savedCred = rk.GetValue("UseDentalCadCred", null)?.ToString();
                     bool useNotSpecified = (savedCred == null || "x".Equals(savedCred));
                     if (
                         (!useNotSpecified &&
@@ -801,10 +800,9 @@ namespace DentalDB.Controllers
                             {
                                 _logDSI.ErrorFormat("An error occurred creating import settings for dentalshare and project {0}. {1}", currDentalProjectFileName, ex);
                             }
-                            // One project whose settings cannot be built ends the whole handler.
-                            // The remaining projects in this transfer are not imported and no
-                            // notification is raised.
-                            return;
+                            // A project whose settings cannot be built is skipped; the remaining
+                            // projects in this transfer are still imported.
+                            continue;
                         }
                         _logDSI.Debug("Calling ImportTreatmentFromPath");
                         ImportTreatmentFromPath(tis);
