@@ -495,10 +495,12 @@ namespace DentalDB.Controllers
                     if (useDBTreatmentLoader)
                         ts = new FileTreatmentSaver(ts);
 
-                    SaveImportedTreatment(ts, importedTreatment);
-                    // This flag is set even if Save failed; the failure only shows a message box.
-                    // Later checks that read TreatmentSaved, such as the antagonist warning in
-                    // SetTreatment, treat the order as saved either way.
+                    // A failed save shows the saver's message and ends the import, so it is
+                    // not reported as imported.
+                    if (!SaveImportedTreatment(ts, importedTreatment))
+                    {
+                        return;
+                    }
                     importedTreatment.TreatmentSaved = true;
 
                     if (useDBTreatmentLoader)
@@ -693,13 +695,14 @@ namespace DentalDB.Controllers
             return null;
         }
 
-        private void SaveImportedTreatment(TreatmentSaver ts, Treatment treatment2Save)
+        private bool SaveImportedTreatment(TreatmentSaver ts, Treatment treatment2Save)
         {
             string message = "";
             bool saveSuccessed = ts.Save(treatment2Save, out message);
 
             if (!saveSuccessed)
                 SolverenMessageBox.Show(message);
+            return saveSuccessed;
         }
         #endregion
         /// <summary>
