@@ -194,6 +194,8 @@ namespace DentalDB.Controllers
         
         #region dental project
         #region dental project watcher
+        private AProjectFileWatcher<ProjectArrivedEventArgs> _dentalProjectWatcher;
+
         /// <summary>
         /// creates or replaces (on settings changed) the DP import watcher.
         /// </summary>
@@ -221,6 +223,14 @@ namespace DentalDB.Controllers
         /// </summary>
         private void SetupDentalProjectSystemWatcher(string watchDir)
         {
+            // A watcher set up before (the settings changed) is stopped, so it does not import
+            // beside the new one.
+            if (_dentalProjectWatcher != null)
+            {
+                _dentalProjectWatcher.ProjectArrived -= OnDentalProjectArrived;
+                _dentalProjectWatcher.Dispose();
+                _dentalProjectWatcher = null;
+            }
             AProjectFileWatcher<ProjectArrivedEventArgs> watcher = null;
             try
             {
@@ -240,6 +250,7 @@ namespace DentalDB.Controllers
                 // same watcher.
                 watcher.ProjectArrived -= OnDentalProjectArrived;
                 watcher.ProjectArrived += OnDentalProjectArrived;
+                _dentalProjectWatcher = watcher;
                 _logDPAI.Info("Starting manual project import...");
                 // Start is logged as a manual import of projects that are already in the folder,
                 // and it finishes before the log line below.
@@ -252,12 +263,13 @@ namespace DentalDB.Controllers
         private void OnDentalProjectArrived(object sender, ProjectArrivedEventArgs e)
         {
             //implicit sync. to ui context
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,(Action) (() =>
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,(Action) (async () =>
                                                                                 {
+                // The wait is awaited, so the interface stays responsive meanwhile.
                 var sleep = Config.ApplicationSettings.DentalProjectAutoImportSleepForMsBeforeImport;
                 if (sleep > 0)
                 {
-                    Thread.Sleep(sleep);
+                    await System.Threading.Tasks.Task.Delay(sleep);
                 }
                 ErrorReporting.AddSessionEvent("DentalProjectArrived(" + e.ProjectFileName+")");
                 ImportDentalProjectInBackground(e.ProjectFileName);
@@ -461,9 +473,8 @@ namespace DentalDB.Controllers
                         
             if (TreatmentHasUnsavedChanges())
             {
-                // Returned indices: 0 saves, 1 discards, 2 cancels. Discard falls through to
-                // shutdown without releasing the lock, because the lock is released only on the
-                // branch with no unsaved changes.
+                // Returned indices: 0 saves, 1 discards, 2 cancels. A successful save releases
+                // the lock itself; discard releases it here.
                 var optionMessages = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
                 switch (optionMessages)
                 {
@@ -477,6 +488,9 @@ namespace DentalDB.Controllers
                             }
                             
                         }
+                        break;
+                    case 1:
+                        ReleaseLock();
                         break;
                     case 2:
                         return;
@@ -614,9 +628,9 @@ namespace DentalDB.Controllers
             SetCurrentTreatment(duplicateTreatment, true, true);
             if (!SaveTreatment( true))
             {
-                // On a failed save the original treatment is restored, but its lock, released
-                // above, is not taken again.
-                CurrentTreatment = oldTreatment;
+                // On a failed save the original treatment is restored and its lock, released
+                // above, is taken again.
+                SetTreatment(oldTreatment, true);
                 return;
             }
 
@@ -718,9 +732,9 @@ namespace DentalDB.Controllers
 
         private void ExecutePrintTreatment(object sender, ExecutedRoutedEventArgs e)
         {
-            // The print copy takes the header fields from the view, which may hold unsaved edits,
-            // but the report itself is built from _currentTreatment.
-            Treatment printTreatment = new Treatment();
+            // The report is built from a copy of the order whose header fields come from the
+            // view, which may hold unsaved edits.
+            Treatment printTreatment = (Treatment)_currentTreatment.Clone();
             printTreatment.TrayNo = _currentTreatment.TrayNo;
             printTreatment.Practice = _treatmentView.Practice;
             printTreatment.Technician = _treatmentView.Technician;
@@ -731,7 +745,7 @@ namespace DentalDB.Controllers
 
             ErrorReporting.AddSessionEvent(string.Format("Generating job {0} print preview", _currentTreatment.TraceId));
             PrintPreview previewWindow = new PrintPreview();
-            var document = ReportCreator.Create(_currentTreatment, _treatmentView.ToothSelectionControlAsImage, _treatmentView.MultiDieUnit);
+            var document = ReportCreator.Create(printTreatment, _treatmentView.ToothSelectionControlAsImage, _treatmentView.MultiDieUnit);
             previewWindow.SuggestedStorageDirectory = _currentTreatment.GetProjectAbsolutePath();
             previewWindow.SuggestedFileName = _currentTreatment.StorageName();
             previewWindow.Document = document;
