@@ -28,6 +28,19 @@ namespace DentalDB.Controllers
     {
 
         /// <summary>
+        /// The cache of persisted definitions holds those of one practice; a call for another
+        /// practice empties it first.
+        /// </summary>
+        private void UsePersistedCWDCacheOf(Practice practice)
+        {
+            if (!Equals(_persistedCWDCachePractice, practice))
+            {
+                _persistedCWDCache.Clear();
+                _persistedCWDCachePractice = practice;
+            }
+        }
+
+        /// <summary>
         /// Builds the highlight map for a numeric tooth-work parameter. The catalogue value is
         /// transparent. A saved practice default equal to the current value gets
         /// CLIENT_DEFAULT_COLOR. A differing in-session practice value gets
@@ -37,13 +50,7 @@ namespace DentalDB.Controllers
         /// </summary>
         public ParamValueHighlightColorResolver GetColorResolver(NumericToothWorkParameter param, WorkDefinition wd, Practice practice, ref double? defaultValue)
         {
-            // The cache holds the persisted definitions of one practice; a call for another
-            // practice empties it first.
-            if (!Equals(_persistedCWDCachePractice, practice))
-            {
-                _persistedCWDCache.Clear();
-                _persistedCWDCachePractice = practice;
-            }
+            UsePersistedCWDCacheOf(practice);
             // The persisted definition is looked up once per WorkDefinition and then reused. A
             // null result is cached too, so a missing definition is not queried again until
             // SaveCustomDefinitions clears the cache.

@@ -406,6 +406,7 @@ namespace DentalDB.Controllers
             // The persisted definition is fetched once per WorkDefinition and kept, a null result
             // included, so later calls for the same definition skip the DAO even when nothing was
             // found.
+            UsePersistedCWDCacheOf(practice);
             if(!_persistedCWDCache.ContainsKey(wd))
             {
                 _persistedCWDCache[wd] = DAOFactory.CustomWorkDefinitionDAO.GetCustomWorkDefinition(wd.WorkType.ShortName, wd.Material.ShortName, practice);
@@ -453,6 +454,7 @@ namespace DentalDB.Controllers
         public double? GetValueForNumParam(NumericEnumWorkTypeParameter wdParam, WorkDefinition wd, Practice practice)
         {
             CustomWorkDefinition cwd = null;
+            UsePersistedCWDCacheOf(practice);
             if (!_persistedCWDCache.ContainsKey(wd))
             {
                 _persistedCWDCache[wd] = DAOFactory.CustomWorkDefinitionDAO.GetCustomWorkDefinition(wd.WorkType.ShortName, wd.Material.ShortName, practice);

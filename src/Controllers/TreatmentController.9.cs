@@ -373,9 +373,9 @@ namespace DentalDB.Controllers
         public ParamValueHighlightColorResolver GetColorResolver(NumericWorkTypeParameter wdParam,
             WorkDefinition wd, Practice practice, ref double? defaultValue)
         {
-            // Stored custom definitions are loaded once for each work definition and cached; the
-            // cache key leaves out the practice, so a definition first loaded for one practice is
-            // reused for later calls with the same work definition.
+            // Stored custom definitions are loaded once for each work definition and cached for
+            // the practice asked for; a call for another practice loads them anew.
+            UsePersistedCWDCacheOf(practice);
             if (!_persistedCWDCache.ContainsKey(wd))
             {
                 _persistedCWDCache[wd] = DentalDB.DataAccess.DAOFactory.CustomWorkDefinitionDAO.GetCustomWorkDefinition(wd.WorkType.ShortName, wd.Material.ShortName, practice);
@@ -457,6 +457,7 @@ namespace DentalDB.Controllers
 
         public ParamValueHighlightColorResolver GetColorResolver(NumericEnumWorkTypeParameter wdParam, WorkDefinition wd, Practice practice, ref double? defaultValue)
         {
+            UsePersistedCWDCacheOf(practice);
             if (!_persistedCWDCache.ContainsKey(wd))
             {
                 _persistedCWDCache[wd] = DentalDB.DataAccess.DAOFactory.CustomWorkDefinitionDAO.GetCustomWorkDefinition(wd.WorkType.ShortName, wd.Material.ShortName, practice);
