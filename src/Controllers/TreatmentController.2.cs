@@ -244,14 +244,14 @@ namespace DentalDB.Controllers
             // Watcher events come in on a worker thread. Marshalling to the dispatcher runs the
             // import on the UI thread, where the model, the view handlers and the message boxes
             // live.
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(async () =>
             {
-                // The sleep blocks the UI thread for the configured number of milliseconds before
-                // the import starts, for example 2000 for two seconds. A value of 0 or less skips
-                // the wait.
+                // The import waits the configured number of milliseconds before it starts, for
+                // example 2000 for two seconds; the wait is awaited, so the interface stays
+                // responsive meanwhile. A value of 0 or less skips the wait.
                 var forceNotShowingDialogMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
                 if (forceNotShowingDialogMs > 0)
-                    Thread.Sleep(forceNotShowingDialogMs);
+                    await System.Threading.Tasks.Task.Delay(forceNotShowingDialogMs);
 
                 ErrorReporting.AddSessionEvent("ScanImport02ProjectArrived(" + e.ProjectFileName + ")");
                 Import3MProject(e.ProjectFileName, false);
@@ -595,12 +595,12 @@ namespace DentalDB.Controllers
 
         private void OnE4DProjectArrived(object sender, E4DProjectArrivedEventArgs e)
         {
-            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(async () =>
             {
                 // This importer reuses the ScanImport02 sleep setting for its delay before import.
                 var forceNotShowingDialogMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
                 if (forceNotShowingDialogMs > 0)
-                    Thread.Sleep(forceNotShowingDialogMs);
+                    await System.Threading.Tasks.Task.Delay(forceNotShowingDialogMs);
 
                 ErrorReporting.AddSessionEvent("ScanImport04ProjectArrived(" + e.ProjectFileName + ")");
                 ImportE4DProject(e.ProjectFileName, false);
