@@ -539,9 +539,9 @@ namespace DentalDB
                 if (toothParam.ValueString != textParam.Value.ShortName)
                 {
                     toothValue = textParam.Value;
-                    toothParam.Value = toothValue;
                     _errorString.AppendLine(ConfigBase.Translation.StringFormatInvariantCulture("DentalDB.MaterialConfiguration.TextualParameter.HiddenReplaced",
                         toothId, textParam.ShortName, toothParam.ValueString, textParam.Value.ShortName));
+                    toothParam.Value = toothValue;
                 }
                 _errorString.AppendLine(
                     ConfigBase.Translation.StringFormatInvariantCulture(

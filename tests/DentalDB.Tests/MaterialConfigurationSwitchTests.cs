@@ -7,6 +7,7 @@ using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DataAccess.Model.Treatment.Parameters;
 using DentalDB.DentalObjects.Utils;
 using DentalDB.Persister.Common.DBPersister;
+using DentalConfig;
 using Xunit;
 
 namespace DentalDB.Tests
@@ -37,6 +38,7 @@ namespace DentalDB.Tests
             stored.UpdateWorkParams();
             Directory.CreateDirectory(stored.GetProjectAbsolutePath());
             WorkParamsInfo target = WorkParamsInfoHelper.FromFileReadOnly(other);
+            ConfigBase.Translation.Load(TestFiles.Write("switch.xml", "<Language><Text Key=\"DentalDB.MaterialConfiguration.TextualParameter.HiddenReplaced\">{0}: {1} from {2} to {3}</Text></Language>"));
 
             WorkParamsInfo result = new MaterialConfigurationSwitcher().SwitchMaterialConfiguration(stored, null, target);
 
@@ -51,6 +53,7 @@ namespace DentalDB.Tests
             string log = File.ReadAllText(Directory.GetFiles(stored.GetProjectAbsolutePath(), "*_materialconfig_switch_*.log").Single());
             Assert.Contains("DentalDB.MaterialConfiguration.NumericMaxValueExceeded", log);
             Assert.Contains("DentalDB.MaterialConfiguration.RecoTypeNotExist", log);
+            Assert.Contains("21: Margin from Chamfer to Shoulder", log);
             TreatmentDBWriter.GetInstance().Save(stored);
             Assert.Equal(target.Hash, DAOFactory.TreatmentDAO.GetItem(stored.RecordId).WorkParamsInfo.Hash);
             Assert.Null(new MaterialConfigurationSwitcher().SwitchMaterialConfiguration(stored, null, target));
