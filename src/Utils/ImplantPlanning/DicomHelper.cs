@@ -169,7 +169,7 @@ namespace DentalDB.Utils.ImplantPlanning
             List<string> finalFilesReq = System.Linq.Enumerable.ToList(GetFilesRequired());
 
           
-            if (finalFilesReq.Count>0)
+            if (finalFilesReq.Count>0 && finalFilesReq[0] != INVALID_FILE_NAME)
             {
                 var checkZipExtensionRequired = finalFilesReq[0];
                 if (".zip".Equals(Path.GetExtension(checkZipExtensionRequired), StringComparison.InvariantCultureIgnoreCase))
@@ -189,7 +189,7 @@ namespace DentalDB.Utils.ImplantPlanning
 
                     finalFilesUsed.Add(zipFileName);
                 }
-                else if (checkZipExtensionRequired != INVALID_FILE_NAME)
+                else
                 {
                     var finalZip = GetDicomArchiveName();
 
