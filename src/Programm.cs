@@ -560,9 +560,9 @@ namespace DentalDB
 
           if ("NHibernate.Dialect.SQLiteDialect".Equals(sqlsettings.SQLDialect, StringComparison.InvariantCultureIgnoreCase))
           {
-            // Group 2 captures the path from "Data Source=" up to the semicolon, for example
-            // "C:\\db\\x.sqlite" from "Data Source=C:\\db\\x.sqlite;".
-            Regex regex = new Regex(@"(Data Source=)((.*?/|.*?\\)?([^\./|^\.\\]+)(?:\.([^\\]*)|));");
+            // Group 2 captures the path from "Data Source=" up to the semicolon or the end, for
+            // example "C:\\db\\x.sqlite" from "Data Source=C:\\db\\x.sqlite;" or "Data Source=C:\\db\\x.sqlite".
+            Regex regex = new Regex(@"(Data Source=)((.*?/|.*?\\)?([^\./|^\.\\]+)(?:\.([^\\;]*)|))(?:;|$)");
 
             var match = regex.Match(sqlsettings.ConnectionString);
             if (match.Success)
