@@ -34,6 +34,7 @@ using PdfSharp.Xps;
 using DentalDB.Utils;
 using DentalDB.ImportDP;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using System.Linq;
 using NHibernate;
@@ -647,8 +648,9 @@ namespace DentalDB.Controllers
             foreach (var sourceFile in selectedImportedData)
             {
                 // Example: with an old name "job_17" and a new name "job_18", "job_17_upper.stl"
-                // becomes "job_18_upper.stl". Every match in the file name is replaced.
-                var dest = Path.GetFileName(sourceFile).Replace(originalFileName, newFileName);
+                // (or "JOB_17_upper.stl") becomes "job_18_upper.stl". Every match in the file name
+                // is replaced in any letter case, as the metadata references below are.
+                var dest = Regex.Replace(Path.GetFileName(sourceFile), Regex.Escape(originalFileName), m => newFileName, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
                 // Despite the name, this is the destination path inside the new job folder.
                 var sourceFullName = Config.ApplicationSettings.DataStoragePath + "\\" + targetRelativePath + "\\" + dest;
