@@ -17,8 +17,6 @@ namespace DentalConfigControl
         /// </summary>
         private const string UserSettingsRootName = "DentalDB";
 
-        private object _wpfControl;
-
         /// <summary>
         /// A setting of the property of this name; its value starts as the property's value in
         /// <see cref="ApplicationSettingsDefault"/>.
@@ -68,11 +66,7 @@ namespace DentalConfigControl
         /// <summary>
         /// An editor of the setting's own that the page shows instead of the plain one.
         /// </summary>
-        public UserControl WpfControl
-        {
-            get { return (UserControl)_wpfControl; }
-            set { _wpfControl = value; }
-        }
+        public UserControl WpfControl { get; set; }
 
         /// <summary>
         /// Translation key of the group the setting is shown in; settings of the same key share it.
