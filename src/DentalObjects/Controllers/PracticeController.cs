@@ -139,7 +139,7 @@ namespace DentalDB.DentalObjects.Controllers
 				}
 				else
 				{
-					var NumberOfTreatementForThisTechnician = (long)session.CreateQuery("SELECT count(t) FROM Treatment t WHERE"
+					var numberOfTreatmentsForThisPractice = (long)session.CreateQuery("SELECT count(t) FROM Treatment t WHERE"
 																			+ " t.Practice.Id.PracticeId=:practiceId AND"
 																			+ " t.Practice.Id.LaboratoryId=:labId"
 																		   )
@@ -147,7 +147,7 @@ namespace DentalDB.DentalObjects.Controllers
 																		   .SetParameter("labId", p.Id.LaboratoryId)
 																		   .UniqueResult();
 					bool canDelete = true;
-					if (NumberOfTreatementForThisTechnician > 0)
+					if (numberOfTreatmentsForThisPractice > 0)
 					{
 						var r = MultiMessageBox.Show("DentalDB.Messages.RemoveAction.Client.InUse", new string[] { "DentalDB.Messages.RemoveAction.Client.InUse.DeleteClient", "DentalDB.Messages.RemoveAction.Client.InUse.KeepClient" });
 						canDelete = r == 0;
