@@ -333,9 +333,6 @@ namespace DentalDB.DataAccess.Model.Treatment
         }
 
         /// <summary>
-        /// Whether both the upper (teeth 1x, 2x) and the lower jaw (3x, 4x) have works.
-        /// </summary>
-        /// <summary>
         /// The bridges: runs of neighbouring teeth of one jaw joined by mesial connectors (a
         /// connector joins a tooth to its neighbour towards the middle of the jaw). Upper runs are
         /// listed from the patient's right (18) to left, lower runs from the left (38) to right, the
@@ -402,6 +399,9 @@ namespace DentalDB.DataAccess.Model.Treatment
             return ToothList.Where(t => !inBridges.Contains(t.ToothId)).ToList();
         }
 
+        /// <summary>
+        /// Whether both the upper (teeth 1x, 2x) and the lower jaw (3x, 4x) have works.
+        /// </summary>
         public bool WorkInBothJaw()
         {
             var jaws = ToothList.Select(ToothNumber).Where(n => n > 0 && n < 100).Select(n => n / 10 <= 2).Distinct();
