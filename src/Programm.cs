@@ -266,7 +266,7 @@ namespace DentalDB
         // up later through SetThreshold.
         XmlConfigurator.Configure();
 
-        System.Configuration.Configuration parameters = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
+        System.Configuration.Configuration appConfig = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
 
         if (!ConfigBase.VerifyAccessRightsConfigDir())
         {
@@ -275,14 +275,14 @@ namespace DentalDB
         }
 
         // Without a config file there are no NHibernate settings, so startup stops here.
-        if (parameters.FilePath == String.Empty || !parameters.HasFile)
+        if (appConfig.FilePath == String.Empty || !appConfig.HasFile)
         {
           SolverenMessageBox.Show("No application config file found. Terminating...");
           Current.Shutdown();
           return;
         }
 
-        parameters.GetSection("hibernate-configuration");
+        appConfig.GetSection("hibernate-configuration");
 
         ShowSplashScreen();
 
@@ -290,8 +290,8 @@ namespace DentalDB
         // up.
         base.OnStartup(e);
 
-        bool b = DentalDBInterface.Initialize();
-        if (!b)
+        bool initialized = DentalDBInterface.Initialize();
+        if (!initialized)
         {
           Current.Shutdown();
           return;        
