@@ -111,28 +111,28 @@ namespace DentalDB
             Config.ApplicationSettings.NotifyUserWhenMaterialConfigurationAdjustWasRequired = true;
             Config.ApplicationSettings.NotifyUserWhenMaterialConfigurationDiffersFromUsedInProject = true;
 
-            string xerror = "";
+            string settingsFile = "";
             try
             {
-                // xerror holds the file currently being loaded, so the error message names the
+                // settingsFile holds the file being loaded, so the error message names the
                 // file that failed.
-                xerror = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).ConfigDir + "\\defaultsettings-db.xml";
-                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(xerror, Config.ApplicationSettings, "DentalDB");
-                xerror = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).ConfigDir + "\\settings-db.xml";
+                settingsFile = Config.ApplicationSettings.ConfigDir + "\\defaultsettings-db.xml";
+                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(settingsFile, Config.ApplicationSettings, "DentalDB");
+                settingsFile = Config.ApplicationSettings.ConfigDir + "\\settings-db.xml";
                 // User settings are loaded after the defaults and override them.
-                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(xerror, Config.ApplicationSettings, "DentalDB");
+                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(settingsFile, Config.ApplicationSettings, "DentalDB");
             }
             catch (Exception e)
             {
-                SolverenMessageBox.Show(string.Format("Error Loading File: \"{0}\"\n\n{1}", xerror, e.ToString()), "Error during initialization");
+                SolverenMessageBox.Show(string.Format("Error Loading File: \"{0}\"\n\n{1}", settingsFile, e.ToString()), "Error during initialization");
             }
 
-            ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePathDefaultWithoutUserSettingFile = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePath;
+            Config.ApplicationSettings.DataStoragePathDefaultWithoutUserSettingFile = Config.ApplicationSettings.DataStoragePath;
             
 
             try
             {
-                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName, Config.ApplicationSettings, "DentalDB");
+                ApplicationSettingsProviderBase.LoadOrUpdateApplicationSettings(Config.ApplicationSettings.UserSettingsFileFullName, Config.ApplicationSettings, "DentalDB");
             }
             catch
             {
@@ -145,8 +145,8 @@ namespace DentalDB
                     {
                         try
                         {
-                            if (System.IO.File.Exists(((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName))
-                                System.IO.File.Delete(((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName);
+                            if (System.IO.File.Exists(Config.ApplicationSettings.UserSettingsFileFullName))
+                                System.IO.File.Delete(Config.ApplicationSettings.UserSettingsFileFullName);
                             deleted = true;
                         }
                         catch (Exception)
@@ -156,7 +156,7 @@ namespace DentalDB
                     if (deleted)
                         SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and was deleted." + Environment.NewLine + "The changes you have made in settings window of DentalDB are lost.", "Warning", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     else
-                        SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and could not be deleted:" + Environment.NewLine + ((ApplicationSettingsProviderBase)Config.ApplicationSettings).UserSettingsFileFullName, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        SolverenMessageBox.Show("The file containing user settings configured via settings window is corrupted and could not be deleted:" + Environment.NewLine + Config.ApplicationSettings.UserSettingsFileFullName, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 catch
                 {
@@ -177,11 +177,11 @@ namespace DentalDB
                 Config.ApplicationSettings.MultiDieEnabled = false;
             }
 
-            string xappdir = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).AppDir;
+            string appDir = Config.ApplicationSettings.AppDir;
 
             string[] colorFiles = new string[]{
-                ((ApplicationSettingsProviderBase)Config.ApplicationSettings).ConfigDir+ "\\defaultcolors-db.xml",
-                ((ApplicationSettingsProviderBase)Config.ApplicationSettings).ConfigDir+ "\\colors-db.xml"
+                Config.ApplicationSettings.ConfigDir+ "\\defaultcolors-db.xml",
+                Config.ApplicationSettings.ConfigDir+ "\\colors-db.xml"
             };
 
             // Default colours load first, then overrides; a missing file is skipped without a
@@ -210,9 +210,9 @@ namespace DentalDB
             LoadLanguageFromLanguageFile();
 
             List<string> paths = new List<string>();
-            paths.Add(xappdir + "\\icons");
-            paths.Add(xappdir + "\\icons\\material");
-            paths.Add(xappdir + "\\icons\\worktype");
+            paths.Add(appDir + "\\icons");
+            paths.Add(appDir + "\\icons\\material");
+            paths.Add(appDir + "\\icons\\worktype");
 
             // Each icon folder loads on its own, so one failing folder does not stop the others.
             foreach (string path in paths)
@@ -232,12 +232,12 @@ namespace DentalDB
 
             try
             {
-                ConfigBase.CultureProvider.Load(xappdir + "\\config\\cultureinfo.xml");
+                ConfigBase.CultureProvider.Load(appDir + "\\config\\cultureinfo.xml");
             }
             catch (Exception exception)
             {
                 var message = "    Error loading culture database file: {0}." + Environment.NewLine + "    ERROR: {1}";
-                message = string.Format(message, xappdir + "\\config\\cultureinfo.xml", DentalDB.DentalObjects.Utils.Utils.ExpandExceptionMessage(exception));
+                message = string.Format(message, appDir + "\\config\\cultureinfo.xml", DentalDB.DentalObjects.Utils.Utils.ExpandExceptionMessage(exception));
                 SolverenMessageBox.Show(message, "Info", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
 
@@ -248,9 +248,9 @@ namespace DentalDB
             };
 
             // The default file loads before the user file, so the user file overrides it.
-            foreach (string var in dentalShareSettings)
+            foreach (string settingsFileName in dentalShareSettings)
             {
-                string dentalShareSettingsFile = System.IO.Path.Combine(((ApplicationSettingsProviderBase)DBDentalShareConnector.Config.ApplicationSettings).ConfigDir, var);
+                string dentalShareSettingsFile = System.IO.Path.Combine(((ApplicationSettingsProviderBase)DBDentalShareConnector.Config.ApplicationSettings).ConfigDir, settingsFileName);
 
                 if (File.Exists(dentalShareSettingsFile))
                 {
@@ -388,7 +388,7 @@ namespace DentalDB
                 return true;
             }
             bool res = false;
-            string file = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).LanguageFileFullName;
+            string file = Config.ApplicationSettings.LanguageFileFullName;
             try
             {
                 ConfigBase.Translation.Load(file);
@@ -419,9 +419,9 @@ namespace DentalDB
             // are ignored.
             try
             {
-                if (System.IO.File.Exists(((ApplicationSettingsProviderBase)Config.ApplicationSettings).LanguageDir + "\\multilingual.xml"))
+                if (System.IO.File.Exists(Config.ApplicationSettings.LanguageDir + "\\multilingual.xml"))
                 {
-                    ConfigBase.Translation.Load(((ApplicationSettingsProviderBase)Config.ApplicationSettings).LanguageDir + "\\multilingual.xml");
+                    ConfigBase.Translation.Load(Config.ApplicationSettings.LanguageDir + "\\multilingual.xml");
                 }
             }
             catch
