@@ -21,26 +21,25 @@ namespace DentalDB
 	/// </summary>
 	public class ReportCreator
 	{
-        static DispatcherOperationCallback ee;
-        internal static SolverenDocument Create(Treatment _currentTreatment, BitmapSource bitmapSource, IMultiDie multiDie)
+        internal static SolverenDocument Create(Treatment treatment, BitmapSource bitmapSource, IMultiDie multiDie)
         {
             SolverenDocument xpsDocument = new SolverenDocument();
             xpsDocument.PageSize = PageSize.A4;
             xpsDocument.PageOrientation = System.Printing.PageOrientation.Landscape;
-            xpsDocument.DocumentName = _currentTreatment.GetProjectId();
+            xpsDocument.DocumentName = treatment.GetProjectId();
             
-            FrameworkElement e = null;
+            FrameworkElement titlePage = null;
 
-            if (_currentTreatment.IsMultiDieTreatment)
+            if (treatment.IsMultiDieTreatment)
             {
-                e = new ProjectBatchTitlePage(_currentTreatment, bitmapSource, multiDie);
+                titlePage = new ProjectBatchTitlePage(treatment, bitmapSource, multiDie);
             }
             else
             {
-                e = new ProjectPatientTitlePage(_currentTreatment, bitmapSource);
+                titlePage = new ProjectPatientTitlePage(treatment, bitmapSource);
             }
 
-            xpsDocument.AddPage(e);
+            xpsDocument.AddPage(titlePage);
 
             Size pageSize = new Size(xpsDocument.Width, xpsDocument.Height);
 
@@ -53,17 +52,17 @@ namespace DentalDB
             pageLayout.Arrange(new Rect(new Point(), pageSize));
             pageLayout.UpdateLayout();
 
-            string fittingText = null;
+            string overflowText = null;
                 
             // Only pages implementing IReportPageInfo can report overflow; any other title page
             // yields a single-page document.
-            if (e is IReportPageInfo) fittingText = ((IReportPageInfo)e).GetNotFittingText();
+            if (titlePage is IReportPageInfo) overflowText = ((IReportPageInfo)titlePage).GetNotFittingText();
             // Each continuation page receives the text left over from the previous page; the loop
             // ends once a page reports no leftover text, null or empty.
-            while (!string.IsNullOrEmpty(fittingText))
+            while (!string.IsNullOrEmpty(overflowText))
             {
 
-                NotesContinued reportNC = new NotesContinued(fittingText, _currentTreatment.GetProjectId());
+                NotesContinued reportNC = new NotesContinued(overflowText, treatment.GetProjectId());
 
                 xpsDocument.AddPage(reportNC);
                 pageLayout = xpsDocument[xpsDocument.PageCount - 1].Content;
@@ -73,7 +72,7 @@ namespace DentalDB
                 
                 pageLayout.UpdateLayout();
 
-                fittingText = reportNC.GetNotFittingText();
+                overflowText = reportNC.GetNotFittingText();
             }
 
             // Queues an empty callback at SystemIdle priority and blocks until it runs, so every
