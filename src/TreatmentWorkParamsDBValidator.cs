@@ -40,7 +40,7 @@ namespace DentalDB
 			NumericEnumWorkTypeParameter numericEnumWorkTypeParameter = listToSearch.FirstOrDefault((NumericEnumWorkTypeParameter p) => p.ShortName == param.ShortName);
 			// Enum values are matched by exact double equality, so a value that differs only by
 			// rounding is rejected.
-			return !(numericEnumWorkTypeParameter == null) && !(numericEnumWorkTypeParameter.Values.FirstOrDefault((DoubleEnumValue v) => v.Value == param.Value) == null);
+			return numericEnumWorkTypeParameter != null && numericEnumWorkTypeParameter.Values.FirstOrDefault((DoubleEnumValue v) => v.Value == param.Value) != null;
 		}
 
         private static bool ValidateTextualDependentParameter(IList<DentalObjects.Model.Treatment.Parameters.Dependent.DependentTextualParameter> workList, IList<DataAccess.Model.Treatment.Parameters.TextualDependentToothWorkParameter> toothList)
@@ -76,7 +76,7 @@ namespace DentalDB
 			TextualWorkTypeParameter textualWorkTypeParameter = listToSearch.FirstOrDefault((TextualWorkTypeParameter p) => p.ShortName == param.ShortName);
 			// The textual value and all of its dependent parameters must match. An empty dependent
 			// list passes.
-			return !(textualWorkTypeParameter == null) ? (textualWorkTypeParameter.ParameterList.FirstOrDefault((ParamTextValue v) => v.ShortName == param.ValueString) != null && ValidateTextualDependentParameter(textualWorkTypeParameter.Parameter.DependentParameterList, param.DependentParameterList)) : false;
+			return textualWorkTypeParameter != null ? (textualWorkTypeParameter.ParameterList.FirstOrDefault((ParamTextValue v) => v.ShortName == param.ValueString) != null && ValidateTextualDependentParameter(textualWorkTypeParameter.Parameter.DependentParameterList, param.DependentParameterList)) : false;
 		}
 
 		private static bool ValidateMaterialParameter(IList<DataAccess.Model.Treatment.MaterialParameters.ValuedAbstractMaterialParameter> materialParameterList, IList<Base.WorkParameters.Model.Materials.MaterialParameter> materialParameters)
@@ -139,12 +139,12 @@ namespace DentalDB
 		{
 			// Being unable to open the new database counts as a mismatch, so the user is still
 			// warned.
-			DAOFactory dAOFactory = DAOFactory.CreateFromWorkParams(workParamsInfo);
-			if (dAOFactory == null)
+			DAOFactory daoFactory = DAOFactory.CreateFromWorkParams(workParamsInfo);
+			if (daoFactory == null)
 			{
 				return false;
 			}
-			IWorkTypeDAO workTypeDAO = dAOFactory.WorkTypeDAO;
+			IWorkTypeDAO workTypeDAO = daoFactory.WorkTypeDAO;
 			if (workTypeDAO == null)
 			{
 				return false;
@@ -158,7 +158,7 @@ namespace DentalDB
 					return false;
 				}
 			}
-            var treatmentParameterDAO = dAOFactory.TreatmentParameterDAO;
+            var treatmentParameterDAO = daoFactory.TreatmentParameterDAO;
             if (treatmentParameterDAO == null)
             {
                 return false;
