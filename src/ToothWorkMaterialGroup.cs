@@ -113,8 +113,7 @@ namespace DentalDB
             {
                 // Assumes all teeth share one material, so the first tooth stands for the group;
                 // throws when the group is empty.
-                var firstTW = _toothWorkList.First();
-                return firstTW.Material;
+                return _toothWorkList.First().Material;
             }
         }
 
@@ -131,10 +130,10 @@ namespace DentalDB
                     .Select(tooth => {
                         // ToothId must be a numeric string, otherwise int.Parse throws; e.g. ids
                         // "11" and "12" join as "11, 12" after conversion.
-                        int displayId = int.Parse(tooth.ToothId);
+                        int toothId = int.Parse(tooth.ToothId);
                         // With no converter set, the number goes through the locale tooth
                         // numbering; otherwise the converter maps die ids to display ids.
-                        return DieIdConverter == null ? I18nProvider.GetToothNumberForDisplay(displayId) : DieIdConverter.GetDisplayIdFromDieId(displayId);
+                        return DieIdConverter == null ? I18nProvider.GetToothNumberForDisplay(toothId) : DieIdConverter.GetDisplayIdFromDieId(toothId);
                      });
 
                 return string.Join(", ", toothIDs);
@@ -211,9 +210,7 @@ namespace DentalDB
                     return false;
                 }
             }
-            bool sameMaterial = tooth.MaterialString.Equals(_materialShortName);
-
-            return sameMaterial;
+            return tooth.MaterialString.Equals(_materialShortName);
         }
 
         public IDieIdToDieDisplayIdConverter DieIdConverter { get; set; }
