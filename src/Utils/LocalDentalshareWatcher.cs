@@ -35,10 +35,10 @@ namespace DentalDB.Utils
 
             // The handler is copied first so an unsubscribe between the null check and the call
             // cannot leave a null delegate.
-            var f = ProjectUpdated;
-            if (f != null)
+            var handler = ProjectUpdated;
+            if (handler != null)
             {
-                f(e.FullPath);
+                handler(e.FullPath);
             }
         }
 

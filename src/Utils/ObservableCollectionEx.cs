@@ -42,10 +42,10 @@ namespace DentalDB.Utils
 
         protected override void SetItem(int index, T item)
         {
-            T item2 = this[index];
+            T oldItem = this[index];
 
-            // unregister from item2
-            item2.PropertyChanged -= this.item_PropertyChanged;
+            // unregister from the old item
+            oldItem.PropertyChanged -= this.item_PropertyChanged;
             base.SetItem(index, item);
             // The old item was unhooked first, so a replaced item no longer reports changes and
             // the new one is hooked exactly once.
