@@ -82,8 +82,8 @@ namespace DentalDB.Utils
                 throw new Exception("Please make sure the pageLayout is set");
             }
 
-            string tempFile1 = Path.GetTempFileName();
-            string tempFile2 = Path.GetTempFileName();
+            string xpsFile = Path.GetTempFileName();
+            string pdfFile = Path.GetTempFileName();
 
             // Presentation units are 1/96 inch, the same unit WPF sizes use. A4 landscape is about
             // 1122.5 × 793.7.
@@ -99,26 +99,26 @@ namespace DentalDB.Utils
             // This forces measure and arrange at the new size before the visual is written to XPS.
             pageLayout.UpdateLayout();
 
-            var pkg = Package.Open(tempFile1, FileMode.Create);
+            var pkg = Package.Open(xpsFile, FileMode.Create);
             try
             {
                 var doc = new XpsDocument(pkg);
 
                 var pt = new PrintTicket();
                 pt.PageMediaSize = new PageMediaSize(origWidth, origHeight);
-                pt.PageBorderless = new PageBorderless?(PageBorderless.Borderless);
+                pt.PageBorderless = PageBorderless.Borderless;
 
                 var xw = XpsDocument.CreateXpsDocumentWriter(doc);
-                xw.Write(pageLayout as Visual, pt);
+                xw.Write(pageLayout, pt);
 
-                // The package must be closed before the converter reads tempFile1.
+                // The package must be closed before the converter reads xpsFile.
                 doc.Close();
                 pkg.Close();
 
-                XpsConverter.Convert(tempFile1, tempFile2, 0);
+                XpsConverter.Convert(xpsFile, pdfFile, 0);
 
                 var gfx = XGraphics.FromPdfPage(page);
-                var img = XPdfForm.FromFile(tempFile2);
+                var img = XPdfForm.FromFile(pdfFile);
                 // The converted PDF is drawn at its own point size from the top-left corner of the
                 // page.
                 gfx.DrawImage(img, new XRect(0, 0, img.PointWidth, img.PointHeight));
@@ -127,8 +127,8 @@ namespace DentalDB.Utils
             {
                 // Close does nothing when the package is closed already.
                 pkg.Close();
-                File.Delete(tempFile1);
-                File.Delete(tempFile2);
+                File.Delete(xpsFile);
+                File.Delete(pdfFile);
 
                 // Restoring the original size leaves the on-screen element as it was before export.
                 pageLayout.Width = origPaneWidth;
