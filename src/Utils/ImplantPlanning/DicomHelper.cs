@@ -123,22 +123,21 @@ namespace DentalDB.Utils.ImplantPlanning
             _isZippedDicomFileFromDicomInfo = null;
 
             List<string> filesRequired = new List<string>();
-            List<string> dicomzippdinfo = null;
+            List<string> dicomFilePaths = null;
             string dicomArchiveFullPath = null;
             if (_dicomInfoFileUsed != null)
             {
-                var opdiload = DicomInfo.Load(_dicomInfoFileUsed);
-                if (opdiload.Success)
+                var loadResult = DicomInfo.Load(_dicomInfoFileUsed);
+                if (loadResult.Success)
                 {
-                    _dicomInfo = opdiload.Result;
-                    var tempdi = _dicomInfo;
+                    _dicomInfo = loadResult.Result;
                     // The absolute paths in an info file only apply on the machine that wrote it;
                     // on any other machine nothing is added and the placeholder is returned.
                     if (string.Equals(_dicomInfo.MachineName, Environment.MachineName))
                     {
-                        if ((dicomzippdinfo = tempdi.DicomFullDataAbsolutePaths()) != null)
+                        if ((dicomFilePaths = _dicomInfo.DicomFullDataAbsolutePaths()) != null)
                         {
-                            filesRequired.AddRange(dicomzippdinfo);
+                            filesRequired.AddRange(dicomFilePaths);
                             // Only the first path is checked; a zip there means the data is
                             // already archived and should be copied, not re-zipped.
                             if (filesRequired.Count > 0 && ".zip".Equals(Path.GetExtension(filesRequired[0]), StringComparison.InvariantCultureIgnoreCase))

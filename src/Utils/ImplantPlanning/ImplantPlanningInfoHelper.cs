@@ -141,8 +141,7 @@ namespace DentalDB.Utils.ImplantPlanning
             {
                 _ipi = loadResult.Result;
 
-                var ipi = _ipi;
-                ImplantPlanningInputFile jawObject = ipi.FindJawScanDesignWasMadeFor();
+                ImplantPlanningInputFile jawObject = _ipi.FindJawScanDesignWasMadeFor();
                 if (jawObject != null && !string.IsNullOrEmpty(jawObject.FileName))
                 {
                     opticalScanFullPath = Path.GetFullPath(Path.Combine(this.ProjectDir, jawObject.FileName));
@@ -169,7 +168,7 @@ namespace DentalDB.Utils.ImplantPlanning
 
                 }
 
-                DicomRegistrationObjectInformation dicomRegistrationObjectUsed = ipi.FindDicomRegistrationObjectUsed();
+                DicomRegistrationObjectInformation dicomRegistrationObjectUsed = _ipi.FindDicomRegistrationObjectUsed();
                 if (dicomRegistrationObjectUsed != null && !string.IsNullOrEmpty(dicomRegistrationObjectUsed.FileName))
                 {
                     string dicomRegistrationObjectFullPath = dicomRegistrationObjectUsed.FileName;
