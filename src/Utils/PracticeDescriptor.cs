@@ -43,10 +43,7 @@ namespace DentalDB.Utils
             newProperties[properties.Count + 3] = new SubPropertyDescriptor(
                 addressProperty, addressProperties["Street"], "PracticeAddress.Street");
 
-            PropertyDescriptorCollection returnProperties =
-                                    new PropertyDescriptorCollection(newProperties);
-
-            return returnProperties;
+            return new PropertyDescriptorCollection(newProperties);
         }
     }
 }

@@ -60,9 +60,7 @@ namespace DentalDB.Utils
             newArray[properties.Count] = new SubPropertyDescriptor(category, categoryProps["ShortName"], "Category.ShortName");
             newArray[properties.Count + 1] = new SubPropertyDescriptor(category, categoryProps["Description"], "Category.Description");
 
-            PropertyDescriptorCollection newproperties = new PropertyDescriptorCollection(newArray);
-
-            return newproperties;
+            return new PropertyDescriptorCollection(newArray);
         }
 
 
