@@ -84,13 +84,12 @@ namespace DentalDB
                     vendorProductNameSuffix = vendorProductNameSuffix + " " + Config.ApplicationSettings.VendorProductVersion; ;
                 }
                 // build new product description
-                string productName = Config.ApplicationSettings.VendorProductName + 
+                return Config.ApplicationSettings.VendorProductName + 
                             vendorProductNameSuffix + 
                             " [" + productVersionPrefix + "Engine build " +
                                 Assembly.GetEntryAssembly().GetName().Version.Build +
                                 "]" +
                                 (Config.Is64Bit ? " [<64-Bit>] " : "");
-                return productName;
             }
         }
 
@@ -156,15 +155,15 @@ namespace DentalDB
                 }
 
                 var dongle = ToothSelectionControl.GetDongle();
-                bool? issure = null;
+                bool? isBasic = null;
                 // B or F is added only for dongles that distinguish basic from advanced; otherwise
                 // nothing is appended.
                 if (dongle != null && dongle.IsBasicAdvancedDongleType)
                 {
-                    issure = !dongle.IsAdvancedModuleActive;
+                    isBasic = !dongle.IsAdvancedModuleActive;
                 }
-                if (issure != null)
-                    engineBuildShort += "/" + (((bool) issure) ? "B" : "F");
+                if (isBasic != null)
+                    engineBuildShort += "/" + (((bool) isBasic) ? "B" : "F");
                 return productVersionPrefix + engineBuildShort; ;
             }
         }
