@@ -516,7 +516,7 @@ namespace DentalDB
 
         #endregion
 
-        #region Treatment editor: new jobs and scanner imports (TreatmentController .cs-.4)
+        #region Treatment editor: new jobs and scanner imports
 
         /// <summary>
         /// A new job takes the practice, patient and technician of the newest stored job (at the
