@@ -27,28 +27,28 @@ namespace DentalDB.Utils
                 }
             }
             // if showdialog -> show as dialog -> ShowDialog() -> wait until dialog is closed
-            var d = UI.CreateOrActivateFullScreenWindow(dialog as UserControl, string.Empty);
-            if (d != null)
+            var window = UI.CreateOrActivateFullScreenWindow(dialog as UserControl, string.Empty);
+            if (window != null)
             {
                 if (MakeTransparent)
                 {
                     // AllowsTransparency must be set before the window is first shown, so this has
                     // to come before Show or ShowDialog.
-                    d.WindowStyle = WindowStyle.None;
-                    d.AllowsTransparency = true;
-                    d.Background = Brushes.Transparent;
+                    window.WindowStyle = WindowStyle.None;
+                    window.AllowsTransparency = true;
+                    window.Background = Brushes.Transparent;
                 }
                 if (ShowAsDialog)
                 {
-                    d.ShowDialog();
+                    window.ShowDialog();
                 }
                 else
                 {
                     // show without blocking
-                    d.Show();
+                    window.Show();
                     // Only the non-blocking case returns the window; a modal dialog has already
                     // closed by here and yields null.
-                    return d;
+                    return window;
                 }
             }
             return null;
