@@ -14,7 +14,7 @@ using Xunit;
 namespace DentalDB.Tests
 {
     /// <summary>
-    /// What the treatment editor's save, transfer and import (TreatmentController.5-7) rest on.
+    /// What the treatment editor's save, transfer and import (TreatmentController's Saving, TransferAndLoad and ImportAndSetTreatment pieces) rest on.
     /// </summary>
     [Collection("Database")]
     public class TreatmentEditorTests
@@ -71,7 +71,7 @@ namespace DentalDB.Tests
         [Fact]
         public void OpeningLocksTheJobAndClearsItsUnreadFlagInTheDatabase()
         {
-            // The statements SetTreatment (TreatmentController.7) runs when a job is opened.
+            // The statements SetTreatment (TreatmentController.ImportAndSetTreatment.cs) runs when a job is opened.
             var model = new LabModel();
             string error;
             var lab = new Laboratory { LaboratoryName = "Lab " + Guid.NewGuid() };

@@ -47,7 +47,7 @@ namespace DentalDB.Views.Interfaces
         /// </summary>
         event Action<string, IDieUnit> DieDescriptionChanged;
 
-        #region Tooth works, workflow advice and job data (TreatmentController.8-12)
+        #region Tooth works, workflow advice and job data (TreatmentController's ToothWork, ToothWorkSelection, CustomDefinitions, Workflow and ViewEvents pieces)
 
         string Notes { get; set; }
 
@@ -145,7 +145,7 @@ namespace DentalDB.Views.Interfaces
 
         #endregion
 
-        #region Save, transfer and open (TreatmentController.5-7)
+        #region Save, transfer and open (TreatmentController's Saving, TransferAndLoad and ImportAndSetTreatment pieces)
 
         /// <summary>
         /// True when the connector on the mesial side of the tooth is set.
