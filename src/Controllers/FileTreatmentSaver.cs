@@ -14,17 +14,17 @@ namespace DentalDB.Controllers
         private String _oldPath;
         private String _oldName;
         private Boolean _askForCADDataCopy;
-        private DuplicateFilterGroupDescription _dd;
+        private DuplicateFilterGroupDescription _duplicateFilterGroups;
         public FileTreatmentSaver() { }
         public FileTreatmentSaver(TreatmentSaver treatmentSaver)
             : base(treatmentSaver) { }
 
-        public FileTreatmentSaver(TreatmentSaver treatmentSaver, String oldPath, String oldName, DuplicateFilterGroupDescription dd)
+        public FileTreatmentSaver(TreatmentSaver treatmentSaver, String oldPath, String oldName, DuplicateFilterGroupDescription duplicateFilterGroups)
             : base(treatmentSaver)
         {
             _oldName = oldName;
             _oldPath = oldPath;
-            _dd = dd;
+            _duplicateFilterGroups = duplicateFilterGroups;
             _askForCADDataCopy = true;
         }
 
@@ -69,20 +69,20 @@ namespace DentalDB.Controllers
             }
 
             // Only savers built with the old path and name ask about copying CAD data, and only
-            // when the storage path changed, as after a rename. The other constructors leave _dd
-            // null, which this branch would need.
+            // when the storage path changed, as after a rename. The other constructors leave
+            // _duplicateFilterGroups null, which this branch would need.
             if (_askForCADDataCopy && _oldPath != t.StoragePath())
             {
-                String triosFile = "";
+                String oldProjectDir = "";
                 String oldName = "";
                 // For imported jobs no source folder or old name is passed to the dialog; the
                 // dialog then works from the duplicate filters alone.
                 if (!t.IsImported)
                 {
-                    triosFile = Config.ApplicationSettings.DataStoragePath + "\\" + _oldPath;
+                    oldProjectDir = Config.ApplicationSettings.DataStoragePath + "\\" + _oldPath;
                     oldName = _oldName;
                 }
-                var ret = FilterGroupSelectionDialog.Show("SelectFilesToRenameOnProjectNameChange", _dd.DuplicateFilters, triosFile, oldName);
+                var ret = FilterGroupSelectionDialog.Show("SelectFilesToRenameOnProjectNameChange", _duplicateFilterGroups.DuplicateFilters, oldProjectDir, oldName);
                 if (ret != null)
                 {
                     foreach (var sourceFileName in ret)

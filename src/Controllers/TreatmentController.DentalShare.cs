@@ -392,11 +392,11 @@ namespace DentalDB.Controllers
         /// </summary>
         private void InitAndSetupDentalshareOnce()
         {
-            if (_isiasdso)
+            if (_isDentalshareSetUp)
             {
                 return;
             }
-            _isiasdso = true;
+            _isDentalshareSetUp = true;
             var dongle = ToothSelectionControl.GetDongle();
             // The device id is set only when a real dongle is present; otherwise
             // DentalShareUpload.DID keeps whatever it had before.

@@ -276,7 +276,7 @@ namespace DentalDB.Controllers
           IsCADDataFileFilterInitialized
         )
         {
-          fts = new FileTreatmentSaver(ts, OldStorageTreatmentPath, OldStorageTreamentName, _dd);
+          fts = new FileTreatmentSaver(ts, OldStorageTreatmentPath, OldStorageTreamentName, _duplicateFilterGroups);
         }
         else
         {

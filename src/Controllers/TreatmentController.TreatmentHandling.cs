@@ -594,11 +594,11 @@ namespace DentalDB.Controllers
             // record is duplicated and no files are copied.
             InitCADDataCopyFilter();
             IEnumerable<String> selectedImportedData = new List<string>();
-            if (_dd != null)
+            if (_duplicateFilterGroups != null)
             {
                 var cadDataDirectory = CurrentTreatment.GetProjectAbsolutePath();
                 var cadDataJobName = Path.GetFileNameWithoutExtension(CurrentTreatment.GetProjectFullName());
-                selectedImportedData = FilterGroupSelectionDialog.Show("Duplicate.SelectFilterDefinitionsToApply", _dd.DuplicateFilters, optionalPathToCheck: cadDataDirectory, optionalFileBaseNameToCheck: cadDataJobName, optionalOwner: _treatmentView as Window);
+                selectedImportedData = FilterGroupSelectionDialog.Show("Duplicate.SelectFilterDefinitionsToApply", _duplicateFilterGroups.DuplicateFilters, optionalPathToCheck: cadDataDirectory, optionalFileBaseNameToCheck: cadDataJobName, optionalOwner: _treatmentView as Window);
                 // A null result means the dialog was cancelled, which aborts before anything is
                 // cloned or unlocked.
                 if (selectedImportedData == null)
@@ -687,10 +687,11 @@ namespace DentalDB.Controllers
 
         private void InitCADDataCopyFilter()
         {
-            if (_dd == null)
+            if (_duplicateFilterGroups == null)
             {
-                // The parsed filter description is cached in _dd. Missing or broken files are
-                // reported every time a duplicate is started, because _dd stays null.
+                // The parsed filter description is cached in _duplicateFilterGroups. Missing or
+                // broken files are reported every time a duplicate is started, because
+                // _duplicateFilterGroups stays null.
                 var filterPathFileName = Config.ApplicationSettings.ConfigDir + "\\duplicateFilterGroups.xml";
                 if (File.Exists(filterPathFileName))
                 {
@@ -700,7 +701,7 @@ namespace DentalDB.Controllers
                     {
                         using (var fs = new FileStream(filterPathFileName, FileMode.Open, FileAccess.Read))
                         {
-                            _dd = xmlSerial.Deserialize(fs) as DuplicateFilterGroupDescription;
+                            _duplicateFilterGroups = xmlSerial.Deserialize(fs) as DuplicateFilterGroupDescription;
                         }
                         IsCADDataFileFilterInitialized = true;                        
                     }

@@ -65,10 +65,10 @@ namespace DentalDB.Controllers
         private bool _enableWatchForImplantPlanningFiles;
         private bool _isDentalShareConversationCreationFailedListenenerAttached;
 
-        private bool _isiasdso;
+        private bool _isDentalshareSetUp;
 
         private AProjectFileWatcher<ProjectArrivedEventArgs> _iteroWatcher;
-        private DuplicateFilterGroupDescription _dd;
+        private DuplicateFilterGroupDescription _duplicateFilterGroups;
 
 
         #region implant converter
