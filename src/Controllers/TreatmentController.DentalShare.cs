@@ -226,12 +226,12 @@ namespace DentalDB.Controllers
 
             System.Diagnostics.Debug.WriteLine("_implantPlanningFileSystemWatcher_DirectoryContentAltered: " + DateTime.Now + " - " + workingDir);
 
-            Treatment splatm = this._currentTreatment;
+            Treatment treatment = this._currentTreatment;
             // RecordId 0 marks a treatment with no record yet, so it is treated as having no
             // project folder and the flag is cleared.
-            if (splatm != null && splatm.RecordId != 0)
+            if (treatment != null && treatment.RecordId != 0)
             {
-                string projectPath = splatm.GetProjectAbsolutePath();
+                string projectPath = treatment.GetProjectAbsolutePath();
                 if (!string.Equals(workingDir, projectPath, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return;

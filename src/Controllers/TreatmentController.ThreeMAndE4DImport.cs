@@ -12,7 +12,7 @@ using DentalDB.Import.iTero.Model;
 using DentalConfig;
 using DentalConfig.Utils;
 using DentalConfig.FileFilters;
-using dentalDB = DentalDB.DataAccess.DAOFactory;
+using DAOFactory = DentalDB.DataAccess.DAOFactory;
 using DentalDB.DataAccess.Model.Treatment;
 using DentalDB.DentalObjects;
 using DentalDB.DentalObjects.Controllers;
@@ -249,9 +249,9 @@ namespace DentalDB.Controllers
                 // The import waits the configured number of milliseconds before it starts, for
                 // example 2000 for two seconds; the wait is awaited, so the interface stays
                 // responsive meanwhile. A value of 0 or less skips the wait.
-                var forceNotShowingDialogMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
-                if (forceNotShowingDialogMs > 0)
-                    await System.Threading.Tasks.Task.Delay(forceNotShowingDialogMs);
+                var sleepMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
+                if (sleepMs > 0)
+                    await System.Threading.Tasks.Task.Delay(sleepMs);
 
                 ErrorReporting.AddSessionEvent("ScanImport02ProjectArrived(" + e.ProjectFileName + ")");
                 Import3MProject(e.ProjectFileName, false);
@@ -361,13 +361,13 @@ namespace DentalDB.Controllers
                 importInfo.OriginProjectPath = converter.ProjectDir;
                 // Duplicates are found by the imported order id. Reusing the stored RecordId makes
                 // the save overwrite that job instead of creating a second one.
-                var treatment_ = dentalDB.TreatmentDAO.GetTreatmentByImportedOrderId(treatment.ImportedOrderId);
-                treatment.RecordId = treatment_ != null ? treatment_.RecordId : 0;
-                var isSameExceptDateAndNotes = treatment_ != null && treatment_.IsSameExceptDateAndNotes(treatment);
+                var existingTreatment = DAOFactory.TreatmentDAO.GetTreatmentByImportedOrderId(treatment.ImportedOrderId);
+                treatment.RecordId = existingTreatment != null ? existingTreatment.RecordId : 0;
+                var isSameExceptDateAndNotes = existingTreatment != null && existingTreatment.IsSameExceptDateAndNotes(treatment);
                 // An existing job that differs in more than date and notes needs the user to
                 // confirm before it is overwritten. An identical job, or one differing only in
                 // date or notes, is saved again without asking.
-                if (treatment_ != null && !treatment_.IsSameExceptDateAndNotes(treatment))
+                if (existingTreatment != null && !existingTreatment.IsSameExceptDateAndNotes(treatment))
                 {
                     _logSI02.DebugFormat("ScanImport02 project {0} already exists. Enqueuing for overwrite confirmation", converter.ProjectFileName);
                     importInfo.ImportState = ImportState.Warning;
@@ -598,9 +598,9 @@ namespace DentalDB.Controllers
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(async () =>
             {
                 // This importer reuses the ScanImport02 sleep setting for its delay before import.
-                var forceNotShowingDialogMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
-                if (forceNotShowingDialogMs > 0)
-                    await System.Threading.Tasks.Task.Delay(forceNotShowingDialogMs);
+                var sleepMs = Config.ApplicationSettings.ScanImport02SleepForMsBeforeImport;
+                if (sleepMs > 0)
+                    await System.Threading.Tasks.Task.Delay(sleepMs);
 
                 ErrorReporting.AddSessionEvent("ScanImport04ProjectArrived(" + e.ProjectFileName + ")");
                 ImportE4DProject(e.ProjectFileName, false);
@@ -678,10 +678,10 @@ namespace DentalDB.Controllers
             {
                 importInfo.ProjectId = converter.E4DProject.ProjectId;
                 importInfo.OriginProjectPath = converter.ProjectDir;
-                var treatment_ = dentalDB.TreatmentDAO.GetTreatmentByImportedOrderId(treatment.ImportedOrderId);
-                treatment.RecordId = treatment_ != null ? treatment_.RecordId : 0;
-                var isSameExceptDateAndNotes = treatment_ != null && treatment_.IsSameExceptDateAndNotes(treatment);
-                if (treatment_ != null && !treatment_.IsSameExceptDateAndNotes(treatment))
+                var existingTreatment = DAOFactory.TreatmentDAO.GetTreatmentByImportedOrderId(treatment.ImportedOrderId);
+                treatment.RecordId = existingTreatment != null ? existingTreatment.RecordId : 0;
+                var isSameExceptDateAndNotes = existingTreatment != null && existingTreatment.IsSameExceptDateAndNotes(treatment);
+                if (existingTreatment != null && !existingTreatment.IsSameExceptDateAndNotes(treatment))
                 {
                     _logSI04.DebugFormat("ScanImport04 project {0} already exists. Enqueuing for overwrite confirmation", converter.ProjectFileName);
                     importInfo.ImportState = ImportState.Warning;
@@ -697,7 +697,7 @@ namespace DentalDB.Controllers
                 {
                     //for E4D the isSameExceptDateAndNotes can be true but the Notes be different in relation to radiograph addition
                     //in this case we should add the Radiograph Data to the existing project and not ignore the project
-                    if (isSameExceptDateAndNotes && treatment_.Notes == treatment.Notes)
+                    if (isSameExceptDateAndNotes && existingTreatment.Notes == treatment.Notes)
                     {
                         _logSI04.InfoFormat("Treatment with imported order id {0} already exists in database and has not be changed. Treatment path {1}",
                             treatment.ImportedOrderId,

@@ -252,9 +252,9 @@ namespace DentalDB.Controllers
 				// record.
 				treatment.RecordId = existingTreatment?.RecordId ?? 0;
 
-				// sameDiff is true only when a stored job exists and differs from the import in
-				// nothing but work date and notes. Without a stored job it is false.
-				var sameDiff = existingTreatment?.IsSameExceptDateAndNotes(treatment) ?? false;
+				// sameExceptDateAndNotes is true only when a stored job exists and differs from the
+				// import in nothing but work date and notes. Without a stored job it is false.
+				var sameExceptDateAndNotes = existingTreatment?.IsSameExceptDateAndNotes(treatment) ?? false;
 
 				//project already exists
 				if (existingTreatment != null &&
@@ -274,7 +274,7 @@ namespace DentalDB.Controllers
 				{
 					// Parse warnings are dropped when the import matches the stored job except for
 					// date and notes.
-					importInfo.Error = sameDiff ? "" : warnings;
+					importInfo.Error = sameExceptDateAndNotes ? "" : warnings;
 					ScanImport03_SaveTreatmentAndImportData(treatment, converter, importInfo.Error);
 				}
 			}
@@ -301,7 +301,7 @@ namespace DentalDB.Controllers
 					// The message is not null after this, so the diagnostic text below can be
 					// appended safely. The text also records whether the practice was missing, a
 					// likely cause of the failure.
-					@message = message ?? "";
+					message = message ?? "";
 					message += "treatment.Practice==null " + (treatment.Practice == null);
 					importInfo.Error =
 						ConfigBase.Translation.StringFormat("ScanImport03.PatientCreationFailed", message);
@@ -316,15 +316,15 @@ namespace DentalDB.Controllers
 			// The file saver wraps the database saver, so one Save call covers both the database
 			// record and the job's storage.
 			TreatmentSaver treatmentSaver = new FileTreatmentSaver(new DBTreatmentSaver());
-			string message2 = "";
+			string saveError = "";
 			// The job is marked unread and flagged for a completeness check, so the user reviews
 			// an imported job that nobody has looked at.
 			treatment.ShowCompletenessWarning = true;
 			treatment.IsUnread = true;
-			bool saveSuccess = treatmentSaver.Save(treatment, out message2);
+			bool saveSuccess = treatmentSaver.Save(treatment, out saveError);
 			if (!saveSuccess)
 			{
-				importInfo.Error = ConfigBase.Translation.StringFormat("ScanImport03.JobCreationFailed", message2);
+				importInfo.Error = ConfigBase.Translation.StringFormat("ScanImport03.JobCreationFailed", saveError);
 				importInfo.ImportState = ImportState.Error;
 				TriosNotificationController.AddProject(importInfo);
 				return;
@@ -336,18 +336,18 @@ namespace DentalDB.Controllers
 			
 			string treatmentStoragePath =
 				Path.Combine(Config.ApplicationSettings.DataStoragePath, treatment.StoragePath());
-			string existsOnImport = Path.Combine(treatmentStoragePath, treatment.StorageName() + ".dentalProject");
+			string dentalProjectFileName = Path.Combine(treatmentStoragePath, treatment.StorageName() + ".dentalProject");
 
 			string transferErrors = "";
 			List<string> transferedFiles = new List<string>();
 			// Scan files are copied into the job's project file inside its storage folder. Errors
 			// are gathered as text instead of thrown, so the copy can finish only partly.
-			converter.CopyTriosProjectFilesToDentalProject(existsOnImport, ref transferErrors,
+			converter.CopyTriosProjectFilesToDentalProject(dentalProjectFileName, ref transferErrors,
 				ref transferedFiles);
-			bool transferException = !string.IsNullOrEmpty(transferErrors);
+			bool transferFailed = !string.IsNullOrEmpty(transferErrors);
 			importInfo.TransferedFiles = transferedFiles;
 			importInfo.ProjectPath = treatmentStoragePath;
-			if (transferException)
+			if (transferFailed)
 			{
 				importInfo.ImportState = ImportState.PartiallyImported;
 				importInfo.Error = transferErrors;
@@ -475,20 +475,20 @@ namespace DentalDB.Controllers
 		private void ImportIteroProject(string fileName, bool immediatePracticeResolving = false, bool autoImport = false)
 		{
 			_logSI01.DebugFormat("importing {0} (immediatePracticeResolving={1}, autoImport={2}", fileName, immediatePracticeResolving, autoImport);
-			var ooo = new ImportStateObjectInfo();
+			var stateObject = new ImportStateObjectInfo();
 			// PracticeSelector is always given to the converter, but PracticeCreator is given only
 			// when the practice is resolved interactively, so an automatic import never creates a
 			// practice.
-			ooo.PracticeSelectorDel = PracticeSelector;
+			stateObject.PracticeSelectorDel = PracticeSelector;
 
 			if (immediatePracticeResolving)
 			{
-				ooo.PracticeCreatorDel = PracticeCreator;
+				stateObject.PracticeCreatorDel = PracticeCreator;
 			}
 
-			ooo.ImmediatePracticeResolving = immediatePracticeResolving;
-			ooo.AutoImport = autoImport;
-			ImportIteroProject(fileName, ooo);
+			stateObject.ImmediatePracticeResolving = immediatePracticeResolving;
+			stateObject.AutoImport = autoImport;
+			ImportIteroProject(fileName, stateObject);
 		}
 
 		private void ImportIteroProject(string fileName, ImportStateObjectInfo stateObject)
@@ -519,9 +519,8 @@ namespace DentalDB.Controllers
 			}
 
 			Treatment treatment = null;
-			string tProjectDir = fileName;
-			_logSI01.DebugFormat("Creating converter instance for file {0}", tProjectDir);
-			iTero2DentalProjectConverter iTeroConverter = new iTero2DentalProjectConverter(tProjectDir,
+			_logSI01.DebugFormat("Creating converter instance for file {0}", fileName);
+			iTero2DentalProjectConverter iTeroConverter = new iTero2DentalProjectConverter(fileName,
 				Config.ApplicationSettings.iTeroMappingDB,
 				stateObject.PracticeSelectorDel, stateObject.PracticeCreatorDel);
 			iTeroConverter.EnforcedWorkParamsInfo = _workingCopy.WorkParamsInfo;
@@ -566,7 +565,7 @@ namespace DentalDB.Controllers
 				importInfo.ImportState = ImportState.Error;
 				importInfo.Error = ConfigBase.Translation.StringFormat("ScanImport01.GenericImportError", fileName,
 					DentalConfig.Utils.ExceptionHelper.GetExceptionMessageIncludingInnerExceptions(e));
-				_logSI01.ErrorFormat("Error importing project {0}.\r\nError {1}", tProjectDir, e);
+				_logSI01.ErrorFormat("Error importing project {0}.\r\nError {1}", fileName, e);
 				IteroNotificationController.AddProject(importInfo);
 				return;
 			}
@@ -583,7 +582,7 @@ namespace DentalDB.Controllers
 				switch (importStatus)
 				{
 					case ImportStatus.Warning:
-						iTeroWarning = $"Treatment draft was created from i-Tero file {tProjectDir}. " +
+						iTeroWarning = $"Treatment draft was created from i-Tero file {fileName}. " +
 						               $"Some data may not be proceeded and therefore are missing in project:\n{warnings}";
 						_logSI01.Warn(iTeroWarning);
 						break;
@@ -602,13 +601,13 @@ namespace DentalDB.Controllers
 				switch (importStatus)
 				{
 					case ImportStatus.UserCancel:
-						_logSI01.InfoFormat("project conversion aborted for  project {0} by user", tProjectDir);
+						_logSI01.InfoFormat("project conversion aborted for  project {0} by user", fileName);
 						return;
 					default:
 						iTeroWarning = $"An error occurred while creating a project from an iTero project.\r\n" +
 						               $"Error details: {warnings}";
 						_logSI01.ErrorFormat("project conversion failed for project {0} with message {1}",
-							tProjectDir, iTeroWarning ?? "empty");
+							fileName, iTeroWarning ?? "empty");
 						return;
 				}
 			}
