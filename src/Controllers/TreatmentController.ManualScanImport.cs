@@ -274,7 +274,7 @@ namespace DentalDB.Controllers
             var fileExt = ".xml";
             // Each configured extension becomes a wildcard pattern; for example ".xml" and ".zip"
             // give "*.xml;*.zip", shown as one filter entry.
-            var fileFilters = string.Join(";", Config.ApplicationSettings.ScanImport02DirectModeExtensions.Select(b => "*" + b).ToArray());
+            var fileFilters = string.Join(";", Config.ApplicationSettings.ScanImport02DirectModeExtensions.Select(ext => "*" + ext).ToArray());
             var fileFilter = "3M Archive|" + fileFilters;
             string filename = SelectFileUsingSelectionDialog(fileExt, fileFilter, sender);
 
@@ -523,9 +523,9 @@ namespace DentalDB.Controllers
 
             if (TreatmentHasUnsavedChanges())
             {
-                int result_1 = MultiMessageBox.Show("TreatmentDataChanged", new string[] { "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges" });
+                int saveChoice = MultiMessageBox.Show("TreatmentDataChanged", new string[] { "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges" });
 
-                switch (result_1)
+                switch (saveChoice)
                 {
                     case 0:
                         if (CanSaveTreatment())
@@ -595,18 +595,18 @@ namespace DentalDB.Controllers
         /// </summary>
         public bool VerifyCanCloseCurrentProjectAsNoDentalshareTasksAreRunning()
         {
-            var current = Config.ApplicationSettings.DentalShareCheckLongTaskIsRunningBeforeUnloadingProject
+            var taskPending = Config.ApplicationSettings.DentalShareCheckLongTaskIsRunningBeforeUnloadingProject
                     && DBDentalShareConnector.ConversationManager.Instance.IsAnyTaskPendingForProject(this._currentTreatment.ProjectGUID.GetValueOrDefault());
             
             // Notification for user
-            if (current)
+            if (taskPending)
             {
                 SolverenNotification.Show("Dentalshare.WaitingForTaskToComplete",
                         "Information", MessageBoxImage.Information);
             }
 
             // We can close if no more pending tasks are sent for this project
-            return !current;
+            return !taskPending;
         }
 
         /// <summary>
@@ -699,9 +699,9 @@ namespace DentalDB.Controllers
 
             if (TreatmentHasUnsavedChanges())
             {
-                int result_1 = MultiMessageBox.Show("TreatmentDataChanged", new string[] { "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges" });
+                int saveChoice = MultiMessageBox.Show("TreatmentDataChanged", new string[] { "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges" });
 
-                switch (result_1)
+                switch (saveChoice)
                 {
                     case 0:
                         if (CanSaveTreatment())

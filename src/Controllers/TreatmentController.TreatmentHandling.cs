@@ -545,8 +545,7 @@ namespace DentalDB.Controllers
 
             if (TreatmentHasUnsavedChanges())
             {
-                var optionMessages = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
-                int ret = optionMessages;
+                int ret = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
                 switch (ret)
                 {
                     case 0 :
@@ -652,23 +651,22 @@ namespace DentalDB.Controllers
                 // is replaced in any letter case, as the metadata references below are.
                 var dest = Regex.Replace(Path.GetFileName(sourceFile), Regex.Escape(originalFileName), m => newFileName, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-                // Despite the name, this is the destination path inside the new job folder.
-                var sourceFullName = Config.ApplicationSettings.DataStoragePath + "\\" + targetRelativePath + "\\" + dest;
+                var targetFullName = Config.ApplicationSettings.DataStoragePath + "\\" + targetRelativePath + "\\" + dest;
 
                 // The comparison ignores case so a file is never copied onto itself.
-                if (!sourceFile.Equals(sourceFullName, StringComparison.InvariantCultureIgnoreCase))
+                if (!sourceFile.Equals(targetFullName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     try
                     {
                         // The copy overwrites existing files. Failures are collected and the rest
                         // are still copied, and only copied files take part in the reference
                         // rewrite below.
-                        File.Copy(sourceFile, sourceFullName, true); // copy directly to the target job folder
-                        filesTransfered.Add(sourceFullName);
+                        File.Copy(sourceFile, targetFullName, true); // copy directly to the target job folder
+                        filesTransfered.Add(targetFullName);
                     }                    
                     catch (Exception ex)
                     {
-                        failedCopies.AppendLine(string.Format(Config.Translation["FileCopyError"], sourceFile, sourceFullName, ex.Message));
+                        failedCopies.AppendLine(string.Format(Config.Translation["FileCopyError"], sourceFile, targetFullName, ex.Message));
                     }
                 }
             }
@@ -778,8 +776,7 @@ namespace DentalDB.Controllers
             {
                 // Only two options are offered here, so case 2 is never returned. Both 1 and 2
                 // discard.
-                var optionMessages = DentalConfig.MultiMessageBox.Show("TreatmentDataChanged", "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges");
-                int ret = optionMessages; 
+                int ret = DentalConfig.MultiMessageBox.Show("TreatmentDataChanged", "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges");
                 switch (ret)
                 {
                     case 1: //jump to case 2                        
@@ -880,8 +877,7 @@ namespace DentalDB.Controllers
             bool ret = createPractice.ShowDialog().GetValueOrDefault(false);
             if (ret == true)
             {
-                Practice practice = practiceController.CurrentPractice;
-                return practice;
+                return practiceController.CurrentPractice;
             }
 
             return null;
