@@ -42,8 +42,8 @@ namespace DentalDB.Controllers
 
       // Only an already stored job that came in through a share, carries a project GUID and has
       // unsaved edits counts as recipient-modified; new or unchanged jobs skip the question.
-      bool multiDieModification = _workingCopy.RecordId != 0 && (_workingCopy.ProjectGUID.HasValue && TreatmentHasUnsavedChanges()) ? _workingCopy.IsImportedFromDentalShare : false;
-      if (multiDieModification)
+      bool modifiedByRecipient = _workingCopy.RecordId != 0 && (_workingCopy.ProjectGUID.HasValue && TreatmentHasUnsavedChanges()) ? _workingCopy.IsImportedFromDentalShare : false;
+      if (modifiedByRecipient)
       {
         int proceed = DentalConfig.MultiMessageBox.Show("Dentalshare.ProjectUpdatedByRecipient", "Dentalshare.ProjectUpdatedByRecipient.Proceed", "Dentalshare.ProjectUpdatedByRecipient.Undo", "Dentalshare.ProjectUpdatedByRecipient.Cancel");
         // Answer 1 reloads the current treatment and discards the edits, yet still reports
@@ -78,7 +78,7 @@ namespace DentalDB.Controllers
       // any other answer (including a closed dialog) cancels the save.
       if (AntaNeedToBeChangedOnSave(_workingCopy))
       {
-        string antagonistForRename = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).EnforcedIntraoralScannerAntagonistTypeTranslation;
+        string antagonistForRename = Config.ApplicationSettings.EnforcedIntraoralScannerAntagonistTypeTranslation;
         string msgNotEmpty = DentalConfig.ConfigBase.Translation.StringFormat("DentalDB.IOMode.EnforcedAntagonistTypeOptionEnabledQuestion", antagonistForRename);
         int msgNotEmptyResult = DentalConfig.MultiMessageBox.Show(msgNotEmpty, "DentalDB.IOMode.EnforcedAntagonistTypeOptionEnabled_Yes", "DentalDB.IOMode.EnforcedAntagonistTypeOptionEnabled_No", "DentalDB.IOMode.EnforcedAntagonistTypeOptionEnabled_Cancel");
         switch (msgNotEmptyResult)
@@ -89,7 +89,7 @@ namespace DentalDB.Controllers
             antagonistParamSave = _workingCopy.GetTreatmentParam(Controllers.TreatmentController.ANTAGONIST_MARKER);
             if(antagonistParamSave != null)
             {
-              antagonistParamSave.ValueString = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).EnforcedIntraoralScannerAntagonistType;
+              antagonistParamSave.ValueString = Config.ApplicationSettings.EnforcedIntraoralScannerAntagonistType;
             }
             break;            
           case 1:
@@ -144,9 +144,9 @@ namespace DentalDB.Controllers
             List<TextualTreatmentParameterValue> items = new List<TextualTreatmentParameterValue>();
             string selectedAntagonist = null;
             int autoCompleteResult = 0;
-            if (((ApplicationSettingsProviderBase)Config.ApplicationSettings).IsIntraoralScannerAntagonistTypeEnforced)
+            if (Config.ApplicationSettings.IsIntraoralScannerAntagonistTypeEnforced)
             {
-              selectedAntagonist = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).EnforcedIntraoralScannerAntagonistType;
+              selectedAntagonist = Config.ApplicationSettings.EnforcedIntraoralScannerAntagonistType;
               autoCompleteResult = DentalConfig.MultiMessageBox.Show("AutoCompletitionAntagonist.Intraoral",
                   "AutoCompletitionAntagonist.BothJaws",
                   "AutoCompletitionAntagonist.SingleJaw",
@@ -181,22 +181,22 @@ namespace DentalDB.Controllers
                   // The first digit of the tooth ID picks the jaw side and the second is carried
                   // over unchanged, so tooth 14 gets antagonist 44 and tooth 23 gets 33; an ID
                   // outside 1-4 leaves the antagonist ID empty.
-                  char toothUpperJaw = originalToothId[0];
-                  char toothQuadrant = originalToothId[1];
+                  char quadrant = originalToothId[0];
+                  char toothPosition = originalToothId[1];
                   string toothIdAntagonist = "";
-                  switch (toothUpperJaw)
+                  switch (quadrant)
                   {
                     case '1':
-                      toothIdAntagonist = "4" + toothQuadrant;
+                      toothIdAntagonist = "4" + toothPosition;
                       break;
                     case '2':
-                      toothIdAntagonist = "3" + toothQuadrant;
+                      toothIdAntagonist = "3" + toothPosition;
                       break;
                     case '3':
-                      toothIdAntagonist = "2" + toothQuadrant;
+                      toothIdAntagonist = "2" + toothPosition;
                       break;
                     case '4':
-                      toothIdAntagonist = "1" + toothQuadrant;
+                      toothIdAntagonist = "1" + toothPosition;
                       break;
                   }
                   // The lookup runs once per tooth; if either definition is missing the save
@@ -244,18 +244,18 @@ namespace DentalDB.Controllers
           // them do.
           var prostheticToothList = _workingCopy.ToothList.Where(x => x.WorkTypeString == "ProstheticTooth");
 
-          bool allProsteticTeethIsUpper = prostheticToothList.Any(x => x.ToothId.StartsWith("1") || x.ToothId.StartsWith("2"));
-          bool allProsteticTeethIsLower = prostheticToothList.Any(x => x.ToothId.StartsWith("3") || x.ToothId.StartsWith("4"));
+          bool anyProstheticToothIsUpper = prostheticToothList.Any(x => x.ToothId.StartsWith("1") || x.ToothId.StartsWith("2"));
+          bool anyProstheticToothIsLower = prostheticToothList.Any(x => x.ToothId.StartsWith("3") || x.ToothId.StartsWith("4"));
 
           // Mixed jobs like upper FD and lower MD are not allowed by C2D and will trigger this notification, independently of the background job
-          bool singleProsteticJawDentureIsOk = (allProsteticTeethIsLower == allProsteticTeethIsUpper);
+          bool singleProsteticJawDentureIsOk = (anyProstheticToothIsLower == anyProstheticToothIsUpper);
 
           // True when prosthetic teeth exist and the job also contains teeth of another work type.
-          bool allProsteticTotalTeethIsProstheticInJob = (allProsteticTeethIsLower || allProsteticTeethIsUpper) && _workingCopy.ToothList.Except(prostheticToothList).Any();
+          bool hasProstheticAndOtherTeeth = (anyProstheticToothIsLower || anyProstheticToothIsUpper) && _workingCopy.ToothList.Except(prostheticToothList).Any();
 
           // The flag above is false only when prosthetic teeth sit in one jaw alone; jobs without
           // prosthetic teeth or with them in both jaws get no single-jaw notice.
-          if (!singleProsteticJawDentureIsOk && allProsteticTotalTeethIsProstheticInJob)
+          if (!singleProsteticJawDentureIsOk && hasProstheticAndOtherTeeth)
           {
             DentalGUIHelper.SolverenNotification.Show("DentalDB.FullDenture.SingleAndMixedDentureNotSupported", "Warning.Title", MessageBoxImage.Warning, true);
           }
@@ -263,7 +263,7 @@ namespace DentalDB.Controllers
           {
             DentalGUIHelper.SolverenNotification.Show("DentalDB.FullDenture.SingleJawDentureNotSupported", "Warning.Title", MessageBoxImage.Warning, true);
           }
-          else if (allProsteticTotalTeethIsProstheticInJob)
+          else if (hasProstheticAndOtherTeeth)
           {
             DentalGUIHelper.SolverenNotification.Show("DentalDB.FullDenture.MixedDentureNotSupported", "Warning.Title", MessageBoxImage.Warning, true);
           }
@@ -378,7 +378,7 @@ namespace DentalDB.Controllers
         // Only one import type is handled per save, checked in this order.
         if (isNew3MProject)
         {
-          string workingDirectory = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePath;
+          string workingDirectory = Config.ApplicationSettings.DataStoragePath;
           string workingFileName = treatment.StorageName();
 
           string errors = "";
@@ -395,7 +395,7 @@ namespace DentalDB.Controllers
         }
         else if (isNewE4dProject)
         {
-          string workingDirectory = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePath;
+          string workingDirectory = Config.ApplicationSettings.DataStoragePath;
           string workingFileName = treatment.StorageName();
 
           string projectPath = workingDirectory + "\\" + treatment.StoragePath() + "\\" + treatment.StorageName() + ".dentalProject";
@@ -429,7 +429,7 @@ namespace DentalDB.Controllers
         }
         else if (isNewTriosProject)
         {
-          string workingDirectory = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePath;
+          string workingDirectory = Config.ApplicationSettings.DataStoragePath;
           string workingFileName = treatment.StorageName();
 
           // Copy files to dentalProject
@@ -445,7 +445,7 @@ namespace DentalDB.Controllers
 
           // The source import folder; it is only used in the error text.
           string workingDirectory = this.iTeroProject.ProjectPath;
-          string workingDirectoryItero = ((ApplicationSettingsProviderBase)Config.ApplicationSettings).DataStoragePath + "\\" + treatment.StoragePath();
+          string workingDirectoryItero = Config.ApplicationSettings.DataStoragePath + "\\" + treatment.StoragePath();
           string workingFileName = treatment.StorageName();
 
           // Copy files to dentalProject
@@ -489,8 +489,8 @@ namespace DentalDB.Controllers
       if (valuedCustomInfoList != null)
       {
         // Only fields marked to keep history and holding a non-empty value are recorded.
-        var jcalist = valuedCustomInfoList.Where(f => f.Field != null && f.Field.KeepHistory && !String.IsNullOrEmpty(f.Value));
-        foreach (ValuedJobCustomInfoField vjcif in jcalist)
+        var fieldsWithHistory = valuedCustomInfoList.Where(f => f.Field != null && f.Field.KeepHistory && !String.IsNullOrEmpty(f.Value));
+        foreach (ValuedJobCustomInfoField vjcif in fieldsWithHistory)
         {
           HistoryManager hm = this.GetHistoryManager(CurrentWorkParamsInfo, vjcif.Field);
           if (hm != null)
