@@ -71,7 +71,7 @@ namespace DentalDB.Controllers
         {
             get
             {
-                return LockName + '$' + uniqueId ;
+                return LockName + lockDelimiter + uniqueId ;
             }
         }
 
@@ -85,9 +85,9 @@ namespace DentalDB.Controllers
             }
         }
 
-        internal string GetLockName(string LockId)
+        internal string GetLockName(string lockedBy)
         {
-            return LockId.Split('$')[0];
+            return lockedBy.Split(lockDelimiter)[0];
         }
 
         public void ToothClicked(WPFToothSelectionControlv2.ToothEventArgs e)
@@ -537,9 +537,9 @@ namespace DentalDB.Controllers
 
         private void AskAndUpdateWorkParamsIfRequiredCore(DataAccess.Model.Treatment.Treatment treatment, WorkParamsInfo wpInfo)
         {
-            int v = MultiMessageBox.Show("DentalDB.Treatment.MaterialConfiguration.OldVersion", new string[] { "DentalDB.Treatment.MaterialConfiguration.OldVersion.Update", "DentalDB.Treatment.MaterialConfiguration.OldVersion.Cancel" });
+            int choice = MultiMessageBox.Show("DentalDB.Treatment.MaterialConfiguration.OldVersion", new string[] { "DentalDB.Treatment.MaterialConfiguration.OldVersion.Update", "DentalDB.Treatment.MaterialConfiguration.OldVersion.Cancel" });
             // Index 0 is the first button, Update; any other choice keeps the old configuration.
-            if (v == 0)
+            if (choice == 0)
             {
                 //Update to newer version
                 MaterialConfigurationSwitcher switchMC = new MaterialConfigurationSwitcher();
@@ -607,8 +607,7 @@ namespace DentalDB.Controllers
                 {
                     NumericToothWorkParameter wp = new NumericToothWorkParameter();
                     wp.ParameterString = p.ShortName;
-                    double? v = GetValueForNumParam(p, wd, practice);
-                    wp.Value = v;
+                    wp.Value = GetValueForNumParam(p, wd, practice);
                     res.AddItem(wp);
                 }
             }
@@ -626,8 +625,7 @@ namespace DentalDB.Controllers
                 {
                     NumericToothWorkParameter wp = new NumericToothWorkParameter();
                     wp.ParameterString = p.ShortName;
-                    double? v = GetValueForNumParam(p, wd, practice);
-                    wp.Value = v;
+                    wp.Value = GetValueForNumParam(p, wd, practice);
                     res.AddItem(wp);
                 }
             }

@@ -83,16 +83,16 @@ namespace DentalDB.Controllers
                 // True when the material name differs, ignoring case. Only a material change opens
                 // the dialog below; a same-material change merely refreshes the bridge the tooth
                 // is in.
-                bool notChangedToAnotherBridgableMaterial = !newMaterialName.Equals(oldMaterialName, StringComparison.InvariantCultureIgnoreCase);  
+                bool materialChanged = !newMaterialName.Equals(oldMaterialName, StringComparison.InvariantCultureIgnoreCase);  
                 bool bridgeModificationNeeded = false;
-                if (notChangedToAnotherBridgableMaterial)
+                if (materialChanged)
                 {
                     // Bridges are only considered in Normal mode; in other modes updatedBridge
                     // stays null, so the "in bridge" option is never offered.
                     if (CurrentProductionMode == ProductionModes.Normal)
                         updatedBridge = _workingCopy.GetTeethInBridge(tw.ToothId, false);
 
-                    List<ToothBridge> bridgesNotEligible = new List<ToothBridge>();
+                    List<ToothBridge> otherEligibleBridges = new List<ToothBridge>();
                     List<ToothBridge> bridgesToUpdate = new List<ToothBridge>();
 
                     if (CurrentProductionMode == ProductionModes.Normal)
@@ -107,7 +107,7 @@ namespace DentalDB.Controllers
                             {
                                 if (bridge.IsMaterialSupported(newMaterialName) && bridge.IsMaterialSet(oldMaterialName))
                                 {
-                                    bridgesNotEligible.Add(bridge);
+                                    otherEligibleBridges.Add(bridge);
                                 }
                             }
                         }
@@ -154,7 +154,7 @@ namespace DentalDB.Controllers
                             materialReplaceOptions.Add("ChangeMaterialInBridge");
                     }
 
-                    if (looseTeethToSetTheSameWorkDefinition.Count > 0 || bridgesNotEligible.Count > 0)
+                    if (looseTeethToSetTheSameWorkDefinition.Count > 0 || otherEligibleBridges.Count > 0)
                         materialReplaceOptions.Add("ChangeMaterialForRecosWithSameMaterial");
 
                     int materialReplaceOption = MATERIAL_REPLACE_THIS_TOOTH_ONLY;
@@ -198,9 +198,9 @@ namespace DentalDB.Controllers
 
                     if ((materialReplaceOption & MATERIAL_REPLACE_ALL_MATCHING_RECONSTRUCTIONS) == MATERIAL_REPLACE_ALL_MATCHING_RECONSTRUCTIONS)
                     {
-                        foreach (string loSeTooth in looseTeethToSetTheSameWorkDefinition.Keys)
+                        foreach (string looseToothId in looseTeethToSetTheSameWorkDefinition.Keys)
                         {
-                            ToothWork newLooseTooth = CreateToothWorkFromWorkDefinition(loSeTooth, looseTeethToSetTheSameWorkDefinition[loSeTooth], _treatmentView.Practice);
+                            ToothWork newLooseTooth = CreateToothWorkFromWorkDefinition(looseToothId, looseTeethToSetTheSameWorkDefinition[looseToothId], _treatmentView.Practice);
 
                             // A loose tooth stops being old work only when the material goes from
                             // having no bridge connectors to having them; in every other case it
@@ -217,7 +217,7 @@ namespace DentalDB.Controllers
                             _workingCopy.ReplaceToothWork(newLooseTooth);
                             affectedTeeth.Add(newLooseTooth);
                         }
-                        bridgesToUpdate.AddRange(bridgesNotEligible);
+                        bridgesToUpdate.AddRange(otherEligibleBridges);
                     }
                     #endregion
 
@@ -314,9 +314,9 @@ namespace DentalDB.Controllers
             {
                 if (matParam is ValuedTextualMaterialParameter)
                 {
-                    ValuedTextualMaterialParameter temp = matParam as ValuedTextualMaterialParameter;
-                    if (temp.DefaultValue != null && !temp.ValueString.Equals(temp.DefaultValue.ShortName))
-                        SetLastUsedMaterialParameterValue(tw.Material, temp.MaterialProperty, (TextualMaterialParameterValue)temp.Value);
+                    ValuedTextualMaterialParameter textualParam = matParam as ValuedTextualMaterialParameter;
+                    if (textualParam.DefaultValue != null && !textualParam.ValueString.Equals(textualParam.DefaultValue.ShortName))
+                        SetLastUsedMaterialParameterValue(tw.Material, textualParam.MaterialProperty, (TextualMaterialParameterValue)textualParam.Value);
                 }
             }
             // Launching is allowed only once the treatment has no unsaved changes.

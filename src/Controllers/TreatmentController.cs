@@ -44,7 +44,7 @@ namespace DentalDB.Controllers
     {
         public const string ANTAGONIST_MARKER = "AntagonistType";
 
-        private const char lockDeleimiter = '$';
+        private const char lockDelimiter = '$';
 
         private ITreatmentView _treatmentView;
         private LabModel _model;
