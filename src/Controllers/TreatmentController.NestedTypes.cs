@@ -111,21 +111,21 @@ namespace DentalDB.Controllers
             if (changed)
             {
                     var newParams = DentalObjects.Utils.WorkParamsInfoHelper.FromDentalShare(await DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamsAsync(wp.Username, wp.DisplayName), wp.Username, wp.DisplayName);
-                    WorkParamsInfoDentalShare WPDS = newParams as WorkParamsInfoDentalShare;
+                    WorkParamsInfoDentalShare dentalShareWorkParams = newParams as WorkParamsInfoDentalShare;
                     // Only a DentalShare work parameter set is accepted; any other result leaves
                     // the current defaults untouched.
-                    if (WPDS == null)
+                    if (dentalShareWorkParams == null)
                         return;
                     // Persisting and recording the default URI may fail silently; the in-memory
                     // defaults below are still updated, so the running session uses the new
                     // parameters even if they were not stored.
                     try
                     {
-                        DentalObjects.Utils.WorkParamsInfoHelper.Persist(WPDS);
-                        Config.ApplicationSettings.DefaultWorkParamsUri = WPDS.ToUriString();
+                        DentalObjects.Utils.WorkParamsInfoHelper.Persist(dentalShareWorkParams);
+                        Config.ApplicationSettings.DefaultWorkParamsUri = dentalShareWorkParams.ToUriString();
                     }
                     catch { }
-                    DentalObjects.Utils.WorkParamsInfoHelper.UpdateDefaultWorkParams(WPDS);
+                    DentalObjects.Utils.WorkParamsInfoHelper.UpdateDefaultWorkParams(dentalShareWorkParams);
                     DentalGUIHelper.SolverenNotification.Show("DentalShare.WorkParamsUpdated", "DentalShare.WorkParamsUpdated.Title");
             }
         }

@@ -414,8 +414,7 @@ namespace DentalDB.Controllers
                     }
                     catch { }
                 }
-                var dd = new MultiMessageBoxItemData(name, description, icon);
-                return dd;
+                return new MultiMessageBoxItemData(name, description, icon);
 
             }).ToList();
             items.Add(new MultiMessageBoxItemData(

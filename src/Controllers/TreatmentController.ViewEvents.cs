@@ -241,7 +241,7 @@ namespace DentalDB.Controllers
               }
  
       if (treatmentParameter != null)
-        treatmentParameter.Value = (TextualTreatmentParameterValue) newValue;
+        treatmentParameter.Value = newValue;
 
       CanClickLaunchButton =  !TreatmentHasUnsavedChanges() && CanSaveTreatment();
         SuggestWorkFlowStep(_treatmentView);
@@ -396,20 +396,20 @@ namespace DentalDB.Controllers
     }
 
     /// <summary>
-    /// The filter definition is loaded at most once and then cached in _wtpfd. If filterToolTip.xml
-    /// is absent, _wtpfd stays null.
+    /// The filter definition is loaded at most once and then cached in _toolTipFilterDefinition. If
+    /// filterToolTip.xml is absent, _toolTipFilterDefinition stays null.
     /// </summary>
     private void LoadWorkTypeParameterFilterDefiniton()
     {
       var filterDefPath = Config.ApplicationSettings.ConfigDir + "\\" + "filterToolTip.xml";
-      if (_wtpfd != null || File.Exists(filterDefPath))
+      if (_toolTipFilterDefinition != null || File.Exists(filterDefPath))
       {
         var serializer = new XmlSerializer(typeof(WorkTypeParameterFilterDefinition));
-        if (_wtpfd == null)
+        if (_toolTipFilterDefinition == null)
         {
           using (var stream = new FileStream(filterDefPath, FileMode.Open, FileAccess.Read))
           {
-            _wtpfd = (WorkTypeParameterFilterDefinition)serializer.Deserialize(stream);
+            _toolTipFilterDefinition = (WorkTypeParameterFilterDefinition)serializer.Deserialize(stream);
           }
         }
       }
@@ -421,10 +421,10 @@ namespace DentalDB.Controllers
       toolTipString += ToolTipToothWorkFullName(tw);
       // Only textual tooth-work parameters are considered for the tooltip.
       IList<AToothWorkParameter> wparams = new List<AToothWorkParameter>(tw.Items.Where(param => (param as TextualToothWorkParameter) != null));
-      if (_wtpfd == null)
+      if (_toolTipFilterDefinition == null)
         LoadWorkTypeParameterFilterDefiniton();
       // Without a filter definition no tooltip is produced at all, not even the name line.
-      if (_wtpfd == null)
+      if (_toolTipFilterDefinition == null)
         return null;
 
       IDictionary<string, string> nameValuePairs = new Dictionary<string, string>();
@@ -433,7 +433,7 @@ namespace DentalDB.Controllers
         TextualToothWorkParameter param = wparam as TextualToothWorkParameter;
 
         // Parameters not listed in the filter definition are never shown.
-        var filter = _wtpfd.WorkTypeParameterFilterList.FirstOrDefault(el => el.ParameterName.Equals(param.ShortName));
+        var filter = _toolTipFilterDefinition.WorkTypeParameterFilterList.FirstOrDefault(el => el.ParameterName.Equals(param.ShortName));
         if (filter == null) continue;
 
         var para = param.TextParameter;
@@ -448,7 +448,7 @@ namespace DentalDB.Controllers
         // The display name falls back to the raw ParameterString when the parameter definition is
         // unresolved. The value likewise falls back to its raw string.
         var parameterDescription = param.TextParameter == null ? param.ParameterString : param.Description;
-        var value = (ParamTextValue)param.Value == null ? param.ValueString : ((ParamTextValue)param.Value).Description;
+        var value = param.Value == null ? param.ValueString : param.Value.Description;
         // Dictionary.Add throws on a repeated key, so the shown parameter descriptions must be
         // unique, including the translated tooth-color label.
         nameValuePairs.Add(

@@ -37,17 +37,15 @@ namespace DentalDB.Controllers
         /// duplicate DependentParameterString in the list makes Dictionary.Add throw
         /// ArgumentException. An empty list gives an empty dictionary.
         /// </summary>
-        public IDictionary<string, string> GetDefaultValuesForDepParam(WorkType workType, Material material, TextualToothWorkParameter param, Practice practiceId)
+        public IDictionary<string, string> GetDefaultValuesForDepParam(WorkType workType, Material material, TextualToothWorkParameter param, Practice practice)
         {         
-            IDictionary<string, string> uncommittedValues = GetUncommittedDefaultClientChangesDependentTextual(practiceId);
+            IDictionary<string, string> uncommittedValues = GetUncommittedDefaultClientChangesDependentTextual(practice);
           
             Dictionary<string, string> retVal = new Dictionary<string, string>();
 
             foreach (TextualDependentToothWorkParameter depParam in param.DependentParameterList)
             {
-                string Value = depParam.DependentParamValueString;
-
-                retVal.Add(depParam.DependentParameterString, Value);
+                retVal.Add(depParam.DependentParameterString, depParam.DependentParamValueString);
             }
 
             return retVal;
@@ -58,9 +56,9 @@ namespace DentalDB.Controllers
         /// have the form "WorkType$$Material$$Param". For example, with work type "CR" and material
         /// "ZR", the key "CR$$ZR$$Shade" is returned as "Shade".
         /// </summary>
-        public IDictionary<string, string> GetDefaultValuesForDepParam(WorkType workType, Material material, TextualWorkTypeParameter param, ParamTextValue defValue, Practice practiceId)
+        public IDictionary<string, string> GetDefaultValuesForDepParam(WorkType workType, Material material, TextualWorkTypeParameter param, ParamTextValue defValue, Practice practice)
         {
-            IDictionary<string, string> uncommittedValues = GetUncommittedDefaultClientChangesDependentTextual(practiceId);
+            IDictionary<string, string> uncommittedValues = GetUncommittedDefaultClientChangesDependentTextual(practice);
             Dictionary<string, string> retVal = new Dictionary<string, string>();
 
             foreach (KeyValuePair<string, string> kvp in uncommittedValues)
@@ -224,10 +222,10 @@ namespace DentalDB.Controllers
             {
                 if (!ValuedTextualTreatmentParameter.AllTextualTreatmentParameterValuesSet(_workingCopy.TreatmentParameterList))
                 {
-                    // The cast and the Description access rely on GetFirstUnsetTreatmentParameter
+                    // The Description access relies on GetFirstUnsetTreatmentParameter
                     // returning a parameter whenever AllTextualTreatmentParameterValuesSet is
                     // false, so both checks must agree on what counts as unset.
-                    ValuedAbstractTreatmentParameter paramToSet = (ValuedAbstractTreatmentParameter)ValuedTextualTreatmentParameter.GetFirstUnsetTreatmentParameter(_workingCopy.TreatmentParameterList);
+                    ValuedAbstractTreatmentParameter paramToSet = ValuedTextualTreatmentParameter.GetFirstUnsetTreatmentParameter(_workingCopy.TreatmentParameterList);
                     translation = translation + " " + paramToSet.Description;
                 }
 

@@ -88,7 +88,7 @@ namespace DentalDB.Controllers
         private WorkParamsLastAction lastToothWorkAction;
         private WorkFlowStep _currWorkFlowStep;
         private TreatmentMaterialParameterCache _materialParamCache;
-        private WorkTypeParameterFilterDefinition _wtpfd;
+        private WorkTypeParameterFilterDefinition _toolTipFilterDefinition;
 
         #region Properties
 
