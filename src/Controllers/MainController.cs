@@ -146,10 +146,10 @@ namespace DentalDB.Controllers
 				return;
 			}
 
-			Practice pat = par[0] as Practice;
+			Practice practice = par[0] as Practice;
 			// For patients the first entry is a practice, and its laboratory must be the default
 			// one.
-			e.CanExecute = (pat != null) && IsDefaultLab(pat.Laboratory);
+			e.CanExecute = (practice != null) && IsDefaultLab(practice.Laboratory);
 		}
 		#endregion
 

@@ -30,7 +30,7 @@ namespace DentalDB.Controllers
 				// The list is rebuilt from the practice on every assignment, so items added to it
 				// later are not written back to the practice's own list.
 				_patientList =
-					new ObservableCollection<Patient>(((Practice)_currentPractice).PatientList);
+					new ObservableCollection<Patient>(_currentPractice.PatientList);
 			}
 		}
 
@@ -80,13 +80,13 @@ namespace DentalDB.Controllers
 
 		private bool FilterFunc(object obj)
 		{
-			var cat = (Patient)obj;
+			var patient = (Patient)obj;
 			if (string.IsNullOrEmpty(Filter))
 				return true;
 			// Matches a substring of either name, ignoring case in the current culture; an empty
 			// or null filter lets every patient through.
-			return (cat.FirstName.IndexOf(Filter, System.StringComparison.CurrentCultureIgnoreCase) >= 0)
-					|| (cat.LastName.IndexOf(Filter, System.StringComparison.CurrentCultureIgnoreCase) >= 0);
+			return (patient.FirstName.IndexOf(Filter, System.StringComparison.CurrentCultureIgnoreCase) >= 0)
+					|| (patient.LastName.IndexOf(Filter, System.StringComparison.CurrentCultureIgnoreCase) >= 0);
 		}
 
 		public PatientController(Practice p, LabModel labModel)
@@ -215,7 +215,7 @@ namespace DentalDB.Controllers
 				{
 					// Counts all of the patient's treatments so the user is asked to confirm only
 					// when some exist.
-					var NumberOfTreatementForThisTechnician = (long)session.CreateQuery("SELECT count(t) FROM Treatment t WHERE "
+					var numberOfTreatmentsForThisPatient = (long)session.CreateQuery("SELECT count(t) FROM Treatment t WHERE "
 																			+ " t.Patient.Id.PatientId=:patId AND"
 																			+ " t.Patient.Id.PracticeId=:practiceId AND"
 																			+ " t.Patient.Id.LaboratoryId=:labId")
@@ -225,7 +225,7 @@ namespace DentalDB.Controllers
 																		   .UniqueResult();
 
 					bool canDelete = true;
-					if (NumberOfTreatementForThisTechnician > 0)
+					if (numberOfTreatmentsForThisPatient > 0)
 					{
 						var r = MultiMessageBox.Show("DentalDB.Messages.RemoveAction.Patient.InUse", new string[] { "DentalDB.Messages.RemoveAction.Patient.InUse.DeletePatient", "DentalDB.Messages.RemoveAction.Patient.InUse.KeepPatient" });
 						// Only the first button, the delete choice, counts as consent.

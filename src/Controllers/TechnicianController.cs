@@ -38,7 +38,7 @@ namespace DentalDB.Controllers
 				_technicianList.Clear();
 				// A null laboratory leaves the list empty.
 				if (value != null)
-					foreach (Technician technician in ((Laboratory)_currentLab).TechnicianList)
+					foreach (Technician technician in _currentLab.TechnicianList)
 						_technicianList.Add(technician);
 			}
 		}

@@ -458,13 +458,13 @@ namespace DentalDB.Controllers
                             //apply the value
                             if (overriddenPar.NumParameter is DentalDB.Base.WorkParameters.Model.Treatment.Parameters.NumericParameterRanged)
                             {
-                                DentalDB.Base.WorkParameters.Model.Treatment.Parameters.NumericParameterRanged ransac =
+                                DentalDB.Base.WorkParameters.Model.Treatment.Parameters.NumericParameterRanged rangedParameter =
                                   (DentalDB.Base.WorkParameters.Model.Treatment.Parameters.NumericParameterRanged)overriddenPar.NumParameter;
 
                                 // The value taken is the custom definition's value, not the
                                 // project's, clamped to that parameter's range. Example: custom
                                 // 0.8 with range 0.2–0.6 gives 0.6; custom 0.1 gives 0.2.
-                                v = Math.Min(ransac.MaxValue, Math.Max((double)overriddenPar.Value, ransac.MinValue));
+                                v = Math.Min(rangedParameter.MaxValue, Math.Max((double)overriddenPar.Value, rangedParameter.MinValue));
                             }
                         }
                     }
