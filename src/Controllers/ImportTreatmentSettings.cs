@@ -207,9 +207,9 @@ namespace DentalDB.Controllers
             // The lab is keyed by the sharing user as "user@domain", so every project shared by
             // the same remote user lands in one lab.
             string labName = dentalShareInfo.UserName + "@" + dentalShareInfo.Domain;
-            IList<Laboratory> willBeLabsWithGivenName = DAOFactory.LaboratoryDAO.FindByName(labName);
+            IList<Laboratory> labsWithGivenName = DAOFactory.LaboratoryDAO.FindByName(labName);
             Laboratory lab2Use = null;
-            if (willBeLabsWithGivenName.Count == 0)
+            if (labsWithGivenName.Count == 0)
             {
                 Laboratory lab = new Laboratory();
                 lab.LaboratoryName = labName;
@@ -223,9 +223,9 @@ namespace DentalDB.Controllers
                 }
                 lab2Use = lab;
             }
-            else if (willBeLabsWithGivenName.Count == 1)
+            else if (labsWithGivenName.Count == 1)
             {
-                lab2Use = willBeLabsWithGivenName[0];
+                lab2Use = labsWithGivenName[0];
             }
             // With two or more labs of that name no lab is chosen and LookupLabDelegate stays
             // unset, so the lab must be resolved elsewhere.
