@@ -44,7 +44,7 @@ namespace DentalDB.Controllers
     {
         public const string ANTAGONIST_MARKER = "AntagonistType";
 
-        private const char lockDeleimiter = '$';
+        private const char lockDelimiter = '$';
 
         private ITreatmentView _treatmentView;
         private LabModel _model;
@@ -65,10 +65,10 @@ namespace DentalDB.Controllers
         private bool _enableWatchForImplantPlanningFiles;
         private bool _isDentalShareConversationCreationFailedListenenerAttached;
 
-        private bool _isiasdso;
+        private bool _isDentalshareSetUp;
 
         private AProjectFileWatcher<ProjectArrivedEventArgs> _iteroWatcher;
-        private DuplicateFilterGroupDescription _dd;
+        private DuplicateFilterGroupDescription _duplicateFilterGroups;
 
 
         #region implant converter
@@ -88,7 +88,7 @@ namespace DentalDB.Controllers
         private WorkParamsLastAction lastToothWorkAction;
         private WorkFlowStep _currWorkFlowStep;
         private TreatmentMaterialParameterCache _materialParamCache;
-        private WorkTypeParameterFilterDefinition _wtpfd;
+        private WorkTypeParameterFilterDefinition _toolTipFilterDefinition;
 
         #region Properties
 

@@ -545,8 +545,7 @@ namespace DentalDB.Controllers
 
             if (TreatmentHasUnsavedChanges())
             {
-                var optionMessages = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
-                int ret = optionMessages;
+                int ret = AskForSave(new List<string>(){"TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges", "TreatmentDataChanged.Cancel"});
                 switch (ret)
                 {
                     case 0 :
@@ -594,11 +593,11 @@ namespace DentalDB.Controllers
             // record is duplicated and no files are copied.
             InitCADDataCopyFilter();
             IEnumerable<String> selectedImportedData = new List<string>();
-            if (_dd != null)
+            if (_duplicateFilterGroups != null)
             {
                 var cadDataDirectory = CurrentTreatment.GetProjectAbsolutePath();
                 var cadDataJobName = Path.GetFileNameWithoutExtension(CurrentTreatment.GetProjectFullName());
-                selectedImportedData = FilterGroupSelectionDialog.Show("Duplicate.SelectFilterDefinitionsToApply", _dd.DuplicateFilters, optionalPathToCheck: cadDataDirectory, optionalFileBaseNameToCheck: cadDataJobName, optionalOwner: _treatmentView as Window);
+                selectedImportedData = FilterGroupSelectionDialog.Show("Duplicate.SelectFilterDefinitionsToApply", _duplicateFilterGroups.DuplicateFilters, optionalPathToCheck: cadDataDirectory, optionalFileBaseNameToCheck: cadDataJobName, optionalOwner: _treatmentView as Window);
                 // A null result means the dialog was cancelled, which aborts before anything is
                 // cloned or unlocked.
                 if (selectedImportedData == null)
@@ -652,23 +651,22 @@ namespace DentalDB.Controllers
                 // is replaced in any letter case, as the metadata references below are.
                 var dest = Regex.Replace(Path.GetFileName(sourceFile), Regex.Escape(originalFileName), m => newFileName, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-                // Despite the name, this is the destination path inside the new job folder.
-                var sourceFullName = Config.ApplicationSettings.DataStoragePath + "\\" + targetRelativePath + "\\" + dest;
+                var targetFullName = Config.ApplicationSettings.DataStoragePath + "\\" + targetRelativePath + "\\" + dest;
 
                 // The comparison ignores case so a file is never copied onto itself.
-                if (!sourceFile.Equals(sourceFullName, StringComparison.InvariantCultureIgnoreCase))
+                if (!sourceFile.Equals(targetFullName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     try
                     {
                         // The copy overwrites existing files. Failures are collected and the rest
                         // are still copied, and only copied files take part in the reference
                         // rewrite below.
-                        File.Copy(sourceFile, sourceFullName, true); // copy directly to the target job folder
-                        filesTransfered.Add(sourceFullName);
+                        File.Copy(sourceFile, targetFullName, true); // copy directly to the target job folder
+                        filesTransfered.Add(targetFullName);
                     }                    
                     catch (Exception ex)
                     {
-                        failedCopies.AppendLine(string.Format(Config.Translation["FileCopyError"], sourceFile, sourceFullName, ex.Message));
+                        failedCopies.AppendLine(string.Format(Config.Translation["FileCopyError"], sourceFile, targetFullName, ex.Message));
                     }
                 }
             }
@@ -687,10 +685,11 @@ namespace DentalDB.Controllers
 
         private void InitCADDataCopyFilter()
         {
-            if (_dd == null)
+            if (_duplicateFilterGroups == null)
             {
-                // The parsed filter description is cached in _dd. Missing or broken files are
-                // reported every time a duplicate is started, because _dd stays null.
+                // The parsed filter description is cached in _duplicateFilterGroups. Missing or
+                // broken files are reported every time a duplicate is started, because
+                // _duplicateFilterGroups stays null.
                 var filterPathFileName = Config.ApplicationSettings.ConfigDir + "\\duplicateFilterGroups.xml";
                 if (File.Exists(filterPathFileName))
                 {
@@ -700,7 +699,7 @@ namespace DentalDB.Controllers
                     {
                         using (var fs = new FileStream(filterPathFileName, FileMode.Open, FileAccess.Read))
                         {
-                            _dd = xmlSerial.Deserialize(fs) as DuplicateFilterGroupDescription;
+                            _duplicateFilterGroups = xmlSerial.Deserialize(fs) as DuplicateFilterGroupDescription;
                         }
                         IsCADDataFileFilterInitialized = true;                        
                     }
@@ -777,8 +776,7 @@ namespace DentalDB.Controllers
             {
                 // Only two options are offered here, so case 2 is never returned. Both 1 and 2
                 // discard.
-                var optionMessages = DentalConfig.MultiMessageBox.Show("TreatmentDataChanged", "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges");
-                int ret = optionMessages; 
+                int ret = DentalConfig.MultiMessageBox.Show("TreatmentDataChanged", "TreatmentDataChanged.SaveChanges", "TreatmentDataChanged.DiscardChanges");
                 switch (ret)
                 {
                     case 1: //jump to case 2                        
@@ -879,8 +877,7 @@ namespace DentalDB.Controllers
             bool ret = createPractice.ShowDialog().GetValueOrDefault(false);
             if (ret == true)
             {
-                Practice practice = practiceController.CurrentPractice;
-                return practice;
+                return practiceController.CurrentPractice;
             }
 
             return null;

@@ -226,12 +226,12 @@ namespace DentalDB.Controllers
 
             System.Diagnostics.Debug.WriteLine("_implantPlanningFileSystemWatcher_DirectoryContentAltered: " + DateTime.Now + " - " + workingDir);
 
-            Treatment splatm = this._currentTreatment;
+            Treatment treatment = this._currentTreatment;
             // RecordId 0 marks a treatment with no record yet, so it is treated as having no
             // project folder and the flag is cleared.
-            if (splatm != null && splatm.RecordId != 0)
+            if (treatment != null && treatment.RecordId != 0)
             {
-                string projectPath = splatm.GetProjectAbsolutePath();
+                string projectPath = treatment.GetProjectAbsolutePath();
                 if (!string.Equals(workingDir, projectPath, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return;
@@ -392,11 +392,11 @@ namespace DentalDB.Controllers
         /// </summary>
         private void InitAndSetupDentalshareOnce()
         {
-            if (_isiasdso)
+            if (_isDentalshareSetUp)
             {
                 return;
             }
-            _isiasdso = true;
+            _isDentalshareSetUp = true;
             var dongle = ToothSelectionControl.GetDongle();
             // The device id is set only when a real dongle is present; otherwise
             // DentalShareUpload.DID keeps whatever it had before.
