@@ -47,7 +47,7 @@ namespace DentalDB.Views
             this.table.Items.CurrentChanged += new EventHandler(Items_CurrentChanged);
 			// The walk waits for Loaded so the visual tree exists; Loaded can fire again if the
 			// control is re-added.
-			Loaded += (object e, RoutedEventArgs o) =>
+			Loaded += (object sender, RoutedEventArgs e) =>
 			{ 
 				VisualTreeConfigurator.Walk(this);
 			};

@@ -34,7 +34,7 @@ namespace DentalDB.Views
             this.DataContext = _vmTechnician;
 
             this.table.Items.CurrentChanged += new EventHandler(Items_CurrentChanged);
-            this.Loaded += (object e, RoutedEventArgs o) => 
+            this.Loaded += (object sender, RoutedEventArgs e) => 
             {
                 VisualTreeConfigurator.Walk(this);
             };

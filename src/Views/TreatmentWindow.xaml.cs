@@ -49,7 +49,7 @@ namespace DentalDB.Views
 			this.uiTreatmentListView.Loaded += new System.Windows.RoutedEventHandler(this.uiTreatmentListView_Loaded);
 			// Maximising at SourceInitialized happens after the window handle exists, which the
 			// maximise behaviour attached above relies on.
-			this.SourceInitialized += (object e, EventArgs o) =>
+			this.SourceInitialized += (object sender, EventArgs e) =>
 				{
 					// Maximize the window (#00000959)
 					this.WindowState = System.Windows.WindowState.Maximized;
