@@ -273,7 +273,7 @@ namespace DentalDB.Views {
         /// A column id that no column has leaves the current sort unchanged.
         /// </summary>
         public void Sort(SortableListView listView, string colId, ListSortDirection sortOrder) {
-            SortableGridViewColumn col = (((ListView)listView).View as GridView).Columns.FirstOrDefault(c => (c as SortableGridViewColumn)?.SortPropertyName == colId) as SortableGridViewColumn;
+            SortableGridViewColumn col = (listView.View as GridView).Columns.FirstOrDefault(c => (c as SortableGridViewColumn)?.SortPropertyName == colId) as SortableGridViewColumn;
             if (col != null) {
                 listView.SortColumn = col;
                 listView.SortDirection = sortOrder;
@@ -413,16 +413,16 @@ namespace DentalDB.Views {
             Treatment treatment = null;
             try {
                 treatment = DAOFactory.TreatmentDAO.GetItem(td.RecordId);
-            } catch (Exception e2) {
+            } catch (Exception ex) {
                 treatment = null;
                 // A row deleted elsewhere is recognised only by this message prefix on the inner
                 // exception. It is then dropped from the list, and any other failure is reported
                 // instead.
-                if (e2.InnerException != null && e2.InnerException.Message.StartsWith("No row with the given identifier exists")) {
+                if (ex.InnerException != null && ex.InnerException.Message.StartsWith("No row with the given identifier exists")) {
                     SolverenMessageBox.Show("This treatment has been removed by another user that used another PC");
                     _treatmentDescriptionList.Remove(td);
                 } else {
-                    ErrorReporting.HandleException(e2);
+                    ErrorReporting.HandleException(ex);
                 }
             }
             if (treatment != null) {
@@ -763,14 +763,14 @@ namespace DentalDB.Views {
                         if (deleteProjectData) {
                             if (deleteProjectData) {
                                 //prevent removal of application data path
-                                var androidProjectsDirectoryRemovalRequired = false;
+                                var projectDirectoryRemovalRequired = false;
                                 if (Directory.Exists(pathToDelete)) {
                                     // A folder is removed only when it exists and is neither of
                                     // the two data storage roots. The paths are compared after
                                     // NormalizePath, ignoring case.
                                     var directoryRemovalRequired = !String.Equals(NormalizePath(pathToDelete), NormalizePath(Config.ApplicationSettings.DataStoragePath), StringComparison.OrdinalIgnoreCase)
                                         && !String.Equals(NormalizePath(pathToDelete), NormalizePath(Config.ApplicationSettings.DataStoragePathReceived), StringComparison.OrdinalIgnoreCase);
-                                    androidProjectsDirectoryRemovalRequired = directoryRemovalRequired;
+                                    projectDirectoryRemovalRequired = directoryRemovalRequired;
                                     if (directoryRemovalRequired) {
                                         try {
                                             // The deletion is recursive. A failure is shown for
@@ -786,7 +786,7 @@ namespace DentalDB.Views {
                                 }
                                 // This is only logged when the folder is missing or is a storage
                                 // root, and nothing is deleted then.
-                                if (!androidProjectsDirectoryRemovalRequired) {
+                                if (!projectDirectoryRemovalRequired) {
                                     Trace.WriteLine("Purge project: resolved to cad-data dir. Ignoring:" + pathToDelete);
                                 }
                             }
