@@ -25,14 +25,14 @@ namespace DentalDB.Views
 		/// arguments are copied into a fresh dictionary so the marker key added below never alters
 		/// the caller's dictionary; a null argument just means no extra entries.
 		/// </summary>
-		public static string GetSystemInformationString(Dictionary<string, object> arguments2 = null)
+		public static string GetSystemInformationString(Dictionary<string, object> callerArguments = null)
 		{
 			Dictionary<string, object> arguments = new Dictionary<string, object>();
-			if (arguments2 != null)
+			if (callerArguments != null)
 			{
-				foreach (string key in arguments2.Keys)
+				foreach (string key in callerArguments.Keys)
 				{
-					arguments[key] = arguments2[key];
+					arguments[key] = callerArguments[key];
 				}
 			}
 			// Overwrites any caller value under this key, so the generated report is always
@@ -68,8 +68,8 @@ namespace DentalDB.Views
 
 		    // Last() is the gap-detection setting added just above, so this line must stay
 		    // directly after that Add.
-		    var lsNotationTypeTT = (Setting)settings.Last();
-            lsNotationTypeTT.ToolTipContent = ConfigBase.Translation["ClientIdDetectGapInSequence.ToolTip"];
+		    var gapDetectionSetting = settings.Last();
+            gapDetectionSetting.ToolTipContent = ConfigBase.Translation["ClientIdDetectGapInSequence.ToolTip"];
             
             if (Config.ApplicationSettings.AllowUserToSelectDataStoragePath)
 			{
@@ -233,8 +233,7 @@ namespace DentalDB.Views
 
 	        // The default offered is the storage path that applies when no user setting file
 	        // exists.
-	        var dataStoragePathSetting = DentalConfigControl.Setting.FromIOPathDirectory("DataStoragePath", Config.ApplicationSettings.DataStoragePathDefaultWithoutUserSettingFile, null, false);
-            return dataStoragePathSetting;
+	        return DentalConfigControl.Setting.FromIOPathDirectory("DataStoragePath", Config.ApplicationSettings.DataStoragePathDefaultWithoutUserSettingFile, null, false);
 	    }
         /// <summary>
         /// Returns null when no plugin is found, so the caller can omit the setting.
