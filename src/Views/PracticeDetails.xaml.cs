@@ -140,7 +140,7 @@ namespace DentalDB.Views
 
 
             }
-            catch (System.Exception ecx)
+            catch (System.Exception)
             {
                 // A control left half built fails later far from the cause, so the error goes on.
                 throw;
@@ -152,8 +152,8 @@ namespace DentalDB.Views
         {
             // Only a new entry that would pass validation prompts; edits of a stored practice and
             // invalid drafts close without asking.
-            bool newputrem = IsNewPracticeEntry && IsValidData();
-            if (newputrem)
+            bool unsavedNewEntry = IsNewPracticeEntry && IsValidData();
+            if (unsavedNewEntry)
             {
                 // Result 0 saves and 1 discards; any other result keeps the view open.
                 int res = MultiMessageBox.Show("UnsavedClientData", new string[] { "UnsavedClientData.SaveChanges", "UnsavedClientData.DiscardChanges", "UnsavedClientData.Cancel" });
@@ -233,8 +233,8 @@ namespace DentalDB.Views
                 string practiceConstraintMsg = "ErrorCustomerConstraint";
                 ConfigBase.Translation.TryTranslate("ErrorCustomerConstraint", ref practiceConstraintMsg);
                 
-                string someMsg = "ErrorCustomerIdConstraint";
-                ConfigBase.Translation.TryTranslate("ErrorCustomerIdConstraint", ref someMsg);
+                string customerIdConstraintMsg = "ErrorCustomerIdConstraint";
+                ConfigBase.Translation.TryTranslate("ErrorCustomerIdConstraint", ref customerIdConstraintMsg);
 
                 StringBuilder sb = new StringBuilder();
 
@@ -246,11 +246,11 @@ namespace DentalDB.Views
                     {
                         string yesWord = "Yes";
                         ConfigBase.Translation.TryTranslate("Yes", ref yesWord);
-                        someMsg = string.Format(someMsg, Config.ApplicationSettings.CustomerIdOptions.MinLength, Config.ApplicationSettings.CustomerIdOptions.MaxLength, yesWord);
+                        customerIdConstraintMsg = string.Format(customerIdConstraintMsg, Config.ApplicationSettings.CustomerIdOptions.MinLength, Config.ApplicationSettings.CustomerIdOptions.MaxLength, yesWord);
                     }
                     catch { }
 
-                    sb.AppendLine(someMsg);
+                    sb.AppendLine(customerIdConstraintMsg);
                 }
 
                 // The name and, when required, the email are both listed whenever either check
