@@ -73,9 +73,9 @@ public class ToothWorkPrintModel
                     return string.Empty;
                 // Only a textual parameter yields a shade; a "Color" parameter of another subtype
                 // prints as empty.
-                ValuedAbstractMaterialParameter tmp = _ToothWork.MaterialParameterList.FirstOrDefault(p => p.ShortName == "Color");
-                if (tmp != null && tmp is ValuedTextualMaterialParameter)
-                    return ((ValuedTextualMaterialParameter)tmp).ValueString;
+                ValuedAbstractMaterialParameter colorParameter = _ToothWork.MaterialParameterList.FirstOrDefault(p => p.ShortName == "Color");
+                if (colorParameter != null && colorParameter is ValuedTextualMaterialParameter)
+                    return ((ValuedTextualMaterialParameter)colorParameter).ValueString;
                 return String.Empty;
             }
         }
@@ -85,12 +85,12 @@ public class ToothWorkPrintModel
             {
                 if (_ToothWork == null)
                     return string.Empty;
-                TextualToothWorkParameter itpp = _ToothWork.TextualParameters.FirstOrDefault(p => p.ShortName == "ImplantType");
+                TextualToothWorkParameter implantTypeParameter = _ToothWork.TextualParameters.FirstOrDefault(p => p.ShortName == "ImplantType");
 
                 // Prefixes the translated label, e.g. "<label> | <value>"; no parameter means no
                 // line at all.
-                if (itpp != null)
-                    return ConfigBase.Translation["PrintView.ImplantType"] + " | " + itpp.ValueString;
+                if (implantTypeParameter != null)
+                    return ConfigBase.Translation["PrintView.ImplantType"] + " | " + implantTypeParameter.ValueString;
                 return string.Empty;
             }
         }
@@ -111,10 +111,10 @@ public class ToothWorkPrintModel
             {
                 if (_ToothWork == null)
                     return string.Empty;
-                TextualToothWorkParameter dtp = _ToothWork.GetTextualParameter(Config.ApplicationSettings.DieTextualParameterName);
-                if (dtp == null)
+                TextualToothWorkParameter dieParameter = _ToothWork.GetTextualParameter(Config.ApplicationSettings.DieTextualParameterName);
+                if (dieParameter == null)
                     return string.Empty;
-                return dtp.ValueString;
+                return dieParameter.ValueString;
             }
         }
         /// <summary>

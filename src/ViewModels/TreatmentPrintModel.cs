@@ -70,10 +70,10 @@ namespace DentalDB.ViewModels
                 var missingDieIds = fullRange.Except(this._treatment2Print.ToothList.Select(tw => int.Parse(tw.ToothId) - 100));
                 foreach (var id in missingDieIds)
                 {
-                    ToothWorkPrintModel tmpTwpm = new ToothWorkPrintModel((ToothWork)null);
-                    tmpTwpm.ToothIdLocalized = multiDie[id].Label;
-                    idMapping[tmpTwpm] = id;
-                    this._toothList.Add(tmpTwpm);
+                    ToothWorkPrintModel toothWithoutWork = new ToothWorkPrintModel((ToothWork)null);
+                    toothWithoutWork.ToothIdLocalized = multiDie[id].Label;
+                    idMapping[toothWithoutWork] = id;
+                    this._toothList.Add(toothWithoutWork);
                 }
                 //Finally sort by die IDs
                 this._toothList.Sort((ToothWorkPrintModel x, ToothWorkPrintModel y) => idMapping[x].CompareTo(idMapping[y]));
@@ -98,8 +98,8 @@ namespace DentalDB.ViewModels
                 var missingReplaceTeeth = extendedTeethNumbers.Except(this._treatment2Print.ToothList.Select(tw => int.Parse(tw.ToothId)));
                 foreach (var tn in missingReplaceTeeth)
                 {
-                    ToothWorkPrintModel tmpTwpm = new ToothWorkPrintModel(tn);
-                    this._toothList.Add(tmpTwpm);
+                    ToothWorkPrintModel toothWithoutWork = new ToothWorkPrintModel(tn);
+                    this._toothList.Add(toothWithoutWork);
                 }
             }
         }
@@ -398,12 +398,12 @@ namespace DentalDB.ViewModels
             get
             {
                 // The lookup ignores case; a null Value falls back to the raw text.
-                var eeb = this._treatment2Print.TreatmentParameterList.FirstOrDefault(p => p.ShortName.Equals("AntagonistType", StringComparison.InvariantCultureIgnoreCase));
-                if (eeb == null)
+                var antagonistType = this._treatment2Print.TreatmentParameterList.FirstOrDefault(p => p.ShortName.Equals("AntagonistType", StringComparison.InvariantCultureIgnoreCase));
+                if (antagonistType == null)
                     return string.Empty;
-                if (eeb.Value == null)
-                    return ConfigBase.Translation["PrintView.ScanType"] + ": " + eeb.ValueString;
-                return ConfigBase.Translation["PrintView.ScanType"] + ": " + eeb.Value.Description;
+                if (antagonistType.Value == null)
+                    return ConfigBase.Translation["PrintView.ScanType"] + ": " + antagonistType.ValueString;
+                return ConfigBase.Translation["PrintView.ScanType"] + ": " + antagonistType.Value.Description;
             }
         }
         /// <summary>
@@ -567,11 +567,11 @@ namespace DentalDB.ViewModels
                 {
                     string bridgeIdAnatomic = tb.BridgeId;
                     // Bridge ids are colon-separated tooth ids, e.g. "13:12:11" gives three teeth.
-                    var tmpArray = bridgeIdAnatomic.Split(':');
+                    var bridgeTeeth = bridgeIdAnatomic.Split(':');
                     // The first listed tooth must exist in ToothList; its material and shade
                     // become the bridge description, e.g. "Zirconia,A2".
-                    var firstTooth = this.ToothList.FirstOrDefault(x => x.ToothId == tmpArray[0]);
-                    this._BridgesList.Add(new BridgeInfo(tmpArray, TeethNumberingHelper.IsUpperTooth(tmpArray[0]), tmpArray.Length, firstTooth.Material + (string.IsNullOrEmpty(firstTooth.Color) ? string.Empty : "," + firstTooth.Color)));
+                    var firstTooth = this.ToothList.FirstOrDefault(x => x.ToothId == bridgeTeeth[0]);
+                    this._BridgesList.Add(new BridgeInfo(bridgeTeeth, TeethNumberingHelper.IsUpperTooth(bridgeTeeth[0]), bridgeTeeth.Length, firstTooth.Material + (string.IsNullOrEmpty(firstTooth.Color) ? string.Empty : "," + firstTooth.Color)));
                 }
                 return this._BridgesList;
             }
