@@ -285,12 +285,12 @@ namespace DentalDB.Views
 		/// </summary>
 		private bool NewFilterCallback(object item)
 		{
-			var m = (WorkDefinition)item;
-			if (_materialFilterDefinition != null && _materialFilterDefinition.AlwaysShow.Contains(m.Material.ShortName)) {
+			var workDefinition = (WorkDefinition)item;
+			if (_materialFilterDefinition != null && _materialFilterDefinition.AlwaysShow.Contains(workDefinition.Material.ShortName)) {
 				return true;
 			}
-			var k = GetMatchNumber(_newMaterialFilterBox, m.Material.ShortName);
-			if (k == _newMaterialFilterBox.SelectedIndex)
+			var matchNumber = GetMatchNumber(_newMaterialFilterBox, workDefinition.Material.ShortName);
+			if (matchNumber == _newMaterialFilterBox.SelectedIndex)
 			{
 				return true;
 			}
@@ -319,15 +319,15 @@ namespace DentalDB.Views
 
 		private void SelectNewMaterial(object sender, SelectionChangedEventArgs e)
 		{
-			var n = _newMaterialListBox.SelectedItem as WorkDefinition;
-			if (n == null)
+			var newMaterial = _newMaterialListBox.SelectedItem as WorkDefinition;
+			if (newMaterial == null)
 				return;
-			if (n.Material != null) {
+			if (newMaterial.Material != null) {
 				// show warning
 				var message = "";
 				// A warning is shown only when a translation exists for the key built from the
 				// material short name plus ".MaterialWarning".
-				if (ConfigBase.Translation.TryTranslate(n.Material.ShortName + ".MaterialWarning", ref message)) {
+				if (ConfigBase.Translation.TryTranslate(newMaterial.Material.ShortName + ".MaterialWarning", ref message)) {
 					SolverenMessageBox.Show(message);
 				}
 			}
@@ -366,12 +366,12 @@ namespace DentalDB.Views
 		private void SetMaterialFilterBox(WorkParamsInfo workParamsInfo, ComboBox filterBox, string materialName)
 		{
 			MaterialFilterDefinition materialFilterDefinition = null;
-			var c = DentalObjects.Utils.Utils.GetMaterialFilter(workParamsInfo);
-			if(!c.Success) {
-				SolverenNotification.Show(c.GetErrorMessage(), true);
+			var filterResult = DentalObjects.Utils.Utils.GetMaterialFilter(workParamsInfo);
+			if(!filterResult.Success) {
+				SolverenNotification.Show(filterResult.GetErrorMessage(), true);
 			} 
 			else {
-				materialFilterDefinition = c.Result;
+				materialFilterDefinition = filterResult.Result;
 			}
 			_materialFilterDefinition = materialFilterDefinition;
 				
@@ -397,7 +397,7 @@ namespace DentalDB.Views
 
 		private ObservableCollection<WorkDefinition> CreateWorkMaterialList(WorkType workType, ComboBox materialFilterBox, ListBox materialListBox)
 		{
-			ObservableCollection<WorkDefinition> l = null;
+			ObservableCollection<WorkDefinition> workMaterials = null;
 			_preselectSingleMaterial = false;
 			if (workType != null && CurrentToothWorkMaterialGroup != null)
 			{
@@ -409,27 +409,27 @@ namespace DentalDB.Views
 				if (CurrentToothWorkMaterialGroup.RestrictToMaterials != null) {
 					list = list.Intersect(CurrentToothWorkMaterialGroup.RestrictToMaterials, new WorkDefinitionEqualityComparer()).ToList();
 				}
-				l = new ObservableCollection<WorkDefinition>(list);
+				workMaterials = new ObservableCollection<WorkDefinition>(list);
 				// A single candidate is preselected, but only when its name falls under some
 				// filter, so a filter cannot hide the preselected entry.
-				var b = (l.Count == 1);
-				if (b)
+				var preselect = (workMaterials.Count == 1);
+				if (preselect)
 				{
 					int i = -1;
 					if (_materialFilterDefinition != null && _materialFilterDefinition.MaterialFilterList != null && _materialFilterDefinition.MaterialFilterList.Any())
 					{
-						if ((i = GetMatchNumber(materialFilterBox, l[0].Material.ShortName)) >= 0)
+						if ((i = GetMatchNumber(materialFilterBox, workMaterials[0].Material.ShortName)) >= 0)
 							materialFilterBox.SelectedIndex = i;
 						else
-							b = false;
+							preselect = false;
 					}
 					// Applied once the list holds the new items (NewWorkMaterialList clears the selection).
-					_preselectSingleMaterial = b;
+					_preselectSingleMaterial = preselect;
 				}
 			}
 			else
-				l = new ObservableCollection<WorkDefinition>();
-			return l;
+				workMaterials = new ObservableCollection<WorkDefinition>();
+			return workMaterials;
 		}
 
 		/// <summary>
@@ -501,8 +501,7 @@ namespace DentalDB.Views
 			toothWorkChangeMaterialControl.RequestClosing += delegate {
 				wnd.Close();
 			};
-			var b = wnd.ShowDialog();
-			if (b != true)
+			if (wnd.ShowDialog() != true)
 				return false;
 			errorString.Append(toothWorkChangeMaterialControl.ErrorString);
 			return true;
@@ -543,9 +542,9 @@ namespace DentalDB.Views
 			{
 				// The list box selection is read here rather than CurrentMaterial; both are tied
 				// by the SelectedItem binding.
-				var m = _newMaterialListBox.SelectedItem as WorkDefinition;
+				var newMaterial = _newMaterialListBox.SelectedItem as WorkDefinition;
 
-				CurrentToothWorkMaterialGroup.WorkDefinitionToUse = m;
+				CurrentToothWorkMaterialGroup.WorkDefinitionToUse = newMaterial;
 				NextCurrentMaterialGroup();
 			}
 			else
