@@ -142,11 +142,11 @@ namespace DentalDB.Views.Printing
 
       private static void ShowPrintPreview(FixedDocument fixedDoc)
       {
-         Window windo = new Window();
+         Window window = new Window();
          DocumentViewer viewer = new DocumentViewer();
          viewer.Document = fixedDoc;
-         windo.Content = viewer;
-         windo.ShowDialog();
+         window.Content = viewer;
+         window.ShowDialog();
       }
 
       private void bExportToPDF_Click(object sender, RoutedEventArgs e)
@@ -180,9 +180,9 @@ namespace DentalDB.Views.Printing
          ErrorReporting.AddSessionEvent("Exporting job to PDF");
 
          // Failure is reported through the result, whose message is shown in the else branch.
-         var save_rslt = Document.SaveAsPDF(storageFilePath);
+         var saveResult = Document.SaveAsPDF(storageFilePath);
 
-         if (save_rslt.Success)
+         if (saveResult.Success)
          {
             Process p = new Process();
             // Starting a file path opens the PDF with the application registered for it.
@@ -203,7 +203,7 @@ namespace DentalDB.Views.Printing
          }
          else
          {
-            SolverenMessageBox.Show(save_rslt.GetErrorMessage(), ConfigBase.Translation["Error"], MessageBoxButton.OK, MessageBoxImage.Error);
+            SolverenMessageBox.Show(saveResult.GetErrorMessage(), ConfigBase.Translation["Error"], MessageBoxButton.OK, MessageBoxImage.Error);
          }
       }
 

@@ -35,9 +35,9 @@ namespace DentalDB.Views.Printing.DentalProject
 
                 // The fitting text seems to omit line breaks, so the CR and LF characters inside
                 // the fitting prefix are counted to shift the cut point past them.
-                var c = this.tbContent.Text.Substring(0, fittingText.Length);
-                var countenter = c.Count(f => f == Convert.ToChar("\r"));
-                var countEnterN = c.Count(f => f == Convert.ToChar("\n"));
+                var fittingPart = this.tbContent.Text.Substring(0, fittingText.Length);
+                var countenter = fittingPart.Count(f => f == Convert.ToChar("\r"));
+                var countEnterN = fittingPart.Count(f => f == Convert.ToChar("\n"));
                 var removeenterchars = 0;
                 removeenterchars = removeenterchars + countenter + countEnterN;
                 // The loop bound grows while it runs, so each line break found right after the cut
@@ -55,16 +55,16 @@ namespace DentalDB.Views.Printing.DentalProject
                 // counts as fully fitted.
                 if ((fittingText.Length + removeenterchars) != this.tbContent.Text.TrimEnd('\r', '\n').Length)
                 {
-                    char unpasstzeichen = '…';
+                    char ellipsis = '…';
                     int minus = 0;
                     // When the visible text already ends in the ellipsis, that character is not
                     // real content and is re-included in the carried-over part.
-                    if (fittingText.EndsWith(unpasstzeichen.ToString()))
+                    if (fittingText.EndsWith(ellipsis.ToString()))
                     {
                         minus = 1;
                     }
 
-                    return unpasstzeichen + this.tbContent.Text.Substring(fittingText.Length - minus + removeenterchars);
+                    return ellipsis + this.tbContent.Text.Substring(fittingText.Length - minus + removeenterchars);
                 }
             }
 
