@@ -33,17 +33,17 @@ namespace DentalDB.Views
 
 		private bool FilterCallback(object item)
 		{
-			Practice docSearchItem = (Practice)item;
+			Practice practice = (Practice)item;
 
 			// The entry "not assigned" should never be displayed in
 			// the view.
-			if (docSearchItem.PracticeId == int.MaxValue)
+			if (practice.PracticeId == int.MaxValue)
 				return false;
 
 			// Shows only one practice if the name is enforced
 			if (_enforcedPracticeName!=null)
 			{
-				if (docSearchItem == null || _enforcedPracticeName != docSearchItem.PracticeName)
+				if (practice == null || _enforcedPracticeName != practice.PracticeName)
 					return false;
 				return true;
 

@@ -137,10 +137,10 @@ namespace DentalDB.Views
 			if (this._bothJawsHasReconstrtuctions)
 				return true;
 
-			TextualTreatmentParameterValue i = o as TextualTreatmentParameterValue;
+			TextualTreatmentParameterValue value = o as TextualTreatmentParameterValue;
 
 			// For non Textual treatment parameters, we get no criterion to filter:
-			return i == null || i.DisabledOnSingleJaw == this._bothJawsHasReconstrtuctions;
+			return value == null || value.DisabledOnSingleJaw == this._bothJawsHasReconstrtuctions;
 		}
 
 		protected void OnParameterValueChanged(TextualTreatmentParameterValue newValue, TextualTreatmentParameterValue oldValue)

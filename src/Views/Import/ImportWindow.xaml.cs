@@ -104,8 +104,8 @@ namespace DentalDB.Views.Import
             {
                 LabList = model.LabList;
 
-                var v=System.Windows.Data.CollectionViewSource.GetDefaultView(LabList);
-                v.Filter = new Predicate<object>(Filter);
+                var labView=System.Windows.Data.CollectionViewSource.GetDefaultView(LabList);
+                labView.Filter = new Predicate<object>(Filter);
             }
             else
             {
