@@ -238,8 +238,7 @@ namespace DentalDB.View
             }
             // Going past either end is stopped by the MasterPageNumber coercion and also by
             // CanDoThumb.
-            int pageNumber = MasterPageNumber + directionIncrement;
-            MasterPageNumber = pageNumber;
+            MasterPageNumber = MasterPageNumber + directionIncrement;
         }
 
         private bool CanDoThumb(ThumbDirection direction)
@@ -291,14 +290,14 @@ namespace DentalDB.View
             var viewer = (SolverenDocumentPageViewer)d;
             var newZoom = (double)value;
 
-            var maxZoomListener = viewer.MaxZoom;
+            var maxZoom = viewer.MaxZoom;
             // MaxZoom is checked first, so when MinZoom is above MaxZoom the result is MaxZoom.
-            if (maxZoomListener < newZoom)
-                return maxZoomListener;
+            if (maxZoom < newZoom)
+                return maxZoom;
 
-            var minZoomListener = viewer.MinZoom;
-            if (minZoomListener > newZoom)
-                return minZoomListener;
+            var minZoom = viewer.MinZoom;
+            if (minZoom > newZoom)
+                return minZoom;
             return value;
         }
 
@@ -311,11 +310,11 @@ namespace DentalDB.View
         static object CoerceMaxZoom(DependencyObject d, object value)
         {
             var viewer = (SolverenDocumentPageViewer)d;
-            var listenerMin = viewer.MinZoom;
+            var minZoom = viewer.MinZoom;
 
-            if (((double)value) < listenerMin)
+            if (((double)value) < minZoom)
             {
-                return listenerMin;
+                return minZoom;
             }
             return value;
         }
