@@ -572,10 +572,10 @@ namespace DentalDB.ViewModels
 		{
 			DentalShareWorkParamList.Clear();
 
-			List<WorkParamsDescriptor> computers = null;
+			List<WorkParamsDescriptor> workParamsList = null;
 			try
 			{
-				computers = DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamList();
+				workParamsList = DBDentalShareConnector.DentalShareHelper.Instance.GetWorkParamList();
 			}
 			catch (Exception ex)
 			{
@@ -589,9 +589,9 @@ namespace DentalDB.ViewModels
 				return;
 			}
 
-			foreach (var computer in computers)
+			foreach (var workParams in workParamsList)
 			{
-				DentalShareWorkParamList.Add(computer);
+				DentalShareWorkParamList.Add(workParams);
 			}
 			_dentalshareWorkParamsWhereRetrieved = true;
 		}
