@@ -376,10 +376,8 @@ namespace DentalDB.ViewModels
                 // UpdateFilterIfNoSelection.
                 if (_skipUpdate)
                     return;
-                var old = _practiceController.CurrentPractice;
-                var newP = value;
-                _practiceController.CurrentPractice = newP;
-                UpdatePracticeDetails(newP);
+                _practiceController.CurrentPractice = value;
+                UpdatePracticeDetails(value);
             }
         }
 
