@@ -520,13 +520,13 @@ namespace DentalDB.ViewModels
             return id.Equals("21") || id.Equals("31");
         }
         /// <summary>
-        /// Determines whether [is is jaw middle left quarter] [the specified identifier].
+        /// Determines whether [is jaw middle left quarter] [the specified identifier].
         /// </summary>
         /// <param name="id">The tooth identifier.</param>
         /// <returns>
-        ///   <c>true</c> if [is is jaw middle left quarter] [the specified identifier]; otherwise, <c>false</c>.
+        ///   <c>true</c> if [is jaw middle left quarter] [the specified identifier]; otherwise, <c>false</c>.
         /// </returns>
-        public bool IsIsJawMiddleLeftQuarter(string id)
+        public bool IsJawMiddleLeftQuarter(string id)
         {
             if (id == null)
                 return false;

@@ -48,7 +48,7 @@ namespace DentalDB.Views.Printing.DentalProject
          {
             th = 2;
          }
-         if (!firstToothElseLast && TreatmentPrintModel.IsIsJawMiddleLeftQuarter(id))
+         if (!firstToothElseLast && TreatmentPrintModel.IsJawMiddleLeftQuarter(id))
          {
             th = 2;
          }
@@ -67,23 +67,23 @@ namespace DentalDB.Views.Printing.DentalProject
       /// </summary>
       public double MarginDependOnID(string id, bool firstToothElseLast)
       {
-         double th = -1.0;
+         double margin = -1.0;
 
          if (firstToothElseLast && TreatmentPrintModel.IsJawMiddleRightQuarter(id))
          {
-            th = -2;
+            margin = -2;
          }
-         if (!firstToothElseLast && TreatmentPrintModel.IsIsJawMiddleLeftQuarter(id))
+         if (!firstToothElseLast && TreatmentPrintModel.IsJawMiddleLeftQuarter(id))
          {
-            th = -2;
+            margin = -2;
          }
 
          if (TreatmentPrintModel.IsEndOrBeginOfJaw(id))
          {
-            th = 0;
+            margin = 0;
          }
 
-         return th;
+         return margin;
       }
 
       public void MarkBridgesOnSketch()
