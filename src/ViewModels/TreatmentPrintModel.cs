@@ -78,10 +78,10 @@ namespace DentalDB.ViewModels
                 //Finally sort by die IDs
                 this._toothList.Sort((ToothWorkPrintModel x, ToothWorkPrintModel y) => idMapping[x].CompareTo(idMapping[y]));
                 //Last ToothWorkItem has to only print the footer (seal and image), but not print header
-                var lastToothWOT = this._toothList.LastOrDefault();
-                if (lastToothWOT != null)
+                var lastTooth = this._toothList.LastOrDefault();
+                if (lastTooth != null)
                 {
-                    lastToothWOT.IsLast = true;
+                    lastTooth.IsLast = true;
                 }
             }
             else
